@@ -1,0 +1,6 @@
+namespace WeightScanner
+{
+    public class Placeholder
+    {
+    }
+}

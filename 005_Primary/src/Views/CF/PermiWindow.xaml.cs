@@ -1,0 +1,35 @@
+using System.Windows;
+using System.Windows.Controls;
+using NLog;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+
+namespace Primary.Views.CF
+{
+    /// <summary>
+    /// PermiWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class PermiWindow : Window
+    {
+        #region 全局变量
+        /// <summary>
+        /// The window keeps no state of its own.
+        /// </summary>
+        public PermiWindow()
+        {
+            // Builds the controls declared in the XAML.
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region 数据初始化
+        #endregion
+
+        #region 控件事件
+        #endregion
+
+        #region 函数
+        #endregion
+    }
+}

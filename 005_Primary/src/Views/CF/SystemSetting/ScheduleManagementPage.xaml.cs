@@ -1,0 +1,19 @@
+using Primary.ViewModels.SystemSetting;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Primary.Views.CF.SystemSetting
+{
+    /// <summary>
+    /// Interaction logic for ScheduleManagementPage.xaml
+    /// </summary>
+    public partial class ScheduleManagementPage : Page
+    {
+        public ScheduleManagementPage()
+        {
+            // Loads the controls declared in the page's XAML; code that touches named elements
+            // must come after this call.
+            InitializeComponent();            
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Primary.ViewModels.SystemSetting;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Primary.Views.CF.SystemSetting
+{
+    /// <summary>
+    /// Interaction logic for WeighingSettingPage.xaml
+    /// </summary>
+    public partial class WeighingSettingPage : Page
+    {
+        public WeighingSettingPage()
+        {
+            // Loads the controls declared in the page's XAML; code that touches named elements
+            // must come after this call.
+            InitializeComponent();
+           
+        }
+    }
+}

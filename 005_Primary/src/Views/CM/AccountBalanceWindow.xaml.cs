@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Configuration.DataGridProfile;
+using Primary.Configuration.Main;
+using Primary.DBHelper.DAL;
+using Primary.Services.Main;
+using Primary.Utility.FileDirectoryHelper.Excel;
+using Primary.Utility.LogHelper;
+using Primary.WebService.RestApiClient.Business.CM;
+
+namespace Primary.Views.CM
+{
+    /// <summary>
+    /// AccountBalanceWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class AccountBalanceWindow : Window
+    {
+        /// <summary>
+        /// Account balance window; its XAML declares an empty grid.
+        /// </summary>
+        public AccountBalanceWindow()
+        {
+            // Builds the window from its XAML before any other code.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.DBHelper.DAL;
+using Primary.Services.Main;
+using Primary.Utility.LogHelper;
+using Primary.Utility.TextValidationHelper;
+using Primary.WebService.RestApiClient.Business.CM;
+
+namespace Primary.Views.CM
+{
+    /// <summary>
+    /// CustomerDataManagementInputWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class CustomerDataManagementInputWindow : Window
+    {
+        /// <summary>
+        /// Input window for creating or editing customer data; its XAML holds an empty grid.
+        /// </summary>
+        public CustomerDataManagementInputWindow()
+        {
+            // Builds the window content from the XAML before any setup.
+            InitializeComponent();
+        }
+    }
+}

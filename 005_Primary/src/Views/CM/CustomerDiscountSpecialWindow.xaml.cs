@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Configuration.DataGridProfile;
+using Primary.DBHelper.DAL;
+using Primary.Services.Main;
+using Primary.Utility.LogHelper;
+using Primary.WebService.RestApiClient.Business.CM;
+
+namespace Primary.Views.CM
+{
+    /// <summary>
+    /// CustomerDiscountSpecialWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class CustomerDiscountSpecialWindow : Window
+    {
+        /// <summary>
+        /// Window for special customer discounts; its XAML holds an empty grid.
+        /// </summary>
+        public CustomerDiscountSpecialWindow()
+        {
+            // Builds the window content from the XAML; other setup must follow.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System.Windows;
+using System.Windows.Controls;
+using NLog;
+using Primary.EF;
+using Primary.Model.CM;
+using Primary.Model.IM;
+using Primary.Model.PM;
+using Primary.Model.RM;
+using Primary.Model.SYS;
+using Primary.ThrowHelper;
+using Primary.Utils;
+using Primary.Controls;
+
+namespace Primary.Views.CM
+{
+    /// <summary>
+    /// CustomerRegistrationInputWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class CustomerRegistrationInputWindow : Window
+    {
+        #region 全局变量
+
+        /// <summary>
+        /// The window takes no input in its constructor, so callers cannot pass a record in at
+        /// creation.
+        /// </summary>
+        public CustomerRegistrationInputWindow()
+        {
+            // Builds the XAML-declared controls; code that reads them must come after this line.
+            InitializeComponent();
+        }
+        #endregion
+
+        #region 数据初始化
+        #endregion
+
+        #region 控件事件
+
+        #endregion
+
+        #region 函数
+
+        #endregion
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Common;
+using Primary.Dto.DTOBase;
+using Primary.Source;
+using System.Windows.Media.TextFormatting;
+using Primary.Api;
+
+namespace Primary.Views.CS
+{
+    /// <summary>
+    /// OrderCancelManageDetailEditWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class OrderCancelManageDetailEditWindow : Window
+    {
+        /// <summary>
+        /// Loads the edit window's XAML. Named elements are usable only after this call, so later
+        /// setup must follow it.
+        /// </summary>
+        public OrderCancelManageDetailEditWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

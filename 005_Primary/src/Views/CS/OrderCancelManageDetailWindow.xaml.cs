@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Common;
+using Primary.Dto.DTOBase;
+using Primary.Source;
+using System.Windows.Media.TextFormatting;
+using Primary.Api;
+
+namespace Primary.Views.CS
+{
+    /// <summary>
+    /// OrderCancelManageDetailWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class OrderCancelManageDetailWindow : Window
+    {
+        /// <summary>
+        /// Loads the detail window's XAML. Named elements are usable only after this call, so later
+        /// setup must follow it.
+        /// </summary>
+        public OrderCancelManageDetailWindow()
+        {
+            InitializeComponent();
+        }
+
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Common;
+using Primary.Dto.DTOBase;
+using Primary.Source;
+using System.Windows.Media.TextFormatting;
+using Primary.Api;
+
+namespace Primary.Views.CS
+{
+    /// <summary>
+    /// OrderCancelManageFeedBackWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class OrderCancelManageFeedBackWindow : Window
+    {
+        /// <summary>
+        /// Loads the feedback window's XAML. Named elements are usable only after this call, so
+        /// later setup must follow it.
+        /// </summary>
+        public OrderCancelManageFeedBackWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using ICSharpCode.AvalonEdit.Search;
+using Primary.Common;
+using Primary.Controls;
+using System.Windows;
+using Primary.Source;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Primary.Dto.DTOBase;
+using Primary.Dto.DTOBase.Collection;
+using Primary.Views.WIN;
+using Primary.Api;
+using Primary.Dto.Adapter;
+using Newtonsoft.Json.Linq;
+using Primary.Helper;
+using 鲜花_新框架.Helper;
+using DTO=Primary.Dto.DTOBase;
+
+namespace Primary.Views.CS
+{
+    /// <summary>
+    /// OrderEditingWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class OrderEditingWindow : Window
+    {
+        public OrderEditingWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Opens the image in a modal viewer, and only on a double click. The handler must be
+        /// attached to an Image, because sender is cast to Image.
+        /// </summary>
+        private void ImageClick(object sender, MouseButtonEventArgs e)
+        {
+            // A ClickCount of 1 is a single click and is ignored, so double and later clicks open
+            // the viewer.
+            if (e.ClickCount > 1)
+            {
+                ImageWindow imgwd = new ImageWindow();
+                imgwd.Source = (sender as Image).Source;
+                // ShowDialog blocks this window until the viewer closes.
+                imgwd.ShowDialog();
+            }
+        }
+
+        /// <summary>
+        /// Selects the whole text on focus, so typing replaces the old value. Only attach this to
+        /// TextBox elements.
+        /// </summary>
+        private void TextBox_GotFocus(object sender, RoutedEventArgs e)
+        {
+            TextBox txtBox = sender as TextBox;
+            txtBox.SelectAll();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Common;
+using Primary.Dto.DTOBase;
+using Primary.Source;
+using Primary.Api;
+
+namespace Primary.Views.CS
+{
+    /// <summary>
+    /// OrderFeeBatchWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class OrderFeeBatchWindow : Window
+    {
+        /// <summary>
+        /// Loads the batch fee window's XAML so its controls exist before use.
+        /// </summary>
+        public OrderFeeBatchWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

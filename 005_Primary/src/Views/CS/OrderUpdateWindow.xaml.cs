@@ -1,0 +1,32 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using Primary.Configuration.Main;
+using Primary.Configuration.DataGridProfile;
+using Primary.DBHelper.DAL;
+using Primary.Services.Main;
+using Primary.Utility.IntegralConvert;
+using Primary.Utility.LogHelper;
+using Primary.Utility.PdfHelper;
+using Primary.WebService.RestApiClient.Business.CM;
+using Primary.WebService.RestApiClient.Business.CS;
+
+namespace Primary.Views.CS
+{
+    /// <summary>
+    /// OrderUpdateWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class OrderUpdateWindow : Window
+    {
+        /// <summary>
+        /// Single order update window; the column setting button and data grid come from its XAML.
+        /// </summary>
+        public OrderUpdateWindow()
+        {
+            // Until this call returns, btn_setting_column and dg are null, so wire any handlers
+            // after it.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Primary.Configuration.Main;
+using Primary.Configuration.DataGridProfile;
+using Primary.DBHelper.DAL;
+using Primary.Services.Main;
+using Primary.Utility.LogHelper;
+using Primary.Utility.PdfHelper;
+using Primary.Utility.Messaging;
+using Primary.Utility.FileDirectoryHelper.Excel;
+using Primary.WebService.RestApiClient.Business.CM;
+using Primary.WebService.RestApiClient.Business.CS;
+
+namespace Primary.Views.CS
+{
+    public partial class PreRecordEditWindow : Window
+    {
+        /// <summary>
+        /// Editing window for a pre-recorded order; both text boxes in its XAML, including FEE,
+        /// share one mouse-down handler.
+        /// </summary>
+        public PreRecordEditWindow()
+        {
+            // Attaches the PreviewMouseLeftButtonDown handlers declared in the XAML and assigns
+            // FEE.
+            InitializeComponent();
+        }
+        /// <summary>
+        /// Preview events tunnel, so this runs before the text box handles the click itself.
+        /// </summary>
+        private void TextBox_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // The as cast yields null if the handler is ever attached to something other than a
+            // TextBox.
+            TextBox tb = sender as TextBox;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Configuration.DataGridProfile;
+using Primary.DBHelper.DAL;
+using Primary.Services.Main;
+using Primary.Utility.LogHelper;
+using Primary.WebService.RestApiClient.Business.CS;
+
+namespace Primary.Views.CS
+{
+    /// <summary>
+    /// TotalOrderDetailsPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class TotalOrderDetailsPage : Page
+    {
+        /// <summary>
+        /// Page form of the total order details view; it needs a matching XAML file with this class
+        /// name to compile.
+        /// </summary>
+        public TotalOrderDetailsPage()
+        {
+            // Loads the markup from the paired XAML before any other setup.
+            InitializeComponent();
+        }
+    }
+}

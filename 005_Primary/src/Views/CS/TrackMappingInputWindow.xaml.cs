@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Utility.LogHelper;
+
+namespace Primary.Views.CS
+{
+    public partial class TrackMappingInputWindow : Window
+    {
+        /// <summary>
+        /// Input window for a track mapping, with an empty grid in its XAML.
+        /// </summary>
+        public TrackMappingInputWindow()
+        {
+            // Loads the XAML before any later setup.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Configuration.DataGridProfile;
+using Primary.DBHelper.DAL;
+using Primary.Services.Main;
+using Primary.Utility.LogHelper;
+using Primary.WebService.RestApiClient.Business.CS;
+
+namespace Primary.Views.CS
+{
+    public partial class TrackSettingPage : Page
+    {
+        /// <summary>
+        /// Track setting page; its XAML contains only an empty grid.
+        /// </summary>
+        public TrackSettingPage()
+        {
+            // Builds the page from its XAML before anything else runs.
+            InitializeComponent();
+        }
+    }
+}

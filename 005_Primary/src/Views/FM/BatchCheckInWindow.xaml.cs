@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using Primary.Controls;
+
+namespace Primary.Views.FM
+{
+    /// <summary>
+    /// BatchCheckInWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class BatchCheckInWindow : Window
+    {
+        /// <summary>
+        /// Loads the XAML so the window's named controls exist before use.
+        /// </summary>
+        public BatchCheckInWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

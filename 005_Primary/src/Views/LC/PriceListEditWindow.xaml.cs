@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Primary.Views.LC
+{
+    /// <summary>
+    /// PriceListEditWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class PriceListEditWindow : Window
+    {
+        /// <summary>
+        /// InitializeComponent loads the XAML, so no named element exists before this call.
+        /// </summary>
+        public PriceListEditWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

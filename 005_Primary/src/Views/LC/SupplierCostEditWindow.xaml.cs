@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Primary.Views.LC
+{
+    /// <summary>
+    /// SupplierCostEditWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class SupplierCostEditWindow : Window
+    {
+        /// <summary>
+        /// InitializeComponent loads this window's XAML; named elements are unavailable before this
+        /// call.
+        /// </summary>
+        public SupplierCostEditWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Practices.Prism.Regions;
+using Primary.ViewModels;
+
+namespace Primary.Views.LC
+{
+    /// <summary>
+    /// WaybillNumberManagementPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class WaybillNumberManagementPage : Page
+    {
+        /// <summary>
+        /// Builds the page from its XAML; named elements and bindings exist only after this call.
+        /// </summary>
+        public WaybillNumberManagementPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+#region Using
+
+using Core;
+using Common;
+
+using System.Windows;
+using System.Windows.Controls;
+using System.ComponentModel.Composition;
+using Common.Helper;
+
+#endregion
+
+namespace Primary.Views.OM
+{
+    /// <summary>
+    /// ManualSortingPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class ManualSortingPage : Page
+    {
+        /// <summary>
+        /// Page defined in XAML; this constructor only loads the markup and named elements.
+        /// </summary>
+        public ManualSortingPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

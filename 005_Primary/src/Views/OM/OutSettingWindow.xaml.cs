@@ -1,0 +1,26 @@
+#region Using
+
+using Core;
+using Common;
+
+using System.Windows;
+using System.ComponentModel.Composition;
+
+#endregion
+
+namespace Primary.Views.OM
+{
+    /// <summary>
+    /// OutSettingWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class OutSettingWindow : Window
+    {
+        /// <summary>
+        /// The window is defined in XAML; the constructor only loads it.
+        /// </summary>
+        public OutSettingWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

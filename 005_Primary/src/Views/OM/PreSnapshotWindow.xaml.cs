@@ -1,0 +1,26 @@
+#region Using
+
+using Core;
+using Common;
+
+using System.Windows;
+using System.ComponentModel.Composition;
+
+#endregion
+
+namespace Primary.Views.OM
+{
+    /// <summary>
+    /// PreSnapshotWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class PreSnapshotWindow : Window
+    {
+        /// <summary>
+        /// Window defined in XAML; the constructor only loads its markup.
+        /// </summary>
+        public PreSnapshotWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+#region Using
+
+using Core;
+using Common;
+
+using System.Windows;
+using System.Windows.Controls;
+using System.ComponentModel.Composition;
+
+#endregion
+
+namespace Primary.Views.OM
+{
+    /// <summary>
+    /// ProblemPieceManagePage.xaml 的交互逻辑
+    /// </summary>
+    public partial class ProblemPieceManagePage : Page
+    {
+        /// <summary>
+        /// The page is defined in XAML; this constructor only loads its markup.
+        /// </summary>
+        public ProblemPieceManagePage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,357 @@
+using Core.Proxy;
+using Microsoft.Practices.Prism.Commands;
+using Microsoft.Practices.Prism.ViewModel;
+using Newtonsoft.Json;
+using Primary.Utils;
+using Primary.Views.WIN;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+
+using W = Core.Proxy;
+
+namespace Primary.Views.WH
+{
+    /// <summary>
+    /// Lists t_user rows for the detail window and loads them on a background worker.
+    /// </summary>
+    class SkuInfoDetailWindowViewModel : NotificationObject
+    {
+        public DelegateCommand LoadedCommand { get; set; }
+        public DelegateCommand UnLoadedCommand { get; set; }
+        public DelegateCommand RefreshCommand { get; set; }
+        public DelegateCommand<string> QueryCommand { get; set; }
+        public DelegateCommand RowDoubleClickCommand { get; set; }
+        public Action<string> SearchAction { get; set; }
+        public DelegateCommand<string> MenuCommand { get; set; }
+        public DelegateCommand DeleteCommand { get; set; }
+        public DelegateCommand DetailCommand { get; set; }
+
+        private DataTable _dataList;
+        public DataTable DataList
+        {
+            get { return _dataList; }
+            set
+            {
+                _dataList = value;
+                RaisePropertyChanged("DataList");
+            }
+        }
+
+        private DataRowView _row;
+        public DataRowView Row
+        {
+            get { return _row; }
+            set
+            {
+                _row = value;
+                RaisePropertyChanged("Row");
+            }
+        }
+
+        private int? _selectedIndex;
+        public int? SelectedIndex
+        {
+            get { return _selectedIndex; }
+            set
+            {
+                _selectedIndex = value;
+                RaisePropertyChanged("SelectedIndex");
+            }
+        }
+
+        private bool? _isLoading = false;
+        public bool? IsLoading
+        {
+            get { return _isLoading; }
+            set
+            {
+                _isLoading = value;
+                RaisePropertyChanged("IsLoading");
+            }
+        }
+
+        /// <summary>
+        /// This is the size of the first window. A type "2" query then moves forward by a fixed
+        /// 5000.
+        /// </summary>
+        private int _pageCount = 5000;
+        public int PageCount
+        {
+            get { return _pageCount; }
+            set
+            {
+                _pageCount = value;
+                RaisePropertyChanged("PageCount");
+            }
+        }
+
+        private int _totalCount;
+        public int TotalCount
+        {
+            get { return _totalCount; }
+            set
+            {
+                _totalCount = value;
+                RaisePropertyChanged("TotalCount");
+            }
+        }
+
+        private MenuPermition _permition = new MenuPermition();
+        public MenuPermition Permition
+        {
+            get { return _permition; }
+            set
+            {
+                _permition = value;
+                RaisePropertyChanged("Permition");
+            }
+        }
+
+        /// <summary>
+        /// Each flag starts at default(Visibility), which is Visible, and MenuInit sets none of
+        /// them.
+        /// </summary>
+        public class MenuPermition : NotificationObject
+        {
+            private Visibility _addVisibleVisibility;
+            private Visibility _modVisibleVisibility;
+            private Visibility _delVisibleVisibility;
+            public Visibility AddVisible
+            {
+                get { return _addVisibleVisibility; }
+                set
+                {
+                    _addVisibleVisibility = value;
+                    RaisePropertyChanged("AddVisible");
+                }
+            }
+
+            public Visibility ModVisible
+            {
+                get { return _modVisibleVisibility; }
+                set
+                {
+                    _modVisibleVisibility = value;
+                    RaisePropertyChanged("ModVisible");
+                }
+            }
+
+            public Visibility DelVisible
+            {
+                get { return _delVisibleVisibility; }
+                set
+                {
+                    _delVisibleVisibility = value;
+                    RaisePropertyChanged("DelVisible");
+                }
+            }
+        }
+
+        public SkuInfoDetailWindowViewModel()
+        {
+            LoadedCommand = new DelegateCommand(Loaded);
+            UnLoadedCommand = new DelegateCommand(UnLoaded);
+            RefreshCommand = new DelegateCommand(Refresh);
+            QueryCommand = new DelegateCommand<string>(Query);
+            RowDoubleClickCommand = new DelegateCommand(RowDoubleClick);
+            SearchAction = new Action<string>(Search);
+            MenuCommand = new DelegateCommand<string>(Menu);
+        }
+
+        string BaseSql;//查询sql
+        string BaseSqlOrder;//排序
+        private string _querySql;
+        public string QuerySql
+        {
+            get { return _querySql; }
+            set
+            {
+                _querySql = value;
+                RaisePropertyChanged("QuerySql");
+            }
+        }
+
+
+        private DataRowView _paraRow;
+        public DataRowView ParaRow
+        {
+            get { return _paraRow; }
+            set
+            {
+                _paraRow = value;
+                RaisePropertyChanged("ParaRow");
+            }
+        }
+
+        private string parameter;//条件
+
+        private List<object> Parameters;
+
+        private void Loaded()
+        {
+            MenuInit();
+
+
+
+                // WHERE 1 = 1 lets each filter in {0} start with "and", and {1} takes
+                // BaseSqlOrder. Both placeholders stay on one line because RefreshRow strips them
+                // with a pattern that does not cross lines.
+                BaseSql = @"
+                        SELECT t.* from t_user t
+                         WHERE 1 = 1 {0} {1}
+                            ";
+
+            BaseSqlOrder = " ORDER BY t.id";
+
+            Query("1");
+        }
+
+        /// <summary>
+        /// 作用:查询
+        /// </summary>
+        /// <param name="type"></param>
+        private void Query(string type)
+        {
+            try
+            {
+                parameter = "";
+
+                Parameters = new List<object> { };
+
+                //第一次查询取第0到pagebounds的数
+                if (type == "1")
+                {
+                    // Type "1" starts over with RowsStart 5000 and RowsEnd 0, so the first 5000
+                    // rows are read at the default PageCount.
+                    PageArgument.RowsStart = PageCount;
+                    PageArgument.RowsEnd = 0;
+                }
+                //否则取RowStart到RowStart+PageBounds
+                if (type == "2")
+                {
+                    // Type "2" slides the window, so 0..5000 becomes 5000..10000. Any other type
+                    // keeps the previous bounds.
+                    PageArgument.RowsEnd = PageArgument.RowsStart;
+                    PageArgument.RowsStart += 5000;
+                }
+                //没有新数据则停止查询
+                QuerySql = SqlUtils.ConvertSql(string.Format(BaseSql, parameter, BaseSqlOrder),
+                                                        PageArgument.RowsStart, PageArgument.RowsEnd);
+                // An empty result from ConvertSql starts no worker, and DataList stays as it was.
+                if (string.IsNullOrEmpty(QuerySql)) return;
+                //加载进度条圆圈
+                BackgroundWorker worker = new BackgroundWorker();
+                // DoWork reads QuerySql and Parameters from the fields when it runs, so both are
+                // set before RunWorkerAsync.
+                worker.DoWork += (sender, e) =>
+                {
+                    try
+                    {
+                        DataList?.Clear();
+                        IsLoading = true;//加载进度条开始
+                        DataTable dt = W.DataRequest.Query(QuerySql, Parameters.ToArray(),
+                                                            DataColumnUtils.IsSelectedDefaultFalse);
+                        e.Result = dt;
+                    }
+                    catch (Exception E)
+                    {
+                        MessageBox.Show(E.Message);
+                    }
+                    return;//void类型
+                };
+                //Query方法运行完后走下面的函数体
+                worker.RunWorkerCompleted += (sender, e) =>
+                {
+                    // If DoWork threw, its message was already shown and e.Result is null. The
+                    // list then becomes null, the empty toast shows, and TotalCount keeps its old
+                    // value.
+                    DataList = (DataTable)e.Result;
+                    if (DataList == null || DataList.Rows.Count == 0)
+                    {
+                        Toast.Show(W.Language.Get("Lang.QueryEmpty"));
+                    }
+                    if (DataList != null)
+                    {
+                        // This counts only the rows of the current window, not the whole table.
+                        TotalCount = DataList.Rows.Count;
+                    }
+                    IsLoading = false;//关闭加载进度条
+                };
+                worker.RunWorkerAsync();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void Menu(string aOperType)
+        {
+            if (aOperType.Equals("print"))
+            {
+                // bool.Parse accepts only "True" or "False", so every row needs an IsSelected
+                // value of that form.
+                List<string> ids = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["ID"].ToString()).ToList();
+                // Exactly one selected row is required, and both none and several stop with the
+                // same message.
+                if (ids == null || ids.Count != 1)
+                {
+                    MessageBox.Show(W.Language.TryGet("Lang.PleaseSelectedOne"));
+                    return;
+                }
+            }
+
+        }
+
+        private void UnLoaded() { }
+
+        private void Refresh()
+        {
+            Query("1");
+        }
+
+        /// <summary>
+        /// 作用:搜索
+        /// </summary>
+        /// <param name="str"></param>
+        public void Search(string str)
+        {
+        }
+
+
+        private void RowDoubleClick()
+        {
+
+        }
+
+
+        private void RefreshRow(int? id)
+        {
+            if (id == null) return;
+
+            // The pattern cuts from the first brace to the last one on a line, leaving "WHERE 1 =
+            // 1" with no filter and no order. Because id is an int, only digits enter the SQL.
+            DataTable dt = W.DataRequest.Query(string.Format(@"select 0 RN,t.* from
+                                            ( {0} ) t where t.ID={1} ",
+                    Regex.Replace(BaseSql, @"\{.*\}", ""), id),
+                DataColumnUtils.IsSelectedDefaultTrue);
+
+            // If the query returns no row, Rows[0] throws instead of returning null.
+            DataRow dRow = dt?.Rows[0];
+
+            // ItemArray copies values by position, so the row query must return DataList's columns
+            // in the same order.
+            DataList.Select(string.Format("[ID] = {0}", id)).ToList().ForEach(r => r.ItemArray = dRow.ItemArray);
+        }
+
+        private void MenuInit()
+        {
+        }
+    }
+}

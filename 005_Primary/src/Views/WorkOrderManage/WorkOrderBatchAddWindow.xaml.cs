@@ -1,0 +1,23 @@
+using Primary.Commands;
+using Primary.Models;
+using Primary.PubVar;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Primary.Views.WorkOrderManage
+{
+    /// <summary>
+    /// WorkOrderBatchAddWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class WorkOrderBatchAddWindow : Window
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; adding orders in a batch is left to bindings and
+        /// commands.
+        /// </summary>
+        public WorkOrderBatchAddWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

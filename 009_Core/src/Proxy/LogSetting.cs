@@ -1,0 +1,7 @@
+namespace Core.Proxy
+{
+    public class LogSetting
+    {
+        public static bool IsOpen { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using LineSetting.Models;
+using LineSetting.Views.WIN;
+using LineSetting.Views.LC;
+using Microsoft.Practices.Prism.Commands;
+using System.Windows;
+using System.Windows.Controls;
+using WinForms = System.Windows.Forms;
+
+namespace LineSetting.Views.CS
+{
+    /// <summary>
+    /// TrackSettingInputWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class TrackSettingInputWindow : Window
+    {
+        /// <summary>
+        /// The constructor only loads the XAML, which declares the TrackStatus combo box.
+        /// </summary>
+        public TrackSettingInputWindow()
+        {
+            InitializeComponent();
+          
+        }
+       
+    }
+}

@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace RPT.Views
+{
+    /// <summary>
+    /// ReportManagementPage.xaml 的交互逻辑
+    /// </summary>
+    public partial class ReportManagementPage : Page
+    {
+        public ReportManagementPage()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hides the toolbar's overflow area and removes the main panel's margin by reaching into
+        /// named template parts.
+        /// </summary>
+        private void ToolBar_Loaded(object sender, RoutedEventArgs e)
+        {
+            var toolBar = sender as ToolBar;
+            var overflowGrid = toolBar.Template.FindName("OverflowGrid", toolBar) as FrameworkElement;
+            // FindName gives null when the template has no such part, so each tweak is skipped
+            // rather than throwing.
+            if (overflowGrid != null)
+            {
+                overflowGrid.Visibility = Visibility.Collapsed;
+            }
+            var mainPanelBorder = toolBar.Template.FindName("MainPanelBorder", toolBar) as FrameworkElement;
+            if (mainPanelBorder != null)
+            {
+                mainPanelBorder.Margin = new Thickness(0);
+            }
+        }
+    }
+}
