@@ -67,6 +67,9 @@ namespace Main
         [Import("AppWindow")]//这是为了在当我们加载完成所有组建的时候加载主界面
         private Core.AppWindow wd { get; set; }
 
+        [ImportMany(typeof(Initialize))]//启动任务(如称重设备的收集),组合完成后逐个运行
+        private IEnumerable<Initialize> initializes { get; set; }
+
         public LoginWindow()
         {
 
@@ -102,6 +105,10 @@ namespace Main
 
             var container = new CompositionContainer(catalog);
             AttributedModelServices.ComposeParts(container, this);
+            foreach (var initialize in initializes)
+            {
+                initialize.Run();
+            }
         }
 
         /// <summary>
@@ -123,7 +130,7 @@ namespace Main
         {
             if (!NetWorkUtils.IsConnected(Constant.BaseUrl))
             {
-                MessageBox.Show(Language.TryGet("Lang.UnAccessable"));
+                MessageBox.Show(Utils.Language.TryGet("Lang.UnAccessable"));
                 return;
             }
             login.IsEnabled = false;
@@ -133,8 +140,8 @@ namespace Main
             {
                 login.IsEnabled = true;
                 MessageBox.Show(
-                    Language.Get("Lang.Alert.Required", "Lang.Account"),
-                    Language.Get("Lang.Title.Alert"),
+                    Utils.Language.Get("Lang.Alert.Required", "Lang.Account"),
+                    Utils.Language.Get("Lang.Title.Alert"),
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
@@ -142,8 +149,8 @@ namespace Main
             {
                 login.IsEnabled = true;
                 MessageBox.Show(
-                     Language.Get("Lang.Alert.Required", "Lang.PassWord"),
-                    Language.Get("Lang.Title.Alert"),
+                     Utils.Language.Get("Lang.Alert.Required", "Lang.PassWord"),
+                    Utils.Language.Get("Lang.Title.Alert"),
                     MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
@@ -192,7 +199,7 @@ namespace Main
                                 Environmental.Permission = Converter.Convert<string>(ad["permission"]);
 
                                 if(string.IsNullOrEmpty(Environmental.Permission)) {
-                                    MessageBox.Show(Language.Get("Lang.SettingPermissionOrRole"));
+                                    MessageBox.Show(Utils.Language.Get("Lang.SettingPermissionOrRole"));
                                     return;
                                 }
                                 
@@ -219,7 +226,7 @@ namespace Main
                         var isCheckUpdateSucceed = UpdateCheck();
                         if (!isCheckUpdateSucceed)
                         {
-                            MessageBox.Show(Language.TryGet("FailToUpdate"));
+                            MessageBox.Show(Utils.Language.TryGet("FailToUpdate"));
                             this.Dispatcher.Invoke(() =>
                             {
                                 LoadMainWindow();
@@ -240,8 +247,8 @@ namespace Main
                         {
                             login.IsEnabled = true;
                             MessageBox.Show(
-                                Language.Get("Lang.LoginFaild"),
-                                Language.Get("Lang.LoginFaild.Hint"),
+                                Utils.Language.Get("Lang.LoginFaild"),
+                                Utils.Language.Get("Lang.LoginFaild.Hint"),
                                 MessageBoxButton.OK, MessageBoxImage.Error);
                         });
                     }
