@@ -22,5 +22,21 @@ namespace Primary.Views.OM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Loads the bags of the master waybill the caller set in MubId.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as BagViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
+        /// A new bag row shows its details.
+        /// </summary>
+        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as BagViewModel).SelectedChangeCommand.Execute();
+        }
     }
 }

@@ -1,0 +1,24 @@
+using Primary.ViewModels.OM;
+using System.Windows;
+
+namespace Primary.Views.OM
+{
+    /// <summary>
+    /// OperationRecordUpdateWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class OperationRecordUpdateWindow : Window
+    {
+        public OperationRecordUpdateWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Loads the record whose ID the caller set (no ID leaves the form empty).
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as OperationRecordAddViewModel).QueryCommand.Execute();
+        }
+    }
+}
