@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
 using Core;
-using Common;
 
 #endregion
 

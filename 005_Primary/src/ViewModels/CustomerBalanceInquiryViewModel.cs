@@ -3,7 +3,6 @@ using Export;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Primary.Utils;
-using Primary.Utils.Validate;
 using Primary.ViewModels.CM;
 using Primary.ViewModels.WIN;
 using Primary.Views.CM;

@@ -5,7 +5,6 @@ using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Practices.Prism.Commands;
 using System.Data;
 using Export;
-using Primary.Views.TM;
 using Primary.Views.WIN;
 using System.Windows;
 using System.ComponentModel;

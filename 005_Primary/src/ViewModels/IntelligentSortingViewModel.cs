@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using Newtonsoft.Json;
-using Primary.Event;
 using Primary.Models;
 using Primary.Utils;
 using Microsoft.Practices.Prism.Commands;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Data;
-using Core.Model.Enum;
 using Core.Proxy;
 using NLog;
 using Primary.Utils;

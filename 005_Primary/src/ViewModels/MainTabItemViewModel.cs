@@ -1,4 +1,3 @@
-using Controls.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using System.Windows.Controls;

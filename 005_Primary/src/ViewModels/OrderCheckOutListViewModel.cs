@@ -20,7 +20,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Primary.ViewModels.OM;
 using Primary.ViewModels.WIN;
-using Primary.Views.WP;
 
 namespace Primary.ViewModels
 {

@@ -17,12 +17,10 @@ using Primary.Utils;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Collections.ObjectModel;
-using Primary.Validation;
 using NLog;
 using System.Timers;
 using System.Windows.Controls.Primitives;
 using Controls;
-using Primary.AuthorizeSetting;
 using Newtonsoft.Json.Linq;
 
 namespace Primary.ViewModels

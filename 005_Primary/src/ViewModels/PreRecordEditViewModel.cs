@@ -17,7 +17,6 @@ using Primary.Views.WIN;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
-using Primary.Models.SYS;
 using Primary.Views.CS;
 using System.IO;
 

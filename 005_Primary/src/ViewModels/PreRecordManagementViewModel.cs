@@ -9,7 +9,6 @@ using NPOI.XSSF.UserModel;
 using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
-using Primary.Models.Arguments;
 using Primary.Models.Settings;
 using Primary.Utils;
 using Primary.ViewModels.WIN;

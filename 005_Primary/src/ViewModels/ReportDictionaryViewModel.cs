@@ -7,8 +7,6 @@ using System.Windows;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism;
-using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Regions;
 
 using Core.Proxy;
 using Core;

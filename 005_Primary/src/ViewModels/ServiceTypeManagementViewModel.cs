@@ -1,4 +1,3 @@
-using Core.Enum;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Newtonsoft.Json;

@@ -12,15 +12,12 @@ using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using Primary.Models.Settings;
-using Primary.Utils.Printer;
 using Core.Proxy;
 using Primary.Utils;
 using static Core.Proxy.Converter;
-using Primary.Utils.Logging;
 using DataTable = System.Data.DataTable;
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using Primary.Models.Settings.CheckIn;
 using static Primary.ViewModels.SiteForwardingEditViewModel;
 
 namespace Primary.ViewModels

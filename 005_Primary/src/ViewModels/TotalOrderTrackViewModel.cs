@@ -4,7 +4,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Data;
-using Primary.Helper;
 using Primary.Models;
 using Primary.ViewModels.WIN;
 using Primary.Views.OM;

@@ -6,7 +6,6 @@ using Primary.Views;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Microsoft.Practices.Prism.Regions;
 using Primary.Utils;
 using Newtonsoft.Json;
 using System.Windows;

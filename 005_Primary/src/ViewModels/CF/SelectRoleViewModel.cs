@@ -1,11 +1,9 @@
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.Controls;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
-using Primary.Utils.PermissionListUtils;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

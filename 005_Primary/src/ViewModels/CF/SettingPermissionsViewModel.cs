@@ -4,7 +4,6 @@ using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Models;
 using Primary.Utils;
-using Primary.Utils.PermissionListUtils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

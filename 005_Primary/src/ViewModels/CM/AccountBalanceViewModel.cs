@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Practices.Prism.Commands;
 using Core.Proxy;
-using Utils;
 using Newtonsoft.Json;
 using System.Windows;
 using Primary.Utils;

@@ -5,7 +5,6 @@ using System.Text;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Practices.Prism.Commands;
 using Core.Proxy;
-using Utils;
 using System.ComponentModel;
 using System.Data;
 using Newtonsoft.Json;

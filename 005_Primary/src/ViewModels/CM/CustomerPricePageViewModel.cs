@@ -3,7 +3,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Utils;
-using Primary.Views.Base;
 using Primary.Views.CM;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using Utils;
 
 namespace Primary.ViewModels.CM
 {

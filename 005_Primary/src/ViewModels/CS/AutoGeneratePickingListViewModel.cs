@@ -1,6 +1,5 @@
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Utils;

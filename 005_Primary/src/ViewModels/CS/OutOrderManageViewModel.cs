@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
-using Primary.Properties;
 using Primary.Utils;
 using System;
 using System.Collections.Generic;

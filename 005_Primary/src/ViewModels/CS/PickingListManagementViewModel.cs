@@ -22,12 +22,10 @@ using System.Windows.Documents;
 using Spire.Pdf;
 using Primary.Ext;
 using Newtonsoft.Json.Linq;
-using Primary.Request;
 using Controls;
 using Controls.ViewModels;
 using System.ComponentModel;
 using System.Diagnostics;
-using Primary.Interface;
 
 namespace Primary.ViewModels.CS
 {

@@ -1,5 +1,4 @@
 using Core.Proxy;
-using Core.Proxy.DataTableRequest;
 using Export;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;

@@ -7,7 +7,6 @@ using Microsoft.Practices.Prism.Commands;
 using System.Data;
 using System.ComponentModel;
 using System.Windows;
-using Primary.Views.Customer;
 using Primary.Utils;
 using Newtonsoft.Json;
 using Export;

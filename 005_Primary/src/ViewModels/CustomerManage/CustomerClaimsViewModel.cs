@@ -7,7 +7,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Utils;
-using Primary.Views.CustomerManage;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -6,12 +6,8 @@ using System.Text;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.Models.CustomerManage;
 using Primary.Utils;
-using Primary.Views.CustomerManage;
-using Primary.Views.Report;
 using System.Windows;
-using Primary.ViewModels.Report;
 
 namespace Primary.ViewModels.CustomerManage
 {

@@ -6,7 +6,6 @@ using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
-using Primary.Models.CustomerManage;
 using System.Windows;
 using System.Speech.Synthesis;
 using Newtonsoft.Json.Linq;

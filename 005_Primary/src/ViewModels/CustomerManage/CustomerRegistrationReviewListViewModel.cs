@@ -4,7 +4,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Utils;
-using Primary.Views.CustomerManage;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -8,7 +8,6 @@ using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
-using Primary.Views.BS;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

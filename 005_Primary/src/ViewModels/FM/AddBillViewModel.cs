@@ -1,6 +1,5 @@
 using AForge.Video;
 using AForge.Video.DirectShow;
-using Core.Controls.Layout;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using NPOI.SS.UserModel;
@@ -17,7 +16,6 @@ using Primary.Utils;
 using Microsoft.Practices.Prism.ViewModel;
 using System.Windows.Controls;
 using Newtonsoft.Json.Serialization;
-using Core.Proxy.Request;
 using Primary.Views.WIN;
 
 namespace Primary.ViewModels.FM

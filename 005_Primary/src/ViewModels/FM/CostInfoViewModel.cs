@@ -9,7 +9,6 @@ using System.Linq;
 using System.Text;
 using Primary.Utils;
 using System.Windows;
-using Core.Libraries;
 using Primary.Data;
 
 namespace Primary.ViewModels.FM

@@ -1,5 +1,4 @@
 using Core.Proxy;
-using Core.Proxy.FM.Entities;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;

@@ -1,9 +1,7 @@
 using Export;
 using Microsoft.Practices.Prism.Commands;
 using NLog;
-using Primary.Busines;
 using Primary.Data;
-using Primary.Enums;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;

@@ -1,6 +1,5 @@
 using Core.Proxy;
 using Export;
-using Primary.Commons;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;

@@ -7,13 +7,10 @@ using System.Data;
 using Primary.Models.Settings;
 using Primary.Utils;
 using System.Collections.Generic;
-using Primary.Models.Finance;
 using Primary.Views.WIN;
 using Microsoft.Win32;
 using System.Linq;
-using Primary.ViewModels.Main;
 using Microsoft.Practices.Prism.Commands;
-using Core.Controls.WIN;
 
 namespace Primary.ViewModels.FM
 {

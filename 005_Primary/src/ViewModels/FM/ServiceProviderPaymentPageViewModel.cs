@@ -5,7 +5,6 @@ namespace Primary.ViewModels.FM {
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.ViewModel;
     using Primary.Data;
-    using Primary.Ext.AutoComplete;
     using Primary.Models;
     using Primary.Utils;
     using System.Collections.Generic;
@@ -20,7 +19,6 @@ namespace Primary.ViewModels.FM {
 
     using Export;
     using Primary.Models.Settings;
-    using Primary.Utils.SpeechSystem;
     using Primary.Views.WIN;
     using Primary.Ext;
 

@@ -2,7 +2,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Utils;
-using Primary.Views.Finance;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

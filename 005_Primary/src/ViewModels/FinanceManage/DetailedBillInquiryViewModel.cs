@@ -1,5 +1,4 @@
 using Core.Proxy;
-using Core.Utility;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Primary.Utils;
@@ -12,15 +11,11 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Views.FinanceManage;
 using Primary.Views.WIN;
 using Control = System.Windows.Controls.Control;
 using TextBox = System.Windows.Controls.TextBox;
 using System.ComponentModel;
-using Primary.BLL;
-using W.Core.Services;
 using System.Text.RegularExpressions;
-using Core.DTO;
 using System.Windows.Forms;
 using System.Data.OleDb;
 

@@ -15,7 +15,6 @@ using Microsoft.Win32;
 using System.Windows.Threading;
 using Primary.Views;
 using Newtonsoft.Json;
-using Primary.Views.FinanceManage;
 
 namespace Primary.ViewModels.FinanceManage
 {

@@ -11,7 +11,6 @@ using System.Text;
 using System.Windows;
 using Core.Proxy;
 using Primary.Models;
-using Primary.ViewModels.OrderManage;
 using Microsoft.Practices.Prism.Commands;
 using System.Threading;
 

@@ -3,7 +3,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Utils;
-using Primary.Views.FinanceManage;
 using System;
 using System.Collections.Generic;
 using System.Data;

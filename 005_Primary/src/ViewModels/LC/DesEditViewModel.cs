@@ -9,7 +9,6 @@ using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using System.Windows;
 using Core.Proxy;
-using Core.Proxy.Exceptions;
 using Primary.Utils;
 using System.Windows.Threading;
 

@@ -1,4 +1,3 @@
-using Primary.CustomWindown;
 using Primary.Utils;
 using Export;
 using Microsoft.Practices.Prism.Commands;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using Microsoft.Practices.Prism.ViewModel;
 
-using Primary.ViewModels.Shared;
-using Primary.Views.LineChinel;
 using Primary.Utils;
 
 using Core.Proxy;

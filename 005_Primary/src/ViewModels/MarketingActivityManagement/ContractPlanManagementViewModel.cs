@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.PubSubEvents;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Controls;
@@ -16,7 +15,6 @@ using Controls.ViewModels;
 using Primary.Data;
 using Export;
 using Primary.Utils;
-using Primary.Views.MarketingActivityManagement;
 
 using Primary.Views.WIN;
 

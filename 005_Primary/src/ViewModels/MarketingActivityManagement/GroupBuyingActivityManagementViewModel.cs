@@ -1,7 +1,6 @@
 using Core.Proxy;
 using Export;
 using Primary.Utils;
-using Primary.Views.MarketingActivityManagement;
 using System;
 using System.Collections.Generic;
 using System.Data;

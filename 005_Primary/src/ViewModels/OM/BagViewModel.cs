@@ -2,7 +2,6 @@ using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
-using Primary.Properties;
 using Primary.Utils;
 using Primary.Views.WIN;
 using System;

@@ -8,7 +8,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Primary.Views.CS;
 using Primary.Views.OM;
-using Primary.Views.Setting;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;

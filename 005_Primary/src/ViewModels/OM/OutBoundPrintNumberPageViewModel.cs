@@ -13,7 +13,6 @@ using System.Web;
 using Export;
 using Controls;
 using Controls.ViewModels;
-using Primary.Common;
 using Proxy = Core.Proxy;
 
 namespace Primary.ViewModels.OM

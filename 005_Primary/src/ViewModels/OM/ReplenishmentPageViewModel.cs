@@ -6,16 +6,11 @@ using System.Windows;
 using System.ComponentModel;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.Settings;
 using Primary.Utils;
-using Primary.ViewModels.Monitor;
-using Primary.Views.MasterData;
 using Window = System.Windows.Window;
 
 using System.Text.RegularExpressions;
-using Primary.Properties;
 using Primary.Views.OM;
-using Primary.ViewModels.Exceptions;
 using Primary.Views.WIN;
 
 namespace Primary.ViewModels.OM

@@ -11,7 +11,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Primary.Common;
 using Primary.Utils;
 using Primary.Views.WIN;
 

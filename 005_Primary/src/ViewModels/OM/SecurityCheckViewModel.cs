@@ -8,7 +8,6 @@ using System.Windows;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Data;

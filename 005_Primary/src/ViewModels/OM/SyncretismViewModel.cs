@@ -1,7 +1,6 @@
 using Controls;
 using Controls.ViewModels;
 using Core;
-using Core.Models.U;
 using Core.Proxy;
 using Core.Utils;
 using Export;

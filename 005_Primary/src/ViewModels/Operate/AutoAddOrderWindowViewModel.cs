@@ -3,7 +3,6 @@ using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
-using Primary.Views.Operate;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.Views.Operate;
 using System.Windows;
 using System.Collections.Generic;
 using Core.Proxy;

@@ -10,7 +10,6 @@ using Primary.Data;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
-using Primary.Views.Operate;
 using Spire.Pdf;
 using System;
 using System.Collections.Generic;

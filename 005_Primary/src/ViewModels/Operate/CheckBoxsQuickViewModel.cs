@@ -15,11 +15,9 @@ using System.Text;
 using System.Windows;
 using Controls;
 using System.Drawing.Printing;
-using Primary.Common;
 using Microsoft.Win32;
 using System.Data.OleDb;
 using NPOI.OpenXmlFormats.Dml.WordProcessing;
-using Primary.Export.Operate;
 using NPOI.SS.Util;
 
 namespace Primary.ViewModels.Operate

@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
-using Primary.ViewModels.Basic;
-using Primary.Views.Operate;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -7,7 +7,6 @@ using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
-using Primary.Views.OrderManagementFor8Exp;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using Core.Proxy;
 using System.Windows.Controls;
-using Primary.Views.Service;
 using Primary.Views.WIN;
 using System.Linq;
 using Export;

@@ -6,7 +6,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using Primary.Models;
-using Primary.Views.Sys;
 using Primary.Utils;
 using Primary.Data;
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Data;
 using Primary.Models;
-using Primary.Views.Sys;
 using Primary.Utils;
 using System.ComponentModel;
 

@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
-using Primary.ViewModels.Common;
-using Primary.Views.Sys;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -9,7 +9,6 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
-using Primary.Views.Sys;
 using Primary.Utils;
 
 namespace Primary.ViewModels.Sys

@@ -4,7 +4,6 @@ using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
-using Primary.Properties;
 using Primary.Utils;
 
 namespace Primary.ViewModels.SystemSetting

@@ -4,7 +4,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json.Linq;
 using Primary.Utils;
-using Primary.Views.SystemSetting.WayBillTemplate;
 using System.Windows;
 
 namespace Primary.ViewModels.SystemSetting

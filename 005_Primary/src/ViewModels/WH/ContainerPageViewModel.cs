@@ -8,7 +8,6 @@ using Microsoft.Practices.Prism.ViewModel;
 using Primary.Models;
 using Primary.Utils;
 using System.Diagnostics;
-using Primary.Layout.Windows;
 using Primary.Views.WH;
 using System.Text.RegularExpressions;
 using Export;

@@ -14,9 +14,7 @@ using Newtonsoft.Json;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
-using Primary.Resources;
 using Primary.Utils;
-using Primary.Views.PrintSetting;
 using static Primary.ViewModels.PrintSettingViewModel;
 using Primary.Views.WH;
 

@@ -1,8 +1,6 @@
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.DataSources;
-using Primary.DataSources.WH;
 using Primary.Utils;
 using Primary.Views.WH;
 using System;

@@ -8,8 +8,6 @@ using System.Windows;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.DataSources;
-using Primary.DataSources.WH;
 using Primary.Utils;
 using Primary.Views.WH;
 

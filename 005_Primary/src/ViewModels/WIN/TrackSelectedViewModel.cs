@@ -8,9 +8,7 @@ using Primary.Data;
 using System.Data;
 using System.ComponentModel;
 using Primary.Models;
-using Primary.Models.WIN;
 using System.Windows;
-using Primary.Models.Service;
 
 namespace Primary.ViewModels.WIN
 {

@@ -1,10 +1,6 @@
-using Core.Helpers;
 using Core.Proxy;
-using Core.ViewModels;
-using Export.Excel;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.Interface;
 using Primary.Utils;
 using Primary.Views.WarehouseManage;
 using Smith.WPF.HtmlEditor.Models;

@@ -15,17 +15,13 @@ using Primary.Views;
 using Controls;
 using System.Collections.Generic;
 using System.Linq;
-using W.Core.Model;
 using Primary.Views.WarehouseManage;
-using Primary.Views.WarehouseManage.OutOld;
 using Controls.ViewModels;
 using Primary.Models.Settings;
 using System.Text.RegularExpressions;
 using Primary.Views.WIN;
 using Newtonsoft.Json;
-using Primary.ViewModels.Common;
 using Primary.Data;
-using Primary.Views.Common;
 using Primary.ViewModels.FinanceManage;
 
 namespace Primary.ViewModels.WarehouseManage

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Prism.ViewModel;
 using Primary.Utils;
 using System.ComponentModel;

@@ -11,7 +11,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows;
-using Microsoft.Practices.Prism.Regions;
 using Primary.Models;
 using Newtonsoft.Json;
 

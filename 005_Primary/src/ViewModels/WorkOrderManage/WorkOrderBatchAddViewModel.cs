@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
-using Primary.Utils.List;
 using System;
 using System.Collections.Generic;
 using System.Data;

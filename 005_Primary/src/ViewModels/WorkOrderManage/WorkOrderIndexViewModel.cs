@@ -7,8 +7,6 @@ using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
-using Primary.Models.Settings.DevExpress;
-using Primary.Models.WorkOrderSet;
 using Primary.Utils;
 using Primary.ViewModels.WIN;
 using Primary.Views.WIN;

@@ -1,4 +1,3 @@
-using Primary.Dialogs;
 using Primary.ViewModels.CF;
 using System.ComponentModel.Composition;
 using System.Windows;

@@ -1,7 +1,4 @@
 using NLog;
-using Primary.EF;
-using Primary.Model.CF;
-using Primary.ThrowHelper;
 using Primary.Utils;
 using System.Windows;
 using System.Windows.Controls;

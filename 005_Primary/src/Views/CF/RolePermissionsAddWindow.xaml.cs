@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using NLog;
-using Primary.EF;
-using Primary.Model.CF;
-using Primary.ThrowHelper;
 using Primary.Utils;
 
 namespace Primary.Views.CF

@@ -1,10 +1,4 @@
 using NLog;
-using Primary.Controls;
-using Primary.EF;
-using Primary.Model.CF;
-using Primary.Model.IM;
-using Primary.Model.SYS;
-using Primary.ThrowHelper;
 using Primary.Utils;
 using System.Windows;
 using System.Windows.Controls;

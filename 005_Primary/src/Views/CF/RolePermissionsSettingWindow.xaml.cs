@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.EF;
 using Primary.Utils;
 
 namespace Primary.Views.CF

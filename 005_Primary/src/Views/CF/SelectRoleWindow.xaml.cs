@@ -1,8 +1,4 @@
 using NLog;
-using Primary.Controls;
-using Primary.EF;
-using Primary.Model.CF;
-using Primary.ThrowHelper;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using NLog;
-using Primary.ThrowHelper;
 using Primary.Views.LC;
 using Primary.Views.WIN;
 

@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.EF;
-using Primary.Model.CF;
-using Primary.Model.SYS;
 using Primary.Utils;
 
 namespace Primary.Views.CF

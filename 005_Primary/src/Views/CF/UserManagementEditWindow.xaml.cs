@@ -1,6 +1,4 @@
 using NLog;
-using Primary.EF;
-using Primary.Model.CF;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Controls;
-using Primary.Model.CF;
 using Primary.Utils;
 using DatagridCellContext = Primary.Controls.DataCellContext;
 

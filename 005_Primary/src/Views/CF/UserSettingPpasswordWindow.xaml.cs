@@ -1,4 +1,3 @@
-using Primary.Dialogs;
 using Primary.ViewModels.CF;
 using System.Windows;
 using System.Windows.Controls;

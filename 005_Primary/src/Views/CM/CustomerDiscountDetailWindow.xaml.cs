@@ -1,9 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.DBHelper.DAL;
-using Primary.Services.Main;
-using Primary.Utility.LogHelper;
-using Primary.WebService.RestApiClient.Business.CM;
 
 namespace Primary.Views.CM
 {

@@ -1,11 +1,4 @@
 using NLog;
-using Primary.EF;
-using Primary.Model.CM;
-using Primary.Model.IM;
-using Primary.Model.PM;
-using Primary.Model.RM;
-using Primary.Model.SYS;
-using Primary.ThrowHelper;
 using Primary.Utils;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,15 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using NLog;
-using Primary.EF;
-using Primary.Model.CM;
-using Primary.Model.IM;
-using Primary.Model.PM;
-using Primary.Model.RM;
-using Primary.Model.SYS;
-using Primary.ThrowHelper;
 using Primary.Utils;
-using Primary.Controls;
 
 namespace Primary.Views.CM
 {

@@ -1,11 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using NLog;
-using Primary.EF;
-using Primary.Model.CM;
-using Primary.Model.PM;
-using Primary.Model.SYS;
-using Primary.ThrowHelper;
 using Primary.Utils;
 
 namespace Primary.Views.CM

@@ -1,6 +1,3 @@
-using Primary.Common;
-using Primary.Dto.DTOBase;
-using Primary.Source;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,10 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Common;
-using Primary.Dto.DTOBase;
-using Primary.Source;
 using System.Windows.Media.TextFormatting;
-using Primary.Api;
 
 namespace Primary.Views.CS
 {

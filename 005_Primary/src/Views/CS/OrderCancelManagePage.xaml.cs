@@ -1,10 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Common;
 using System.Windows.Media.TextFormatting;
-using Primary.Api;
-using Primary.Dto.DTOBase;
-using Primary.Source;
 
 namespace Primary.Views.CS
 {

@@ -1,17 +1,9 @@
 using ICSharpCode.AvalonEdit.Search;
-using Primary.Common;
-using Primary.Controls;
 using System.Windows;
-using Primary.Source;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Primary.Dto.DTOBase;
-using Primary.Dto.DTOBase.Collection;
 using Primary.Views.WIN;
-using Primary.Api;
-using Primary.Dto.Adapter;
 using Newtonsoft.Json.Linq;
-using Primary.Helper;
 using 鲜花_新框架.Helper;
 using DTO=Primary.Dto.DTOBase;
 

@@ -1,9 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Common;
-using Primary.Dto.DTOBase;
-using Primary.Source;
-using Primary.Api;
 
 namespace Primary.Views.CS
 {

@@ -1,13 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Configuration.DataGridProfile;
-using Primary.DBHelper.DAL;
-using Primary.Services.Main;
-using Primary.WebService.RestApiClient.Business.CM;
-using Primary.WebService.RestApiClient.Business.CS;
-using Primary.Utility.LogHelper;
-using Primary.Utility.LinqExpressionBuilder;
-using Primary.Utility.FileDirectoryHelper.Excel;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;

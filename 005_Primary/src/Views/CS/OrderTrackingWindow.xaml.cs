@@ -1,7 +1,3 @@
-using Primary.Common;
-using Primary.Dto.DTOBase;
-using Primary.Dto.DTOBase.Order;
-using Primary.Source;
 using System.Windows;
 using System.Windows.Controls;
 

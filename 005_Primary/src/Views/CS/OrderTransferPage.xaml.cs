@@ -1,10 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Configuration.DataGridProfile;
-using Primary.DBHelper.DAL;
-using Primary.Services.Main;
-using Primary.Utility.LogHelper;
-using Primary.WebService.RestApiClient.Business.CS;
 
 namespace Primary.Views.CS
 {

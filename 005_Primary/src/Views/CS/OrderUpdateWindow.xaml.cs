@@ -2,15 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using Primary.Configuration.Main;
-using Primary.Configuration.DataGridProfile;
-using Primary.DBHelper.DAL;
-using Primary.Services.Main;
-using Primary.Utility.IntegralConvert;
-using Primary.Utility.LogHelper;
-using Primary.Utility.PdfHelper;
-using Primary.WebService.RestApiClient.Business.CM;
-using Primary.WebService.RestApiClient.Business.CS;
 
 namespace Primary.Views.CS
 {

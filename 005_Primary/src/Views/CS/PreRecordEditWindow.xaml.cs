@@ -1,16 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Primary.Configuration.Main;
-using Primary.Configuration.DataGridProfile;
-using Primary.DBHelper.DAL;
-using Primary.Services.Main;
-using Primary.Utility.LogHelper;
-using Primary.Utility.PdfHelper;
-using Primary.Utility.Messaging;
-using Primary.Utility.FileDirectoryHelper.Excel;
-using Primary.WebService.RestApiClient.Business.CM;
-using Primary.WebService.RestApiClient.Business.CS;
 
 namespace Primary.Views.CS
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Utility.LogHelper;
 
 namespace Primary.Views.CS
 {

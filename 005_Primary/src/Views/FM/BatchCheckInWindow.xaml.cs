@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Controls;
 
 namespace Primary.Views.FM
 {

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Common;
 using Export;
-using Export.OxfordExcel;
-using Export.OxfordExcel.ExportSetting;
 using Controls;
 using Primary.Views.WIN;
 

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Common;
-using Primary.Source;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

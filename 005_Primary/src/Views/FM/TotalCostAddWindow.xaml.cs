@@ -1,6 +1,4 @@
 using ICSharpCode.AvalonEdit.Search;
-using Primary.Controls;
-using Primary.Source;
 using System.Windows;
 
 namespace Primary.Views.FM

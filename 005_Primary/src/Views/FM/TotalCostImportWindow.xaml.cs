@@ -1,6 +1,4 @@
 using ICSharpCode.AvalonEdit.Search;
-using Primary.Common;
-using Primary.Source;
 using System.Windows;
 using System.Windows.Controls;
 

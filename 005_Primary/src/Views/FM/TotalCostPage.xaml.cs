@@ -1,10 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Common;
-using Primary.Source;
-using Primary.Api;
-using Export.OxfordExcel;
-using Export.OxfordExcel.ExportSetting;
 using Export;
 using Primary.Views.WIN;
 

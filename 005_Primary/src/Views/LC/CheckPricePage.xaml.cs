@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Practices.Prism.Regions;
 using Primary.ViewModels;
 
 namespace Primary.Views.LC

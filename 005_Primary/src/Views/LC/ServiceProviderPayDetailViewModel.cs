@@ -4,7 +4,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Data;
-using Primary.Dialogs;
 using Primary.ViewModels.LC;
 using Primary.ViewModels.WIN;
 using Primary.Utils;

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
-using LineSetting.Utils;
 
 namespace Primary.Views.OM
 {

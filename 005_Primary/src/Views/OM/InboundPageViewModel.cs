@@ -1,5 +1,4 @@
 using Core.Proxy;
-using LineSetting.Utils;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;

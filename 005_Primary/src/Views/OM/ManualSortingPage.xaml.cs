@@ -1,12 +1,10 @@
 #region Using
 
 using Core;
-using Common;
 
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel.Composition;
-using Common.Helper;
 
 #endregion
 

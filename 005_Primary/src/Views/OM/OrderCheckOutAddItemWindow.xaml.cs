@@ -1,7 +1,6 @@
 using System.Windows;
 using System.ComponentModel.Composition;
 using Core;
-using Common;
 using System.Windows.Threading;
 
 namespace Primary.Views.OM

@@ -1,7 +1,6 @@
 #region Using
 
 using Core;
-using Common;
 
 using System.Windows;
 using System.Windows.Controls;

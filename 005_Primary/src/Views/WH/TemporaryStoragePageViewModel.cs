@@ -4,7 +4,6 @@ namespace Primary.Views.WH
     using Core.Proxy;
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.ViewModel;
-    using Models;
     using Newtonsoft.Json;
     using Primary.Utils;
     using System;

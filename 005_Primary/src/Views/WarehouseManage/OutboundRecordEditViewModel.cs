@@ -2,7 +2,6 @@ using Controls;
 using Controls.ViewModels;
 using Core.Proxy;
 using Export;
-using Primary.Configs;
 using Primary.Models;
 using Primary.Utils;
 using Primary.Views.WIN;

@@ -1,6 +1,4 @@
-using Primary.Commands;
 using Primary.Models;
-using Primary.PubVar;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,13 +1,9 @@
-using Core.DevUI;
 using Core.Proxy;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using NPOI.SS.Formula.Functions;
-using Primary.Commands;
 using Primary.Data;
-using Primary.Entity;
 using Primary.Models;
-using Primary.PubVar;
 using Primary.Utils;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,14 +1,9 @@
-using CoreParser.XLS;
 using NPOI.SS.Formula.Functions;
 using System.Windows;
 using System.Windows.Controls;
-using Primary.Entity;
-using Primary.Commands;
 using Primary.Models;
-using Primary.PubVar;
 using Microsoft.Win32;
 using Core.Proxy;
-using Core.DevUI;
 using Primary.Utils;
 using Newtonsoft.Json;
 using Primary.Data;

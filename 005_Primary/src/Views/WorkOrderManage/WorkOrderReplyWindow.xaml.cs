@@ -1,4 +1,3 @@
-using Primary.Commands;
 using Primary.Data;
 using System.Windows;
 using System.Windows.Controls;
