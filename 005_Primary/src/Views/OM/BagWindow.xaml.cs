@@ -2,7 +2,9 @@
 
 using Core;
 
+using Primary.ViewModels.OM;
 using System.Windows;
+using System.Windows.Controls;
 using System.ComponentModel.Composition;
 
 #endregion

@@ -2,6 +2,7 @@
 
 using Core;
 
+using Primary.ViewModels;
 using System.Windows;
 using System.ComponentModel.Composition;
 
@@ -20,6 +21,14 @@ namespace Primary.Views.OM
         public MainNumberSelectWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Lists the master waybills of the state the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as MainNumberSelectViewModel).QueryCommand.Execute();
         }
     }
 }

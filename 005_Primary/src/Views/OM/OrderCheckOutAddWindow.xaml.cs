@@ -2,6 +2,8 @@
 
 using Core;
 
+using Primary.ViewModels;
+using System.Windows.Controls;
 using System.Windows;
 using System.ComponentModel.Composition;
 
@@ -20,6 +22,14 @@ namespace Primary.Views.OM
         public OrderCheckOutAddWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A chosen service type fills in its provider.
+        /// </summary>
+        private void ServiceType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as OrderCheckOutAddViewModel).SelectedChangeCommand.Execute();
         }
     }
 }

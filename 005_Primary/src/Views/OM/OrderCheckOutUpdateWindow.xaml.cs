@@ -2,6 +2,8 @@
 
 using Core;
 
+using Primary.ViewModels;
+using System.Windows.Controls;
 using System.Windows;
 using System.ComponentModel.Composition;
 
@@ -20,6 +22,22 @@ namespace Primary.Views.OM
         public OrderCheckOutUpdateWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Loads the master waybill whose Id the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as OrderCheckOutUpdateViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
+        /// A chosen service type fills in its provider.
+        /// </summary>
+        private void ServiceType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as OrderCheckOutUpdateViewModel).SelectedChangeCommand.Execute();
         }
     }
 }

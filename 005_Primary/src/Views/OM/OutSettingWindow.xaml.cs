@@ -2,6 +2,7 @@
 
 using Core;
 
+using Primary.ViewModels.OM;
 using System.Windows;
 using System.ComponentModel.Composition;
 
@@ -20,6 +21,14 @@ namespace Primary.Views.OM
         public OutSettingWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows the saved bag-number rules.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as OutSettingViewModel).LoadCommand.Execute();
         }
     }
 }

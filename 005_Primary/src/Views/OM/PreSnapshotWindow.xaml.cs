@@ -2,6 +2,7 @@
 
 using Core;
 
+using Primary.ViewModels.OM;
 using System.Windows;
 using System.ComponentModel.Composition;
 
@@ -20,6 +21,14 @@ namespace Primary.Views.OM
         public PreSnapshotWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows the snapshot the caller set in SnapShotString.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as PreSnapshotWindowViewModel).LoadedCommand.Execute();
         }
     }
 }

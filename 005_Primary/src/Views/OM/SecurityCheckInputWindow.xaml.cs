@@ -1,3 +1,4 @@
+using Primary.ViewModels.OM;
 using System.Windows;
 
 namespace Primary.Views.OM
@@ -10,6 +11,22 @@ namespace Primary.Views.OM
         public SecurityCheckInputWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Loads the check whose Id the caller set (no Id leaves a new check).
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SecurityCheckInputViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
+        /// Closes the camera window the view model opened.
+        /// </summary>
+        private void Window_Unloaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SecurityCheckInputViewModel).UnloadedCommand.Execute();
         }
     }
 }

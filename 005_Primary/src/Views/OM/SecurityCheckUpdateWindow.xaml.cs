@@ -1,3 +1,4 @@
+using Primary.ViewModels.OM;
 using System.Windows;
 
 namespace Primary.Views.OM
@@ -13,6 +14,14 @@ namespace Primary.Views.OM
         public SecurityCheckUpdateWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands the grid to the view model, which reads its selected cells and column order.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SecurityCheckUpdateViewModel).LoadedCommand.Execute(dg);
         }
     }
 }

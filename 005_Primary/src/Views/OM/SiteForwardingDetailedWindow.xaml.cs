@@ -1,3 +1,4 @@
+using Primary.ViewModels;
 using System.Windows;
 
 namespace Primary.Views.OM
@@ -10,6 +11,14 @@ namespace Primary.Views.OM
         public SiteForwardingDetailedWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Loads the bag whose number the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SiteForwardingDetailedViewModel).QueryCommand.Execute();
         }
     }
 }

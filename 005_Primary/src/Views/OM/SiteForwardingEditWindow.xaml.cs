@@ -1,3 +1,4 @@
+using Primary.ViewModels;
 using System.Windows;
 
 namespace Primary.Views.OM
@@ -10,6 +11,14 @@ namespace Primary.Views.OM
         public SiteForwardingEditWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Loads the forwarding record whose Id and bag number the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SiteForwardingEditViewModel).QueryCommand.Execute();
         }
     }
 }

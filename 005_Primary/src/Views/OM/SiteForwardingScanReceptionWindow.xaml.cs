@@ -1,3 +1,5 @@
+using Primary.ViewModels;
+using System.Windows.Controls;
 using System.Windows;
 
 namespace Primary.Views.OM
@@ -10,6 +12,14 @@ namespace Primary.Views.OM
         public SiteForwardingScanReceptionWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A checked bag row becomes the open bag.
+        /// </summary>
+        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as SiteForwardingScanReceptionViewModel).SelectedChangeCommand.Execute();
         }
     }
 }
