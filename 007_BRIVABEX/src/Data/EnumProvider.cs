@@ -1,5 +1,6 @@
 using BRIVABEX.Models;
 using Core;
+using Proxy = Core.Proxy;
 using System;
 using System.Collections.Generic;
 using System.Linq;
