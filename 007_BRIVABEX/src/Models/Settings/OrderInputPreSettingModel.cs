@@ -19,6 +19,11 @@ namespace BRIVABEX.Models.Settings
         public bool IsReadOutVoice { get; set; }
         public decimal? WeightError { get; set; }
         public decimal? CostError { get; set; }
+        /// <summary>
+        /// Allowed excess of the scale weight over the recorded weight when reweighing (read by
+        /// OrderReWeighingViewModel); null means no prompt.
+        /// </summary>
+        public decimal? OrderInWeightError { get; set; }
 
         public DataTable BagNumData { get; set; }
         public DataTable BagRuleData { get; set; }
