@@ -26,7 +26,7 @@ namespace Primary
         public void Run()
         {
             // Publishes the imported list globally, so code without MEF imports can reach it.
-            Proxy.Global.ScanWeightData = ScanWeightData;
+            Core.Proxy.Global.ScanWeightData = ScanWeightData;
         }
     }
 

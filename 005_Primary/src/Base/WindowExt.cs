@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
+using Primary.Views.Common;
 
 namespace  Primary.Base 
 {

@@ -1,4 +1,5 @@
 using Core.Proxy;
+using BRIVABEX.Models.Settings;
 using Primary.Models.Settings;
 using System;
 using System.IO.Ports;

@@ -11,6 +11,7 @@ using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
 using Primary.Views.WarehouseManage;
+using Primary.Views.Common;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;

@@ -5,8 +5,6 @@ using NPOI.SS.Formula.Functions;
 using Core.Proxy;
 using Primary.Utils;
 using Spire.Pdf;
-using Spire.Pdf.Annotations;
-using Spire.Pdf.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,6 +3,7 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Utils;
+using Primary.Views.Common;
 using System;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
