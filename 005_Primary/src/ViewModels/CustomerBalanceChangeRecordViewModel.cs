@@ -1,3 +1,4 @@
+using History = BRIVABEX.Models.History;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;

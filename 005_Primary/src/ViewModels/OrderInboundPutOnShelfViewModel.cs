@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism;

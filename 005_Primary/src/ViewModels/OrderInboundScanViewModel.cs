@@ -171,7 +171,7 @@ namespace Primary.ViewModels
         /// The settings are read again on every access, so changes saved in the settings window
         /// take effect without recreating this view model.
         /// </summary>
-        private Models.Settings.OrderInputPreSettingModel SettingValue { get { return SerializeUtils.Get<Primary.Models.Settings.OrderInputPreSettingModel>(); } }
+        private BRIVABEX.Models.Settings.OrderInputPreSettingModel SettingValue { get { return SerializeUtils.Get<BRIVABEX.Models.Settings.OrderInputPreSettingModel>(); } }
 
         private WeighingSettingViewModel _weighingSettingViewModel;
 

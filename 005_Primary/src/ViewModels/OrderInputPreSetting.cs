@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using Core.Proxy;
 using Primary.Models.Settings;
 using Microsoft.Practices.Prism.Commands;

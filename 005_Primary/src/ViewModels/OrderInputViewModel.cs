@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using Core;
 using Core.Proxy;
 using Export;

@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;

@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using Export;
 using Microsoft.Practices.Prism.Commands;
 using NLog;

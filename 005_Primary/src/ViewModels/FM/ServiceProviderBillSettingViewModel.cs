@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using System;
 using System.Windows;
 using Core.Proxy;

@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using Controls;
 using Controls.ViewModels;
 using Core.Proxy;

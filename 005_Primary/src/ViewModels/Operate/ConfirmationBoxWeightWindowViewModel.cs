@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using Controls;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
