@@ -436,13 +436,13 @@ namespace Primary.ViewModels
                 orderAddParam.serviceTypeId = Data["SERVICE_TYPE_ID"].Convert<int?>();
                 orderAddParam.operMemo = OperateMemo.Convert<string>();
 
-                orderAddParam.cargoList = new List<Cargo>();
+                orderAddParam.cargoList = new List<OrderCargoAddParam>();
                 orderAddParam.orderPiecesList = new List<OrderPieces>();
 
                 #region 货物
                 foreach (System.Data.DataRow item in DataTable.Rows)
                 {
-                    var cargo = new Cargo();
+                    var cargo = new OrderCargoAddParam();
                     cargo.name = item["NAME"].ToString();
                     cargo.alias = item["ALIAS"].ToString();
                     cargo.sku = item["SKU"].ToString();
