@@ -432,10 +432,10 @@ namespace Primary.ViewModels.OM
                         {
                             string jsonStr = JsonConvert.SerializeObject(dataList);
                             string jsonStr2 = JsonConvert.SerializeObject(orderAbnormalIdList);
-                            var result = Core.Proxy.DataRequest.Post<int?>("/orderCheck/delete", jsonStr, timeout: 5 * 60 * 1000, useClientHeader: true);
+                            var result = Core.Proxy.DataRequest.Post<int?>("/orderCheck/delete", jsonStr, timeout: 5 * 60 * 1000, alert: true);
                             // The abnormal delete is sent even when the check delete failed. The
                             // two calls are separate requests and do not undo each other.
-                            var result2 = DataRequest.Post<int?>("/orderAbnormal/delete", jsonStr2, timeout: 5 * 60 * 1000, useClientHeader: true);
+                            var result2 = DataRequest.Post<int?>("/orderAbnormal/delete", jsonStr2, timeout: 5 * 60 * 1000, alert: true);
 
                             if (result.Status == "success" && result2.Status == "success")
                             {

@@ -705,7 +705,7 @@ namespace Primary.ViewModels.OM
             exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.ExpressModel"), "EXPRESS_MODEL_NAME"));
             exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.ServiceType"), "SERVICE_TYPE_NAME"));
             exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.OperationMemo"), "OPER_MEMO"));
-            ExportWindow exportView = new ExportWindow();
+            Controls.ExportWindow exportView = new Controls.ExportWindow();
             (exportView.DataContext as ExportViewModel).DataSouce = DataList;
             (exportView.DataContext as ExportViewModel).Columns = exportExcelWeight;
             (exportView.DataContext as ExportViewModel).Name = Language.Get("Lang.CheckIn");
