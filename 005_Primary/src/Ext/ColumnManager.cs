@@ -1,4 +1,5 @@
 using Primary.Models;
+using Column = BRIVABEX.Models.Column;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;
@@ -126,10 +127,10 @@ namespace Primary.Ext
                             // Without an Id the new layout is applied but not persisted.
                             if (!string.IsNullOrWhiteSpace(id))
                             {
-                                var entity = Core.Proxy.SerializeUtils.Deserialize<Models.Settings.ColumnSettingModel>();
+                                var entity = Core.Proxy.SerializeUtils.Deserialize<BRIVABEX.Models.Settings.ColumnSettingModel>();
                                 if (entity == null)
                                 {
-                                    entity = new Models.Settings.ColumnSettingModel();
+                                    entity = new BRIVABEX.Models.Settings.ColumnSettingModel();
                                 }
                                 // The indexer overwrites any earlier layout saved under the same
                                 // Id.
@@ -158,7 +159,7 @@ namespace Primary.Ext
 
             ObservableCollection<DataGridColumn> columns = dg0.Columns;
 
-            var entity = Core.Proxy.SerializeUtils.Deserialize<Models.Settings.ColumnSettingModel>();
+            var entity = Core.Proxy.SerializeUtils.Deserialize<BRIVABEX.Models.Settings.ColumnSettingModel>();
             if (entity == null || string.IsNullOrWhiteSpace(id)) return;
             if (entity.Setting.ContainsKey(id))
             {

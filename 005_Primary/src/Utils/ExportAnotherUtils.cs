@@ -14,6 +14,8 @@ using Microsoft.Win32;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.Utils
 {

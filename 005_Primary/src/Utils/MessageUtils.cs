@@ -91,7 +91,7 @@ namespace Primary.Utils
             var w = new TextWindow();
             if (warn)
             {
-                w.TextColor = new SolidColorBrush(Color.FromRgb(255, 0, 0));
+                w.Foreground = new SolidColorBrush(Color.FromRgb(255, 0, 0));
             }
 
             w.Title = title;

@@ -1,3 +1,4 @@
+using Controls;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
@@ -553,9 +554,9 @@ namespace Primary.ViewModels
                              )));
             excelGridColumns.Add(new ExcelGridTextColumn(Language.Get("Lang.Memo"), "MEMO"));
             ExportWindow exportWindow = new ExportWindow();
-            (exportWindow.DataContext as ViewModels.WIN.ExportViewModel).DataSouce = DataTable;
-            (exportWindow.DataContext as ViewModels.WIN.ExportViewModel).Columns = excelGridColumns;
-            (exportWindow.DataContext as ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.Client");
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataTable;
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).Columns = excelGridColumns;
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.Client");
             exportWindow.Show();
         }
         /// <summary>

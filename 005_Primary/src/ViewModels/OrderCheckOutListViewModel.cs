@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using BRIVABEX.Models.Settings;
 using Core.Proxy;
 using Export;

@@ -1,3 +1,4 @@
+using Controls;
 using BRIVABEX.Models.Settings;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
@@ -710,9 +711,9 @@ namespace Primary.ViewModels {
             };
 
             var export = new ExportWindow();
-            (export.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = exportData;
-            (export.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = headers;
-            (export.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.CheckOutMainWayBill");
+            (export.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = exportData;
+            (export.DataContext as Controls.ViewModels.ExportViewModel).Columns = headers;
+            (export.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.CheckOutMainWayBill");
             export.Show();
 
 

@@ -1,5 +1,6 @@
 namespace Primary.ViewModels
 {
+    using Controls;
     using Core.Proxy;
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.ViewModel;

@@ -1,3 +1,4 @@
+using Controls;
 using ICSharpCode.AvalonEdit.Document;
 using Primary.Models;
 using Microsoft.Practices.Prism.Commands;
@@ -1072,9 +1073,9 @@ namespace Primary.ViewModels
             ExcelGridTextColumnList.Add(new global::Export.ExcelGridTextColumn(Language.Get("Lang.OperationMemo"), "OPER_MEMO"));
 
             ExportWindow exportWindow = new ExportWindow();
-            (exportWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = Data;
-            (exportWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = ExcelGridTextColumnList;
-            (exportWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.CheckIn");
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = Data;
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).Columns = ExcelGridTextColumnList;
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.CheckIn");
             exportWindow.Show();
         }
 

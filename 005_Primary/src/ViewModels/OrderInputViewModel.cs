@@ -1,3 +1,4 @@
+using Controls;
 using BRIVABEX.Models.Settings;
 using Core;
 using Core.Proxy;
@@ -331,9 +332,9 @@ namespace Primary.ViewModels
 
             var wnd = new ExportWindow();
 
-            (wnd.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = DataSuccess;
-            (wnd.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = Columns;
-            (wnd.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = name;
+            (wnd.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataSuccess;
+            (wnd.DataContext as Controls.ViewModels.ExportViewModel).Columns = Columns;
+            (wnd.DataContext as Controls.ViewModels.ExportViewModel).Name = name;
             wnd.Show();
         }
 

@@ -1,3 +1,4 @@
+using Controls;
 using Core.Proxy;
 using Export;
 using Primary.Data;
@@ -1286,9 +1287,9 @@ namespace Primary.ViewModels
             #region
             // Shown modeless, so the user can keep working while the export window is open.
             ExportWindow dialog = new ExportWindow();
-            (dialog.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = DataTable;
-            (dialog.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = excelColumns;
-            (dialog.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.OrderTrack");
+            (dialog.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataTable;
+            (dialog.DataContext as Controls.ViewModels.ExportViewModel).Columns = excelColumns;
+            (dialog.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.OrderTrack");
             dialog.Show();
             #endregion
         }

@@ -1,3 +1,4 @@
+using Controls;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;

@@ -1,3 +1,4 @@
+using Controls;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
@@ -892,9 +893,9 @@ namespace Primary.ViewModels
                 columns.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.ReceivingNotes"), "RECEIVE_MEMO"));
 
                 ExportWindow win = new ExportWindow();
-                ((Primary.ViewModels.WIN.ExportViewModel)win.DataContext).DataSouce = this.DataTable;
-                ((Primary.ViewModels.WIN.ExportViewModel)win.DataContext).Columns = columns;
-                ((Primary.ViewModels.WIN.ExportViewModel)win.DataContext).Name = Language.Get("Lang.SiteForwarding");
+                ((Controls.ViewModels.ExportViewModel)win.DataContext).DataSouce = this.DataTable;
+                ((Controls.ViewModels.ExportViewModel)win.DataContext).Columns = columns;
+                ((Controls.ViewModels.ExportViewModel)win.DataContext).Name = Language.Get("Lang.SiteForwarding");
                 win.Show();
             }
         }

@@ -283,10 +283,10 @@ namespace Primary.ViewModels
                 columns.Add(new Export.ExcelGridTextColumn(Core.Proxy.Language.Get("Lang.TrackSate"), "TRACKING_STATUS"));
 
 
-                Primary.Views.WIN.ExportWindow win = new Primary.Views.WIN.ExportWindow();
-                (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = DataTable;
-                (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = columns;
-                (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.TrackSetting");
+                Controls.ExportWindow win = new Controls.ExportWindow();
+                (win.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataTable;
+                (win.DataContext as Controls.ViewModels.ExportViewModel).Columns = columns;
+                (win.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.TrackSetting");
                 win.Show();
             }
         }

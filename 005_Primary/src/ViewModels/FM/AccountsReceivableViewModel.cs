@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Export;
 using Primary.Utils;
 using Primary.Views;

@@ -1,4 +1,6 @@
 namespace Primary.ViewModels.FM {
+    using Controls;
+    using Controls.ViewModels;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,3 +1,4 @@
+using Controls;
 using System;
 using System.Windows;
 using Microsoft.Practices.Prism.ViewModel;

@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using BRIVABEX.Models.Settings;
 using Export;
 using Microsoft.Practices.Prism.Commands;

@@ -1,3 +1,4 @@
+using Controls;
 using System;
 using System.Windows;
 
@@ -547,9 +548,9 @@ namespace Primary.ViewModels.FM {
                 cols.Add(new ExcelGridTextColumn(Core.Proxy.Language.Get("Lang.Memo"), "MEMO"));
             }
             ExportWindow export = new ExportWindow();
-            (export.DataContext as ViewModels.WIN.ExportViewModel).DataSouce = this.DataTable;
-            ((export.DataContext) as ViewModels.WIN.ExportViewModel).Columns = cols;
-            (export.DataContext as ViewModels.WIN.ExportViewModel).Name = Core.Proxy.Language.Get("Lang.ServiceProviderPayment");
+            (export.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = this.DataTable;
+            ((export.DataContext) as Controls.ViewModels.ExportViewModel).Columns = cols;
+            (export.DataContext as Controls.ViewModels.ExportViewModel).Name = Core.Proxy.Language.Get("Lang.ServiceProviderPayment");
 
             // Opened non-modal, so the list screen stays usable while the export window is open.
             export.Show();

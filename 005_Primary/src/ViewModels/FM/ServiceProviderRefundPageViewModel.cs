@@ -1,5 +1,6 @@
 namespace Primary.ViewModels.FM
 {
+    using Controls;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
@@ -633,9 +634,9 @@ namespace Primary.ViewModels.FM
                 columns.Add(new ExcelGridTextColumn(Language.Get("Lang.ModifyDate"), "MODIFY_DATE"));
             }
             ExportWindow win = new ExportWindow();
-            (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = DataTable;
-            (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = columns;
-            (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.ServiceProviderRefund");
+            (win.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataTable;
+            (win.DataContext as Controls.ViewModels.ExportViewModel).Columns = columns;
+            (win.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.ServiceProviderRefund");
             win.Show();
         }
 

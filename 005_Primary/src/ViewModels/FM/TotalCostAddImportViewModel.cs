@@ -1,5 +1,6 @@
 namespace Primary.ViewModels.FM
 {
+    using Controls;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -1,3 +1,4 @@
+using Controls;
 using BRIVABEX.Models.Settings;
 using Core;
 using Core.Proxy;
@@ -574,9 +575,9 @@ namespace Primary.ViewModels.FM
                 ls.Add(new ExcelGridTextColumn(Language.Get("Lang.Money"), "MONEY"));
                 ls.Add(new ExcelGridTextColumn(Language.Get("Lang.Memo"), "MEMO"));
                 ExportWindow resultWindow = new ExportWindow();
-                (resultWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = DataTable;
-                (resultWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = ls;
-                (resultWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.BillDetail");
+                (resultWindow.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataTable;
+                (resultWindow.DataContext as Controls.ViewModels.ExportViewModel).Columns = ls;
+                (resultWindow.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.BillDetail");
                 // The export window opens non-modally, and the grid stays usable while it is open.
                 resultWindow.Show();
             }

@@ -1,3 +1,4 @@
+using Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,3 +1,4 @@
+using Controls.ViewModels;
 using Core;
 using Core.Proxy;
 using Export;

@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;

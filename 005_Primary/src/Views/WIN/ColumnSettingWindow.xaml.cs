@@ -1,4 +1,5 @@
 using Primary.Models;
+using Column = BRIVABEX.Models.Column;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
