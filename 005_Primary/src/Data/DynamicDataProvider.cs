@@ -938,5 +938,33 @@ namespace Primary.Data
                 return list;
             }
         }
+
+        /// <summary>
+        /// 国家: read from t_country on each call, ordered by code; with Optional a "none" entry
+        /// (only Cname set) comes first.
+        /// </summary>
+        public List<Country> Country
+        {
+            get
+            {
+                DataTable dataTable = DataRequest.Query("select c.id, c.code, c.cname, c.ename from t_country c order by c.code");
+                var list = new List<Country>();
+                foreach (DataRow row in dataTable.Rows)
+                {
+                    list.Add(new Models.Country
+                    {
+                        Id = Converter.Convert<Int32?>(row["ID"]),
+                        Code = Converter.Convert<String>(row["CODE"]),
+                        Cname = Converter.Convert<String>(row["CNAME"]),
+                        Ename = Converter.Convert<String>(row["ENAME"])
+                    });
+                }
+                if (this.Optional)
+                {
+                    list.Insert(0, new Models.Country { Cname = Language.Get("Lang.None") });
+                }
+                return list;
+            }
+        }
     }
 }

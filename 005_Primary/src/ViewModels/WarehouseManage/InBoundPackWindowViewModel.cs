@@ -3,7 +3,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Primary.Utils;
 using Primary.Views.WarehouseManage;
-using Smith.WPF.HtmlEditor.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;
