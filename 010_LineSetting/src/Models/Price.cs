@@ -1,0 +1,32 @@
+using System;
+
+namespace LineSetting.Models
+{
+    /// <summary>
+    /// 价格表（报价表与成本表共用）
+    /// </summary>
+    public class Price
+    {
+        public int? Id { get; set; }
+
+        public string Name { get; set; }
+
+        public decimal? CustomsFee { get; set; }
+
+        public decimal? FuelFee { get; set; }
+
+        public decimal? Discount { get; set; }
+
+        public string CreateUser { get; set; }
+
+        public DateTime CreateDate { get; set; }
+
+        public string ModifyUser { get; set; }
+
+        public DateTime ModifyDate { get; set; }
+
+        public short Status { get; set; }
+
+        public string Memo { get; set; }
+    }
+}
