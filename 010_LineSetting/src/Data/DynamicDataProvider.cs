@@ -1,8 +1,6 @@
 using Core;
-using Core.Models.User;
 using Core.Proxy;
 using LineSetting.Models;
-using LineSetting.Types;
 using System;
 using System.Collections.Generic;
 using System.Data;
