@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using Core.Proxy;
 using LineSetting.Models;
+using LineSetting.Utils;
 using Newtonsoft.Json;
 
 namespace LineSetting.Data
@@ -194,7 +195,15 @@ namespace LineSetting.Data
 
         public static DataTable LoadConnectedTrackNetwrok()
         {
-            ConnectedTrackNetwrok = Load(@"select distinct t.tracking_network as name from t_tracking_map t where t.tracking_network is not null order by t.tracking_network");
+            // The network picker ticks rows through IsSelected and shows NAME and WEBSITE.
+            try
+            {
+                ConnectedTrackNetwrok = DataRequest.Query(@"select t.name, t.website from t_tracking_network t order by t.name", DataColumnUtils.IsSelectedDefaultFalse);
+            }
+            catch (System.Exception)
+            {
+                return null;
+            }
             return ConnectedTrackNetwrok;
         }
 

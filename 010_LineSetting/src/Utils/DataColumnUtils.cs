@@ -25,5 +25,16 @@ namespace LineSetting.Utils
                 return Create("IsSelected", false);
             }
         }
+
+        /// <summary>
+        /// NAME: MapResult Type : string DefaultValue : "→"
+        /// </summary>
+        public static DataColumn MapResult
+        {
+            get
+            {
+                return Create("MapResult", "→");
+            }
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace LineSetting.Views.WIN
     public partial class TrackNetworkSelectWindow : Window
     {
         /// <summary>
-        /// The constructor only loads the XAML; this window has no code-behind logic here.
+        /// The constructor only loads the XAML, which binds the view model.
         /// </summary>
         public TrackNetworkSelectWindow()
         {
