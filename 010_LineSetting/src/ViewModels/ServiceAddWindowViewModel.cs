@@ -1,6 +1,5 @@
 using Core.Proxy;
 using LineSetting.Utils;
-using LineSetting.Views.ServiceProvider;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
