@@ -17,7 +17,7 @@ namespace LineSetting.ViewModels
     /// View model for the provider import grid: rows are typed in or read from a spreadsheet, then
     /// ticked rows are posted one by one with a per-row status and message.
     /// </summary>
-    class ServiceProviderImportViewModel : NotificationObject
+    public class ServiceProviderImportViewModel : NotificationObject
     {
         public DelegateCommand InitCommand { get; private set; }
         public DelegateCommand AddLineCommand { get; private set; }
