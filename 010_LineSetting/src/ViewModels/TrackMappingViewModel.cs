@@ -2,7 +2,7 @@
 using System;
 using LineSetting.Utils;
 using System.Linq;
-using LineSetting.Views.WIN;
+using Controls;
 using System.Windows;
 using System.ComponentModel;
 using Core.Proxy;
@@ -11,8 +11,7 @@ using System.Collections.Generic;
 using System.Data;
 using Export;
 using LineSetting.Views.CS;
-using LineSetting.ViewModels.WIN;
-using Primary.ViewModels.CS;
+using Controls.ViewModels;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
@@ -381,8 +380,8 @@ namespace LineSetting.ViewModels
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.TrackMappingExpression"), "MATCH_EXPRESSION"));
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.TrackVariable"), "VARIABLE_EXPRESSION"));
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.TrackMappingResult"), "TRACKING_CODE"));
-            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.TrackMappingResultLocal"), "TRACKING_LOCAL"));
-            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.TrackMappingResultStandard"), "TRACKING_STANDARD"));
+            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.TrackMappingResultLocal"), "LOCAL_INFO"));
+            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.TrackMappingResultStandard"), "STANDARD_INFO"));
             // STATUS is shown through the "Default" status resource instead of as a raw number.
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.State"), "STATUS", (object value) => { return ResourceUtils.Status("Default", value); }));
             ExportWindow window = new ExportWindow();

@@ -97,7 +97,7 @@ namespace LineSetting.ViewModels
 
         public TrackSettingViewModel()
         {
-            IsDisplayM = UserPermition.HasPermition("W_OrderTracking");
+            IsDisplayM = UserPermition.HasPermition("W_TrackingConfig");
             if (IsDisplayM)
             {
                 TrackingConfigAuth = "Visible";
@@ -284,10 +284,10 @@ namespace LineSetting.ViewModels
                 columns.Add(new Export.ExcelGridTextColumn(Core.Proxy.Language.Get("Lang.TrackSate"), "TRACKING_STATUS"));
 
 
-                Primary.Views.WIN.ExportWindow win = new Primary.Views.WIN.ExportWindow();
-                (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = DataTable;
-                (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = columns;
-                (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.TrackSetting");
+                Controls.ExportWindow win = new Controls.ExportWindow();
+                (win.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataTable;
+                (win.DataContext as Controls.ViewModels.ExportViewModel).Columns = columns;
+                (win.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.TrackSetting");
                 win.Show();
             }
         }

@@ -2,6 +2,7 @@ using LineSetting.Models;
 using LineSetting.Views.WIN;
 using LineSetting.Views.LC;
 using Microsoft.Practices.Prism.Commands;
+using LineSetting.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 using WinForms = System.Windows.Forms;
@@ -14,11 +15,20 @@ namespace LineSetting.Views.CS
     public partial class TrackSettingPage : Page
     {
         /// <summary>
-        /// The constructor only loads the XAML layout; the page has no further logic here.
+        /// The constructor loads the XAML; Search_Click below runs the view model's quick search.
         /// </summary>
         public TrackSettingPage()
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// 快速查询：按名称或代码搜索
+        /// </summary>
+        private void Search_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as TrackSettingViewModel).SearchAction(SearchText.Text);
+        }
+
     }
 }
