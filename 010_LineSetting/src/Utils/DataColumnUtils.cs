@@ -16,6 +16,17 @@ namespace LineSetting.Utils
         }
 
         /// <summary>
+        /// NAME: IsSelected Type : bool DefaultValue : true
+        /// </summary>
+        public static DataColumn IsSelectedDefaultTrue
+        {
+            get
+            {
+                return Create("IsSelected", true);
+            }
+        }
+
+        /// <summary>
         /// NAME: IsSelected Type : bool DefaultValue : false
         /// </summary>
         public static DataColumn IsSelectedDefaultFalse
