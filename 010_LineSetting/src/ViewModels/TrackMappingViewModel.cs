@@ -357,7 +357,8 @@ namespace LineSetting.ViewModels
         }
 
         /// <summary>
-        /// Empty text or "none" brings back the full saved network list.
+        /// Empty text or "none" brings back the full saved network list; other text shows the saved
+        /// networks whose NAME contains it.
         /// </summary>
         public void TrackNetwrok(string key)
         {
@@ -366,7 +367,7 @@ namespace LineSetting.ViewModels
                 DataTrackNetwrok = SaveTrackNetwrok;
             }
             else
-                DataTrackNetwrok.Select("NAME like '%" + key.Replace("'", "''") + "%'");
+                DataTrackNetwrok = new DataView(SaveTrackNetwrok, "NAME like '%" + key.Replace("'", "''") + "%'", null, DataViewRowState.CurrentRows).ToTable();
         }
 
         /// <summary>
