@@ -461,7 +461,7 @@ namespace Main
                     if (roleinfo.ToString() == "W_OperationRecord" || roleinfo.ToString() == "R_OperationRecord") { ump1.LI.Add(new MenuLI { Name = "操作记录", Url = "pack://application:,,,/Primary;component/Views/OM/OperationRecordPage.xaml" }); }
                     if (roleinfo.ToString() == "W_ExpressModel" || roleinfo.ToString() == "R_ExpressModel") { ump2.LI.Add(new MenuLI { Name = "线路渠道设置", Url = "pack://application:,,,/Primary;component/Views/LC/ExpressModelListPage.xaml" }); }
                     if (roleinfo.ToString() == "W_Des" || roleinfo.ToString() == "R_Des") { ump2.LI.Add(new MenuLI { Name = "目的地管理", Url = "pack://application:,,,/Primary;component/Views/LC/DestinationManagementPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_Price" || roleinfo.ToString() == "R_Price") { ump2.LI.Add(new MenuLI { Name = "报价表管理", Url = "pack://application:,,,/Primary;component/Views/LC/PriceListManagementPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_Price" || roleinfo.ToString() == "R_Price") { ump2.LI.Add(new MenuLI { Name = "报价表管理", Url = "pack://application:,,,/LineSetting;component/Views/LC/PriceListManagementPage.xaml" }); }
                     if (roleinfo.ToString() == "W_SupplierCost" || roleinfo.ToString() == "R_SupplierCost") { ump2.LI.Add(new MenuLI { Name = "成本价格管理", Url = "pack://application:,,,/Primary;component/Views/LC/SupplierCostManagementPage.xaml" }); }
                    
 
@@ -470,27 +470,27 @@ namespace Main
                         ump2.LI.Add(new MenuLI { Name = "智能分拣", Url = "pack://application:,,,/Primary;component/Views/LC/IntelligentSortingPage.xaml" });
                     }
 
-                    if (roleinfo.ToString() == "W_ServiceProvider" || roleinfo.ToString() == "R_ServiceProvider") { ump2.LI.Add(new MenuLI { Name = "服务商管理", Url = "pack://application:,,,/LineSetting;component/Views/ServiceProviderManagementPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_ServiceType" || roleinfo.ToString() == "R_ServiceType") { ump2.LI.Add(new MenuLI { Name = "服务方式管理", Url = "pack://application:,,,/LineSetting;component/Views/ServiceTypeManagementPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_ServiceProvider" || roleinfo.ToString() == "R_ServiceProvider") { ump2.LI.Add(new MenuLI { Name = "服务商管理", Url = "pack://application:,,,/Primary;component/Views/LC/ServiceProviderManagementPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_ServiceType" || roleinfo.ToString() == "R_ServiceType") { ump2.LI.Add(new MenuLI { Name = "服务方式管理", Url = "pack://application:,,,/Primary;component/Views/LC/ServiceTypeManagementPage.xaml" }); }
                     if (roleinfo.ToString() == "W_WaybillNum" || roleinfo.ToString() == "R_WaybillNum") { ump2.LI.Add(new MenuLI { Name = "运单号管理", Url = "pack://application:,,,/Primary;component/Views/LC/WaybillNumberManagementPage.xaml" }); }
                     if (roleinfo.ToString() == "W_OrderPre" || roleinfo.ToString() == "R_OrderPre") { ump3.LI.Add(new MenuLI { Name = "预录单管理", Url = "pack://application:,,,/Primary;component/Views/CS/PreRecordManagementPage.xaml" }); }
                     if (roleinfo.ToString() == "W_Order" || roleinfo.ToString() == "R_Order") { ump3.LI.Add(new MenuLI { Name = "订单管理", Url = "pack://application:,,,/Primary;component/Views/CS/OrderManagementPage.xaml" }); }
                     if (roleinfo.ToString() == "W_OrderForwarding" || roleinfo.ToString() == "R_OrderForwarding") { ump3.LI.Add(new MenuLI { Name = "订单转发", Url = "pack://application:,,,/Primary;component/Views/CS/OrderTransferPage.xaml" }); }
                     if (roleinfo.ToString() == "W_OrderTracking" || roleinfo.ToString() == "R_OrderTracking") { ump3.LI.Add(new MenuLI { Name = "订单轨迹管理", Url = "pack://application:,,,/Primary;component/Views/CS/OrderTrackManagementPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_TrackingConfig" || roleinfo.ToString() == "R_TrackingConfig") { ump3.LI.Add(new MenuLI { Name = "轨迹设置", Url = "pack://application:,,,/LineSetting;component/Views/TrackSettingPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_TrackingMap" || roleinfo.ToString() == "R_TrackingMap") { ump3.LI.Add(new MenuLI { Name = "轨迹映射", Url = "pack://application:,,,/LineSetting;component/Views/TrackMappingPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_OrderIntercept" || roleinfo.ToString() == "R_OrderIntercept") { ump3.LI.Add(new MenuLI { Name = "问题件管理", Url = "pack://application:,,,/LineSetting;component/Views/OrderProblemPage.xaml" });
+                    if (roleinfo.ToString() == "W_TrackingConfig" || roleinfo.ToString() == "R_TrackingConfig") { ump3.LI.Add(new MenuLI { Name = "轨迹设置", Url = "pack://application:,,,/LineSetting;component/Views/CS/TrackSettingPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_TrackingMap" || roleinfo.ToString() == "R_TrackingMap") { ump3.LI.Add(new MenuLI { Name = "轨迹映射", Url = "pack://application:,,,/LineSetting;component/Views/CS/TrackMappingPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_OrderIntercept" || roleinfo.ToString() == "R_OrderIntercept") { ump3.LI.Add(new MenuLI { Name = "问题件管理", Url = "pack://application:,,,/Primary;component/Views/OM/ProblemPieceManagePage.xaml" });
                     ump3.LI.Add(new MenuLI { Name = "截单管理", Url = "pack://application:,,,/Primary;component/Views/CS/OrderCancelManagePage.xaml" }); }
 
                     if (roleinfo.ToString() == "W_OrderPickup" || roleinfo.ToString() == "R_OrderPickup") { ump3.LI.Add(new MenuLI { Name = "提货服务", Url = "pack://application:,,,/Primary;component/Views/CS/PickupPage.xaml" }); }
                     if (roleinfo.ToString() == "W_ReturnResend" || roleinfo.ToString() == "R_ReturnResend") { ump3.LI.Add(new MenuLI { Name = "退件重发", Url = "pack://application:,,,/Primary;component/Views/CS/ReturnResendPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_ClientAuditing" || roleinfo.ToString() == "R_ClientAuditing") { ump4.LI.Add(new MenuLI { Name = "客户注册审核", Url = "pack://application:,,,/CM;component/Views/CustomerRegistrationReviewPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_ClientBalance" || roleinfo.ToString() == "ClientCredit" || roleinfo.ToString() == "R_Client") { ump4.LI.Add(new MenuLI { Name = "客户费用管理", Url = "pack://application:,,,/CM;component/Views/CustomerBalanceInquiryPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_ClientDiscount" || roleinfo.ToString() == "R_Client") { ump4.LI.Add(new MenuLI { Name = "客户折扣管理", Url = "pack://application:,,,/CM;component/Views/CustomerDiscountManagementPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_ClientAuditing" || roleinfo.ToString() == "R_ClientAuditing") { ump4.LI.Add(new MenuLI { Name = "客户注册审核", Url = "pack://application:,,,/Primary;component/Views/CM/CustomerRegistrationReviewPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_ClientBalance" || roleinfo.ToString() == "ClientCredit" || roleinfo.ToString() == "R_Client") { ump4.LI.Add(new MenuLI { Name = "客户费用管理", Url = "pack://application:,,,/Primary;component/Views/CM/CustomerBalanceInquiryPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_ClientDiscount" || roleinfo.ToString() == "R_Client") { ump4.LI.Add(new MenuLI { Name = "客户折扣管理", Url = "pack://application:,,,/Primary;component/Views/CM/CustomerDiscountManagementPage.xaml" }); }
                     if (roleinfo.ToString() == "W_ClientManage" || roleinfo.ToString() == "R_Client") { ump4.LI.Add(new MenuLI { Name = "客户资料管理", Url = "pack://application:,,,/Primary;component/Views/CM/CustomerDataManagementListPage.xaml" }); }
                     if (roleinfo.ToString() == "W_ClientPrice" || roleinfo.ToString() == "R_ClientPrice") { ump4.LI.Add(new MenuLI { Name = "客户特殊报价", Url = "pack://application:,,,/Primary;component/Views/CM/CustomerPricePage.xaml" }); }
                     if (roleinfo.ToString() == "W_ClientInformationSubscription") { ump4.LI.Add(new MenuLI { Name = "客户信息订阅", Url = "pack://application:,,,/Primary;component/Views/CM/CustomerInformationSubscribePage.xaml" }); }
-                    if (roleinfo.ToString() == "W_CheckPrices" || roleinfo.ToString() == "R_CheckPrices") { ump5.LI.Add(new MenuLI { Name = "查价", Url = "pack://application:,,,/Primary;component/Views/FM/CheckPricesPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_CheckPrices" || roleinfo.ToString() == "R_CheckPrices") { ump5.LI.Add(new MenuLI { Name = "查价", Url = "pack://application:,,,/Primary;component/Views/LC/CheckPricePage.xaml" }); }
                     if (roleinfo.ToString() == "W_ClientBill" || roleinfo.ToString() == "R_ClientBill") { ump5.LI.Add(new MenuLI { Name = "生成账单", Url = "pack://application:,,,/Primary;component/Views/FM/BillGeneratePage.xaml" }); }
                     if (roleinfo.ToString() == "W_BillManage" || roleinfo.ToString() == "R_ClientBill") { ump5.LI.Add(new MenuLI { Name = "账单管理", Url = "pack://application:,,,/Primary;component/Views/FM/BillInquiryPage.xaml" }); }
                     if (roleinfo.ToString() == "W_Withhold" || roleinfo.ToString() == "R_Withhold") { ump5.LI.Add(new MenuLI { Name = "代扣", Url = "pack://application:,,,/Primary;component/Views/FM/ChargebackPage.xaml" }); }
@@ -499,7 +499,7 @@ namespace Main
                     }
                     if (roleinfo.ToString() == "W_Cost" || roleinfo.ToString() == "R_Cost") { ump5.LI.Add(new MenuLI { Name = "成本查询", Url = "pack://application:,,,/Primary;component/Views/FM/CostInquiryPage.xaml" }); }
                     if (roleinfo.ToString() == "W_EstimatedCost") { ump5.LI.Add(new MenuLI { Name = "预估成本", Url = "pack://application:,,,/Primary;component/Views/FM/EstimatedCostPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_ServiceProviderBill" || roleinfo.ToString() == "R_ServiceProviderBill") { ump5.LI.Add(new MenuLI { Name = "服务商账单", Url = "pack://application:,,,/Primary;component/Views/FM/ServiceProviderBillPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_ServiceProviderBill" || roleinfo.ToString() == "R_ServiceProviderBill") { ump5.LI.Add(new MenuLI { Name = "服务商账单", Url = "pack://application:,,,/Primary;component/Views/ServiceProvider/ServiceProviderBillPage.xaml" }); }
                     if (roleinfo.ToString() == "W_ServiceProviderPayment" || roleinfo.ToString() == "R_ServiceProviderPayment")
                     {
                         ump5.LI.Add(new MenuLI { Name = "服务商付款", Url = "pack://application:,,,/Primary;component/Views/FM/ServiceProviderPaymentPage.xaml" });
