@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using SYS.Models;
 using SYS.Models.Settings;
 using SYS.Views.WIN;
-using static Core.Proxy;
+using Core.Proxy;
 
 namespace SYS.Ext {
     /// <summary>

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Core;
 using SYS.Models;
 
 namespace SYS.Ext {

@@ -1,4 +1,3 @@
-using Core.MixModels;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
@@ -219,7 +218,7 @@ namespace SYS.ViewModels
                             // bound to.
                             Data?.Clear();
                             //以下代码是执行后台操作的地方
-                            DataTable tableTemp = DataRequest.Query(progress, isSelectedDefault: DataColumnUtils.IsSelectedDefaultFalse, hasPaging:true);
+                            DataTable tableTemp = DataRequest.Query(progress, DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = tableTemp;
                         }
                         catch (Exception ex)
@@ -377,7 +376,7 @@ namespace SYS.ViewModels
                     if (LocalTemplateFile == null && TemplateFileLength>0)
                     {
                         var sql = @"select t.template_file from t_label t where t.id = ?";
-                        var templateStr = DataRequest.QueryOne<string>(sql, Id);
+                        var templateStr = DataRequest.QueryOne<string>(sql, new object[] { Id });
                         LocalTemplateFile = Convert.FromBase64String(templateStr);
                     }
 
@@ -500,7 +499,7 @@ namespace SYS.ViewModels
                 try
                 {
                     var sql = @"select t.template_file from t_label t where t.id = ?";
-                    var templateStr = DataRequest.QueryOne<string>(sql, Id);
+                    var templateStr = DataRequest.QueryOne<string>(sql, new object[] { Id });
                     byte[] templateFile = Convert.FromBase64String(templateStr);
                     if (templateFile.Length>0)
                     {

@@ -94,7 +94,7 @@ namespace SYS.ViewModels
 	                                t_organization o where o.id = ?";
                 // With a null Id the query matches no row. Whatever QueryDictionary returns in
                 // that case becomes Data, and Save reads the "ID" key from it.
-                Data = DataRequest.QueryDictionary(sql, new object[] { Id }, hasLog:true);
+                Data = DataRequest.QueryDictionary(sql, new object[] { Id }, true);
             }
             catch (Exception ex)
             {

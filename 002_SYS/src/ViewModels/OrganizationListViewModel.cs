@@ -1,4 +1,3 @@
-using Core.MixModels;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
@@ -123,7 +122,7 @@ namespace SYS.ViewModels
                         DataTable?.Clear();
                         IsLoading = true;
                         //以下代码是执行后台操作的地方
-                        DataTable tableTemp = DataRequest.Query(progress, isSelectedDefault: SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
+                        DataTable tableTemp = DataRequest.Query(progress, SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
                         e.Result = tableTemp;
                     }
                     catch (Exception ex)
@@ -161,7 +160,7 @@ namespace SYS.ViewModels
                             DataTable?.Clear();
                             IsLoading = true;
                             //以下代码是执行后台操作的地方
-                            DataTable tableTemp = DataRequest.Query(progress, isSelectedDefault: SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
+                            DataTable tableTemp = DataRequest.Query(progress, SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = tableTemp;
                         }
                         catch (Exception ex)

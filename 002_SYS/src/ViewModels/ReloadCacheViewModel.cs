@@ -86,9 +86,9 @@ namespace SYS.ViewModels
         }
         private void Log(LoadingEvent e)
         {
-            if (e.Type == LoadingEvent.LoadingEventType.Begin)
+            if (e.Type == LoadingEvent.LoadingEventType.Start)
             {
-                // Begin events are added to the bound collection on the UI thread, because an
+                // Start events are added to the bound collection on the UI thread, because an
                 // ObservableCollection bound to a view must not be changed from other threads.
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -97,7 +97,7 @@ namespace SYS.ViewModels
             }
             else
             {
-                // Later events update the first item that matches the id. An event whose Begin was
+                // Later events update the first item that matches the id. An event whose Start was
                 // never seen is ignored, and an event of any other type stops at its first match
                 // without changing it.
                 foreach (var item in Data)

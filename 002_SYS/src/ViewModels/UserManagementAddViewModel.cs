@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using SYS.Dialogs;
 using SYS.Utils;
 using SYS.Views.CF;
 using Core.Proxy;

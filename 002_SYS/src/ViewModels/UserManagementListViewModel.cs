@@ -5,8 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using SYS.Dialogs;
-using SYS.Tasks;
 using SYS.Utils;
 using SYS.Views.CF;
 using System.Reflection;

@@ -1,7 +1,5 @@
 using System;
-using Core.Models.Setting;
-using SYS.Properties;
-using static Core.Proxy;
+using Core.Proxy;
 
 namespace SYS.Models.Settings {
     /// <summary>
