@@ -513,7 +513,7 @@ namespace Main
                     if (roleinfo.ToString() == "W_User") { ump7.LI.Add(new MenuLI { Name = "用户管理", Url = "pack://application:,,,/SYS;component/Views/UserManagementListPage.xaml" }); }
                     if (roleinfo.ToString() == "R_User") { ump7.LI.Add(new MenuLI { Name = "用户管理", Url = "pack://application:,,,/SYS;component/Views/UserManagementListPage.xaml" }); }
                     if (roleinfo.ToString() == "W_LabelConfig") { ump7.LI.Add(new MenuLI { Name = "标签管理", Url = "pack://application:,,,/SYS;component/Views/LabelManagementPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_SystemTool" || roleinfo.ToString() == "R_LabelConfig") { ump7.LI.Add(new MenuLI { Name = "系统工具", Url = "pack://application:,,,/SYS;component/Views/ToolsPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_SystemTool" || roleinfo.ToString() == "R_LabelConfig") { ump7.LI.Add(new MenuLI { Name = "系统工具", Url = "pack://application:,,,/SYS;component/Views/CF/ToolsPage.xaml" }); }
                     if (roleinfo.ToString() == "W_Role") { ump7.LI.Add(new MenuLI { Name = "角色权限", Url = "pack://application:,,,/Primary;component/Views/CF/RolePermissionsListPage.xaml" }); }
                     if (roleinfo.ToString() == "W_AutoTrackingConfig" || roleinfo.ToString() == "W_TrackingStatusConfig" || roleinfo.ToString() == "W_ExchangeRate"
                         || roleinfo.ToString() == "R_AutoTrackingConfig" || roleinfo.ToString() == "R_TrackingStatusConfig" || roleinfo.ToString() == "R_ExchangeRate") { ump7.LI.Add(new MenuLI { Name = "系统设置", Url = "pack://application:,,,/Primary;component/Views/CF/SystemSettingPage.xaml" }); }
