@@ -690,7 +690,7 @@ namespace Primary.ViewModels
                                 DataTable?.Clear();
                             }
                             IsLoading = true;
-                            var data = DataRequest.Query(sqls, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, isFilter: true);
+                            var data = DataRequest.Query(sqls, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, strict: true);
 
                             // If the query throws, Result stays null, and the completed handler
                             // leaves the current table as it was.
@@ -800,7 +800,7 @@ namespace Primary.ViewModels
             var dtClone = DataTable.Clone();
             // The refreshed row comes back with IsSelected defaulting to true. At least one row is
             // expected, because Rows[0] is read next.
-            dtClone = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, isFilter: true);
+            dtClone = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, strict: true);
             DataRow dRow = dtClone?.Rows[0];
 
             // Overwrites the matching local rows value by value. The query must return the same
@@ -1013,7 +1013,7 @@ namespace Primary.ViewModels
             try
             {
                 var sqls = SqlUtils.ConvertSql(string.Format(BaseSql, childSql), PageArgument.RowsStart, PageArgument.RowsEnd);
-                // Unlike Query, this is called without isFilter.
+                // Unlike Query, this is called without strict.
                 DataTable = DataRequest.Query(sqls, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse);
                 TotalCount = DataTable.Rows.Count;
             }

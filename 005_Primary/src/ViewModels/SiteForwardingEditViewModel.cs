@@ -177,7 +177,7 @@ namespace Primary.ViewModels
                             // Holders of W_SiteTransfer can always edit. Other users can edit only
                             // when SEND_STATUS is 1 and are locked at 2; any other status keeps
                             // the previous IsEnabled value.
-                            bool isAdmin = Primary.Utils.UserPermition.HasPermition("W_SiteTransfer");
+                            bool isAdmin = Core.Proxy.UserPermition.HasPermition("W_SiteTransfer");
 
                             if (isAdmin)
                             {

@@ -15,6 +15,8 @@ using Microsoft.Win32;
 using Primary.Ext;
 using Primary.Models.Settings;
 using Export;
+using Column = BRIVABEX.Models.Column;
+using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
 
 namespace Primary.ViewModels.OM
 {
