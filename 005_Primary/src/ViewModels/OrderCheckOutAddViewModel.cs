@@ -27,8 +27,8 @@ namespace Primary.ViewModels
         /// filtered. ServiceProviderData and ServiceTypeData are what the drop-downs show, and they
         /// are rebuilt from the full lists on each search.
         /// </summary>
-        private List<ServiceProvider> _saveServiceProviderData;
-        private List<ServiceProvider> _serviceProviderData;
+        private List<Models.ServiceProvider> _saveServiceProviderData;
+        private List<Models.ServiceProvider> _serviceProviderData;
         private List<ServiceType> _saveServiceTypeData;
         private List<ServiceType> _serviceTypeData;
         private int? _serviceProviderId;
@@ -84,7 +84,7 @@ namespace Primary.ViewModels
             }
         }
 
-        public List<ServiceProvider> SaveServiceProviderData
+        public List<Models.ServiceProvider> SaveServiceProviderData
         {
             get { return _saveServiceProviderData; }
             set
@@ -93,7 +93,7 @@ namespace Primary.ViewModels
                 this.RaisePropertyChanged("SaveServiceProviderData");
             }
         }
-        public List<ServiceProvider> ServiceProviderData
+        public List<Models.ServiceProvider> ServiceProviderData
         {
             get { return _serviceProviderData; }
             set

@@ -164,8 +164,8 @@ namespace Primary.ViewModels
         private string BaseSql;
 
         #region filter
-        private List<ServiceProvider> _serviceProviderData;
-        public List<ServiceProvider> ServiceProviderData
+        private List<Models.ServiceProvider> _serviceProviderData;
+        public List<Models.ServiceProvider> ServiceProviderData
         {
             get { return _serviceProviderData; }
             set { _serviceProviderData = value; RaisePropertyChanged("ServiceProviderData"); }

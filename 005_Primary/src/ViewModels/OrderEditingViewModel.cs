@@ -77,9 +77,9 @@ namespace Primary.ViewModels
             }
         }
 
-        private List<ServiceProvider> _dataServiceProvider;
+        private List<Models.ServiceProvider> _dataServiceProvider;
 
-        public List<ServiceProvider> DataServiceProvider
+        public List<Models.ServiceProvider> DataServiceProvider
         {
             get { return _dataServiceProvider; }
             set

@@ -35,7 +35,7 @@ namespace Primary.ViewModels
         private List<IntEntry> _saveOrderStatus;
         private List<ServiceType> _saveServiceType;
         private List<ServiceType> _dataServiceType;
-        private List<ServiceProvider> _dataServiceProvider;
+        private List<Models.ServiceProvider> _dataServiceProvider;
         private List<ExpressModel> _dataLine;
         private List<ExpressModel> _saveLine;
         private bool _isDisplayM;
@@ -235,7 +235,7 @@ namespace Primary.ViewModels
             }
         }
 
-        public List<ServiceProvider> DataServiceProvider
+        public List<Models.ServiceProvider> DataServiceProvider
         {
             get { return _dataServiceProvider; }
             set

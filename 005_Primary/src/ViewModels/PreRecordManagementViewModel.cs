@@ -46,9 +46,9 @@ namespace Primary.ViewModels
         private string BaseSql;
         private List<ExpressModel> _dataLine;
         private List<ExpressModel> _saveLine;
-        private List<ServiceProvider> _dataService;
+        private List<Models.ServiceProvider> _dataService;
         //保存库中数据
-        private List<ServiceProvider> _saveService;
+        private List<Models.ServiceProvider> _saveService;
         //页数
         private int _pageCount;
         public int? _serviceProviderId;
@@ -109,13 +109,13 @@ namespace Primary.ViewModels
             set { _dataLine = value; this.RaisePropertyChanged("DataLine"); }
         }
 
-        public List<ServiceProvider> SaveService
+        public List<Models.ServiceProvider> SaveService
         {
             get { return _saveService; }
             set { _saveService = value; this.RaisePropertyChanged("SaveService"); }
         }
 
-        public List<ServiceProvider> DataService
+        public List<Models.ServiceProvider> DataService
         {
             get { return _dataService; }
             set { _dataService = value; this.RaisePropertyChanged("DataService"); }

@@ -17,6 +17,7 @@ using ExcelGridTextColumn = Export.ExcelGridTextColumn;
 
 namespace Primary.ViewModels.CM
 {
+    using Customer = Primary.Models.Customer;
     /// <summary>
     /// 修改客户批量窗口 
     /// ViewModel

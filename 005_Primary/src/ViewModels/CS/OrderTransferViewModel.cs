@@ -22,6 +22,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.CS
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     public class OrderTransferViewModel : NotificationObject
     {
         #region 属性 

@@ -15,6 +15,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.CustomerManage
 {
+    using Customer = Primary.Models.Customer;
     class CustomerClaimsAddViewModel : NotificationObject
     {
         public DelegateCommand AddLineCommand { get; private set; }

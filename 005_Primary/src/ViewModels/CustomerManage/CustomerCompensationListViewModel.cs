@@ -23,6 +23,7 @@ using Export;
 
 namespace Primary.ViewModels.CustomerManage
 {
+    using Customer = Primary.Models.Customer;
     using Size = System.Windows.Size;
 
     public class CustomerCompensationListViewModel : NotificationObject

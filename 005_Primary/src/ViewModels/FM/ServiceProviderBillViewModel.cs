@@ -18,6 +18,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.FM
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     /// <summary>
     /// View model for the outside supplier bill list. It holds one DataTable that is reloaded,
     /// extended page by page, trimmed by selection and patched row by row, and it recomputes the

@@ -15,6 +15,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.FM
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     class TotalCostAddViewModel : NotificationObject
     {
         List<ServiceProvider> _dataService;

@@ -23,6 +23,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.FM
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     /// <summary>
     /// View model for entering a service provider cost bill. It holds the bill header fields, a
     /// DataTable of detail rows bound to the grid, and the running TotalFee. Rows come either from

@@ -11,6 +11,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.WIN
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     public class ServiceProviderSelectedViewModel : Microsoft.Practices.Prism.ViewModel.NotificationObject
     {
         #region 属性

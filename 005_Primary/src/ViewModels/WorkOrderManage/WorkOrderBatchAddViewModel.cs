@@ -15,6 +15,7 @@ using System.Windows.Controls;
 
 namespace Primary.ViewModels.WorkOrderManage
 {
+    using Customer = Primary.Models.Customer;
     public class WorkOrderBatchAddViewModel : NotificationObject
     {
         List<IntEntry> _workOrderTypeData;
