@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows;
+using Primary.Utils.PermissionListUtils;
 
 namespace Primary.ViewModels.CF
 {

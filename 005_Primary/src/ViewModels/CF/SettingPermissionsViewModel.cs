@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using Primary.Utils.PermissionListUtils;
 
 namespace Primary.ViewModels.CF
 {
