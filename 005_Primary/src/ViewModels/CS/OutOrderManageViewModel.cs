@@ -20,6 +20,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Controls.ViewModels;
 using Primary.Views.CS;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Proxy = Core.Proxy;
 /// <summary>
 ///发货订单管理视图模型

@@ -26,6 +26,8 @@ using Controls;
 using Controls.ViewModels;
 using System.ComponentModel;
 using System.Diagnostics;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.CS
 {

@@ -21,6 +21,8 @@ using Primary.Ext;
 using Primary.Views.WIN;
 using Primary.ViewModels.WIN;
 using Microsoft.Win32;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.CS
 {

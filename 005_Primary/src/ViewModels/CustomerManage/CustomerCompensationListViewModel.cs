@@ -20,6 +20,8 @@ using System.Windows.Controls;
 using Core.Proxy;
 using Color = System.Windows.Media.Color;
 using Export;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.CustomerManage
 {

@@ -21,6 +21,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Converter = Core.Proxy.Converter;
 
 namespace Primary.ViewModels.CustomerManage

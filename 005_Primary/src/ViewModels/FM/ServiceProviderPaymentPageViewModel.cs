@@ -1,6 +1,8 @@
 using Controls;
 using System;
 using System.Windows;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.FM {
     using Microsoft.Practices.Prism.Commands;

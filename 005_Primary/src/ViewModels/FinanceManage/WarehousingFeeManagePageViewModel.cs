@@ -11,6 +11,8 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using Newtonsoft.Json;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.FinanceManage
 {

@@ -15,6 +15,8 @@ using Microsoft.Win32;
 using Primary.Ext;
 using Primary.Models.Settings;
 using Export;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.OM
 {

@@ -14,6 +14,8 @@ using Primary.Views.WIN;
 using Primary.Views.WarehouseManage;
 using Primary.Models;
 using Core.Proxy;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Proxy = Core.Proxy;
 
 namespace Primary.ViewModels.WarehouseManage

@@ -24,6 +24,8 @@ using System.Windows.Controls;
 using System.Windows;
 
 using System.Text;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 namespace Primary.ViewModels.WarehouseManage
 {
     class InventoryQueryPageViewModel : NotificationObject

@@ -22,6 +22,9 @@ using Core.Proxy;
 using Primary.ViewModels.FinanceManage;
 using Primary.Ext;
 using System.ComponentModel;
+using BRIVABEX.Models.Settings;
+using PageArgument = Primary.Utils.PageArgument;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.WarehouseManage
 {

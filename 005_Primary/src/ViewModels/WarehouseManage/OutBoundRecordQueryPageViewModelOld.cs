@@ -23,6 +23,8 @@ using Primary.Views.WIN;
 using Newtonsoft.Json;
 using Primary.Data;
 using Primary.ViewModels.FinanceManage;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.WarehouseManage
 {

@@ -12,6 +12,8 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.WorkOrderManage
 {

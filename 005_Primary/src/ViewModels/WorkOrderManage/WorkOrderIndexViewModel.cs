@@ -22,6 +22,8 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using DataColumns = Primary.Utils.DataColumnUtils;
 
 
