@@ -1,6 +1,7 @@
 using Controls;
 using ICSharpCode.AvalonEdit.Document;
 using Primary.Models;
+using Primary.Models.Variable;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
@@ -26,6 +27,7 @@ using Primary.Views.OM;
 using System.Collections.Generic;
 using System.Text;
 using NLog;
+using Primary.Models.Variable.VolumetricWeight;
 using Primary.Models.Settings;
 using Core;
 using Core.Proxy;
