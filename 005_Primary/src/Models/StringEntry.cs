@@ -3,7 +3,7 @@ namespace Primary.Models
     /// <summary>
     /// A choice-list entry with a string value (Data/EnumProvider, DynamicDataProvider). The "none" entry has only its Name.
     /// </summary>
-    public class StringEntry
+    public class StringEntry : Selectable
     {
         public StringEntry()
         {

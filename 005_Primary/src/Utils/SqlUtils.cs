@@ -8,7 +8,7 @@ namespace Primary.Utils
     /// Builds the Oracle SQL pieces of the list queries: a row window over a query, and IN / LIKE
     /// conditions over a list of values typed by the user.
     /// </summary>
-    public class SqlUtils
+    public static class SqlUtils
     {
         /// <summary>Oracle takes at most 1000 values in one IN list.</summary>
         private const int InListLimit = 1000;
@@ -30,7 +30,7 @@ namespace Primary.Utils
         /// "column in ('a','b') or column in (...)", the values quoted and split into lists of at
         /// most 1000; no values give "column in (null)", which matches nothing.
         /// </summary>
-        public static string getOracleSQLIn(IEnumerable values, string column)
+        public static string getOracleSQLIn(this IEnumerable values, string column)
         {
             List<string> quoted = Quote(values).ToList();
             if (quoted.Count == 0)
@@ -47,7 +47,7 @@ namespace Primary.Utils
         /// "column like '%a%' or column like '%b%'": a row matches when the column contains any of
         /// the values; no values give "1 = 2", which matches nothing.
         /// </summary>
-        public static string getOracleSQLLike(IEnumerable values, string column)
+        public static string getOracleSQLLike(this IEnumerable values, string column)
         {
             var parts = new List<string>();
             foreach (object value in values)
