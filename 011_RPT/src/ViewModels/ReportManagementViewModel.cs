@@ -1,6 +1,7 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
+using RPT.Models;
 using RPT.Utils;
 using RPT.ViewModels.CF;
 using RPT.Views;

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using RPT.ViewModels;
 
 namespace RPT.Views
 {
@@ -11,6 +12,15 @@ namespace RPT.Views
         public ReportManagementPage()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands the tree to the view model once the selection has changed, so it fills the edit
+        /// fields from the selected report.
+        /// </summary>
+        private void tree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            (DataContext as ReportManagementViewModel).SelectedCommand.Execute(sender as TreeView);
         }
 
         /// <summary>
