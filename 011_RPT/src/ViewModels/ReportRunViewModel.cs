@@ -10,7 +10,7 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using RPT.Models;
 using RPT.Utils;
-using RPT.Views.WIN;
+using Controls;
 
 namespace RPT.ViewModels
 {
