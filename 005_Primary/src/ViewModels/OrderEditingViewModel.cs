@@ -1,5 +1,6 @@
 namespace Primary.ViewModels
 {
+    using Controls;
     using Core.Proxy;
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.ViewModel;
@@ -76,9 +77,9 @@ namespace Primary.ViewModels
             }
         }
 
-        private List<ServiceProvider> _dataServiceProvider;
+        private List<Models.ServiceProvider> _dataServiceProvider;
 
-        public List<ServiceProvider> DataServiceProvider
+        public List<Models.ServiceProvider> DataServiceProvider
         {
             get { return _dataServiceProvider; }
             set

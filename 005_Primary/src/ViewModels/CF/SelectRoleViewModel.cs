@@ -1,15 +1,14 @@
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.Controls;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
-using Primary.Utils.PermissionListUtils;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows;
+using Primary.Utils.PermissionListUtils;
 
 namespace Primary.ViewModels.CF
 {

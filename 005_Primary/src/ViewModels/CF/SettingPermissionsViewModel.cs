@@ -4,12 +4,12 @@ using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Models;
 using Primary.Utils;
-using Primary.Utils.PermissionListUtils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using Primary.Utils.PermissionListUtils;
 
 namespace Primary.ViewModels.CF
 {

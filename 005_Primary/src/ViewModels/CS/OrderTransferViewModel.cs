@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
@@ -20,6 +22,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.CS
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     public class OrderTransferViewModel : NotificationObject
     {
         #region 属性 

@@ -8,7 +8,6 @@ using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
 using Primary.Views;
-using Primary.Views.CustomerManage;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;
@@ -21,9 +20,12 @@ using System.Windows.Controls;
 using Core.Proxy;
 using Color = System.Windows.Media.Color;
 using Export;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.CustomerManage
 {
+    using Customer = Primary.Models.Customer;
     using Size = System.Windows.Size;
 
     public class CustomerCompensationListViewModel : NotificationObject

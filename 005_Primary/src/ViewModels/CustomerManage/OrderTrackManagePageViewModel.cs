@@ -10,10 +10,8 @@ using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
-using Primary.ViewModels.Common;
-using Primary.Views.Common;
-using Primary.Views.CustomerManage;
 using Primary.Views.WarehouseManage;
+using Primary.Views.Common;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;
@@ -23,6 +21,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Converter = Core.Proxy.Converter;
 
 namespace Primary.ViewModels.CustomerManage

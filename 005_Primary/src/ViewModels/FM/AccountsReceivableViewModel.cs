@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Export;
 using Primary.Utils;
 using Primary.Views;
@@ -8,7 +10,6 @@ using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
-using Primary.Views.BS;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

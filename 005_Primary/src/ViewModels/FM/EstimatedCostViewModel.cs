@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
@@ -19,6 +21,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.FM
 {

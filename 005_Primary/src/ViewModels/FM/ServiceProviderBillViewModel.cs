@@ -1,6 +1,7 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
-using Primary.Commons;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
@@ -17,6 +18,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.FM
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     /// <summary>
     /// View model for the outside supplier bill list. It holds one DataTable that is reloaded,
     /// extended page by page, trimmed by selection and patched row by row, and it recomputes the

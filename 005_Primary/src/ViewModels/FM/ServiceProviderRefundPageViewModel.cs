@@ -1,5 +1,6 @@
 namespace Primary.ViewModels.FM
 {
+    using Controls;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
@@ -20,6 +21,8 @@ namespace Primary.ViewModels.FM
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.ViewModel;
     using System.Data;
+    using BRIVABEX.Models.Settings;
+    using Column = BRIVABEX.Models.Column;
 
     /// <summary>
     /// 服务商退款ViewModel
@@ -633,9 +636,9 @@ namespace Primary.ViewModels.FM
                 columns.Add(new ExcelGridTextColumn(Language.Get("Lang.ModifyDate"), "MODIFY_DATE"));
             }
             ExportWindow win = new ExportWindow();
-            (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = DataTable;
-            (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = columns;
-            (win.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.ServiceProviderRefund");
+            (win.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataTable;
+            (win.DataContext as Controls.ViewModels.ExportViewModel).Columns = columns;
+            (win.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.ServiceProviderRefund");
             win.Show();
         }
 

@@ -1,3 +1,6 @@
+using Controls;
+using Controls.ViewModels;
+using BRIVABEX.Models.Settings;
 using Core.Proxy;
 using Primary.Models.Settings;
 using Newtonsoft.Json;
@@ -8,7 +11,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Primary.Views.CS;
 using Primary.Views.OM;
-using Primary.Views.Setting;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;

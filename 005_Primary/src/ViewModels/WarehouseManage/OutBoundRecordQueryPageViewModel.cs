@@ -6,9 +6,7 @@ using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
 using Primary.Views;
-using Primary.Views.Common;
 using Primary.Views.WarehouseManage;
-using Primary.Views.WarehouseManage.OutOld;
 using Primary.Views.WIN;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
@@ -21,10 +19,12 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using Core.Proxy;
-using Primary.ViewModels.Common;
 using Primary.ViewModels.FinanceManage;
 using Primary.Ext;
 using System.ComponentModel;
+using BRIVABEX.Models.Settings;
+using PageArgument = Primary.Utils.PageArgument;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.WarehouseManage
 {

@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
@@ -7,8 +9,6 @@ using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
-using Primary.Models.Settings.DevExpress;
-using Primary.Models.WorkOrderSet;
 using Primary.Utils;
 using Primary.ViewModels.WIN;
 using Primary.Views.WIN;
@@ -22,6 +22,8 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using DataColumns = Primary.Utils.DataColumnUtils;
 
 

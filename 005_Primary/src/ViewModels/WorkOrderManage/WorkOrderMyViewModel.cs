@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
@@ -20,6 +22,8 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.WorkOrderManage
 {
