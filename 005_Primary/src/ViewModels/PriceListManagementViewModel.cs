@@ -4,6 +4,7 @@ using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Primary.Utils;
+using Primary.ViewModels.LineChinel;
 using Primary.Views;
 using Primary.Views.LC;
 using System;

@@ -95,8 +95,8 @@ namespace Primary.ViewModels
         public DelegateCommand SelectPriceCommand { get; private set; }
         public DelegateCommand SelectServiceProviderCommand { get; private set; }
         public DelegateCommand ConnectedServiceProviderCommand { get; private set; }
-        private List<ServiceProvider> _serviceProviderData;
-        public List<ServiceProvider> ServiceProviderData
+        private List<Models.ServiceProvider> _serviceProviderData;
+        public List<Models.ServiceProvider> ServiceProviderData
         {
             get { return _serviceProviderData; }
             set
@@ -105,8 +105,8 @@ namespace Primary.ViewModels
                 this.RaisePropertyChanged("ServiceProviderData");
             }
         }
-        private List<ServiceProvider> _serviceProviderSaveData;
-        public List<ServiceProvider> ServiceProviderSaveData
+        private List<Models.ServiceProvider> _serviceProviderSaveData;
+        public List<Models.ServiceProvider> ServiceProviderSaveData
         {
             get { return _serviceProviderSaveData; }
             set
@@ -805,7 +805,7 @@ namespace Primary.ViewModels
                 {
                     // Same rule as the price filter: case-sensitive substring on the provider
                     // name, with the drop-down opened to show matches.
-                    ServiceProviderData = ServiceProviderSaveData.Where(p => p.Name.Contains(ServiceProviderName)).ToList<ServiceProvider>();
+                    ServiceProviderData = ServiceProviderSaveData.Where(p => p.Name.Contains(ServiceProviderName)).ToList<Models.ServiceProvider>();
                     IsDropDownOpensThree = true;
                 }
 

@@ -153,7 +153,7 @@ namespace Primary.ViewModels.LC
                                     on t.id = tmp.des_id
                                  where t.id = ? ";
                 //查询单条目的数据
-                Dictionary<string, object> data = DataRequest.QueryDictionary(sql, new object[] { Id }, dataSetToLower: true);
+                Dictionary<string, object> data = DataRequest.QueryDictionary(sql, new object[] { Id }, forceKey: true);
                 // Save reads Data["ID"], Data["NAME"] and the other upper-case keys, so the
                 // dictionary is expected to use those keys even though the query asks for
                 // lower-case names.
@@ -252,7 +252,7 @@ namespace Primary.ViewModels.LC
               else
               {
                 //新增
-                Result<int?> result = DataRequest.Post<int?>("/des/add", json, dataSetToLower: true);
+                Result<int?> result = DataRequest.Post<int?>("/des/add", json, alert: true);
                 if (result.Status == "success")
                 {
                   Toast.Show(Language.Get("Lang.SaveSuccess"));
@@ -270,7 +270,7 @@ namespace Primary.ViewModels.LC
             else
             {
                 //修改
-                Result<int?> result = DataRequest.Post<int?>("/des/update", json, dataSetToLower: true);
+                Result<int?> result = DataRequest.Post<int?>("/des/update", json, alert: true);
                 if (result.Status == "success")
                 {
                   Toast.Show(Language.Get("Lang.SaveSuccess"));

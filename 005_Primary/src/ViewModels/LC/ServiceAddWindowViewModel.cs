@@ -316,7 +316,7 @@ namespace Primary.ViewModels.LC
                             // IsLoading is set from the worker thread, and the change notification
                             // is raised there.
                             IsLoading = true;
-                            DataTable dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, dataSetToLower: true);
+                            DataTable dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, strict: true);
                             e.Result = dataTable;
 
                         }
@@ -399,7 +399,7 @@ namespace Primary.ViewModels.LC
                     return;
                 }
                 string json = JsonConvert.SerializeObject(data);
-                Result<int?> result = DataRequest.Post<int?>("/serviceProvider/transaction", json, dataSetToLower: true);
+                Result<int?> result = DataRequest.Post<int?>("/serviceProvider/transaction", json, alert: true);
                 if (result.Status == "success")
                 {
                     Toast.Show(Language.Get("Lang.AddSuccess"));
@@ -432,7 +432,7 @@ namespace Primary.ViewModels.LC
 
                     };
                     string json = JsonConvert.SerializeObject(data);
-                    Result<int?> result = DataRequest.Post<int?>("/serviceProvider/transactionUpdate", json, dataSetToLower: true);
+                    Result<int?> result = DataRequest.Post<int?>("/serviceProvider/transactionUpdate", json, alert: true);
                     if (result.Status == "success")
                     {
                         Toast.Show(Language.Get("Lang.UpdateSuccess"));

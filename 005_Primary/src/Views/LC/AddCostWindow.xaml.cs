@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using LineSetting.ViewModels;
 
 namespace Primary.Views.LC
 {
@@ -15,6 +16,14 @@ namespace Primary.Views.LC
         public AddCostWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Lists the cost tables, and in edit mode reads the cost item the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as AddCostViewModel).LoadCommand.Execute();
         }
     }
 }

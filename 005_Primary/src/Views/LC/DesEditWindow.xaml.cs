@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using AForge.Video;
 using AForge.Video.DirectShow;
 using AForge.Controls;
+using Primary.ViewModels.LC;
 
 namespace Primary.Views.LC
 {
@@ -17,6 +18,14 @@ namespace Primary.Views.LC
         public DesEditWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands the postcode grid to the view model and reads the destination whose Id the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as DesEditViewModel).LoadedCommand.Execute(dg);
         }
     }
 }

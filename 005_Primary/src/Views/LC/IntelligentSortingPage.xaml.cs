@@ -16,5 +16,13 @@ namespace Primary.Views.LC
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Copies the selected rule into the edit fields.
+        /// </summary>
+        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as IntelligentSortingViewModel).SelectionChangeCommand.Execute();
+        }
     }
 }

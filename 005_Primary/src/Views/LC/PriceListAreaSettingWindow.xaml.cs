@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Primary.ViewModels;
 
 namespace Primary.Views.LC
 {
@@ -15,6 +16,22 @@ namespace Primary.Views.LC
         public PriceListAreaSettingWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Reads the zones of the price list whose Id the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as PriceListAreaSettingViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
+        /// Shows the selected zone's destination and status.
+        /// </summary>
+        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as PriceListAreaSettingViewModel).PriceSelectedCommand.Execute();
         }
     }
 }

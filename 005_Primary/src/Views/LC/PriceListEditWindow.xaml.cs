@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Primary.ViewModels.LineChinel;
 
 namespace Primary.Views.LC
 {
@@ -14,6 +15,14 @@ namespace Primary.Views.LC
         public PriceListEditWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Reads the price list whose Id the caller set (none for a new one).
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as PriceListEditViewModel).QueryCommand.Execute();
         }
     }
 }

@@ -16,5 +16,29 @@ namespace Primary.Views.LC
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Loads the zones of the selected table.
+        /// </summary>
+        private void PriceGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as PriceListManagementViewModel).PriceSelectedCommand.Execute();
+        }
+
+        /// <summary>
+        /// Loads the rates of the selected zone.
+        /// </summary>
+        private void AreaGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as PriceListManagementViewModel).AreaSelectedCommand.Execute();
+        }
+
+        /// <summary>
+        /// Copies the selected rate into the edit fields.
+        /// </summary>
+        private void PriceItemGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as PriceListManagementViewModel).PriceItemSelectionChangedCommand.Execute();
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Primary.ViewModels.LC;
 
 namespace Primary.Views.LC
 {
@@ -14,6 +15,14 @@ namespace Primary.Views.LC
         public SelectTypeWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Lists the service types of the provider the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SelectTypeViewModel).QueryCommand.Execute();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using LineSetting.ViewModels;
 
 namespace Primary.Views.LC
 {
@@ -15,6 +16,14 @@ namespace Primary.Views.LC
         public ServiceProviderImportWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Builds the empty import table.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ServiceProviderImportViewModel).InitCommand.Execute();
         }
     }
 }

@@ -17,5 +17,13 @@ namespace Primary.Views.LC
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Copies the selected provider into the edit fields.
+        /// </summary>
+        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as ServiceProviderManagementViewModel).SelectionChangeCommand.Execute();
+        }
     }
 }

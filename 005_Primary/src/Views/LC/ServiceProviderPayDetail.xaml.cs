@@ -16,5 +16,29 @@ namespace Primary.Views.LC
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Reads the transactions of the provider the caller set in ServiceId.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ServiceProviderPayDetailViewModel).LoadedCommand.Execute();
+        }
+
+        /// <summary>
+        /// Lets the view model stop its work when the window goes away.
+        /// </summary>
+        private void Window_Unloaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ServiceProviderPayDetailViewModel).UnLoadedCommand.Execute();
+        }
+
+        /// <summary>
+        /// Opens the selected transaction for editing.
+        /// </summary>
+        private void DataGrid_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            (DataContext as ServiceProviderPayDetailViewModel).RowDoubleClickCommand.Execute();
+        }
     }
 }

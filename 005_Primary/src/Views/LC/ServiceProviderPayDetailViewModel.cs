@@ -1,7 +1,6 @@
 using Controls;
 using Controls.ViewModels;
 using Core.Proxy;
-using ICSharpCode.AvalonEdit.Utils;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;

@@ -16,5 +16,13 @@ namespace Primary.Views.LC
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Copies the selected service type into the edit fields and lists its cost items.
+        /// </summary>
+        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as ServiceTypeManagementViewModel).SelectionChangeCommand.Execute();
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Primary.ViewModels.LC;
 
 namespace Primary.Views.LC
 {
@@ -15,6 +16,22 @@ namespace Primary.Views.LC
         public SupplierCostAreaSettingWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Reads the zones of the cost table whose Id the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SupplierCostAreaSettingViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
+        /// Shows the selected zone's destination and status.
+        /// </summary>
+        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as SupplierCostAreaSettingViewModel).PriceSelectedCommand.Execute();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Primary.ViewModels.LC;
 
 namespace Primary.Views.LC
 {
@@ -15,6 +16,14 @@ namespace Primary.Views.LC
         public SupplierCostEditWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Reads the cost table whose Id the caller set (none for a new one).
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SupplierCostEditViewModel).QueryCommand.Execute();
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Primary.ViewModels;
+using Primary.ViewModels.LC;
 
 namespace Primary.Views.LC
 {
@@ -15,6 +16,30 @@ namespace Primary.Views.LC
         public SupplierCostManagementPage()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Loads the zones of the selected table.
+        /// </summary>
+        private void PriceGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as SupplierCostManagementViewModel).PriceSelectedCommand.Execute();
+        }
+
+        /// <summary>
+        /// Loads the rates of the selected zone.
+        /// </summary>
+        private void AreaGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as SupplierCostManagementViewModel).AreaSelectedCommand.Execute();
+        }
+
+        /// <summary>
+        /// Copies the selected rate into the edit fields.
+        /// </summary>
+        private void PriceItemGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as SupplierCostManagementViewModel).PriceItemSelectionChangedCommand.Execute();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Primary.ViewModels.LC;
 
 namespace Primary.Views.LC
 {
@@ -15,6 +16,14 @@ namespace Primary.Views.LC
         public WaybillNumberImportWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Builds the empty result table before any import or save.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as WaybillNumberImportViewModel).InitCommand.Execute();
         }
     }
 }
