@@ -1,4 +1,5 @@
 using Core.Proxy;
+using LineSetting.ViewModels;
 using Microsoft.Practices.Prism.Commands;
 using Newtonsoft.Json;
 using Primary.Data;
