@@ -198,9 +198,7 @@ namespace Primary.ViewModels
         public int? ServiceProviderId
         {
             get { return _serviceProviderId; }
-            // The notification name here is lowercase, so bindings to ServiceProviderId may not
-            // see the change.
-            set { _serviceProviderId = value; this.RaisePropertyChanged("serviceProviderId"); }
+            set { _serviceProviderId = value; this.RaisePropertyChanged("ServiceProviderId"); }
         }
 
 
