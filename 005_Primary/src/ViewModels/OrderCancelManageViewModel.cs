@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -166,9 +166,7 @@ namespace Primary.ViewModels
         public string Source
         {
             get { return _source; }
-            // The raised name is the field name, so a change made here is not pushed back to
-            // bindings on Source.
-            set { _source = value; RaisePropertyChanged("_source"); }
+            set { _source = value; RaisePropertyChanged("Source"); }
         }
 
         private int? _status;
@@ -178,9 +176,7 @@ namespace Primary.ViewModels
         public int? Status
         {
             get { return _status; }
-            // The raised name is the field name, so a change made here is not pushed back to
-            // bindings on Status.
-            set { _status = value; RaisePropertyChanged("_status"); }
+            set { _status = value; RaisePropertyChanged("Status"); }
         }
 
         /// <summary>

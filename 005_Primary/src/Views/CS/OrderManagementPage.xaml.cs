@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using 鲜花_新框架.Helper;
-using 鲜花_新框架.Views.WIN;
-using DTO = Primary.Dto.DTOBase;
 using System.Windows.Media.Effects;
 using Primary.Views.WIN;
 using Controls;

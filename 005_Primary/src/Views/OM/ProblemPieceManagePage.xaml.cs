@@ -22,5 +22,13 @@ namespace Primary.Views.OM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's LoadedCommand, which fills the search conditions.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.OM.ProblemPieceManagePageViewModel)?.LoadedCommand.Execute();
+        }
     }
 }
