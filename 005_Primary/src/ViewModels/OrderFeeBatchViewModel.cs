@@ -137,7 +137,7 @@ namespace Primary.ViewModels
             // If every token was filtered out, ids is empty and the IN clause is built from an
             // empty list. Only tokens made of word characters and hyphens get this far, which
             // keeps quotes out of the SQL text.
-            var where = string.Format("where ({0})", ids.getOracleSQLIn("o.ID"));
+            var where = string.Format("where ({0})", SqlUtils.getOracleSQLIn(ids, "o.ID"));
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += (sender, e) =>
             {
