@@ -12,9 +12,12 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.WorkOrderManage
 {
+    using Customer = Primary.Models.Customer;
     public class WorkOrderBatchAddViewModel : NotificationObject
     {
         List<IntEntry> _workOrderTypeData;
