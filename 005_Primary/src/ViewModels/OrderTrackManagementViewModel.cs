@@ -5,8 +5,6 @@ using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
-using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.Views.CS;
 using Primary.Views.WIN;

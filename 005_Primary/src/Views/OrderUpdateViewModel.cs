@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
 using Primary.Models.Settings;
-using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using System;
 using System.Collections.Generic;

@@ -5,8 +5,6 @@ using Newtonsoft.Json;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
-using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using System;
 using System.Collections.Generic;

@@ -16,8 +16,6 @@ using Primary.Data;
 using Primary.Models;
 using Core.Proxy;
 using Primary.Models.Settings;
-using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.Ext;
 using Primary.Views.WIN;
