@@ -16,6 +16,15 @@ namespace Primary.Views.CS
         }
 
         /// <summary>
+        /// Runs the view model's QueryCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.PickingEditingViewModel)?.QueryCommand.Execute();
+        }
+
+        /// <summary>
         /// Handle image double clicking event to show full image.
         /// </summary>
         /// <param name="sender">Event sender.</param>

@@ -16,5 +16,14 @@ namespace Primary.Views.CS
             // Loads the XAML, which names the window wd, before any code refers to it.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's QueryCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.CS.PickUpUpdateWindowViewModel)?.QueryCommand.Execute();
+        }
     }
 }
