@@ -19,5 +19,13 @@ namespace Primary.Views.CS
             // after it.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Hands the grid to the view model's LoadedCommand, which keeps it for pasting.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.OrderUpdateViewModel)?.LoadedCommand.Execute(dg);
+        }
     }
 }

@@ -16,5 +16,14 @@ namespace Primary.Views.CS
             // Builds the window content from the XAML; other setup belongs after this line.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's QueryCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.TotalOrderDetailsViewModel)?.QueryCommand.Execute();
+        }
     }
 }
