@@ -98,9 +98,9 @@ namespace Primary.ViewModels
                     System.Data.DataTable table = _template.Clone();
                     DynamicDataProvider provider = new DynamicDataProvider();
                     provider.Cache = true;
-                    System.Collections.Generic.List<Customer> accounts = provider.Client;
+                    System.Collections.Generic.List<Primary.Models.Customer> accounts = provider.Client;
                     string keyWord = this.KeyWords == null ? "" : this.KeyWords.Trim();
-                    foreach (Customer a in accounts)
+                    foreach (Primary.Models.Customer a in accounts)
                     {
                         string no = a.Name ?? "";
                         string email = a.Email ?? "";

@@ -274,11 +274,11 @@ namespace Primary.ViewModels
         {
             // W_ClientManage decides whether the client management part is shown. ClientManageAuth
             // below holds the matching Visibility name as a string for the binding.
-            IsDisplayM = UserPermition.HasPermition("W_ClientManage");
+            IsDisplayM = Core.Proxy.UserPermition.HasPermition("W_ClientManage");
             // IsRead and IsEnable are the strings "true" and "false" for XAML bindings and are
             // always the opposite of each other. With W_ClientDataSpecial the special fields are
             // editable.
-            if (UserPermition.HasPermition("W_ClientDataSpecial"))
+            if (Core.Proxy.UserPermition.HasPermition("W_ClientDataSpecial"))
             {
                 IsRead = "false";
                 IsEnable = "true";

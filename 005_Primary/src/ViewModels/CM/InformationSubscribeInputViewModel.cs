@@ -67,7 +67,7 @@ namespace Primary.ViewModels.CM
         /// 主键id
         /// </summary>
         public int? SubscribeId { get { return _subscribeId; } set { _subscribeId = value; RaisePropertyChanged("SubscribeId"); } }
-        public int? ClientId { get { return _clientId; } set { _clientId = value; RaisePropertyChanged("clientId"); } }
+        public int? ClientId { get { return _clientId; } set { _clientId = value; RaisePropertyChanged("ClientId"); } }
         public string ClientName { get { return _clientName; } set { _clientName = value; RaisePropertyChanged("ClientName"); } }
         public string SmsMobliePhone { get { return _smsMobliePhone; } set { _smsMobliePhone = value; RaisePropertyChanged("SmsMobliePhone"); } }
         public string Email { get { return _email; } set { _email = value; RaisePropertyChanged("Email"); } }

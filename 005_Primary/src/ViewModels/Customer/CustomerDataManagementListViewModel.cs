@@ -8,6 +8,7 @@ using System.Data;
 using System.ComponentModel;
 using System.Windows;
 using Primary.Utils;
+using Primary.Views.CM;
 using Newtonsoft.Json;
 using Export;
 using Primary.Data;

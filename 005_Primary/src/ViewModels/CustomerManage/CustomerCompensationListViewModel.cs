@@ -39,7 +39,7 @@ namespace Primary.ViewModels.CustomerManage
         private int _totalCount;
         private string _selectionFormat;
         private string _customerService1;
-        private List<Customer> ClientData;
+        private List<Primary.Models.Customer> ClientData;
         private int? _isAgree;
         private string _skc;
         private string _name;

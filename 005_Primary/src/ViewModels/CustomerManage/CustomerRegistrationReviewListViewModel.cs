@@ -4,6 +4,7 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Utils;
+using Primary.Views.CM;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -16,5 +16,13 @@ namespace Primary.Views.CM
             // Builds the window from its XAML before any other code.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Loads the balance of the account the caller set before ShowDialog.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.CM.AccountBalanceViewModel).QueryCommand.Execute();
+        }
     }
 }

@@ -16,5 +16,13 @@ namespace Primary.Views.CM
             // Loads the XAML markup; any later setup must follow this call.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Loads the records of the client whose Id the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.CustomerBalanceChangeRecordViewModel).QueryCommand.Execute();
+        }
     }
 }

@@ -16,5 +16,13 @@ namespace Primary.Views.CM
             // Builds the window content from the XAML before any setup.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Loads the client whose Id the caller set (null for a new client).
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.Customer.CustomerDataManagementInputViewModel).QueryCommand.Execute();
+        }
     }
 }

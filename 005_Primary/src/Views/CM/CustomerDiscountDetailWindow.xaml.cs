@@ -16,5 +16,13 @@ namespace Primary.Views.CM
             // Builds the window from its XAML before any other setup.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Loads the discounts of the client the caller set; the table is needed before lines can be added.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.CustomerDiscountDetailViewModel).QueryCommand.Execute();
+        }
     }
 }

@@ -16,5 +16,13 @@ namespace Primary.Views.CM
             // Builds the window content from the XAML; other setup must follow.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Builds the special discount table from the Special text the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.CustomerDiscountSpecialViewModel).QueryCommand.Execute();
+        }
     }
 }

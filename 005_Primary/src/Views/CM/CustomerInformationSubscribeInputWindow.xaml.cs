@@ -21,6 +21,14 @@ namespace Primary.Views.CM
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Loads the subscription whose SubscribeId the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.CM.InformationSubscribeInputViewModel).QueryCommand.Execute();
+        }
+
         #endregion
 
         #region 数据初始化

@@ -22,6 +22,14 @@ namespace Primary.Views.CM
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Loads the prices of the client the caller set; the table is needed before lines can be added.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.CustomerPriceDetailWindowViewModel).QueryCommand.Execute();
+        }
+
         #endregion
 
 

@@ -21,6 +21,14 @@ namespace Primary.Views.CM
             // Builds the XAML-declared controls; code that reads them must come after this line.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Loads the registration whose Id the caller set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.CustomerManage.CustomerRegistrationInputViewModel).QueryCommand.Execute();
+        }
         #endregion
 
         #region 数据初始化

@@ -27,6 +27,14 @@ namespace Primary.Views.CM
             // created here.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Hands the grid to the view model, which reads its selected cells and column order.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.CM.CustomerUpdateBatchWindowViewModel).LoadedCommand.Execute(dg);
+        }
         #endregion
 
         #region 数据初始化

@@ -21,6 +21,14 @@ namespace Primary.Views.CM
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Loads the client whose Id the caller set, so its credit settings can be edited.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.SetCreditLineViewModel).QueryCommand.Execute();
+        }
+
         #endregion
 
         #region 数据初始化
