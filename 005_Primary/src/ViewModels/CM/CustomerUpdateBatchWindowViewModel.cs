@@ -57,7 +57,7 @@ namespace Primary.ViewModels.CM
         /// <summary>
         /// 客户列表
         /// </summary>
-        private List<Primary.Models.Customer> dt;
+        private List<Customer> dt;
 
         public DataTable Data
         {

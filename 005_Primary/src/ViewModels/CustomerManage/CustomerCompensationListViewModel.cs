@@ -8,6 +8,7 @@ using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
 using Primary.Views;
+using Primary.Views.CustomerManage;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;
@@ -39,7 +40,7 @@ namespace Primary.ViewModels.CustomerManage
         private int _totalCount;
         private string _selectionFormat;
         private string _customerService1;
-        private List<Primary.Models.Customer> ClientData;
+        private List<Customer> ClientData;
         private int? _isAgree;
         private string _skc;
         private string _name;
