@@ -24,6 +24,7 @@ using Export;
 
 namespace Primary.ViewModels.CustomerManage
 {
+    using Customer = Primary.Models.Customer;
     using Size = System.Windows.Size;
 
     public class CustomerCompensationListViewModel : NotificationObject
