@@ -8,7 +8,6 @@ using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
 using Primary.Views;
-using Primary.Views.CustomerManage;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;
