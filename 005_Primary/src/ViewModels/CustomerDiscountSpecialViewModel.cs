@@ -236,7 +236,7 @@ namespace Primary.ViewModels
                     return;
                 }
 
-                if (!weightBegin.HasValue && !weightBegin.HasValue)
+                if (!weightBegin.HasValue && !weightEnd.HasValue)
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Weight"));
                     return;
