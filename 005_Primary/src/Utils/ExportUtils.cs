@@ -2,16 +2,16 @@ using Export;
 using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 
 namespace Primary.Utils
 {
     /// <summary>
-    /// 导入导出: writes a table to the Excel or CSV file the user picks (through the Export
-    /// writer), writes import templates, and reads an import file the user picks.
+    /// 导入导出: LineSetting's ExportUtils (the two DownloadTemplate forms) and what Primary's
+    /// pages call besides: writing a table to the Excel or CSV file the user picks (through the
+    /// Export writer), and reading an import file the user picks.
     /// </summary>
-    public class ExportUtils
+    public class ExportUtils : LineSetting.Utils.ExportUtils
     {
         /// <summary>
         /// Writes the table's columns to the file the user picks, offered under name; format
@@ -40,30 +40,6 @@ namespace Primary.Utils
         public static void DownTemplate(DataTable table, List<ExcelGridTextColumn> columns, string name)
         {
             ToExcel(table, columns, name, "excel");
-        }
-
-        /// <summary>
-        /// Copies the template file at path to the place the user picks, offered under fileName.
-        /// Cancelling copies nothing.
-        /// </summary>
-        public static void DownloadTemplate(string fileName, string path)
-        {
-            var dialog = new SaveFileDialog();
-            dialog.FileName = fileName;
-            dialog.Filter = "Excel|*.xls;*.xlsx";
-            if (dialog.ShowDialog() == true)
-            {
-                File.Copy(path, dialog.FileName, true);
-            }
-        }
-
-        /// <summary>
-        /// Writes an empty sheet whose header row holds the columns' headers, the file the import
-        /// reads back by those header texts. Cancelling writes nothing.
-        /// </summary>
-        public static void DownloadTemplate(List<ExcelGridTextColumn> columns, string name)
-        {
-            ToExcel(new DataTable(), columns, name, "excel");
         }
 
         /// <summary>

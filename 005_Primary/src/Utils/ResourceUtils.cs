@@ -5,9 +5,10 @@ using System;
 namespace Primary.Utils
 {
     /// <summary>
-    /// 资源文字: the display text of a stored code, for grid and export columns.
+    /// 资源文字: LineSetting's ResourceUtils (Status) and what Primary's pages call besides, the
+    /// display text of a stored code for grid and export columns.
     /// </summary>
-    public class ResourceUtils
+    public class ResourceUtils : LineSetting.Utils.ResourceUtils
     {
         /// <summary>
         /// The text of resource "Lang.Enum.{type}.{value}", the keys EnumProvider's lists use; a
@@ -18,17 +19,6 @@ namespace Primary.Utils
             if (value == null || value == DBNull.Value)
                 return "";
             return Language.TryGet("Lang.Enum." + type + "." + value);
-        }
-
-        /// <summary>
-        /// The text of resource "Lang.Status.{type}.{value}"; a null or DBNull value gives an
-        /// empty text, a value without a resource gives the key.
-        /// </summary>
-        public static string Status(string type, object value)
-        {
-            if (value == null || value == DBNull.Value)
-                return "";
-            return Language.TryGet("Lang.Status." + type + "." + value);
         }
 
         /// <summary>
