@@ -1,6 +1,6 @@
+using Controls;
 using ICSharpCode.AvalonEdit.Document;
 using Primary.Models;
-using Primary.Models.Variable;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
@@ -19,7 +19,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using WinFormClassLibrary.HCMessages_Client;
 using Primary.Utils;
 using System.Diagnostics;
 using Primary.Views.CS;
@@ -27,7 +26,6 @@ using Primary.Views.OM;
 using System.Collections.Generic;
 using System.Text;
 using NLog;
-using Primary.Models.Variable.VolumetricWeight;
 using Primary.Models.Settings;
 using Core;
 using Core.Proxy;
@@ -174,7 +172,7 @@ namespace Primary.ViewModels
         /// The settings are read again on every access, so changes saved in the settings window
         /// take effect without recreating this view model.
         /// </summary>
-        private Models.Settings.OrderInputPreSettingModel SettingValue { get { return SerializeUtils.Get<Primary.Models.Settings.OrderInputPreSettingModel>(); } }
+        private BRIVABEX.Models.Settings.OrderInputPreSettingModel SettingValue { get { return SerializeUtils.Get<BRIVABEX.Models.Settings.OrderInputPreSettingModel>(); } }
 
         private WeighingSettingViewModel _weighingSettingViewModel;
 
@@ -1075,9 +1073,9 @@ namespace Primary.ViewModels
             ExcelGridTextColumnList.Add(new global::Export.ExcelGridTextColumn(Language.Get("Lang.OperationMemo"), "OPER_MEMO"));
 
             ExportWindow exportWindow = new ExportWindow();
-            (exportWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = Data;
-            (exportWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = ExcelGridTextColumnList;
-            (exportWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.CheckIn");
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = Data;
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).Columns = ExcelGridTextColumnList;
+            (exportWindow.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.CheckIn");
             exportWindow.Show();
         }
 

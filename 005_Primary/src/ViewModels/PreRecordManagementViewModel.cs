@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
@@ -9,7 +11,6 @@ using NPOI.XSSF.UserModel;
 using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
-using Primary.Models.Arguments;
 using Primary.Models.Settings;
 using Primary.Utils;
 using Primary.ViewModels.WIN;
@@ -45,9 +46,9 @@ namespace Primary.ViewModels
         private string BaseSql;
         private List<ExpressModel> _dataLine;
         private List<ExpressModel> _saveLine;
-        private List<ServiceProvider> _dataService;
+        private List<Models.ServiceProvider> _dataService;
         //保存库中数据
-        private List<ServiceProvider> _saveService;
+        private List<Models.ServiceProvider> _saveService;
         //页数
         private int _pageCount;
         public int? _serviceProviderId;
@@ -108,13 +109,13 @@ namespace Primary.ViewModels
             set { _dataLine = value; this.RaisePropertyChanged("DataLine"); }
         }
 
-        public List<ServiceProvider> SaveService
+        public List<Models.ServiceProvider> SaveService
         {
             get { return _saveService; }
             set { _saveService = value; this.RaisePropertyChanged("SaveService"); }
         }
 
-        public List<ServiceProvider> DataService
+        public List<Models.ServiceProvider> DataService
         {
             get { return _dataService; }
             set { _dataService = value; this.RaisePropertyChanged("DataService"); }

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
-using Primary.Views.CustomerManage;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;
@@ -16,6 +15,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.CustomerManage
 {
+    using Customer = Primary.Models.Customer;
     class CustomerClaimsAddViewModel : NotificationObject
     {
         public DelegateCommand AddLineCommand { get; private set; }

@@ -8,7 +8,6 @@ using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
 using Primary.Views;
-using Primary.Views.CustomerManage;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;
@@ -24,6 +23,7 @@ using Export;
 
 namespace Primary.ViewModels.CustomerManage
 {
+    using Customer = Primary.Models.Customer;
     using Size = System.Windows.Size;
 
     public class CustomerCompensationListViewModel : NotificationObject

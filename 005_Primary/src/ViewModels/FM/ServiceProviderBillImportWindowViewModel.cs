@@ -1,9 +1,10 @@
+using Controls;
+using Controls.ViewModels;
+using BRIVABEX.Models.Settings;
 using Export;
 using Microsoft.Practices.Prism.Commands;
 using NLog;
-using Primary.Busines;
 using Primary.Data;
-using Primary.Enums;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;

@@ -1,3 +1,4 @@
+using Controls;
 using System;
 using System.Windows;
 
@@ -5,7 +6,6 @@ namespace Primary.ViewModels.FM {
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.ViewModel;
     using Primary.Data;
-    using Primary.Ext.AutoComplete;
     using Primary.Models;
     using Primary.Utils;
     using System.Collections.Generic;
@@ -20,7 +20,6 @@ namespace Primary.ViewModels.FM {
 
     using Export;
     using Primary.Models.Settings;
-    using Primary.Utils.SpeechSystem;
     using Primary.Views.WIN;
     using Primary.Ext;
 
@@ -549,9 +548,9 @@ namespace Primary.ViewModels.FM {
                 cols.Add(new ExcelGridTextColumn(Core.Proxy.Language.Get("Lang.Memo"), "MEMO"));
             }
             ExportWindow export = new ExportWindow();
-            (export.DataContext as ViewModels.WIN.ExportViewModel).DataSouce = this.DataTable;
-            ((export.DataContext) as ViewModels.WIN.ExportViewModel).Columns = cols;
-            (export.DataContext as ViewModels.WIN.ExportViewModel).Name = Core.Proxy.Language.Get("Lang.ServiceProviderPayment");
+            (export.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = this.DataTable;
+            ((export.DataContext) as Controls.ViewModels.ExportViewModel).Columns = cols;
+            (export.DataContext as Controls.ViewModels.ExportViewModel).Name = Core.Proxy.Language.Get("Lang.ServiceProviderPayment");
 
             // Opened non-modal, so the list screen stays usable while the export window is open.
             export.Show();

@@ -1,3 +1,5 @@
+using Controls;
+using BRIVABEX.Models.Settings;
 using Core;
 using Core.Proxy;
 using Export;
@@ -21,6 +23,7 @@ using System.Windows;
 
 namespace Primary.ViewModels.FM
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     /// <summary>
     /// View model for entering a service provider cost bill. It holds the bill header fields, a
     /// DataTable of detail rows bound to the grid, and the running TotalFee. Rows come either from
@@ -573,9 +576,9 @@ namespace Primary.ViewModels.FM
                 ls.Add(new ExcelGridTextColumn(Language.Get("Lang.Money"), "MONEY"));
                 ls.Add(new ExcelGridTextColumn(Language.Get("Lang.Memo"), "MEMO"));
                 ExportWindow resultWindow = new ExportWindow();
-                (resultWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).DataSouce = DataTable;
-                (resultWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).Columns = ls;
-                (resultWindow.DataContext as Primary.ViewModels.WIN.ExportViewModel).Name = Language.Get("Lang.BillDetail");
+                (resultWindow.DataContext as Controls.ViewModels.ExportViewModel).DataSouce = DataTable;
+                (resultWindow.DataContext as Controls.ViewModels.ExportViewModel).Columns = ls;
+                (resultWindow.DataContext as Controls.ViewModels.ExportViewModel).Name = Language.Get("Lang.BillDetail");
                 // The export window opens non-modally, and the grid stays usable while it is open.
                 resultWindow.Show();
             }

@@ -1,3 +1,4 @@
+using BRIVABEX.Models.Settings;
 using Controls;
 using Controls.ViewModels;
 using Core.Proxy;
@@ -10,7 +11,6 @@ using Primary.Data;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
-using Primary.Views.Operate;
 using Spire.Pdf;
 using System;
 using System.Collections.Generic;

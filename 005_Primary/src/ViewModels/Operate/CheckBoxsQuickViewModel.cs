@@ -5,8 +5,6 @@ using NPOI.SS.Formula.Functions;
 using Core.Proxy;
 using Primary.Utils;
 using Spire.Pdf;
-using Spire.Pdf.Annotations;
-using Spire.Pdf.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -15,11 +13,9 @@ using System.Text;
 using System.Windows;
 using Controls;
 using System.Drawing.Printing;
-using Primary.Common;
 using Microsoft.Win32;
 using System.Data.OleDb;
 using NPOI.OpenXmlFormats.Dml.WordProcessing;
-using Primary.Export.Operate;
 using NPOI.SS.Util;
 
 namespace Primary.ViewModels.Operate

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
-using Primary.Utils.List;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -16,6 +15,7 @@ using System.Windows.Controls;
 
 namespace Primary.ViewModels.WorkOrderManage
 {
+    using Customer = Primary.Models.Customer;
     public class WorkOrderBatchAddViewModel : NotificationObject
     {
         List<IntEntry> _workOrderTypeData;
