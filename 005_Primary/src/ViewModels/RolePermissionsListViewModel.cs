@@ -101,8 +101,6 @@ namespace Primary.ViewModels
         }
         public RolePermissionsListViewModel()
         {
-            Core.Proxy.Environmental.Account = "welnerex";
-            Core.Proxy.Environmental.Password = "<password>";
             SearchAction = new Action<string>(Search);
             AddCommand = new DelegateCommand(Add);
             DeleteCommand = new DelegateCommand(Delete);

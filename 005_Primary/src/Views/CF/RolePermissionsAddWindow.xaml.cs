@@ -1,4 +1,5 @@
 using System.Windows;
+using Primary.ViewModels;
 using System.Windows.Controls;
 using NLog;
 using Primary.Utils;
@@ -25,6 +26,13 @@ namespace Primary.Views.CF
         #endregion
 
         #region 控件事件
+        /// <summary>
+        /// The caller sets the view model's Id before ShowDialog; Loaded then reads that role.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as RolePermissionsAddViewModel).QueryCommand.Execute();
+        }
         #endregion
 
         #region 函数

@@ -2,7 +2,8 @@ using NLog;
 using Primary.Utils;
 using System.Windows;
 using System.Windows.Controls;
-using DatagridCellContext = Primary.Controls.DataCellContext;
+using System.Windows.Input;
+using Primary.ViewModels;
 
 namespace Primary.Views.CF
 {
@@ -26,6 +27,21 @@ namespace Primary.Views.CF
         #endregion
 
         #region 控件事件
+        /// <summary>
+        /// The search box text goes to the view model's SearchAction.
+        /// </summary>
+        private void btnSearch_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as RolePermissionsListViewModel).SearchAction(txtSearch.Text);
+        }
+
+        private void txtSearch_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter)
+            {
+                (DataContext as RolePermissionsListViewModel).SearchAction(txtSearch.Text);
+            }
+        }
         #endregion
 
         #region 函数

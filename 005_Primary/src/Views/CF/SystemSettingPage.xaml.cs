@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Core.Proxy;
 using Primary.Utils;
 
 
@@ -27,7 +28,7 @@ namespace Primary.Views.CF
         /// <summary>
         /// Always Visible; there is no permission check for this section.
         /// </summary>
-        private static Visibility SpeechSetVisible
+        public static Visibility SpeechSetVisible
         {
             get
             {
@@ -38,7 +39,7 @@ namespace Primary.Views.CF
         /// <summary>
         /// Always Visible, regardless of the user's permissions.
         /// </summary>
-        private static Visibility BalanceSetVisible
+        public static Visibility BalanceSetVisible
         {
             get
             {
@@ -50,7 +51,7 @@ namespace Primary.Views.CF
         /// Shown only when the user holds the R_AutoTrackingConfig permission, and collapsed
         /// otherwise so it takes no layout space.
         /// </summary>
-        private static Visibility AutoAddTrackVisible
+        public static Visibility AutoAddTrackVisible
         {
             get
             {
@@ -70,7 +71,7 @@ namespace Primary.Views.CF
         /// <summary>
         /// 跟踪状态配置
         /// </summary>
-        private static Visibility TrackSetVisible
+        public static Visibility TrackSetVisible
         {
             get
             {
@@ -90,7 +91,7 @@ namespace Primary.Views.CF
         /// <summary>
         /// 扣款配置
         /// </summary>
-        private static Visibility DeductionVisible
+        public static Visibility DeductionVisible
         {
             get
             {
@@ -110,7 +111,7 @@ namespace Primary.Views.CF
         /// <summary>
         /// 汇率配置
         /// </summary>
-        private static Visibility ExchangeRateVisible
+        public static Visibility ExchangeRateVisible
         {
             get
             {
