@@ -9,6 +9,7 @@ using System.Windows;
 using System.Data;
 using Primary.Models;
 using Primary.Utils;
+using Primary.Views.Sys;
 using System.ComponentModel;
 
 namespace Primary.ViewModels.Sys

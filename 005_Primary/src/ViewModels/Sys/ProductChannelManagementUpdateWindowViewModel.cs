@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
+using Primary.Views.Sys;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -807,7 +808,7 @@ namespace Primary.ViewModels.Sys
 
                 string sql = $@"SELECT C.CNAME AS NAME,C.CODE,C.ID FROM T_COUNTRY C 
                 LEFT JOIN T_PRODUCT_CHANNEL_COUNTRY  PCC ON PCC.COUNTRY_ID = C.ID WHERE PCC.STATUS=1  AND PCC.PRODUCT_CHANNEL_ID = {(Id == null ? 0 : Id)}";
-                DataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, isMaster: true);
+                DataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
             }
             catch (Exception e)
             {
