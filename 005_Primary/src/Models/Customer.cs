@@ -17,6 +17,6 @@ namespace Primary.Models
 
         public string ManagerName { get; set; }
 
-        public DateTime CreateDate { get; set; }
+        public DateTime? CreateDate { get; set; }
     }
 }
