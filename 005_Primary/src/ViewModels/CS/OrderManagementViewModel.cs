@@ -2289,14 +2289,14 @@ namespace Primary.ViewModels.CS
                 clientId = Converter.Convert<int?>(Row["CLIENT_ID"]);
                 //类似于进件的窗口
                 OrderEditingWindow win = new OrderEditingWindow();
-                (win.DataContext as ViewModels.CS.OrderEditingViewModel).Id = id;
-                    (win.DataContext as ViewModels.CS.OrderEditingViewModel).Num = null;
-                (win.DataContext as ViewModels.CS.OrderEditingViewModel).ClientId = clientId;
+                (win.DataContext as OrderEditingViewModel).Id = id;
+                    (win.DataContext as OrderEditingViewModel).Num = null;
+                (win.DataContext as OrderEditingViewModel).ClientId = clientId;
                 // For an order whose bill is already published, the editing window hides its fee
                 // section.
                 if (Converter.Convert<string>(Row["POSTSTATUS"]) == "已发布")
                 {
-                    (win.DataContext as ViewModels.CS.OrderEditingViewModel).FeeVisi = "Collapsed";
+                    (win.DataContext as OrderEditingViewModel).FeeVisi = "Collapsed";
                 }
                 bool? result = win.ShowDialog();
                 if (result == true)
