@@ -3,6 +3,7 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Models;
+using Primary.Utils;
 using Primary.Views.LC;
 using System;
 using System.Collections.Generic;
