@@ -134,7 +134,7 @@ namespace Primary.ViewModels
         //代理仓库
         public string checkinSite;
         //物品列表
-        public List<Models.Cargo> cargoList;
+        public List<OrderCargoAddParam> cargoList;
         //包裹列表
         public List<OrderPieces> orderPiecesList;
     }

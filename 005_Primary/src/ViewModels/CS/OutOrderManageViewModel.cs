@@ -1242,13 +1242,13 @@ namespace Primary.ViewModels.CS
             // export follows the user's saved header order when one exists.
             string ColumnKey = grid.GetValue(ColumnManager.IdProperty) as string;
             ColumnSettingModel data = Proxy.SerializeUtils.Deserialize<ColumnSettingModel>();
-            List<Models.Column> Columns = new List<Models.Column>();
+            List<Column> Columns = new List<Column>();
             if (data != null && ColumnKey != null && data.Setting.ContainsKey(ColumnKey))
             {
                 Columns = data.Setting[ColumnKey];
             }
             List<ExcelGridTextColumn> columns = new List<ExcelGridTextColumn>();
-            foreach (Models.Column column in Columns)
+            foreach (Column column in Columns)
             {
                 // The status column is matched by its localized header. It is exported through a
                 // converter that turns the stored code into the order-status text.

@@ -17,5 +17,14 @@ namespace Primary.Views.CS
             // Loads the markup from the paired XAML before any other setup.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's QueryCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.TotalOrderDetailsViewModel)?.QueryCommand.Execute();
+        }
     }
 }
