@@ -1,5 +1,6 @@
 using LineSetting;
 using Core.Proxy;
+using Primary.Utils;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using System;

@@ -2,6 +2,7 @@ using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
+using Primary.Utils;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
