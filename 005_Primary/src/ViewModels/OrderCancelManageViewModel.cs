@@ -70,10 +70,7 @@ namespace Primary.ViewModels
         public string OrderInterceptAuth
         {
             get { return _orderInterceptAuth; }
-            // The notification name is "ManageAuth", not the property name, so bindings to
-            // OrderInterceptAuth are not refreshed by this setter. The value shows up because it
-            // is set in the constructor before the view reads it.
-            set { _orderInterceptAuth = value; RaisePropertyChanged("ManageAuth"); }
+            set { _orderInterceptAuth = value; RaisePropertyChanged("OrderInterceptAuth"); }
         }
 
         /// <summary>
@@ -130,9 +127,7 @@ namespace Primary.ViewModels
         public string WaybillNum
         {
             get { return _WaybillNum; }
-            // The raised name is the field name, so bindings to WaybillNum do not hear this
-            // change. This matters when Query replaces the typed number with the normalized one.
-            set { _WaybillNum = value; RaisePropertyChanged("_WaybillNum"); }
+            set { _WaybillNum = value; RaisePropertyChanged("WaybillNum"); }
         }
 
         private DateTime? _beginDate;
@@ -142,9 +137,7 @@ namespace Primary.ViewModels
         public DateTime? BeginDate
         {
             get { return _beginDate; }
-            // The raised name is the field name, so a change made here is not pushed back to
-            // bindings on BeginDate.
-            set { _beginDate = value; RaisePropertyChanged("_beginDate"); }
+            set { _beginDate = value; RaisePropertyChanged("BeginDate"); }
         }
 
         private DateTime? _endDate;
@@ -154,9 +147,7 @@ namespace Primary.ViewModels
         public DateTime? EndDate
         {
             get { return _endDate; }
-            // The raised name is the field name, so a change made here is not pushed back to
-            // bindings on EndDate.
-            set { _endDate = value; RaisePropertyChanged("_endDate"); }
+            set { _endDate = value; RaisePropertyChanged("EndDate"); }
         }
 
         private string _source;

@@ -1348,7 +1348,7 @@ namespace Primary.ViewModels
             set
             {
                 _oldVolumetricWeight = value;
-                this.RaisePropertyChanged("oldVolumetricWeight");
+                this.RaisePropertyChanged("OldVolumetricWeight");
             }
         }
 

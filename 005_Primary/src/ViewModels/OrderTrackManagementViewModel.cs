@@ -77,7 +77,7 @@ namespace Primary.ViewModels
             {
                 return _visible;
             }
-            set { _visible = value; RaisePropertyChanged("visible"); }
+            set { _visible = value; RaisePropertyChanged("Visible"); }
         }
 
         private string _expressCode;
@@ -141,7 +141,7 @@ namespace Primary.ViewModels
         public string TotalWeight
         {
             get { return _totalWeight; }
-            set { _totalWeight = value; RaisePropertyChanged("totalWeight"); }
+            set { _totalWeight = value; RaisePropertyChanged("TotalWeight"); }
         }
 
         private string _managerment;
@@ -191,7 +191,7 @@ namespace Primary.ViewModels
         public List<IntEntry> DataStatus
         {
             get { return _dataStatus; }
-            set { _dataStatus = value; RaisePropertyChanged("dataStatus"); }
+            set { _dataStatus = value; RaisePropertyChanged("DataStatus"); }
         }
 
 

@@ -465,7 +465,7 @@ namespace Primary.ViewModels
             set
             {
                 _totalWeight = value;
-                RaisePropertyChanged("totalWeight");
+                RaisePropertyChanged("TotalWeight");
             }
         }
 

@@ -309,9 +309,7 @@ namespace Primary.ViewModels.CS
             set
             {
                 this._dataStatus = value;
-                // The change is raised under the name "dataStatus", which differs in case from the
-                // property name.
-                this.RaisePropertyChanged("dataStatus");
+                this.RaisePropertyChanged("DataStatus");
             }
         }
 
