@@ -1,13 +1,12 @@
+using Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
-using Primary.Foundation;
 using System.Data;
 using Primary.Models;
-using Primary.Commons;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;

@@ -1,3 +1,5 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
@@ -9,7 +11,6 @@ using NPOI.XSSF.UserModel;
 using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
-using Primary.Models.Arguments;
 using Primary.Models.Settings;
 using Primary.Utils;
 using Primary.ViewModels.WIN;

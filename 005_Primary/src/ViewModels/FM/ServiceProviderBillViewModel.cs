@@ -1,6 +1,7 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
-using Primary.Commons;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;

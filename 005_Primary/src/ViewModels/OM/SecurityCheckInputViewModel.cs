@@ -1,3 +1,4 @@
+using Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -11,7 +12,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Primary.Common;
 using Primary.Utils;
 using Primary.Views.WIN;
 

@@ -1,10 +1,11 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using ICSharpCode.AvalonEdit.Utils;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Data;
-using Primary.Dialogs;
 using Primary.ViewModels.LC;
 using Primary.ViewModels.WIN;
 using Primary.Utils;
