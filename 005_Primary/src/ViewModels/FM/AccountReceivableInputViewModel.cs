@@ -204,7 +204,7 @@ namespace Primary.ViewModels.FM
 
         public AccountReceivableInputViewModel()
         {
-            if (Utils.UserPermition.HasPermition("R_AccountReceivable"))
+            if (Core.Proxy.UserPermition.HasPermition("R_AccountReceivable"))
             {
                 IsVisi = Visibility.Collapsed;
             }

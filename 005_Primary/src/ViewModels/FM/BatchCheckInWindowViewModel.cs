@@ -97,7 +97,7 @@ namespace Primary.ViewModels.FM
         /// </summary>
         private void ImportDetail()
         {
-            DataTable = DataRequest.Query("select '' WAYBILL_NUM,''DES,''TRANSFER_NUM,''WEIGHT,''LENGTH,''WIDTH,''HEIGHT,'' MEMO,'' RESULT from dual ", DataColumnUtils.IsSelectedDefaultFalse, DataColumnUtils.CHECK_RESULT);
+            DataTable = DataRequest.Query("select '' WAYBILL_NUM,''DES,''TRANSFER_NUM,''WEIGHT,''LENGTH,''WIDTH,''HEIGHT,'' MEMO,'' RESULT from dual ", new[] { DataColumnUtils.IsSelectedDefaultFalse, DataColumnUtils.CHECK_RESULT });
             Dictionary<string, string> map = new Dictionary<string, string>();
             map.Add(Language.Get("Lang.WaybillNumber"), "WAYBILL_NUM");
             map.Add(Language.Get("Lang.Des"), "DES");

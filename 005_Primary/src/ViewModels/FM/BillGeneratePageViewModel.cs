@@ -171,7 +171,7 @@ namespace Primary.ViewModels.FM
         {
             // Users without W_ClientBill permission get the bill menu collapsed. The commands
             // themselves are still created.
-            if (UserPermition.HasPermition("W_ClientBill"))
+            if (Core.Proxy.UserPermition.HasPermition("W_ClientBill"))
             {
                 MenuVisible = Visibility.Visible;
             }

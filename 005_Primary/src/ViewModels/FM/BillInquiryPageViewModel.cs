@@ -4,6 +4,8 @@ using Core.Proxy;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
+using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
+using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.ViewModels.WIN;
 using Primary.Views.FM;
@@ -501,7 +503,7 @@ namespace Primary.ViewModels.FM
             {
                 IsVisi = Visibility.Visible;
             }
-            if (UserPermition.HasPermition("W_BillDeferredAndCollected"))
+            if (Core.Proxy.UserPermition.HasPermition("W_BillDeferredAndCollected"))
             {
                 BillVisi = "Visible";
             }
@@ -732,7 +734,7 @@ namespace Primary.ViewModels.FM
 
                 // Users holding this permission see only bills whose client manager name equals
                 // their own account.
-                if (UserPermition.HasPermition("Q_Bill"))
+                if (Core.Proxy.UserPermition.HasPermition("Q_Bill"))
                 {
                     parameters.Add(Environmental.Account);
                     whereSql += " and c.manager_name= ?";
@@ -1059,7 +1061,7 @@ namespace Primary.ViewModels.FM
                                 return;
                             }
                             var json = JsonConvert.SerializeObject(list);
-                            Result<int?> res = DataRequest.Post<int?>("/fm/clientBill/delete", json, timeOut: 5 * 60 * 1000);
+                            Result<int?> res = DataRequest.Post<int?>("/fm/clientBill/delete", json, timeout: 5 * 60 * 1000);
 
                             if (res.Status == "success")
                             {
@@ -1223,7 +1225,7 @@ namespace Primary.ViewModels.FM
                     return;
                 }
                 var json = JsonConvert.SerializeObject(list);
-                Result<object> result = DataRequest.Post<object>("/fm/clientBill/release", json, timeOut: 5 * 60 * 1000);
+                Result<object> result = DataRequest.Post<object>("/fm/clientBill/release", json, timeout: 5 * 60 * 1000);
                 if (result.Status == "success")
                 {
                     Toast.Show(Language.Get("Lang.ReleasedSuccess"));
@@ -1282,7 +1284,7 @@ namespace Primary.ViewModels.FM
                         });
                         try
                         {
-                            Result<int?> result = DataRequest.Post<int?>("/fm/clientBill/addBillProcessing", json, timeOut: 5 * 60 * 1000);
+                            Result<int?> result = DataRequest.Post<int?>("/fm/clientBill/addBillProcessing", json, timeout: 5 * 60 * 1000);
                             if (result.Status == "success")
                             {
                                 // Reloading the row picks up the new collection count computed by
@@ -1400,7 +1402,7 @@ namespace Primary.ViewModels.FM
                             memo = data["MEMO"].ToString().Convert<string>(),
                             status = status
                         });
-                        Result<object> result = DataRequest.Post<object>("/fm/clientBill/update", json, timeOut: 5 * 60 * 1000);
+                        Result<object> result = DataRequest.Post<object>("/fm/clientBill/update", json, timeout: 5 * 60 * 1000);
                         if (result.Status == "success")
                         {
                             foreach (DataRow data2 in DataList.Rows)
@@ -1679,7 +1681,7 @@ namespace Primary.ViewModels.FM
                     billType = billType
                 };
                 var json = JsonConvert.SerializeObject(obj);
-                Result<object> result = DataRequest.Post<object>("/fm/clientBill/downloadExecl", json, timeOut: 5 * 60 * 1000);
+                Result<object> result = DataRequest.Post<object>("/fm/clientBill/downloadExecl", json, timeout: 5 * 60 * 1000);
                 if (result.Status == "success")
                 {
                     SaveFileDialog sfd = new SaveFileDialog

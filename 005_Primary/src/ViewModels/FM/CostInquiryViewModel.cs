@@ -373,7 +373,7 @@ namespace Primary.ViewModels.FM
         public CostInquiryViewModel()
         {
             // The cost-editing menu is shown only to users who hold the W_Cost permission.
-            if (UserPermition.HasPermition("W_Cost"))
+            if (Core.Proxy.UserPermition.HasPermition("W_Cost"))
             {
                 MenuVisible = Visibility.Visible;
             }

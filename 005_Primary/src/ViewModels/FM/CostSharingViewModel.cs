@@ -229,7 +229,7 @@ namespace Primary.ViewModels.FM
                 try
                 {
                     string json = JsonConvert.SerializeObject(item);
-                    var result = DataRequest.Post<int?>("/fm/cost/share", json, timeOut: 300000);
+                    var result = DataRequest.Post<int?>("/fm/cost/share", json, timeout: 300000);
                     if (result.Status == "success")
                     {
                         row["RunResult"] = Language.Get("Lang.RunSuccess");

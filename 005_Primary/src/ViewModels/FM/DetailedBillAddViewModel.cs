@@ -90,7 +90,7 @@ namespace Primary.ViewModels.FM
                 }
 
                 string json = JsonConvert.SerializeObject(item);
-                var result = DataRequest.Post<List<ReturnData>>("/fm/clientBill/addBillItem", json, timeOut: 300000);
+                var result = DataRequest.Post<List<ReturnData>>("/fm/clientBill/addBillItem", json, timeout: 300000);
 
                 if (result.Status == "success")
                 {
@@ -151,7 +151,7 @@ namespace Primary.ViewModels.FM
                 }
 
                 string json = JsonConvert.SerializeObject(item);
-                var result = DataRequest.Post<List<ReturnData>>("/fm/clientBill/addBillItem", json, timeOut: 300000);
+                var result = DataRequest.Post<List<ReturnData>>("/fm/clientBill/addBillItem", json, timeout: 300000);
                 
                 if (result.Status == "success")
                 {

@@ -42,7 +42,7 @@ namespace Primary.ViewModels.FM
 
         public IndemnityViewModel()
         {
-            if (UserPermition.HasPermition("W_Compensation"))
+            if (Core.Proxy.UserPermition.HasPermition("W_Compensation"))
             {
                 MenuVisible = Visibility.Visible;
             }

@@ -42,7 +42,7 @@ namespace Primary.ViewModels.FM
         {
 
             // The add menu is shown only to users who hold this permission.
-            if (Utils.UserPermition.HasPermition("W_ServiceProviderPayment")) {
+            if (Core.Proxy.UserPermition.HasPermition("W_ServiceProviderPayment")) {
                 MenuVisible = Visibility.Visible;
             }else
             {

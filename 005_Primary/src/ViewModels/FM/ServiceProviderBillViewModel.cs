@@ -365,7 +365,7 @@ namespace Primary.ViewModels.FM
 
             // The menu is shown only to users holding the W_ServiceProviderBill permission, and
             // this is checked once, when the view model is built.
-            if (UserPermition.HasPermition("W_ServiceProviderBill"))
+            if (Core.Proxy.UserPermition.HasPermition("W_ServiceProviderBill"))
             {
                 MenuVisible = Visibility.Visible;
             }

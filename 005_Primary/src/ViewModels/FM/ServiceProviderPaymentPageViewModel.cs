@@ -20,6 +20,8 @@ namespace Primary.ViewModels.FM {
 
     using Export;
     using Primary.Models.Settings;
+    using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
+    using Column = BRIVABEX.Models.Column;
     using Primary.Views.WIN;
     using Primary.Ext;
 
@@ -518,7 +520,7 @@ namespace Primary.ViewModels.FM {
             // 获取配置的列
             string id = (string)grid.GetValue(Ext.ColumnManager.IdProperty);
             ColumnSettingModel res = SerializeUtils.Deserialize<ColumnSettingModel>();
-            List<Models.Column> setColumns = new List<Models.Column>();
+            List<Column> setColumns = new List<Column>();
             if (res != null && id != null && res.Setting.ContainsKey(id)) {
                 setColumns = res.Setting[id];
             }

@@ -14,6 +14,8 @@ namespace Primary.ViewModels.FM
     using Primary.Ext;
     using Primary.Models;
     using Primary.Models.Settings;
+    using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
+    using Column = BRIVABEX.Models.Column;
     using Primary.Utils;
     using Primary.Views.FM;
     using Primary.Views.WIN;

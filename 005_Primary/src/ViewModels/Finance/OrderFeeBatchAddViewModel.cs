@@ -158,12 +158,12 @@ namespace Primary.ViewModels.Finance
             {
                 IsHiddenUpdateCommand = VisibilityModel.COLLAPSED;
                 IsHiddenExportCommand = VisibilityModel.COLLAPSED;
-                if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddFee"))
-                   || UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdateFee")))
+                if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddFee"))
+                   || Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdateFee")))
                 {
                     IsHiddenUpdateCommand = VisibilityModel.VISIBLE;
                 }
-                if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ImportFee")))
+                if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ImportFee")))
                 {
                     IsHiddenExportCommand = VisibilityModel.VISIBLE;
                 }

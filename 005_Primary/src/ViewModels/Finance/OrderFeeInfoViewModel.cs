@@ -321,11 +321,11 @@ namespace Primary.ViewModels.Finance
             }
             IsHiddenUpdateCommand = VisibilityModel.COLLAPSED;
             IsHiddenResetChargedCommand = VisibilityModel.COLLAPSED;
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdateFee")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdateFee")))
             {
                 IsHiddenUpdateCommand = VisibilityModel.VISIBLE;
             }
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ResetFee")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ResetFee")))
             {
                 IsHiddenResetChargedCommand = VisibilityModel.VISIBLE;
             }
@@ -361,21 +361,21 @@ namespace Primary.ViewModels.Finance
 
             if (IsPayMent != null && IsPayMent == 1)
             {
-                if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdatePublishedFee")))
+                if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdatePublishedFee")))
                 {
                     isUpdatePublishedFee = 1;
                 }
 
                 if (IsHiddenUpdateCommand.Equals(VisibilityModel.COLLAPSED))
                 {
-                    if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddReplenishment"))||UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdatePublishedFee")))
+                    if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddReplenishment"))||Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdatePublishedFee")))
                     {
                         IsHiddenUpdateCommand = VisibilityModel.VISIBLE;
                     }
                 }
                 else
                 {
-                    if (!UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddReplenishment")))
+                    if (!Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddReplenishment")))
                     {
                         IsHiddenUpdateCommand = VisibilityModel.COLLAPSED;
                     }

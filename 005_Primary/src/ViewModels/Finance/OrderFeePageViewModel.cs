@@ -8,6 +8,8 @@ using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
+using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
+using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.Views;
 using Primary.Views.WIN;
@@ -900,38 +902,38 @@ namespace Primary.ViewModels.Finance
             IsHiddenChargebackCommand = VisibilityModel.COLLAPSED;
 
 
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddFee")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddFee")))
             {
                 IsHiddenAddCommand = VisibilityModel.VISIBLE;
                 IsHiddenUpdateCommand = VisibilityModel.VISIBLE;
             }
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdateFee")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.UpdateFee")))
             {
                 IsHiddenAddCommand = VisibilityModel.VISIBLE;
                 IsHiddenUpdateCommand = VisibilityModel.VISIBLE;
             }
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ImportFee")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ImportFee")))
             {
                 IsHiddenExportCommand = VisibilityModel.VISIBLE;
             }
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddChargeback")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.AddChargeback")))
             {
                 IsHiddenChargebackCommand = VisibilityModel.VISIBLE;
                 IsHiddenCheckBillCommand = VisibilityModel.VISIBLE;
             }
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ResetWeight")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ResetWeight")))
             {
                 IsHiddenResetBillWeightCommand = VisibilityModel.VISIBLE;
             }
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ResetFee")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ResetFee")))
             {
                 IsHiddenResetChargedCommand = VisibilityModel.VISIBLE;
             }
-            if (UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ReleaseFee")))
+            if (Core.Proxy.UserPermition.HasPermition(Language.TryGet("Lang.RolePermissionsSetting.ReleaseFee")))
             {
                 IsHiddenReleaseCommand = VisibilityModel.VISIBLE;
             }
-            if (UserPermition.HasPermition("Q_Client"))
+            if (Core.Proxy.UserPermition.HasPermition("Q_Client"))
             {
                 IsHiddenManagermentCommand = VisibilityModel.COLLAPSED;
             }
@@ -1786,7 +1788,7 @@ namespace Primary.ViewModels.Finance
                 // Environmental.Name, and ManagerNameId is ignored for them. The constructor hides
                 // the manager selector for the same permission. For other users the Lang.All entry
                 // means no manager filter.
-                if (UserPermition.HasPermition("Q_Client"))
+                if (Core.Proxy.UserPermition.HasPermition("Q_Client"))
                 {
                     parameters.Add(Environmental.Name);
                     sql += " and ( ot.manager_name = ? )";

@@ -13,6 +13,8 @@ using Newtonsoft.Json;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
+using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
+using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.Views.WIN;
 
@@ -449,7 +451,7 @@ t.waybill_num,
         {
             // The generate-bill button is set visible only for users with the BillSendoutAdd
             // permission.
-            if (UserPermition.HasPermition("BillSendoutAdd"))
+            if (Core.Proxy.UserPermition.HasPermition("BillSendoutAdd"))
             {
                 Permition.GenerateBillVisible = Visibility.Visible;
             }

@@ -2,6 +2,8 @@ using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Primary.Models.Settings;
+using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
+using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.Views.WIN;
 using System;
@@ -361,13 +363,13 @@ i.depot_code depot_name,
             // default column set below is used.
             string Id = (string)grid.GetValue(Ext.ColumnManager.IdProperty);
             ColumnSettingModel rs = SerializeUtils.Deserialize<ColumnSettingModel>();
-            List<Models.Column> Columns = new List<Models.Column>();
+            List<Column> Columns = new List<Column>();
             if (rs != null && Id != null && rs.Setting.ContainsKey(Id))
             {
                 Columns = rs.Setting[Id];
             }
             List<Export.ExcelGridTextColumn> btnlist = new List<Export.ExcelGridTextColumn>();
-            foreach (Models.Column Column in Columns)
+            foreach (Column Column in Columns)
             {
                 // The state column gets a converter so that the export shows the payment-status
                 // text rather than the stored code.
@@ -783,7 +785,7 @@ i.depot_code depot_name,
         /// </summary>
         private void MenuInit()
         {
-            if (UserPermition.HasPermition("BillWarehouseAdd"))
+            if (Core.Proxy.UserPermition.HasPermition("BillWarehouseAdd"))
             {
                 Permition.GenerateBillVisible = System.Windows.Visibility.Visible;
             }

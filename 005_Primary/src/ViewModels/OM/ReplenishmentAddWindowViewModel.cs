@@ -345,7 +345,7 @@ namespace Primary.ViewModels.OM
             {
                 if (OperType.Equals("Add"))
                 {
-                    var result = Core.Proxy.DataRequest.Post<string>("/charge/add", postJson, isAuth: true);
+                    var result = Core.Proxy.DataRequest.Post<string>("/charge/add", postJson);
                     if (result.Status == "success")
                     {
                         Toast.Show(Core.Proxy.Language.Get("Lang.AddSuccess"));
@@ -359,7 +359,7 @@ namespace Primary.ViewModels.OM
                 }
                 else if (OperType.Equals("Mod"))
                 {
-                    var result = Core.Proxy.DataRequest.Post<string>("/charge/update", postJson, isAuth: true);
+                    var result = Core.Proxy.DataRequest.Post<string>("/charge/update", postJson);
                     if (result.Status == "success")
                     {
                         Toast.Show(Core.Proxy.Language.Get("Lang.UpdateSuccess"));

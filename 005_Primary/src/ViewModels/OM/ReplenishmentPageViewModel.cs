@@ -268,7 +268,7 @@ namespace Primary.ViewModels.OM
         {
            
             //运营菜单权限
-            if (UserPermition.HasPermition("W_ClientBill"))
+            if (Core.Proxy.UserPermition.HasPermition("W_ClientBill"))
             {
                  MenuVisible = Visibility.Visible;
             }

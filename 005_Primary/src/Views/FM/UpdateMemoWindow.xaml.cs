@@ -1,4 +1,3 @@
-using ICSharpCode.AvalonEdit.Search;
 using System.Windows;
 
 namespace Primary.Views.FM
