@@ -17,6 +17,8 @@ using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
 using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.Views.WIN;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.FinanceManage
 {
