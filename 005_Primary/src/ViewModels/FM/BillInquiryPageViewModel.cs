@@ -25,7 +25,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using MessageBox = System.Windows.MessageBox;
 using DataGrid = System.Windows.Controls.DataGrid;
 

@@ -24,7 +24,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.FM
 {

@@ -23,7 +23,6 @@ namespace Primary.ViewModels.FM {
     using Export;
     using Primary.Models.Settings;
     using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
-    using Column = BRIVABEX.Models.Column;
     using Primary.Views.WIN;
     using Primary.Ext;
 

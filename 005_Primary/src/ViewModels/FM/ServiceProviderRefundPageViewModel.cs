@@ -24,7 +24,6 @@ namespace Primary.ViewModels.FM
     using Microsoft.Practices.Prism.ViewModel;
     using System.Data;
     using BRIVABEX.Models.Settings;
-    using Column = BRIVABEX.Models.Column;
 
     /// <summary>
     /// 服务商退款ViewModel

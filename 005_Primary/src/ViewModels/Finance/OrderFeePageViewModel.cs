@@ -25,7 +25,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using DataGrid = System.Windows.Controls.DataGrid;
 using DataTable = System.Data.DataTable;
 using MessageBox = System.Windows.MessageBox;

@@ -18,7 +18,6 @@ using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.Views.WIN;
 using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.FinanceManage
 {

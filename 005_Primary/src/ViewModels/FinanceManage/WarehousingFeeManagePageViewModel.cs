@@ -14,7 +14,6 @@ using System.Linq;
 using System.Windows;
 using Newtonsoft.Json;
 using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 
 namespace Primary.ViewModels.FinanceManage
 {
