@@ -279,7 +279,7 @@ namespace Primary.ViewModels
         {
             // OrderTrackingAuth holds a WPF Visibility name, so the view can bind to it directly
             // and hide the parts that need the W_OrderTracking permission.
-            this.IsDisplayM = UserPermition.HasPermition("W_OrderTracking");
+            this.IsDisplayM = Core.Proxy.UserPermition.HasPermition("W_OrderTracking");
             if (IsDisplayM)
             {
                 OrderTrackingAuth = "Visible";

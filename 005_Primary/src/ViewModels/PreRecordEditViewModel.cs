@@ -1114,12 +1114,12 @@ namespace Primary.ViewModels
                     order.source =Dic["SOURCE"].ToString();
                 }
                
-                order.cargoList = new List<Cargo>();
+                order.cargoList = new List<OrderCargoAddParam>();
                 if (Data != null)
                 {
                     foreach (DataRow row in Data.Rows)
                     {
-                        Cargo cargo = new Cargo();
+                        OrderCargoAddParam cargo = new OrderCargoAddParam();
                         // Every cargo line is stamped with the order's Id. A null Id converts to
                         // the int default.
                         cargo.orderId = Converter.Convert<int>(Id);

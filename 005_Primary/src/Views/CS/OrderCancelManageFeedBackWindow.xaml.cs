@@ -17,5 +17,14 @@ namespace Primary.Views.CS
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's QueryCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.OrderCancelManageFeedBackViewModel)?.QueryCommand.Execute();
+        }
     }
 }

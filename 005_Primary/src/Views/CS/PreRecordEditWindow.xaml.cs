@@ -16,6 +16,15 @@ namespace Primary.Views.CS
             // FEE.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's QueryCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.PreRecordEditViewModel)?.QueryCommand.Execute();
+        }
         /// <summary>
         /// Preview events tunnel, so this runs before the text box handles the click itself.
         /// </summary>

@@ -21,5 +21,14 @@ namespace Primary.Views.OM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's LoadedCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.OM.ProblemPieceDetailWindowViewModel)?.LoadedCommand.Execute();
+        }
     }
 }
