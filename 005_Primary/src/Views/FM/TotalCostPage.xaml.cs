@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Export;
 using Primary.Views.WIN;
 
@@ -17,6 +18,22 @@ namespace Primary.Views.FM
         public TotalCostPage()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The search box text goes to the view model's SearchAction.
+        /// </summary>
+        private void btnSearch_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.TotalCostViewModel).SearchAction(txtSearch.Text);
+        }
+
+        private void txtSearch_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter)
+            {
+                (DataContext as Primary.ViewModels.FM.TotalCostViewModel).SearchAction(txtSearch.Text);
+            }
         }
     }
 }
