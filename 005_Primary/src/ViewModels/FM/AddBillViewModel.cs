@@ -126,7 +126,7 @@ namespace Primary.ViewModels.FM
             set
             {
                 _billType = value;
-                RaisePropertyChanged("PaymentStatus");
+                RaisePropertyChanged("BillType");
             }
         }
 

@@ -191,7 +191,7 @@ namespace Primary.ViewModels.FM
             set
             {
                 _totalWeight = value;
-                RaisePropertyChanged("totalWeight");
+                RaisePropertyChanged("TotalWeight");
             }
         }
         private string _billVisi;
@@ -413,7 +413,7 @@ namespace Primary.ViewModels.FM
             set
             {
                 _visible = value;
-                RaisePropertyChanged("visible");
+                RaisePropertyChanged("Visible");
             }
         }
 

@@ -446,9 +446,7 @@ namespace Primary.ViewModels.FM
             set
             {
                 this._totalWeight = value;
-                // This notification uses the name "totalWeight", which differs in case from the
-                // property name TotalWeight.
-                base.RaisePropertyChanged("totalWeight");
+                base.RaisePropertyChanged("TotalWeight");
             }
         }
 
