@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 
 using Core;
-using Common;
 
 #endregion
 
@@ -27,7 +26,7 @@ namespace Primary
         public void Run()
         {
             // Publishes the imported list globally, so code without MEF imports can reach it.
-            Proxy.Global.ScanWeightData = ScanWeightData;
+            Core.Proxy.Global.ScanWeightData = ScanWeightData;
         }
     }
 

@@ -1,9 +1,10 @@
+using Controls;
+using Controls.ViewModels;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Primary.Utils;
-using Primary.Utils.Validate;
 using Primary.ViewModels.CM;
 using Primary.ViewModels.WIN;
 using Primary.Views.CM;

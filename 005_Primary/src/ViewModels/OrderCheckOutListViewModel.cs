@@ -1,3 +1,6 @@
+using Controls;
+using Controls.ViewModels;
+using BRIVABEX.Models.Settings;
 using Core.Proxy;
 using Export;
 using Newtonsoft.Json;
@@ -20,7 +23,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Primary.ViewModels.OM;
 using Primary.ViewModels.WIN;
-using Primary.Views.WP;
 
 namespace Primary.ViewModels
 {
@@ -162,8 +164,8 @@ namespace Primary.ViewModels
         private string BaseSql;
 
         #region filter
-        private List<ServiceProvider> _serviceProviderData;
-        public List<ServiceProvider> ServiceProviderData
+        private List<Models.ServiceProvider> _serviceProviderData;
+        public List<Models.ServiceProvider> ServiceProviderData
         {
             get { return _serviceProviderData; }
             set { _serviceProviderData = value; RaisePropertyChanged("ServiceProviderData"); }

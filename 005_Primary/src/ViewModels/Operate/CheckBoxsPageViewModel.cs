@@ -1,14 +1,13 @@
+using BRIVABEX.Models.Settings;
 using Core.Proxy;
 using Export;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
-using Primary.Controls;
 using Primary.Data;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
-using Primary.Views.Operate;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

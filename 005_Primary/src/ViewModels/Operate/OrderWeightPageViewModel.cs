@@ -1,10 +1,10 @@
+using BRIVABEX.Models.Settings;
 using Core.Proxy;
 using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
 using Primary.Models.Settings;
 using Primary.Utils;
-using Primary.Views.Operate;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using System;
