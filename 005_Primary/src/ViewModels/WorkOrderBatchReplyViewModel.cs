@@ -55,7 +55,7 @@ namespace Primary.ViewModels
                     string param = JsonConvert.SerializeObject(data);
                     // Each post can wait up to 300000 ms (five minutes), and the calls run one
                     // after another on the caller's thread.
-                    var result = DataRequest.Post<int?>("/workorder/msg/add", param, Timeout: 300000);
+                    var result = DataRequest.Post<int?>("/workorder/msg/add", param, timeout: 300000);
                     if (result.Status == "success")
                     {
                         continue;

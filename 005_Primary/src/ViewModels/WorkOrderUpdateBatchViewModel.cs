@@ -134,7 +134,7 @@ namespace Primary.ViewModels
                                 // locale.
                                 var str4 = new { no = number, status = WorkOrderState, dealWithResult = DealWithResult, ClosingTime = System.DateTime.Now.ToString("G").Replace("/", "-") };
                                 string param3 = JsonConvert.SerializeObject(str4);
-                                var result1 = DataRequest.Post<string>("/workorder/update", param3, Timeout: 300000);
+                                var result1 = DataRequest.Post<string>("/workorder/update", param3, timeout: 300000);
                                 if (result1.Status == "success")
                                     continue;
                                 else
@@ -145,7 +145,7 @@ namespace Primary.ViewModels
                             }
 
                             string param1 = JsonConvert.SerializeObject(str1);
-                            var result = DataRequest.Post<string>("/workorder/update", param1, Timeout: 300000);
+                            var result = DataRequest.Post<string>("/workorder/update", param1, timeout: 300000);
                             if (result.Status == "success")
                                 continue;
                             else
@@ -162,7 +162,7 @@ namespace Primary.ViewModels
                                 continue;
                             }
                             string param2 = JsonConvert.SerializeObject(str3);
-                            var result2 = DataRequest.Post<string>("/workorder/update", param2, Timeout: 300000);
+                            var result2 = DataRequest.Post<string>("/workorder/update", param2, timeout: 300000);
                             if (result2.Status == "success")
                                 continue;
                             else

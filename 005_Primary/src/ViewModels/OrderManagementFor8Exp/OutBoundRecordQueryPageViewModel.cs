@@ -6,6 +6,8 @@ using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using System;
 using System.Collections.Generic;
@@ -16,7 +18,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using static W.Core.Controls.AutoCompleteBox;
 using Lang = Core.Proxy.Language;
 
 namespace Primary.ViewModels.OrderManagementFor8Exp

@@ -129,12 +129,12 @@ namespace Primary.ViewModels.WH
                 // posted.
                 if (string.IsNullOrEmpty(lineInfo.name))
                 {
-                    MessageBox.Show(Language.Get(Lang.Alert.Required, Lang.ContainerName));
+                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.ContainerName"));
                     return;
                 }
                 if (string.IsNullOrEmpty(lineInfo.memo))
                 {
-                    MessageBox.Show(Language.Get(Lang.Alert.Required, Lang.Memo));
+                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Memo"));
                     return;
                 }
                 // The add endpoint takes a list: this posts a one-element list, while the
@@ -144,14 +144,14 @@ namespace Primary.ViewModels.WH
                 Result<BatchResult> upRes = DataRequest.Post<BatchResult>("/storageBlock/add", query, 300000, true);
                 if (upRes.Status == "success")
                 {
-                    Utils.Toast.Show(Language.Get(Lang.AddSuccess));
+                    Utils.Toast.Show(Language.Get("Lang.AddSuccess"));
                     // Setting DialogResult closes the window, and ShowDialog returns true to the
                     // caller. On failure the window stays open so the input can be corrected.
                     win.DialogResult = true;
                 }
                 else
                 {
-                    MessageBox.Show(Language.Get(Lang.AddFailed));
+                    MessageBox.Show(Language.Get("Lang.AddFailed"));
                 }
             }
             catch (Exception ex)

@@ -401,7 +401,7 @@ namespace Primary.ViewModels.WH
             {
                 if (Row != null)
                 {
-                        if (MessageBox.Show(Language.Get(Lang.Tips.ConfirmDelete), Language.Get(Lang.Title.Alert), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
+                        if (MessageBox.Show(Language.Get("Lang.Tips.ConfirmDelete"), Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                         {
                             try
                             {
@@ -415,7 +415,7 @@ namespace Primary.ViewModels.WH
                                 Result<int?> result = DataRequest.Post<int?>("/storageBlock/delete", query, 300000, true);
                                 if (result.Status == "success")
                                 {
-                                    MessageBox.Show(Language.Get(Lang.DeleteSuccess));
+                                    MessageBox.Show(Language.Get("Lang.DeleteSuccess"));
                                     // The row is removed locally instead of re-querying, so the
                                     // current window and the other rows stay as they are.
                                     DataList.Rows.Remove(Row.Row);
@@ -423,7 +423,7 @@ namespace Primary.ViewModels.WH
                                 }
                                 else
                                 {
-                                    MessageBox.Show(Language.Get(Lang.DeleteFailed) + " " + result.Message);
+                                    MessageBox.Show(Language.Get("Lang.DeleteFailed") + " " + result.Message);
                                 }
                             }
                             catch (Exception ex)
@@ -434,7 +434,7 @@ namespace Primary.ViewModels.WH
                 }
                 else
                 {
-                    MessageBox.Show(Language.Get(Lang.PleaseCheckTheSata));
+                    MessageBox.Show(Language.Get("Lang.PleaseCheckTheSata"));
 
                 }
             }
@@ -446,7 +446,7 @@ namespace Primary.ViewModels.WH
             bool.Parse(i["IsSelected"].ToString())) select r).ToList();
                 if (rows != null && rows.Count > 0)
                 {
-                        if (MessageBox.Show(Language.Get(Lang.Tips.ConfirmDelete), Language.Get(Lang.Title.Alert), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
+                        if (MessageBox.Show(Language.Get("Lang.Tips.ConfirmDelete"), Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                         {
                             try
                             {
@@ -467,7 +467,7 @@ namespace Primary.ViewModels.WH
                                 Result<int?> result = DataRequest.Post<int?>("/storageBlock/delete", query, 300000, true);
                                 if (result.Status == "success")
                                 {
-                                    MessageBox.Show(Language.Get(Lang.DeleteSuccess));
+                                    MessageBox.Show(Language.Get("Lang.DeleteSuccess"));
                                     foreach (var DataRow in rows)
                                     {
                                         DataList.Rows.Remove(DataRow);
@@ -476,7 +476,7 @@ namespace Primary.ViewModels.WH
                                 }
                                 else
                                 {
-                                    MessageBox.Show(Language.Get(Lang.DeleteFailed) + " " + result.Message);
+                                    MessageBox.Show(Language.Get("Lang.DeleteFailed") + " " + result.Message);
                                 }
                             }
                             catch (Exception ex)
@@ -487,7 +487,7 @@ namespace Primary.ViewModels.WH
                 }
                 else
                 {
-                    MessageBox.Show(Language.Get(Lang.PleaseCheckTheSata));
+                    MessageBox.Show(Language.Get("Lang.PleaseCheckTheSata"));
 
                 }
             }
@@ -500,20 +500,20 @@ namespace Primary.ViewModels.WH
 
                 if (opDig.ShowDialog() == true)
                 {
-                    if (MessageBox.Show(Language.Get(Lang.Alert.AreYouSure, Lang.ImportData), Language.Get(Lang.Title.Alert), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
+                    if (MessageBox.Show(Language.Get("Lang.Alert.AreYouSure", "Lang.ImportData"), Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                     {
                         // Maps spreadsheet header text, in the current language, to the internal
                         // column names read below. The headers must match these texts exactly.
                         Dictionary<string, string> dict = new Dictionary<string, string>();
-                        dict.Add(Language.Get(Lang.ContainerName), "NAME");
-                        dict.Add(Language.Get(Lang.Section), "SECTION");
-                        dict.Add(Language.Get(Lang.Length), "HEIGHT");
-                        dict.Add(Language.Get(Lang.Width), "WIDTH");
-                        dict.Add(Language.Get(Lang.Height), "LENGTH");
-                        dict.Add(Language.Get(Lang.Types), "TYPE");
-                        dict.Add(Language.Get(Lang.PickingType), "PICKINGTYPE");
-                        dict.Add(Language.Get(Lang.PickingOrder), "SORTNUMBER");
-                        dict.Add(Language.Get(Lang.Memo), "MEMO");
+                        dict.Add(Language.Get("Lang.ContainerName"), "NAME");
+                        dict.Add(Language.Get("Lang.Section"), "SECTION");
+                        dict.Add(Language.Get("Lang.Length"), "HEIGHT");
+                        dict.Add(Language.Get("Lang.Width"), "WIDTH");
+                        dict.Add(Language.Get("Lang.Height"), "LENGTH");
+                        dict.Add(Language.Get("Lang.Types"), "TYPE");
+                        dict.Add(Language.Get("Lang.PickingType"), "PICKINGTYPE");
+                        dict.Add(Language.Get("Lang.PickingOrder"), "SORTNUMBER");
+                        dict.Add(Language.Get("Lang.Memo"), "MEMO");
                         
                         
                         DataTable dt = new DataTable();
@@ -557,7 +557,7 @@ namespace Primary.ViewModels.WH
                             {
 
 
-                                Error += Language.Get(Lang.Alert.Required, Lang.ContainerName);
+                                Error += Language.Get("Lang.Alert.Required", "Lang.ContainerName");
                                 Error += "\r\n";
                                 continue;
                             }
@@ -570,7 +570,7 @@ namespace Primary.ViewModels.WH
                         Result<BatchResult> upRes = DataRequest.Post<BatchResult>("/storageBlock/add", query, 300000, true);
                         if (upRes.Status != "success")
                         {
-                            Error += Language.Get(Lang.SaveFailed) + upRes.Message;
+                            Error += Language.Get("Lang.SaveFailed") + upRes.Message;
                         }
                         // Any row or server error is shown in a text window and the list is not
                         // reloaded. Otherwise a toast is shown and the first window is reloaded.
@@ -583,7 +583,7 @@ namespace Primary.ViewModels.WH
                         }
                         else
                         {
-                            Primary.Utils.Toast.Show(Language.Get(Lang.ImportSuccess));
+                            Primary.Utils.Toast.Show(Language.Get("Lang.ImportSuccess"));
                             Query("1");
                         }
                     }
@@ -596,16 +596,16 @@ namespace Primary.ViewModels.WH
                 // filled-in template's headers match the import header texts.
                 ExportUtils.DownloadTemplate(new List<ExcelGridTextColumn>
                 {
-                    new ExcelGridTextColumn(Language.Get(Lang.ContainerName), "NAME"),
-                    new ExcelGridTextColumn(Language.Get(Lang.Section), ""),
-                    new ExcelGridTextColumn(Language.Get(Lang.Length), "HEIGHT"),
-                    new ExcelGridTextColumn(Language.Get(Lang.Width), "WIDTH"),
-                    new ExcelGridTextColumn(Language.Get(Lang.Height), "LENGTH"),
-                    new ExcelGridTextColumn(Language.Get(Lang.Types), "STATUS"),
-                    new ExcelGridTextColumn(Language.Get(Lang.PickingType), ""),
-                    new ExcelGridTextColumn(Language.Get(Lang.PickingOrder), ""),
-                    new ExcelGridTextColumn(Language.Get(Lang.Memo), "MEMO"),
-                }, Language.Get(Lang.Template));
+                    new ExcelGridTextColumn(Language.Get("Lang.ContainerName"), "NAME"),
+                    new ExcelGridTextColumn(Language.Get("Lang.Section"), ""),
+                    new ExcelGridTextColumn(Language.Get("Lang.Length"), "HEIGHT"),
+                    new ExcelGridTextColumn(Language.Get("Lang.Width"), "WIDTH"),
+                    new ExcelGridTextColumn(Language.Get("Lang.Height"), "LENGTH"),
+                    new ExcelGridTextColumn(Language.Get("Lang.Types"), "STATUS"),
+                    new ExcelGridTextColumn(Language.Get("Lang.PickingType"), ""),
+                    new ExcelGridTextColumn(Language.Get("Lang.PickingOrder"), ""),
+                    new ExcelGridTextColumn(Language.Get("Lang.Memo"), "MEMO"),
+                }, Language.Get("Lang.Template"));
 
             }
         }

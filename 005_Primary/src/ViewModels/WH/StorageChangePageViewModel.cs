@@ -14,8 +14,9 @@ using Newtonsoft.Json;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
-using static Primary.ViewModels.PrintSettingViewModel;
 using Primary.Views.WH;
 
 namespace Primary.ViewModels.WH

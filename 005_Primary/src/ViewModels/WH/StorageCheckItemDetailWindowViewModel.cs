@@ -281,7 +281,7 @@ namespace Primary.ViewModels.WH
                 // The page window comes from PageArgument.RowsStart and RowsEnd. The ORDER BY from
                 // BaseSqlOrder is placed after the empty filter.
                 this.QuerySql = SqlUtils.ConvertSql(string.Format(this.BaseSql, this.parameter, this.BaseSqlOrder), PageArgument.RowsStart, PageArgument.RowsEnd);
-                this.DataList = DataRequest.Query(QuerySql, this.Parameters.ToArray(), isAddIsSelect: DataColumnUtils.IsSelectedDefaultFalse, isDistinct: true);
+                this.DataList = DataRequest.Query(QuerySql, this.Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
 
 
             }

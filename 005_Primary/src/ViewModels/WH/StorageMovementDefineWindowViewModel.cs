@@ -123,7 +123,7 @@ namespace Primary.ViewModels.WH
                 }
                 string strData = JsonConvert.SerializeObject(data);
 
-                JsonResult<int?> result = DataRequest.Post<int?>("/XXX/XXX", strData);
+                Result<int?> result = DataRequest.Post<int?>("/XXX/XXX", strData);
 
                 // Any status other than "success" keeps the dialog open.
                 if (result.Status == "success")

@@ -176,7 +176,7 @@ namespace Primary.ViewModels.WarehouseManage
                 };
                 string json = Newtonsoft.Json.JsonConvert.SerializeObject(dict);
                 // The timeout is in milliseconds: 300000 is five minutes for each post.
-                var result = DataRequest.Post<int?>("Primary/sendin/package/detail", json,TimeOut:300000, ShowLog:true);
+                var result = DataRequest.Post<int?>("Primary/sendin/package/detail", json, 300000, true);
                 if (result.Status != "success")
                 {
                     error += result.Message;
@@ -204,7 +204,7 @@ namespace Primary.ViewModels.WarehouseManage
                 }
                 
                 // Packages of the chosen order load with the selection column set to false.
-                DataList = DataRequest.Query(string.Format("SELECT * FROM t_package where sendin_order_id = {0} ", id), DataColumnUtils.IsSelectedDefaultFalse, ShowLog: true);
+                DataList = DataRequest.Query(string.Format("SELECT * FROM t_package where sendin_order_id = {0} ", id), DataColumnUtils.IsSelectedDefaultFalse, true);
             }
             catch (Exception)
             {
@@ -238,7 +238,7 @@ namespace Primary.ViewModels.WarehouseManage
                 }
                 // Each double-click replaces DetailList with the lines of that package, and those
                 // lines are not selected by default.
-                DetailList = DataRequest.Query(string.Format("SELECT * FROM t_package_detail where package_id  ={0}", id), DataColumnUtils.IsSelectedDefaultFalse, ShowLog: true);
+                DetailList = DataRequest.Query(string.Format("SELECT * FROM t_package_detail where package_id  ={0}", id), DataColumnUtils.IsSelectedDefaultFalse, true);
             }
             catch (Exception)
             {
@@ -264,7 +264,7 @@ namespace Primary.ViewModels.WarehouseManage
             // Clone copies only the schema, and the query result replaces it on the next line.
             DataTable temp = DataList.Clone();
            
-            temp = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, ShowLog: true);
+            temp = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
 
             // Only the first row of the result is used. ItemArray is copied by position, so the
             // columns of BaseSql must match DataList's columns in the same order.

@@ -412,7 +412,7 @@ namespace Primary.ViewModels.WarehouseManage
             // there is no id or no saved layout, columns stays empty and the fixed default column
             // list below is used.
             string gId = (string)grid.GetValue(Ext.ColumnManager.IdProperty);
-            var ss = SerializeUtils.Deserialize<Models.Settings.ColumnSettingModel>();
+            var ss = SerializeUtils.Deserialize<BRIVABEX.Models.Settings.ColumnSettingModel>();
             List<Column> columns = new List<Column>();
             if (ss != null && gId != null && ss.Setting.ContainsKey(gId))
             {

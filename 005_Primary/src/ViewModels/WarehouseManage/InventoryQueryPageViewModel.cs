@@ -10,6 +10,8 @@ using Microsoft.Practices.Prism.ViewModel;
 using Controls;
 
 using Primary.Models.Settings;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Primary.Models;
 using Primary.Views.WarehouseManage;
 using Primary.Views;
@@ -831,7 +833,7 @@ namespace Primary.ViewModels.WarehouseManage
                                 keys.Add(key);
                             }
                             var param = JsonConvert.SerializeObject(keys);
-                            var result = DataRequest.Post<int?>("/XX/XX/XX", param, timeout: 300 * 1000, auth: true);
+                            var result = DataRequest.Post<int?>("/XX/XX/XX", param, 300 * 1000, true);
                             if (result.Status == "success")
                             {
                                 MessageBox.Show(Language.Get("Lang.DeleteSuccess"));
@@ -893,7 +895,7 @@ namespace Primary.ViewModels.WarehouseManage
 
                         // The request runs on a worker thread with a 300-second timeout so the
                         // screen stays responsive.
-                        var result = DataRequest.Post<int?>("/inventory/sync", param, timeout: 300 * 1000, auth: true);
+                        var result = DataRequest.Post<int?>("/inventory/sync", param, 300 * 1000, true);
 
                         if (result.Status.Equals("success"))
                         {

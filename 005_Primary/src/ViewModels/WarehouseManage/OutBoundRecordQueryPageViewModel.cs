@@ -735,8 +735,8 @@ namespace Primary.ViewModels.WarehouseManage
             // The id is read from an attached property on the grid. A grid without this property
             // gives null, and the export then falls back to the default columns.
             string id = (string)grid.GetValue(ColumnManager.IdProperty);
-            Models.Settings.ColumnSettingModel setting = SerializeUtils.Deserialize<Models.Settings.ColumnSettingModel>();
-            List<Models.Column> columns = new List<Models.Column>();
+            BRIVABEX.Models.Settings.ColumnSettingModel setting = SerializeUtils.Deserialize<BRIVABEX.Models.Settings.ColumnSettingModel>();
+            List<BRIVABEX.Models.Column> columns = new List<BRIVABEX.Models.Column>();
             if (setting != null && id != null && setting.Setting.ContainsKey(id))
             {
                 columns = setting.Setting[id];

@@ -4,6 +4,8 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Primary.Models;
 using Primary.Models.Settings;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using System;
 using System.Collections.Generic;

@@ -9,6 +9,8 @@ using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
+using BRIVABEX.Models.Settings;
+using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.ViewModels.WIN;
 using Primary.Views.WIN;
