@@ -1,5 +1,6 @@
 using Primary.Models;
 using System.Windows;
+using Primary.ViewModels.WorkOrderManage;
 using System.Windows.Controls;
 
 namespace Primary.Views.WorkOrderManage
@@ -16,6 +17,14 @@ namespace Primary.Views.WorkOrderManage
         public WorkOrderBatchAddWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands the input grid to the view model when the window opens.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as WorkOrderBatchAddViewModel).LoadedCommand.Execute(dg);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Windows;
+using Primary.ViewModels.WorkOrderManage;
 
 namespace Primary.Views.WorkOrderManage
 {
@@ -13,6 +14,14 @@ namespace Primary.Views.WorkOrderManage
         public WorkOrderChatWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Loads the messages of the work order whose id the caller set into the list.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as WorkOrderChatViewModel).LoadedCommand.Execute(box);
         }
     }
 }

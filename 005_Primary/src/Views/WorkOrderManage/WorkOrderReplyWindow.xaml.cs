@@ -1,5 +1,6 @@
 using Primary.Data;
 using System.Windows;
+using Primary.ViewModels.WorkOrderManage;
 using System.Windows.Controls;
 
 namespace Primary.Views.WorkOrderManage
@@ -20,6 +21,14 @@ namespace Primary.Views.WorkOrderManage
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
             MessageBox.Show("hello");
+        }
+
+        /// <summary>
+        /// Reads the work order whose ids the caller set before ShowDialog.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as WorkOrderReplyViewModel).LoadedCommand.Execute();
         }
     }
 }
