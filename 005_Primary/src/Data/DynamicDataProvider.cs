@@ -10,7 +10,7 @@ namespace Primary.Data
     /// <summary>
     /// 统一动态数据提供者
     /// </summary>
-    public class DynamicDataProvider
+    public partial class DynamicDataProvider
     {
         /// <summary>
         /// Built with this constructor, Cache and Optional are both false: every list is loaded

@@ -11,7 +11,7 @@ namespace Primary.Data
     /// a translated label. Every getter builds a new list on each read, so callers may change the
     /// returned list without affecting later reads.
     /// </summary>
-    public class EnumProvider
+    public partial class EnumProvider
     {
         public List<IntEntry> CooperationState
         {

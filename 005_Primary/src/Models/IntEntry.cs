@@ -3,7 +3,7 @@ namespace Primary.Models
     /// <summary>
     /// A choice-list entry with an int value (Data/EnumProvider). The "none" entry has only its Name, so its Value is null.
     /// </summary>
-    public class IntEntry
+    public partial class IntEntry
     {
         public int? Value { get; set; }
 

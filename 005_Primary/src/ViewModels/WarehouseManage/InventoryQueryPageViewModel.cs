@@ -10,8 +10,6 @@ using Microsoft.Practices.Prism.ViewModel;
 using Controls;
 
 using Primary.Models.Settings;
-using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using Primary.Models;
 using Primary.Views.WarehouseManage;
 using Primary.Views;

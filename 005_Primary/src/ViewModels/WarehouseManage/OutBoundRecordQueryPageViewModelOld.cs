@@ -18,8 +18,6 @@ using System.Linq;
 using Primary.Views.WarehouseManage;
 using Controls.ViewModels;
 using Primary.Models.Settings;
-using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using System.Text.RegularExpressions;
 using Primary.Views.WIN;
 using Newtonsoft.Json;

@@ -4,8 +4,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Primary.Models;
 using Primary.Models.Settings;
-using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using System;
 using System.Collections.Generic;

@@ -9,8 +9,6 @@ using Primary.Data;
 using Primary.Ext;
 using Primary.Models;
 using Primary.Models.Settings;
-using BRIVABEX.Models.Settings;
-using Column = BRIVABEX.Models.Column;
 using Primary.Utils;
 using Primary.ViewModels.WIN;
 using Primary.Views.WIN;
