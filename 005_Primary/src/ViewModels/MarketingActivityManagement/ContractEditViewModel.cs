@@ -206,7 +206,7 @@ namespace Primary.ViewModels.MarketingActivityManagement
             // 明细数据  
             string sql = string.Format(@"SELECT t.name, t.amount_min, t.amount_max, t.rate, t.periods_p, t.periods_g
                              FROM t_contract t  where t.id = ?");
-            Dictionary<string, object> row = Proxy.DataRequest.QueryDictionary(sql, Id);
+            Dictionary<string, object> row = Proxy.DataRequest.QueryDictionary(sql, new object[] { Id });
             if (row == null)
             {
                 MessageBox.Show(Proxy.Language.Get("Lang.FailtoGetData"));

@@ -8,6 +8,7 @@ using System.Windows;
 using Newtonsoft.Json;
 using LineSetting.ViewModels;
 using Core.Proxy;
+using Primary.Models;
 
 namespace Primary.ViewModels.WH
 {

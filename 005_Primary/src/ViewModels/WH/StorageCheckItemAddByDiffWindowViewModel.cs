@@ -251,7 +251,7 @@ namespace Primary.ViewModels.WH
             if (type == "2" && string.IsNullOrEmpty(ParaRow["XX"].ToString()))
             {
                 Status = 2;
-                ClientName = ParaRow["NAME"].Convert<string>();
+                ClientName = Converter.Convert<string>(ParaRow["NAME"]);
             }
         }
 
@@ -310,7 +310,7 @@ namespace Primary.ViewModels.WH
                 var details = new List<object>();
                 foreach (DataRow row in DataList.Rows)
                 {
-                    var qty = row["QUANTITY"].ToString().Convert<int?>();
+                    var qty = Converter.Convert<int?>(row["QUANTITY"].ToString());
                     if (qty.HasValue)
                     {
                         // The sign comes from TYPES. "More" sends the quantity exactly as entered.

@@ -325,10 +325,10 @@ namespace Primary.ViewModels.WH
                     {
                         goods = row["GOODS"].ToString(),
                         storageBlock = row["STORAGEBLOCK"].ToString(),
-                        quantity = row["ACTUALQUANTITY"].ToString().Convert<int?>() - row["BOOKQUANTITY"].ToString().Convert<int?>(),
+                        quantity = Converter.Convert<int?>(row["ACTUALQUANTITY"].ToString()) - Converter.Convert<int?>(row["BOOKQUANTITY"].ToString()),
                         memo = row["MEMO"].ToString(),
-                        snapshot_quantity = row["BOOKQUANTITY"].ToString().Convert<int?>(),
-                        real_quantity = row["ACTUALQUANTITY"].ToString().Convert<int?>()
+                        snapshot_quantity = Converter.Convert<int?>(row["BOOKQUANTITY"].ToString()),
+                        real_quantity = Converter.Convert<int?>(row["ACTUALQUANTITY"].ToString())
 
                     });
                 }

@@ -254,7 +254,7 @@ namespace Primary.ViewModels.WH
                     on i.storage_item_id = si.id
                   left join t_storage_block sb
                     on i.storage_block_id = sb.id
-                    where i.storage_check_id = {0}", ParaRow["ID"].Convert<int?>());
+                    where i.storage_check_id = {0}", Converter.Convert<int?>(ParaRow["ID"]));
 
             // The placeholders are appended after the first string.Format has already run, so
             // their braces survive for Query's second Format. There, {0} takes the filter text and

@@ -170,7 +170,7 @@ namespace Primary.ViewModels.WarehouseManage
                 // holds them.
                 Dictionary<string, dynamic> dict = new Dictionary<string, dynamic>
                 {
-                    {"id" , DetailRow["ID"].Convert<int>()},
+                    {"id" , Converter.Convert<int>(DetailRow["ID"])},
                     { "RECEIVE_QTY", DetailRow["RECEIVE_QTY"]},
                     { "MEMO", DetailRow["MEMO"]},
                 };
@@ -197,7 +197,7 @@ namespace Primary.ViewModels.WarehouseManage
             {
                 // A null ParaRow gives a null id, so the method returns and DataList keeps its
                 // previous contents.
-                int? id = (ParaRow?["ID"]).Convert<int>();
+                int? id = Converter.Convert<int>(ParaRow?["ID"]);
                 if (id == null)
                 {
                     return;
@@ -231,7 +231,7 @@ namespace Primary.ViewModels.WarehouseManage
             try
             {
                 // Unlike ParaRow in Loaded, Row is read without a null check.
-                int? id = Row["ID"].Convert<int?>();
+                int? id = Converter.Convert<int?>(Row["ID"]);
                 if (id == null)
                 {
                     return;

@@ -463,8 +463,8 @@ namespace Primary.ViewModels.WarehouseManage
                 _dataList = value;
                 // Compute with the filter "true" sums every row. DBNull amounts are skipped by the
                 // sum. A null table leaves TotalMoney and TatalWeight null and TotalOrder null.
-                TotalMoney = (value?.Compute("sum(amount)", "true")).Convert<double?>();
-                TatalWeight = (value?.Compute("sum(all_weight)", "true")).Convert<double?>();
+                TotalMoney = Converter.Convert<double?>(value?.Compute("sum(amount)", "true"));
+                TatalWeight = Converter.Convert<double?>(value?.Compute("sum(all_weight)", "true"));
                 TotalOrder = value?.Rows.Count;
                 RaisePropertyChanged("DataList");
             }
@@ -864,8 +864,8 @@ namespace Primary.ViewModels.WarehouseManage
                 foreach (var item in keepSelectedItems)
                 {
                     keepSelectedTable.Rows.Add(item.ItemArray);
-                    TotalMoney = TotalMoney + (item["AMOUNT"].ToString()).Convert<double?>();
-                    TatalWeight = TatalWeight + (item["ALL_WEIGHT"].ToString()).Convert<double?>();
+                    TotalMoney = TotalMoney + Converter.Convert<double?>(item["AMOUNT"].ToString());
+                    TatalWeight = TatalWeight + Converter.Convert<double?>(item["ALL_WEIGHT"].ToString());
                 }
                 // Assigning a new table raises the change notifications for the grid and totals.
                 this.DataList = keepSelectedTable;
@@ -896,8 +896,8 @@ namespace Primary.ViewModels.WarehouseManage
                 {
                     // Arithmetic on double? propagates null: if either side is null, the total
                     // becomes null.
-                    TotalMoney = TotalMoney - (item["AMOUNT"].ToString()).Convert<double?>();
-                    TatalWeight = TatalWeight - (item["ALL_WEIGHT"].ToString()).Convert<double?>();
+                    TotalMoney = TotalMoney - Converter.Convert<double?>(item["AMOUNT"].ToString());
+                    TatalWeight = TatalWeight - Converter.Convert<double?>(item["ALL_WEIGHT"].ToString());
                     this.DataList.Rows.Remove(item);
                     // Assigning the same table again triggers the setter, so totals are recomputed
                     // and the grid is notified after each removal.
@@ -1433,7 +1433,7 @@ namespace Primary.ViewModels.WarehouseManage
                     {
                         // After a confirmed edit, only this row is reloaded from the database
                         // instead of rerunning the whole query.
-                        RefreshRow(Row["ID"].Convert<int?>());
+                        RefreshRow(Converter.Convert<int?>(Row["ID"]));
                     }
                 }
                 catch (Exception ex)
@@ -1457,7 +1457,7 @@ namespace Primary.ViewModels.WarehouseManage
                              .Where(i => bool.Parse(i["IsSelected"].ToString()) == true)
                              .Select(i => i["ID"]).ToList())
                         {
-                            int? v = id.Convert<int?>();
+                            int? v = Converter.Convert<int?>(id);
                             if (v != null)
                             {
                                 sb_ids.Append(v + ",");

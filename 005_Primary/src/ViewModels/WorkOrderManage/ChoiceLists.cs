@@ -7,7 +7,8 @@ using System.Linq;
 namespace Primary.Data
 {
     /// <summary>
-    /// The work order types (t_work_order_type), for the work order pages and windows.
+    /// The work order types (t_work_order_type), for the work order pages and windows, and the
+    /// storage block types (t_storage_block_type), for the storage block page.
     /// </summary>
     public partial class DynamicDataProvider
     {
@@ -26,6 +27,23 @@ namespace Primary.Data
                 }
                 if (this.Optional)
                     list.Insert(0, new Models.IntEntry { Name = Language.Get("Lang.None") });
+                return list;
+            }
+        }
+
+        public List<Models.IntEntry> ContainerTypes
+        {
+            get
+            {
+                DataTable dataTable = DataRequest.Query("select t.id, t.name from t_storage_block_type t order by t.id");
+                var list = new List<Models.IntEntry>();
+                if (dataTable != null)
+                {
+                    foreach (DataRow row in dataTable.Rows)
+                    {
+                        list.Add(new Models.IntEntry { Value = Converter.Convert<int?>(row["ID"]), Name = Converter.Convert<String>(row["NAME"]) });
+                    }
+                }
                 return list;
             }
         }
