@@ -67,14 +67,3 @@ namespace Primary.Data
         }
     }
 }
-
-namespace Primary.Models
-{
-    /// <summary>
-    /// The tick of an entry in a multi-choice list (the work order type and state filters).
-    /// </summary>
-    public partial class IntEntry
-    {
-        public bool IsSelected { get; set; }
-    }
-}
