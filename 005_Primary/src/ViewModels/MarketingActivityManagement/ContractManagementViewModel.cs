@@ -4,6 +4,7 @@ using Microsoft.Practices.Prism.Commands;
 using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Utils;
+using Primary.Views.MarketingActivityManagement;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;
