@@ -50,7 +50,8 @@ namespace Primary.Data
     }
 
     /// <summary>
-    /// The work order states a search can pick (10, 20 and 30: every state but 0), labelled as
+    /// The work order states a search can pick (10, 11, 20 and 30: every state but 0, as the
+    /// dashboard counts them in Wrapper's IndexViewModel), labelled as
     /// ResourceUtils.Status("WorkOrderStatus", value) shows them in the grids.
     /// </summary>
     public partial class EnumProvider
@@ -59,7 +60,7 @@ namespace Primary.Data
         {
             get
             {
-                var entry = new[] { 10, 20, 30 }.Select(i => new Models.IntEntry { Value = i, Name = Language.Get("Lang.Status.WorkOrderStatus." + i) }).ToList();
+                var entry = new[] { 10, 11, 20, 30 }.Select(i => new Models.IntEntry { Value = i, Name = Language.Get("Lang.Status.WorkOrderStatus." + i) }).ToList();
                 if (Optional)
                     entry.Insert(0, new Models.IntEntry { Name = Language.Get("Lang.None") });
                 return entry;
