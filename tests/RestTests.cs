@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Primary.ViewModels.WorkOrderManage;
+using Wrapper.ViewModels;
 using Xunit;
 
 namespace Tests
@@ -50,6 +51,26 @@ namespace Tests
 
             Assert.Equal("1 = 0", clause.Trim());
             Assert.Empty(parameters);
+        }
+    }
+
+    /// <summary>
+    /// The work order dashboard's agent filter (Wrapper.ViewModels.IndexViewModel): the agent id is
+    /// written into the SQL only as a number.
+    /// </summary>
+    public class WorkOrderDashboardTests
+    {
+        private static string ToSqlNumber(string value)
+        {
+            var method = typeof(IndexViewModel).GetMethod("ToSqlNumber", BindingFlags.NonPublic | BindingFlags.Static);
+            return (string)method.Invoke(null, new object[] { value });
+        }
+
+        [Fact]
+        public void AnAgentIdThatIsNoNumberMatchesNoAgent()
+        {
+            Assert.Equal("42", ToSqlNumber("42"));
+            Assert.Equal("NULL", ToSqlNumber("1 or 1=1"));
         }
     }
 }
