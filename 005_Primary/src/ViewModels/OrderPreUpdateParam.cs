@@ -264,6 +264,6 @@ namespace Primary.ViewModels
         /// <summary>
         /// 包裹列表
         /// </summary>
-        public List<Cargo> cargoList;
+        public List<OrderCargoAddParam> cargoList;
     }
 }

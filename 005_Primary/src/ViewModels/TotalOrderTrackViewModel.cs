@@ -350,14 +350,14 @@ namespace Primary.ViewModels
         public void SelectOrderTrack(string text)
         {
             // An empty filter hands back the whole list itself, not a copy. A filter is a
-            // substring match on Msg and is case-sensitive.
+            // substring match on Name and is case-sensitive.
             if (string.IsNullOrEmpty(text))
             {
                 DataOrderTracks = SaveOrderTracks;
             }
             else
             {
-                DataOrderTracks = SaveOrderTracks.Where(i => i.Msg.Contains(text)).ToList();
+                DataOrderTracks = SaveOrderTracks.Where(i => i.Name.Contains(text)).ToList();
             }
         }
 

@@ -22,5 +22,14 @@ namespace Primary.Views.CM
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Runs the view model's InitCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.OM.ProblemPieceAddWindowViewModel)?.InitCommand.Execute();
+        }
+
     }
 }
