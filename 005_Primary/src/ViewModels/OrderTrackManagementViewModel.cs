@@ -662,7 +662,7 @@ namespace Primary.ViewModels
                 }
 
                 //入驻机构（代理商）
-                if ((InSite != Language.Get("Lang.None")))
+                if (!string.IsNullOrEmpty(InSite) && InSite != Language.Get("Lang.None"))
                 {
                     parameters.Add(InSite);
                     sqlStr += string.Format("and s.name  =? ");
