@@ -7,6 +7,9 @@ using Core.Proxy;
 using Core.Utils;
 using Xunit;
 
+// Several view models read the static Environmental.Permission: test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     public class ConverterTests

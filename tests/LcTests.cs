@@ -72,6 +72,7 @@ namespace Tests
         [Fact]
         public void ARowNotYetSavedHasNoId()
         {
+            Environmental.Permission = "W_SortingRule";
             var vm = new IntelligentSortingViewModel();
             vm.Row = Rule(System.DBNull.Value);
             vm.SelectionChangeCommand.Execute();
