@@ -1,11 +1,8 @@
-using ICSharpCode.AvalonEdit.Search;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Primary.Views.WIN;
 using Newtonsoft.Json.Linq;
-using 鲜花_新框架.Helper;
-using DTO=Primary.Dto.DTOBase;
 
 namespace Primary.Views.CS
 {
@@ -17,6 +14,15 @@ namespace Primary.Views.CS
         public OrderEditingWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Runs the view model's QueryCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.OrderEditingViewModel)?.QueryCommand.Execute();
         }
 
         /// <summary>

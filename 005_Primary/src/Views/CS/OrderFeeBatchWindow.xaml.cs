@@ -15,5 +15,14 @@ namespace Primary.Views.CS
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's RefreshCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.OrderFeeBatchViewModel)?.RefreshCommand.Execute();
+        }
     }
 }

@@ -13,5 +13,14 @@ namespace Primary.Views.CS
             // OrderTracks stays null until this call has loaded the XAML.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Runs the view model's QueryCommand once the view is loaded, after its opener has set the
+        /// values it reads.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ViewModels.TotalOrderTrackViewModel)?.QueryCommand.Execute();
+        }
     }
 }

@@ -2,7 +2,9 @@
 
 using Core;
 
+using Primary.ViewModels.OM;
 using System.Windows;
+using System.Windows.Controls;
 using System.ComponentModel.Composition;
 
 #endregion
@@ -20,6 +22,22 @@ namespace Primary.Views.OM
         public BagWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Loads the bags of the master waybill the caller set in MubId.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as BagViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
+        /// A new bag row shows its details.
+        /// </summary>
+        private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as BagViewModel).SelectedChangeCommand.Execute();
         }
     }
 }
