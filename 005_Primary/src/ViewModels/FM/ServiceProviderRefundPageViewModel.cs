@@ -14,6 +14,8 @@ namespace Primary.ViewModels.FM
     using Primary.Ext;
     using Primary.Models;
     using Primary.Models.Settings;
+    using ColumnSettingModel = BRIVABEX.Models.Settings.ColumnSettingModel;
+    using Column = BRIVABEX.Models.Column;
     using Primary.Utils;
     using Primary.Views.FM;
     using Primary.Views.WIN;
@@ -22,7 +24,6 @@ namespace Primary.ViewModels.FM
     using Microsoft.Practices.Prism.ViewModel;
     using System.Data;
     using BRIVABEX.Models.Settings;
-    using Column = BRIVABEX.Models.Column;
 
     /// <summary>
     /// 服务商退款ViewModel
