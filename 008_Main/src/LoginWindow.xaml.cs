@@ -461,7 +461,7 @@ namespace Main
                     if (roleinfo.ToString() == "W_OperationRecord" || roleinfo.ToString() == "R_OperationRecord") { ump1.LI.Add(new MenuLI { Name = "操作记录", Url = "pack://application:,,,/Primary;component/Views/OM/OperationRecordPage.xaml" }); }
                     if (roleinfo.ToString() == "W_ExpressModel" || roleinfo.ToString() == "R_ExpressModel") { ump2.LI.Add(new MenuLI { Name = "线路渠道设置", Url = "pack://application:,,,/Primary;component/Views/LC/ExpressModelListPage.xaml" }); }
                     if (roleinfo.ToString() == "W_Des" || roleinfo.ToString() == "R_Des") { ump2.LI.Add(new MenuLI { Name = "目的地管理", Url = "pack://application:,,,/Primary;component/Views/LC/DestinationManagementPage.xaml" }); }
-                    if (roleinfo.ToString() == "W_Price" || roleinfo.ToString() == "R_Price") { ump2.LI.Add(new MenuLI { Name = "报价表管理", Url = "pack://application:,,,/LineSetting;component/Views/LC/PriceListManagementPage.xaml" }); }
+                    if (roleinfo.ToString() == "W_Price" || roleinfo.ToString() == "R_Price") { ump2.LI.Add(new MenuLI { Name = "报价表管理", Url = "pack://application:,,,/Primary;component/Views/LC/PriceListManagementPage.xaml" }); }
                     if (roleinfo.ToString() == "W_SupplierCost" || roleinfo.ToString() == "R_SupplierCost") { ump2.LI.Add(new MenuLI { Name = "成本价格管理", Url = "pack://application:,,,/Primary;component/Views/LC/SupplierCostManagementPage.xaml" }); }
                    
 
