@@ -15,5 +15,13 @@ namespace Primary.Views.FM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model reads the check-in grid.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.BatchCheckInWindowViewModel).InitCommand.Execute();
+        }
     }
 }

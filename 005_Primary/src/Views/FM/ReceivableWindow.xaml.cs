@@ -12,5 +12,21 @@ namespace Primary.Views.FM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// The chosen receipt row fills the editor fields.
+        /// </summary>
+        private void dg_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.ReceivableViewModel).SelectionChangeCommand.Execute();
+        }
+
+        /// <summary>
+        /// A changed payment method reads the balance of its wallet.
+        /// </summary>
+        private void PayMethod_LostFocus(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.ReceivableViewModel).PayMethodChangeCommand.Execute();
+        }
     }
 }

@@ -12,5 +12,13 @@ namespace Primary.Views.FM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model reads the payment the opener set (PaymentRow), or an empty one.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.ServiceProviderBillAddPaymentWindowViewModel).OperateCommand.Execute("Init");
+        }
     }
 }

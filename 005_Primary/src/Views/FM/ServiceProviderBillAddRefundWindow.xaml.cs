@@ -12,5 +12,13 @@ namespace Primary.Views.FM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model reads the refund the opener set (RefundRow), or a new batch.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.ServiceProviderBillAddRefundWindowViewModel).InitCommand.Execute();
+        }
     }
 }

@@ -12,5 +12,13 @@ namespace Primary.Views.FM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model reads the saved bill settings.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.ServiceProviderBillSettingViewModel).LoadCommand.Execute();
+        }
     }
 }

@@ -21,5 +21,13 @@ namespace Primary.Views.OM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model reads the fields of the row the opener set (OperType Mod).
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.OM.ReplenishmentAddWindowViewModel).LoadedCommand.Execute();
+        }
     }
 }

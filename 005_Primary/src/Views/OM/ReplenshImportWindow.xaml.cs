@@ -11,5 +11,13 @@ namespace Primary.Views.OM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model reads the import grid.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.OM.ReplenshImportWindowViewModel).InitCommand.Execute();
+        }
     }
 }

@@ -14,5 +14,13 @@ namespace Primary.Views.WIN
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model reads the bills of the provider the opener set.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.BillSelectWindowViewModel).LoadedCommand.Execute();
+        }
     }
 }
