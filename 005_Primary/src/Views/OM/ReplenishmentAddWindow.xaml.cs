@@ -3,6 +3,7 @@
 using Core;
 
 using System.Windows;
+using System.Windows.Controls;
 using System.ComponentModel.Composition;
 
 #endregion
@@ -20,6 +21,16 @@ namespace Primary.Views.OM
         public ReplenishmentAddWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A chosen charge type shows the weight field when it is the weight-difference fee.
+        /// </summary>
+        private void Type_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var viewModel = DataContext as Primary.ViewModels.OM.ReplenishmentAddWindowViewModel;
+            viewModel.Type = e.AddedItems.Count > 0 ? e.AddedItems[0] as string : viewModel.Type;
+            viewModel.TypesCommand.Execute();
         }
 
         /// <summary>
