@@ -1,5 +1,6 @@
 namespace Primary.ViewModels.FM
 {
+    using ServiceProvider = Primary.Models.ServiceProvider;
     using Controls;
     using System;
     using System.Collections.Generic;
