@@ -3062,10 +3062,10 @@ namespace Primary.ViewModels
             //获取物品信息
             if (this.Data != null)
             {
-                param.cargoList = new List<Cargo>();
+                param.cargoList = new List<OrderCargoAddParam>();
                 foreach (DataRow i in this.Data.Rows)
                 {
-                    Cargo a = new Cargo();
+                    OrderCargoAddParam a = new OrderCargoAddParam();
                     // Every cargo line and piece is stamped with this order's Id.
                     a.orderId = Converter.Convert<int>(Id);
                     a.name = Converter.Convert<string>(i["NAME"]);

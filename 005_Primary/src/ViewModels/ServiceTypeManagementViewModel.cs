@@ -1,4 +1,5 @@
 using Core.Proxy;
+using LineSetting.ViewModels;
 using Microsoft.Practices.Prism.Commands;
 using Newtonsoft.Json;
 using Primary.Data;
@@ -805,7 +806,7 @@ namespace Primary.ViewModels
                 {
                     // Same rule as the price filter: case-sensitive substring on the provider
                     // name, with the drop-down opened to show matches.
-                    ServiceProviderData = ServiceProviderSaveData.Where(p => p.Name.Contains(ServiceProviderName)).ToList<ServiceProvider>();
+                    ServiceProviderData = ServiceProviderSaveData.Where(p => p.Name.Contains(ServiceProviderName)).ToList<Models.ServiceProvider>();
                     IsDropDownOpensThree = true;
                 }
 
