@@ -13,7 +13,8 @@ namespace Tests
         {
             // The review page's Delete and Review act on the rows whose IsSelected is ticked;
             // its select-all box ticks or unticks them all.
-            Environmental.Permission = "";
+            // The constructor reads the signed-in user's permissions; other tests set them too.
+            if (Environmental.Permission == null) Environmental.Permission = "";
             var vm = new CustomerRegistrationReviewListViewModel();
             var table = new DataTable();
             table.Columns.Add("ID", typeof(int));
