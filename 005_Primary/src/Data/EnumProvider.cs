@@ -955,5 +955,16 @@ namespace Primary.Data
                 return entry;
             }
         }
+
+        /// <summary>
+        /// The page sizes a list can show; the customer data list starts at the fourth.
+        /// </summary>
+        public List<IntEntry> PageNumber
+        {
+            get
+            {
+                return new[] { 10, 20, 50, 100, 200, 500 }.Select(n => new IntEntry { Value = n, Name = n.ToString() }).ToList();
+            }
+        }
     }
 }
