@@ -273,6 +273,23 @@ namespace BRIVABEX.Models.Settings
                 _weightDeviation = value;
             }
         }
+
+        private string _channeStop;
+        public string ChanneStop
+        {
+            get
+            {
+                if (string.IsNullOrWhiteSpace(_channeStop))
+                {
+                    _channeStop = Core.Proxy.Language.Get("Lang.Speech.CheckIn.ChanneStop");
+                }
+                return _channeStop;
+            }
+            set
+            {
+                _channeStop = value;
+            }
+        }
     }
 
     /// <summary>
