@@ -1,4 +1,3 @@
-// Copy of 005_Primary/src/ViewModels/TrackMappingViewModel.cs for LineSetting's own window (LineSetting cannot reference Primary).
 using System;
 using LineSetting.Utils;
 using System.Linq;

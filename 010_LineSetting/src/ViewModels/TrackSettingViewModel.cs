@@ -1,4 +1,3 @@
-// Copy of 005_Primary/src/ViewModels/TrackSettingViewModel.cs for LineSetting's own window (LineSetting cannot reference Primary).
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
