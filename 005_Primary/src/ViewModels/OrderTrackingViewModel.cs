@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
-using Primary.ViewModels.WIN;
+using LineSetting.ViewModels.WIN;
 using Primary.Views;
 using Primary.Views.CS;
 using Primary.Views.WIN;

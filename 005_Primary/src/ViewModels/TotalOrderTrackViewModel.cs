@@ -5,7 +5,7 @@ using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
-using Primary.ViewModels.WIN;
+using LineSetting.ViewModels.WIN;
 using Primary.Views.OM;
 using Primary.Views.WIN;
 using System;

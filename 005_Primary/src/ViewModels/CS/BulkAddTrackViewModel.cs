@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using Primary.Data;
 using Primary.Models;
 using Primary.Utils;
-using Primary.ViewModels.WIN;
+using LineSetting.ViewModels.WIN;
 using Primary.Views.WIN;
 using System;
 using System.Collections.Generic;

@@ -8,6 +8,7 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Newtonsoft.Json;
 using Primary.Views.WIN;
+using LineSetting.ViewModels.WIN;
 
 namespace Primary.ViewModels.service
 {

@@ -218,7 +218,7 @@ namespace Primary.ViewModels.SystemSetting
             var result = w.ShowDialog();
             if (result == true)
             {
-               var i = (w.DataContext as ViewModels.WIN.TrackSelectedViewModel).DataRow;
+               var i = (w.DataContext as LineSetting.ViewModels.WIN.TrackSelectedViewModel).DataRow;
                this.Row["TRACESTATUS"] = i["TRACKING_STATUS"];
                this.Row["TRACENAME"] = i["NAME"].ToString();
                this.Row["TRACEALIAS"] = i["ALIAS"].ToString();
