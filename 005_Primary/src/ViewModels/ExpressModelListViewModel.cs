@@ -1066,7 +1066,7 @@ namespace Primary.ViewModels
             {
                 try
                 {
-                    var result = (trackNetworkSelectWindow.DataContext as TrackNetworkSelectWindowViewModel).Result;
+                    var result = (trackNetworkSelectWindow.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
                     TrackingNetwork = result;
                 }
                 catch (Exception ex)

@@ -2286,11 +2286,11 @@ namespace Primary.ViewModels
                 // "A,B". An empty value is replaced instead.
                 if (TrackingNetwork != "")
                 {
-                    TrackingNetwork = TrackingNetwork + "," + (window.DataContext as TrackNetworkSelectWindowViewModel).Result;
+                    TrackingNetwork = TrackingNetwork + "," + (window.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
                 }
                 else
                 {
-                    TrackingNetwork = (window.DataContext as TrackNetworkSelectWindowViewModel).Result;
+                    TrackingNetwork = (window.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
                 }
             }
         }

@@ -194,7 +194,7 @@ namespace Primary.ViewModels
             {
                 // Value3 changes only when the selection window returns true; cancelling it keeps
                 // the current value.
-                this.Value3 = (win.DataContext as TrackNetworkSelectWindowViewModel).Result;
+                this.Value3 = (win.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
             }
         }
 

@@ -529,11 +529,11 @@ namespace Primary.ViewModels
                 {
                     // Networks picked again are appended with a comma. Entries already present are
                     // not removed, so the same network can appear twice.
-                    TrackingNetwork = TrackingNetwork + ',' + (win.DataContext as TrackNetworkSelectWindowViewModel).Result;
+                    TrackingNetwork = TrackingNetwork + ',' + (win.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
                 }
                 else
                 {
-                    TrackingNetwork = (win.DataContext as TrackNetworkSelectWindowViewModel).Result;
+                    TrackingNetwork = (win.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
 
                 }
 

@@ -373,7 +373,7 @@ namespace Primary.ViewModels
                 // "AB".
                 if (TrackingNetwork != "")
                 {
-                    string NetworkSelect = (trackNetwork.DataContext as TrackNetworkSelectWindowViewModel).Result;
+                    string NetworkSelect = (trackNetwork.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
                     // The dialog result is comma-separated, and empty pieces are dropped;
                     // appending takes exactly one entry, so a result like "B,C" is refused.
                     string[] sArray = NetworkSelect.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -387,7 +387,7 @@ namespace Primary.ViewModels
                 }
                 else
                 {
-                    TrackingNetwork = (trackNetwork.DataContext as TrackNetworkSelectWindowViewModel).Result;
+                    TrackingNetwork = (trackNetwork.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
                 }
             }
         }

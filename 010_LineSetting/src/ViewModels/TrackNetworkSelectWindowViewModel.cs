@@ -1,4 +1,3 @@
-// Copy of 005_Primary/src/ViewModels/TrackNetworkSelectWindowViewModel.cs for LineSetting's own window (LineSetting cannot reference Primary).
 using Core.Proxy;
 using LineSetting.Data;
 using Microsoft.Practices.Prism.Commands;
