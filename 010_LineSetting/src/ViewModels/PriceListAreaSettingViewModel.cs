@@ -1,4 +1,3 @@
-// Copy of 005_Primary/src/ViewModels/LineChinel/PriceListAreaSettingViewModel.cs for LineSetting's own window (LineSetting cannot reference Primary).
 using System;
 using System.Data;
 using System.Linq;
