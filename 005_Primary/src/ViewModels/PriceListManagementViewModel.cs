@@ -4,7 +4,6 @@ using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Primary.Utils;
-using Primary.ViewModels.LineChinel;
 using Primary.Views;
 using Primary.Views.LC;
 using System;
@@ -697,7 +696,7 @@ namespace Primary.ViewModels
             // A null Id opens the editor in create mode. The list reloads only when the dialog
             // returns true.
             var win = new PriceListEditWindow();
-            var viewModel = win.DataContext as PriceListEditViewModel;
+            var viewModel = win.DataContext as LineSetting.ViewModels.PriceListEditViewModel;
             viewModel.Id = null;
             bool? result = win.ShowDialog();
             if (result == true)
@@ -715,7 +714,7 @@ namespace Primary.ViewModels
                 return;
             }
             var win = new PriceListEditWindow();
-            var viewModel = win.DataContext as PriceListEditViewModel;
+            var viewModel = win.DataContext as LineSetting.ViewModels.PriceListEditViewModel;
             viewModel.Id = this.PriceId;
             // Reloads whatever the dialog result, because the edit window may have saved before
             // closing.

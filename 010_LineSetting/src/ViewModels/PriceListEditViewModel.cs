@@ -1,4 +1,3 @@
-// Copy of 005_Primary/src/ViewModels/LineChinel/PriceListEditViewModel.cs for LineSetting's own window (LineSetting cannot reference Primary).
 using System.Linq;
 using Core.Proxy;
 using Microsoft.Practices.Prism.Commands;

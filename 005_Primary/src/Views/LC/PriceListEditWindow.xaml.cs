@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Primary.ViewModels.LineChinel;
+using LineSetting.ViewModels;
 
 namespace Primary.Views.LC
 {
