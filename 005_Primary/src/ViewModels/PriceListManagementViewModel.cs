@@ -952,7 +952,7 @@ namespace Primary.ViewModels
             win.ShowDialog();
             if (win.DialogResult == true)
             {
-                var viewModel = win.DataContext as Primary.ViewModels.LC.PriceTemplateViewModel;
+                var viewModel = win.DataContext as LineSetting.ViewModels.LC.PriceTemplateViewModel;
                 //设置文件名  
                 var fileName = viewModel.PriceTemplate;
                 string saveFileName = string.Format("{0}", fileName);

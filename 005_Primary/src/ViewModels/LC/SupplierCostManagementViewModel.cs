@@ -830,7 +830,7 @@ namespace Primary.ViewModels.LC
             win.ShowDialog();
             if(win.DialogResult==true)
             {
-                string workOrderType = (win.DataContext as PriceTemplateViewModel).PriceTemplate;
+                string workOrderType = (win.DataContext as LineSetting.ViewModels.LC.PriceTemplateViewModel).PriceTemplate;
                 string templateName = string.Format("{0}", workOrderType);
                 // The template is looked up under ExcelTemplate in the current working directory,
                 // by the name picked in the template window. For example, picking "a.xls" gives

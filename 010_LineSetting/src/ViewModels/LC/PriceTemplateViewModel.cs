@@ -1,4 +1,3 @@
-// Copy of 005_Primary/src/ViewModels/LC/PriceTemplateViewModel.cs for LineSetting's own window (LineSetting cannot reference Primary).
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using System.Windows;
