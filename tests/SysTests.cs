@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using Core.Utils;
 using SYS.Utils;
 using Xunit;
 

@@ -5,6 +5,7 @@ namespace Primary.ViewModels.FM
     using System.Windows;
 
     using Core.Proxy;
+    using Core.Utils;
 
     using Microsoft.Practices.Prism.Commands;
     using Microsoft.Practices.Prism.ViewModel;

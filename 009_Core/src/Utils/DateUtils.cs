@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace SYS.Utils
+namespace Core.Utils
 {
 	/// <summary>
 	/// Date helpers for period boundaries and keyword dates. The time of day from "now" is carried
