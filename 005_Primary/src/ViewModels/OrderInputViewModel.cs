@@ -233,7 +233,7 @@ namespace Primary.ViewModels
 
         public void DeleteLine()
         {
-            if (Row == null)
+            if (DataTable == null)
             {
                 return;
             }
