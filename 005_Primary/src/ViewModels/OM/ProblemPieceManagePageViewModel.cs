@@ -77,7 +77,7 @@ namespace Primary.ViewModels.OM
         /// <summary>
         /// 显示数量
         /// </summary>
-        int _pageCount;
+        int _pageCount = 5000;
         /// <summary>
         /// 单号
         /// </summary>
