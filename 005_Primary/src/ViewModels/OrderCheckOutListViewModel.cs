@@ -404,7 +404,7 @@ namespace Primary.ViewModels
                 RaisePropertyChanged("TotalCount");
             }
         }
-        private int _pageCount;
+        private int _pageCount = 5000;
         public int PageCount
         {
             get { return _pageCount; }

@@ -158,7 +158,7 @@ namespace Primary.ViewModels
             set { _customerServicel = value; RaisePropertyChanged("CustomerServicel"); }
         }
 
-        private int _pageCount;
+        private int _pageCount = 5000;
 
         public int PageCount
         {

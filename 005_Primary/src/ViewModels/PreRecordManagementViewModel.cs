@@ -52,7 +52,7 @@ namespace Primary.ViewModels
         //保存库中数据
         private List<Models.ServiceProvider> _saveService;
         //页数
-        private int _pageCount;
+        private int _pageCount = 5000;
         public int? _serviceProviderId;
 
         private bool _isDisplayM;

@@ -199,7 +199,18 @@ namespace Primary.ViewModels
             ExportCommand = new DelegateCommand(Export);
             SettingCommand = new DelegateCommand(Setting);
             SelectTimeCommand = new DelegateCommand(SelectTime);
+
+            // The send and receive site choices: "无" (no filter, selected at first), then the sites.
+            SiteList = new List<string> { "无" };
+            SiteList.AddRange(new Primary.Data.DynamicDataProvider().Site.Select(i => i.Name));
+            SendSite = "无";
+            ReceiveSite = "无";
         }
+
+        /// <summary>
+        /// 站点选项（“无”在前）
+        /// </summary>
+        public List<string> SiteList { get; private set; }
 
         /// <summary>
         /// 打开弹框

@@ -620,7 +620,7 @@ namespace Primary.ViewModels.CS
         /// <summary>
         /// 分页起始行数
         /// </summary>
-        private int _pageCount;
+        private int _pageCount = 5000;
 
         /// <summary>
         /// 分页起始行数

@@ -83,7 +83,7 @@ namespace Primary.ViewModels.CS
                 this.RaisePropertyChanged("NumberType");
             }
         }
-        private int _pageCount;
+        private int _pageCount = 5000;
         public int PageCount
         {
             get { return _pageCount; }

@@ -32,7 +32,7 @@ namespace Primary.ViewModels.OM
         private string _waybillNumber;
         private DateTime? _beginDate;
         private DateTime? _endDate;
-        private int _pageCount;
+        private int _pageCount = 5000;
         private bool? _isLoading = false;
         private DataTable _dataList;
         private DataRowView _row;
@@ -285,6 +285,7 @@ namespace Primary.ViewModels.OM
             RemoveSelectedItemCommand = new DelegateCommand(RemoveSelectedItem);
             KeepSelectedItemCommand = new DelegateCommand(KeepSelectedItem);
             RefreshCommand = new DelegateCommand(Refresh);
+            ReplenishmentType = Core.Proxy.Language.Get("Lang.None");
 
             // {0} receives extra conditions that each begin with "and". The (+) joins keep charges
             // that have no bill item or order, and such rows get bill = 100. The test-client
@@ -367,8 +368,8 @@ namespace Primary.ViewModels.OM
                     sqlcondition += string.Format(" and c.settlement_mode=?");
                 }
 
-                // A type equal to the localized "none" text means no filter. A null type is not
-                // equal to it, so t.type = ? is still added with a null parameter.
+                // A type equal to the localized "none" text (the first choice, selected when the
+                // page opens) means no filter.
                 if (ReplenishmentType != Core.Proxy.Language.Get("Lang.None"))
                 {
                     parameters.Add(ReplenishmentType);

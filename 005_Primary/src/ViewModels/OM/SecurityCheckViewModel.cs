@@ -51,6 +51,11 @@ namespace Primary.ViewModels.OM
             EnumProvider enumProvider = new EnumProvider();
             enumProvider.Optional = true;
             this.DataStatus = enumProvider.OrderStatus;
+            // The site, question and type choices start on their "none" entry: no filter.
+            this.InSite = Language.Get("Lang.None");
+            this.QuestionIs = Language.Get("Lang.None");
+            this.QuestionType = Language.Get("Lang.None");
+            this.QuestionIsList = new List<string> { Language.Get("Lang.None"), "是", "否" };
 
 
             // Base query for every search. {0} takes the filter text built in Query, and every
@@ -712,6 +717,10 @@ namespace Primary.ViewModels.OM
                 this.RaisePropertyChanged("QuestionIs");
             }
         }
+        /// <summary>
+        /// The choices of QuestionIs: "none", then the two values of order_questions.
+        /// </summary>
+        public List<string> QuestionIsList { get; private set; }
         public string ExpressName
         {
             get { return _expressName; }
@@ -1187,7 +1196,7 @@ namespace Primary.ViewModels.OM
             }
         }
 
-        private int _pageCount;
+        private int _pageCount = 5000;
         /// <summary>
         /// Used as the starting row window of a fresh search in Query.
         /// </summary>

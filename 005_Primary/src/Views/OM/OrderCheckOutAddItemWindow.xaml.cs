@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.ComponentModel.Composition;
 using Core;
 using System.Windows.Threading;
@@ -16,6 +17,14 @@ namespace Primary.Views.OM
         public OrderCheckOutAddItemWindow()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The generated columns stay read-only; only the IsSelected check-box column is edited.
+        /// </summary>
+        private void DataGrid_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            e.Column.IsReadOnly = true;
         }
     }
 }

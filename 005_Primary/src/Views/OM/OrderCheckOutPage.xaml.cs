@@ -23,5 +23,13 @@ namespace Primary.Views.OM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// The generated columns stay read-only; only the IsSelected check-box column is edited.
+        /// </summary>
+        private void DataGrid_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            e.Column.IsReadOnly = true;
+        }
     }
 }
