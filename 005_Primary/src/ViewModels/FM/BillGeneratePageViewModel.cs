@@ -33,7 +33,7 @@ namespace Primary.ViewModels.FM
         public string _expressModelCode;
         private List<ExpressModel> _saveLine;
         private List<ExpressModel> _dataLine;
-        private int _pageCount;
+        private int _pageCount = 5000;
         private int? _clientId;
         private string _clientName;
         private DateTime? _beginDate;
@@ -275,7 +275,7 @@ namespace Primary.ViewModels.FM
                 }
 				// Type "1" starts a fresh query from PageCount. Type "2" fetches the next block:
 				// the old start becomes the end and the start moves forward by 5000. For example,
-				// a start of 0 becomes an end of 0 and a start of 5000.
+				// a start of 5000 becomes an end of 5000 and a start of 10000.
 				if (type == 1.ToString())
 				{
 					PageArgument.RowsStart = PageCount;

@@ -431,7 +431,7 @@ namespace Primary.ViewModels.FM
             }
         }
 
-        private int _pageCount;
+        private int _pageCount = 5000;
         public int PageCount
         {
             get

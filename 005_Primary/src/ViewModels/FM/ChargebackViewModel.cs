@@ -52,7 +52,7 @@ namespace Primary.ViewModels.FM
         /// <summary>
         /// 数量统计
         /// </summary>
-        private int _pageCount;
+        private int _pageCount = 5000;
 
         /// <summary>
         /// 查询

@@ -354,7 +354,7 @@ namespace Primary.ViewModels.FM
                 RaisePropertyChanged("MenuVisible");
             }
         }
-        private int _pageCount;
+        private int _pageCount = 5000;
         public int PageCount
         {
             get

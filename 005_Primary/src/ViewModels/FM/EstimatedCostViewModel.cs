@@ -347,7 +347,7 @@ namespace Primary.ViewModels.FM
                 this.RaisePropertyChanged("IsReadOnly");
             }
         }
-        private int _pageCount;
+        private int _pageCount = 5000;
 
         public int PageCount
         {

@@ -29,7 +29,7 @@ namespace Primary.ViewModels.FM
         private String _managerment;
         private String _customerServicel;
         private String _indemnityType;
-        private int _pageCount;
+        private int _pageCount = 5000;
 
 
         public DelegateCommand<string> QueryCommand { get; private set; }
