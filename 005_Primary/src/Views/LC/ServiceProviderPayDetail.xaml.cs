@@ -38,7 +38,7 @@ namespace Primary.Views.LC
         /// </summary>
         private void DataGrid_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            (DataContext as ServiceProviderPayDetailViewModel).RowDoubleClickCommand.Execute();
+            (DataContext as ServiceProviderPayDetailViewModel).UpdateCommand.Execute();
         }
     }
 }
