@@ -17,7 +17,8 @@ namespace Primary.ViewModels.FM
 {
     /// <summary>
     /// Backs the carrier bill entry screen. DataTable has no columns until QueryCommand runs
-    /// initDataTable, so AddLine, DeleteLine and Import need that to run first.
+    /// initDataTable, so AddLine, DeleteLine and Import need that to run first; the window runs
+    /// it on Loaded.
     /// </summary>
     class ServiceProviderBillingDetailsViewModel:NotificationObject
     {

@@ -12,5 +12,13 @@ namespace Primary.Views.FM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model builds the empty bill-detail table that 添加行, 删除行 and 导入 fill.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.ServiceProviderBillingDetailsViewModel).QueryCommand.Execute();
+        }
     }
 }
