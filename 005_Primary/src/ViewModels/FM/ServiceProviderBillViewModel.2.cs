@@ -48,12 +48,12 @@ namespace Primary.ViewModels.FM
                 var res = DataRequest.Post<object>("/fm/clientBill/update", json1, 300000, true);
                 if (res.Status == "success")
                 {
-                    var save = Language.Get("Lang.SaveSuccess");
+                    MessageBox.Show(Language.Get("Lang.SaveSuccess"));
                     win.DialogResult = true;
                 }
                 else
                 {
-                    var save = Language.Get("Lang.UpdateFailed");
+                    MessageBox.Show(Language.Get("Lang.UpdateFailed") + " " + res.Message);
                 }
             }else
             {
