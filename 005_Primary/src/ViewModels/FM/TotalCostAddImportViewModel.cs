@@ -51,6 +51,18 @@ namespace Primary.ViewModels.FM
         public DelegateCommand CurrencyCommand { get; private set; }
         #endregion
 
+        public TotalCostAddImportViewModel()
+        {
+            IsShowC = "Collapsed";
+            QueryCommand = new DelegateCommand(initDataTable);
+            AddLineCommand = new DelegateCommand(AddLine);
+            DeleteLineCommand = new DelegateCommand(DeleteLine);
+            CurrencyCommand = new DelegateCommand(SelectedCurrency);
+            SaveCommand = new DelegateCommand<Window>(Add);
+            ImportCommand = new DelegateCommand(Import);
+            DownloadTemplateCommand = new DelegateCommand(DownloadTemplate);
+        }
+
         #region 属性
 
         public string BillNum

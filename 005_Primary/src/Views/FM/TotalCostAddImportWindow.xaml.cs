@@ -17,5 +17,13 @@ namespace Primary.Views.FM
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// On load the view model builds the empty table that 添加行, 删除行 and 导入 fill.
+        /// </summary>
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as Primary.ViewModels.FM.TotalCostAddImportViewModel).QueryCommand.Execute();
+        }
     }
 }
