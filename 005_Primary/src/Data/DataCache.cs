@@ -119,7 +119,7 @@ namespace Primary.Data
 
         public static DataTable LoadServiceProvider(object state = null)
         {
-            return Query(Language.Get("Lang.ServiceProvider"), @"select t.id, t.name, t.address, t.contact, t.phone, t.account, t.status, t.memo from t_service_provider t order by nlssort(t.name,'NLS_SORT=SCHINESE_PINYIN_M')", t => ServiceProvider = t);
+            return Query(Language.Get("Lang.ServiceProvider"), @"select t.id, t.name, t.address, t.contact, t.phone, t.account, t.cooperation_status as status, t.memo from t_service_provider t order by nlssort(t.name,'NLS_SORT=SCHINESE_PINYIN_M')", t => ServiceProvider = t);
         }
 
         public static DataTable LoadReplenishmentType(object state = null)
@@ -178,7 +178,7 @@ namespace Primary.Data
 
         public static DataTable LoadExpressModelGroup(object state = null)
         {
-            return Query(Language.Get("Lang.ExpressModelGroup"), @"select distinct t.group_name as name from t_express_model t where t.group_name is not null order by t.group_name", t => ExpressModelGroup = t);
+            return Query(Language.Get("Lang.ExpressModelGroup"), @"select distinct t.express_model_group as name from t_express_model t where t.express_model_group is not null order by t.express_model_group", t => ExpressModelGroup = t);
         }
 
         public static DataTable LoadDestination(object state = null)

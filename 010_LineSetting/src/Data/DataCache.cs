@@ -135,7 +135,7 @@ namespace LineSetting.Data
 
         public static DataTable LoadServiceProvider()
         {
-            ServiceProvider = Load(@"select t.id, t.name, t.address, t.contact, t.phone, t.account, t.status, t.memo from t_service_provider t order by nlssort(t.name,'NLS_SORT=SCHINESE_PINYIN_M')");
+            ServiceProvider = Load(@"select t.id, t.name, t.address, t.contact, t.phone, t.account, t.cooperation_status as status, t.memo from t_service_provider t order by nlssort(t.name,'NLS_SORT=SCHINESE_PINYIN_M')");
             return ServiceProvider;
         }
 
@@ -209,7 +209,7 @@ namespace LineSetting.Data
 
         public static DataTable LoadExpressModelGroup()
         {
-            ExpressModelGroup = Load(@"select distinct t.group_name as name from t_express_model t where t.group_name is not null order by t.group_name");
+            ExpressModelGroup = Load(@"select distinct t.express_model_group as name from t_express_model t where t.express_model_group is not null order by t.express_model_group");
             return ExpressModelGroup;
         }
 
