@@ -1,5 +1,10 @@
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
 using Core.Proxy;
+using LineSetting.Utils;
 using LineSetting.ViewModels;
+using NPOI.XSSF.UserModel;
 using Xunit;
 
 namespace Tests
@@ -57,6 +62,37 @@ namespace Tests
             vm.PriceType = 3;
             Assert.Equal("visible", vm.AdditionalPriceVisible);
             Assert.Equal("Collapsed", vm.FirstPriceVisible);
+        }
+    }
+
+    /// <summary>
+    /// The import sheets of destinations and zones (LineSetting.Utils.ExcelHelper): their saves
+    /// keep the rows whose IsSelected parses as true.
+    /// </summary>
+    public class ExcelImportTests
+    {
+        [Fact]
+        public void ImportedRowsAreSelectedWhenTheSheetHasNoIsSelectedColumn()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "zone-import-" + System.Guid.NewGuid() + ".xlsx");
+            var workbook = new XSSFWorkbook();
+            var sheet = workbook.CreateSheet("Sheet1");
+            sheet.CreateRow(0).CreateCell(0).SetCellValue("Des");
+            sheet.CreateRow(1).CreateCell(0).SetCellValue("Berlin");
+            using (var stream = File.Create(path)) workbook.Write(stream);
+
+            try
+            {
+                var map = new Dictionary<string, string> { { "Des", "NAME" }, { "IsSelected", "IsSelected" } };
+                DataTable table = ExcelHelper.ExcelToTable(path, map);
+
+                Assert.Single(table.Rows);
+                Assert.True(bool.Parse(table.Rows[0]["IsSelected"].ToString()));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

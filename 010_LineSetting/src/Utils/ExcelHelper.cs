@@ -15,9 +15,10 @@ namespace LineSetting.Utils
         /// Reads a .xls or .xlsx file. The first row of the sheet holds the headers; columns maps a
         /// header text to the name of the result column, so a sheet column is read only when its
         /// header matches a key. The result has one text column per value of columns, also those
-        /// the sheet lacks (their cells stay DBNull), and one row per sheet row that has a value in
-        /// a mapped column. sheetName picks the sheet; empty, or a name the file lacks, reads the
-        /// first sheet.
+        /// the sheet lacks (their cells stay DBNull, except IsSelected, which is "True" so the
+        /// imported rows are saved), and one row per sheet row that has a value in a mapped
+        /// column. sheetName picks the sheet; empty, or a name the file lacks, reads the first
+        /// sheet.
         /// </summary>
         public static DataTable ExcelToTable(string fileName, Dictionary<string, string> columns, string sheetName = "")
         {
@@ -74,6 +75,10 @@ namespace LineSetting.Utils
                 }
                 if (hasValue)
                 {
+                    if (table.Columns.Contains("IsSelected") && !mapped.ContainsValue("IsSelected"))
+                    {
+                        dataRow["IsSelected"] = bool.TrueString;
+                    }
                     table.Rows.Add(dataRow);
                 }
             }
