@@ -114,7 +114,7 @@ namespace Primary.ViewModels.CM
         /// <summary>
         /// 分页加载变量
         /// </summary>
-        private int _pageCount;
+        private int _pageCount = 5000;
         public int PageCount
         {
             get { return _pageCount; }

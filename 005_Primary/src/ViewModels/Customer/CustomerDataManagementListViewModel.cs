@@ -18,7 +18,7 @@ namespace Primary.ViewModels.Customer
 {
     public class CustomerDataManagementListViewModel : NotificationObject
     {
-        private int _pageCount;
+        private int _pageCount = 5000;
         public DelegateCommand ModifyMultipleBatchCommand { get; private set; }
         public DelegateCommand RemoveSelectedItemCommand { get; private set; }
         public DelegateCommand KeepSelectedItemCommand { get; private set; }
@@ -572,7 +572,7 @@ namespace Primary.ViewModels.Customer
                 }
                 if (!string.IsNullOrEmpty(Data["NAME"].ToString()))
                 {
-                    wherecondition += string.Format(" AND upper(i .NAME) like upper('%'||?||'%')");
+                    wherecondition += string.Format(" AND upper(t.NAME) like upper('%'||?||'%')");
                     parameters.Add(Data["NAME"].ToString());
 
                 }
@@ -773,15 +773,24 @@ namespace Primary.ViewModels.Customer
                                                     inner join t_client_payment p on p.client_id=t.id and p.bill_type is null
                                                 where 1=1  and t.id={id}  and rownum<=1000 )aa)";
             // The clone is replaced by the query result on the next line. The refreshed row is
-            // written over the grid row through ItemArray, so its columns must line up by position
-            // with the grid table. This query has no auth_id column, unlike the main query.
+            // copied into the grid row column by column name: this query has no auth_id column,
+            // unlike the main query, and its RN is not the row's place in the list, so it is kept.
             var dataTable = DataTable.Clone();
             dataTable = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
             // If the query returns nothing, Rows[0] throws. If it returns null, dataRow is null
-            // and the assignment below throws.
+            // and the copy below throws.
             var dataRow = dataTable?.Rows[0];
             // This ignores the paging, so it applies to whatever rows the grid currently holds.
-            DataTable.Select($"[ID] = {id}").ToList().ForEach(r => r.ItemArray = dataRow.ItemArray);
+            DataTable.Select($"[ID] = {id}").ToList().ForEach(r =>
+            {
+                foreach (DataColumn column in dataTable.Columns)
+                {
+                    if (column.ColumnName != "RN" && DataTable.Columns.Contains(column.ColumnName))
+                    {
+                        r[column.ColumnName] = dataRow[column];
+                    }
+                }
+            });
         }
         /// <summary>
         /// 更新
