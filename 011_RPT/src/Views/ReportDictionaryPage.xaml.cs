@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using RPT.ViewModels;
 
 namespace RPT.Views
 {
@@ -9,11 +10,19 @@ namespace RPT.Views
     public partial class ReportDictionaryPage : Page
     {
         /// <summary>
-        /// Only loads the XAML layout; no logic lives in this code-behind.
+        /// Loads the XAML layout.
         /// </summary>
         public ReportDictionaryPage()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Reads the dictionaries when the page opens, so its table exists before 新增 uses it.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ReportDictionaryViewModel).QueryCommand.Execute();
         }
     }
 }

@@ -15,6 +15,14 @@ namespace RPT.Views
         }
 
         /// <summary>
+        /// Reads the report tree when the page opens, so its table exists before 新增 uses it.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ReportManagementViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
         /// Hands the tree to the view model once the selection has changed, so it fills the edit
         /// fields from the selected report.
         /// </summary>

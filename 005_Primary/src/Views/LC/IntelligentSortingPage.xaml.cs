@@ -18,6 +18,14 @@ namespace Primary.Views.LC
         }
 
         /// <summary>
+        /// Reads the sorting rules when the page opens, so its table exists before 新增 uses it.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as IntelligentSortingViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
         /// Copies the selected rule into the edit fields.
         /// </summary>
         private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -19,6 +19,14 @@ namespace Primary.Views.LC
         }
 
         /// <summary>
+        /// Reads the service providers when the page opens, so its table exists before 新增 uses it.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ServiceProviderManagementViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
         /// Copies the selected provider into the edit fields.
         /// </summary>
         private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)

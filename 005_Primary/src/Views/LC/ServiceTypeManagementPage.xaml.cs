@@ -18,6 +18,14 @@ namespace Primary.Views.LC
         }
 
         /// <summary>
+        /// Reads the service types when the page opens, so its table exists before 新增 uses it.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ServiceTypeManagementViewModel).QueryCommand.Execute();
+        }
+
+        /// <summary>
         /// Copies the selected service type into the edit fields and lists its cost items.
         /// </summary>
         private void DataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
