@@ -63,12 +63,12 @@ namespace Primary.ViewModels
                 // only the mode message is shown.
                 if (string.IsNullOrWhiteSpace(tSaveModel.expressModelCode))
                 {
-                    MessageBox.Show(Language.Get("Lang.ExpressModel", "Lang.Alert.Required"));
+                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.ExpressModel"));
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(tSaveModel.waybillNum))
                 {
-                    MessageBox.Show(Language.Get("Lang.WaybillNumber", "Lang.Alert.Required"));
+                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.WaybillNumber"));
                     return;
                 }
                 // The body is a single object, e.g. {"expressModelCode":"M1","waybillNum":"123"},

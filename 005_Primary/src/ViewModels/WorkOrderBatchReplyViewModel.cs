@@ -49,7 +49,7 @@ namespace Primary.ViewModels
                     };
                     if(data.content == null)
                     {
-                        MessageBox.Show(Language.Get("Lang.ReplyMsg", "Lang.Alert.Required"));
+                        MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.ReplyMsg"));
                         return;
                     }
                     string param = JsonConvert.SerializeObject(data);

@@ -132,12 +132,12 @@ namespace Primary.ViewModels.OM
                     }
                     if (string.IsNullOrWhiteSpace(item.waybillNum))
                     {
-                        MessageBox.Show(Language.Get("Lang.WaybillNumber", "Lang.Alert.Required"));
+                        MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.WaybillNumber"));
                         return;
                     }
                     if (string.IsNullOrWhiteSpace(item.place))
                     {
-                        MessageBox.Show(Language.Get("Lang.Location", "Lang.Alert.Required"));
+                        MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Location"));
                         return;
                     }
                     //数据请求
@@ -178,17 +178,17 @@ namespace Primary.ViewModels.OM
                     };
                     if (string.IsNullOrWhiteSpace(item.activityType))
                     {
-                        MessageBox.Show(Language.Get("Lang.ExpressModel", "Lang.Alert.Required"));
+                        MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.ExpressModel"));
                         return;
                     }
                     if (string.IsNullOrWhiteSpace(item.waybillNum))
                     {
-                        MessageBox.Show(Language.Get("Lang.WaybillNumber", "Lang.Alert.Required"));
+                        MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.WaybillNumber"));
                         return;
                     }
                     if (string.IsNullOrWhiteSpace(item.place))
                     {
-                        MessageBox.Show(Language.Get("Lang.Location", "Lang.Alert.Required"));
+                        MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Location"));
                         return;
                     }
                     //数据请求

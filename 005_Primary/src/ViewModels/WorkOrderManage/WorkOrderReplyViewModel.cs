@@ -1007,7 +1007,7 @@ namespace Primary.ViewModels.WorkOrderManage
             }
             if (!CanSendMessage)
             {
-                Toast.Show(Language.Get("Lang.ReplyMsg", "Lang.Alert.Required"));
+                Toast.Show(Language.Get("Lang.Alert.Required", "Lang.ReplyMsg"));
                 return;
             }
             else
