@@ -675,7 +675,7 @@ namespace Primary.ViewModels
                                          where o.id = ?";
                 // Data is replaced as a whole, and the bindings of the client form follow it
                 // through the Data change notification.
-                Data = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { Id });
+                Data = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { Id }, true);
                 // A client without a STATUS value is shown with status 2, and Save posts that
                 // status back to the server.
                 if (Data["STATUS"] != null)

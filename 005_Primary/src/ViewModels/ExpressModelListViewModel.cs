@@ -1208,7 +1208,7 @@ namespace Primary.ViewModels
             {
                 Dictionary<string, object> data = new Dictionary<string, object>();
                 var sql = string.Format("select t.service_provider_id from t_service_type t where t.id={0}", Converter.Convert<int?>(this.ServiceTypeId));
-                data = DataRequest.QueryDictionary(sql);
+                data = DataRequest.QueryDictionary(sql, true);
                 if (Converter.Convert<int?>(data["SERVICE_PROVIDER_ID"]) != null)
                 {
                     ServiceProviderId = Converter.Convert<int?>(data["SERVICE_PROVIDER_ID"]);

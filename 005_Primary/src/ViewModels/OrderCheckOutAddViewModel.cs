@@ -254,7 +254,7 @@ namespace Primary.ViewModels
             {
                 Dictionary<string, object> dic = new Dictionary<string, object>();
                 string sql = string.Format("select t.service_provider_id from t_service_type t where t.id={0}", this.ServiceTypeId.Convert<int?>());
-                dic = Core.Proxy.DataRequest.QueryDictionary(sql);
+                dic = Core.Proxy.DataRequest.QueryDictionary(sql, true);
                 // The column key is upper case, as the query result returns it, not as it is
                 // written in the SQL.
                 if (dic["SERVICE_PROVIDER_ID"].Convert<int?>().HasValue)

@@ -3663,7 +3663,7 @@ namespace Primary.ViewModels
                 string hsquery = string.Format(@"select s.id, s.service_provider_id
                                           from t_service_type s
                                             where s.id ='{0}'", ServiceTypeId);
-                dic = DataRequest.QueryDictionary(hsquery);
+                dic = DataRequest.QueryDictionary(hsquery, true);
                 if (Converter.Convert<int?>(dic["SERVICE_PROVIDER_ID"]) != null)
                 {
                     ServiceProviderId = Converter.Convert<int?>(dic["SERVICE_PROVIDER_ID"]);

@@ -655,7 +655,7 @@ namespace Primary.ViewModels
             // matching order.
             string sqlButNum = string.Format($@"select t.waybill_num,t.create_date from t_order t where t.waybill_num='{WaybillNum?.Replace("'", "''")}'");
 
-            dctButNum = Core.Proxy.DataRequest.QueryDictionary(sqlButNum);
+            dctButNum = Core.Proxy.DataRequest.QueryDictionary(sqlButNum, true);
 
             if (dctButNum["WAYBILL_NUM"] != null)
             {
@@ -702,7 +702,7 @@ namespace Primary.ViewModels
                                              and t.status != 0
 		                                          and t.waybill_num = '{WaybillNum?.Replace("'", "''")}'");
 
-            dctButNum = Core.Proxy.DataRequest.QueryDictionary(sqlButNum);
+            dctButNum = Core.Proxy.DataRequest.QueryDictionary(sqlButNum, true);
 
             if (dctButNum["WAYBILL_NUM"] != null)
             {

@@ -819,7 +819,7 @@ namespace Primary.ViewModels
         {
             try
             {
-                var orderDic = DataRequest.QueryDictionary($"select * from t_order where waybill_num = '{waybill?.Replace("'", "''")}'");
+                var orderDic = DataRequest.QueryDictionary($"select * from t_order where waybill_num = '{waybill?.Replace("'", "''")}'", true);
                 return Converter.Convert<int?>(orderDic["ID"]);
             }
             catch (Exception)

@@ -719,7 +719,7 @@ namespace Primary.ViewModels
                 // The id is a nullable int that was checked just above, so only digits reach this
                 // SQL text.
                 string strSql = string.Format(@"select t.service_provider_id from t_service_type t where t.id={0}", Converter.Convert<int?>(Dic["E_SERVICE_TYPE_ID"]));
-                dict = DataRequest.QueryDictionary(strSql);
+                dict = DataRequest.QueryDictionary(strSql, true);
                 var prived = Converter.Convert<int?>(dict["SERVICE_PROVIDER_ID"]);
                 if (Converter.Convert<int?>(dict["SERVICE_PROVIDER_ID"]).HasValue)
                 {

@@ -509,7 +509,7 @@ namespace Primary.ViewModels
                                                 from t_des t 
                                                 where
                                                 t.status = 1 and t.name=? order by t.name asc";
-                        dicExist = DataRequest.QueryDictionary(sql, new object[] { name });
+                        dicExist = DataRequest.QueryDictionary(sql, new object[] { name }, true);
 
                         // The lookup is keyed by the NAME column. When no active destination
                         // matches the trimmed name, that entry comes back null and the row is

@@ -448,7 +448,7 @@ namespace Primary.ViewModels
                                 // Looks up whether this bag already belongs to a saved forwarding
                                 // batch, to keep one batch per session.
                                 var sql21 = "select s.batch_num,s.receive_site from t_site_forwarding s where s.bag_num=?";
-                                var item21 = Core.Proxy.DataRequest.QueryDictionary(sql21, new object[] { WayBillNumber.Trim() });
+                                var item21 = Core.Proxy.DataRequest.QueryDictionary(sql21, new object[] { WayBillNumber.Trim() }, true);
                                 if (item21["BATCH_NUM"] != null)
                                 {
                                     // Once a batch is fixed, only bags from that same batch are
@@ -573,7 +573,7 @@ namespace Primary.ViewModels
                         }
                         //联网查询目的地
                         var sql = string.Format(@"select o.des from t_order o where o.waybill_num=?");
-                        var item = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { WayBillNumber.Trim() });
+                        var item = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { WayBillNumber.Trim() }, true);
                         if (item["DES"] != null)
                         {
                             //重复输入

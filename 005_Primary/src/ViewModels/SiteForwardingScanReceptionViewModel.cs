@@ -302,7 +302,7 @@ namespace Primary.ViewModels
                                                   from t_site_forwarding t
                                                  where t.bag_num = ?
                                                 ";
-                Dictionary<string, object> dic1 = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { WayBillNumber.Trim() });
+                Dictionary<string, object> dic1 = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { WayBillNumber.Trim() }, true);
                 // The bag's batch number is added to BatchData only if no entry with that name
                 // exists. This keeps the batch list free of duplicates across scans.
                 if (dic1["BATCH_NUM"] != null)
@@ -449,7 +449,7 @@ namespace Primary.ViewModels
                     string sql;
                     sql = string.Format(
                     @"select o.des from t_order o where o.waybill_num=?");
-                    Dictionary<string, object> dic = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { WayBillNumber.Trim() });
+                    Dictionary<string, object> dic = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { WayBillNumber.Trim() }, true);
                     if (dic["DES"] != null)
                     {
                         Speech.SpeakAsync(dic["DES"].ToString() + Language.Get("Lang.ScanSuccess"));

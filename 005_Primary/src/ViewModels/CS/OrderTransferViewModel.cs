@@ -808,7 +808,7 @@ namespace Primary.ViewModels.CS
             {
                 Dictionary<string, object> resultDictionary = new Dictionary<string, object>();
                 string sql = string.Format(@"select t.service_provider_id from t_service_type t where t.id={0}", ServiceTypeId.Convert<int?>());
-                resultDictionary = DataRequest.QueryDictionary(sql);
+                resultDictionary = DataRequest.QueryDictionary(sql, true);
                 // The provider is only changed when the service type has one, so an old
                 // ServiceProviderId stays in place otherwise.
                 if (resultDictionary["SERVICE_PROVIDER_ID"].Convert<int?>() != null)

@@ -1090,7 +1090,7 @@ namespace Primary.ViewModels.CS
             {
                 Dictionary<string, object> queryData = new Dictionary<string, object>();
                 string sql1 = string.Format("select t.service_provider_id from t_service_type t where t.id={0}", Converter.Convert<int?>(ServiceTypeId));
-                queryData = DataRequest.QueryDictionary(sql1);
+                queryData = DataRequest.QueryDictionary(sql1, true);
                 if (Converter.Convert<int?>(queryData["SERVICE_PROVIDER_ID"]) != null)
                 {
                     ServiceProviderId = Converter.Convert<int?>(queryData["SERVICE_PROVIDER_ID"]);

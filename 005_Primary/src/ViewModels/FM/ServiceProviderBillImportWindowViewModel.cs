@@ -426,9 +426,9 @@ namespace Primary.ViewModels.FM
                                                  where t.id = ?");
 
                 var keyValuesMaster = new Dictionary<string, object>();
-                keyValuesMaster = Core.Proxy.DataRequest.QueryDictionary(sqlmaster, new object[] { Id });
-                keyValuesMaster = Core.Proxy.DataRequest.QueryDictionary(sqlmaster, new object[] { Id });
-                keyValuesMaster = Core.Proxy.DataRequest.QueryDictionary(sqlmaster, new object[] { Id });
+                keyValuesMaster = Core.Proxy.DataRequest.QueryDictionary(sqlmaster, new object[] { Id }, true);
+                keyValuesMaster = Core.Proxy.DataRequest.QueryDictionary(sqlmaster, new object[] { Id }, true);
+                keyValuesMaster = Core.Proxy.DataRequest.QueryDictionary(sqlmaster, new object[] { Id }, true);
                 
                 // A missing header leaves the current field values in place, but the items are
                 // still loaded for the same Id.
@@ -582,7 +582,7 @@ namespace Primary.ViewModels.FM
 
                                         // The number is trimmed before the lookup, so stray spaces
                                         // from the spreadsheet do not prevent a match.
-                                        keyValues = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { item.SERVICEPROVIDER_NUMBER.ToString().Trim() });
+                                        keyValues = Core.Proxy.DataRequest.QueryDictionary(sql, new object[] { item.SERVICEPROVIDER_NUMBER.ToString().Trim() }, true);
                                         // A number that matches no order adds a hint and returns
                                         // before the row is added, so that line is left out of the
                                         // result entirely. A blank number skips this branch: it is
@@ -606,7 +606,7 @@ namespace Primary.ViewModels.FM
                                         // hit only adds a hint naming the existing bill; the row
                                         // is still added, so the user decides whether to delete
                                         // it.
-                                        checkValues = Core.Proxy.DataRequest.QueryDictionary(checkSql, new object[] { item.SERVICEPROVIDER_NUMBER.Trim(), item.SERVICEPROVIDER_NUMBER.Trim() });
+                                        checkValues = Core.Proxy.DataRequest.QueryDictionary(checkSql, new object[] { item.SERVICEPROVIDER_NUMBER.Trim(), item.SERVICEPROVIDER_NUMBER.Trim() }, true);
                                         if (checkValues.Count > 0)
                                         {
                                             if (checkValues["BILL_NUM"] != null)

@@ -265,7 +265,7 @@ namespace Primary.ViewModels.FM
                                                   from t_service_provider_bill t
                                                  where t.id = ?");
                 Dictionary<string, object> mapBill = new Dictionary<string, object>();
-                mapBill = DataRequest.QueryDictionary(sqlBill, new object[] { this.Id });
+                mapBill = DataRequest.QueryDictionary(sqlBill, new object[] { this.Id }, true);
                 // Header fields are copied only when BILL_NUM is present. Otherwise the current
                 // values are kept.
                 if (mapBill["BILL_NUM"] != null)
@@ -364,7 +364,7 @@ namespace Primary.ViewModels.FM
                                     else
                                     {
                                         var sqls = "SELECT * FROM t_merged_cost t where t.num = ?";
-                                        mapMerge = DataRequest.QueryDictionary(sqls, new object[] { item.WAYBILLNUM.Trim() });
+                                        mapMerge = DataRequest.QueryDictionary(sqls, new object[] { item.WAYBILLNUM.Trim() }, true);
                                         if (mapMerge["NUM"] == null)
                                         {
                                             // SaveList also serves as the lock for hintMsg. String
@@ -383,7 +383,7 @@ namespace Primary.ViewModels.FM
                                         }
                                         var sqlProvider = "SELECT * FROM t_service_provider_bill_merged bi where bi.num = ?";
                                         Dictionary<string, object> mapProvider = new Dictionary<string, object>();
-                                        mapProvider = DataRequest.QueryDictionary(sqlProvider, new object[] { item.WAYBILLNUM.Trim() });
+                                        mapProvider = DataRequest.QueryDictionary(sqlProvider, new object[] { item.WAYBILLNUM.Trim() }, true);
                                         // A waybill already present on a provider bill is still
                                         // added to SaveList. The hint only warns the user, and the
                                         // row is kept.

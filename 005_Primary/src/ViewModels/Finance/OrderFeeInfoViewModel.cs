@@ -344,7 +344,7 @@ namespace Primary.ViewModels.Finance
                                     ) cc) as goods_names
                         FROM T_ORDER O  left join T_COUNTRY cc on cc.CODE = o.des
                            where o.id='{OrderId}'";
-            Dic = DataRequest.QueryDictionary(sql);
+            Dic = DataRequest.QueryDictionary(sql, true);
             Amount = Converter.Convert<decimal?>(Dic["TOTAL_AMOUNT"] == null ? "0" : Dic["TOTAL_AMOUNT"]);
             WaybillNum = Converter.Convert<string>(Dic["WAYBILL_NUM"]);
             FbaNum = Converter.Convert<string>(Dic["FBA_NUM"]);

@@ -697,7 +697,7 @@ namespace Primary.ViewModels.OM
             string Message = "";
             Dictionary<string, object> dictionarie = new Dictionary<string, object>();
             var parameters = String.Format(@" select t.waybill_num from t_main_waybill_item t where t.waybill_num='{0}'", EscapeSql(WaybillNum));
-            dictionarie = DataRequest.QueryDictionary(parameters);
+            dictionarie = DataRequest.QueryDictionary(parameters, true);
             if (dictionarie["WAYBILL_NUM"] != null)
             {
                 Message = WaybillNum + Language.Get("Lang.OrderCheckOut");
@@ -825,7 +825,7 @@ namespace Primary.ViewModels.OM
                                                 from t_order t
                                                 where t.waybill_num = '{0}' or t.transfer_num='{1}'", EscapeSql(this.WaybillNum.Trim()), EscapeSql(this.WaybillNum.Trim()));
 
-                    dictionarie = DataRequest.QueryDictionary(waybill_num);
+                    dictionarie = DataRequest.QueryDictionary(waybill_num, true);
                     #region 校验
                     if (dictionarie["PIECES"] == null)
                     {
@@ -1265,7 +1265,7 @@ namespace Primary.ViewModels.OM
                                               from t_order t
                                              where t.waybill_num =
                                                    '{0}' or t.transfer_num ='{1}'", EscapeSql(waybill_num), EscapeSql(waybill_num));
-                            dictionarie = DataRequest.QueryDictionary(parameters);
+                            dictionarie = DataRequest.QueryDictionary(parameters, true);
                             if (dictionarie["PIECES"] != null)
                             {
                                 var data = new { Id = Id, PackageNum = PackageNum, WaybillNum = Wb.Rows[i]["waybillNum"] == null ? "" : Wb.Rows[i]["waybillNum"].ToString(), MultiplePieces = "2" };

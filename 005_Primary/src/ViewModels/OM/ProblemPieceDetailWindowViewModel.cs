@@ -189,7 +189,7 @@ namespace Primary.ViewModels.OM
                                                                            t.height        height
                                                                       from t_order_abnormal t
                                                                      where 1 = 1
-                                                                       and t.id = {Id}"
+                                                                       and t.id = {Id}", true
 
                     );
             }

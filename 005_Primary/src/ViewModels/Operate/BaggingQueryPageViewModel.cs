@@ -494,7 +494,7 @@ namespace Primary.ViewModels.Operate
                                                 left join t_client c on c.id = o.client_id
                                                 left join t_product_channel pc on pc.code=o.express_model_code
                                                 where 1=1 {sqlWhere}
-                         ", parameters.ToArray());
+                         ", parameters.ToArray(), true);
 
                 TotalCount = Converter.Convert<int>(i["TOTAL_COUNT"] == null ? "0" : i["TOTAL_COUNT"]);
                 TotalWeight = Converter.Convert<decimal?>(i["TOTAL_WEIGHT"] == null ? "0" : i["TOTAL_WEIGHT"]);
