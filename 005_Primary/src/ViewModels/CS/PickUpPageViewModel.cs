@@ -554,7 +554,7 @@ namespace Primary.ViewModels.CS
 
             DataRow dRow = dt?.Rows[0];
             var list = this.DataTable.Select(String.Format("[ID] = {0}", id)).ToList();
-            list.ForEach(r => r.ItemArray = dRow.ItemArray);
+            list.ForEach(r => { foreach (DataColumn column in dt.Columns) if (this.DataTable.Columns.Contains(column.ColumnName)) r[column.ColumnName] = dRow[column]; });
         }
     }
 }

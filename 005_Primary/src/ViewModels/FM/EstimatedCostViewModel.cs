@@ -455,7 +455,7 @@ namespace Primary.ViewModels.FM
                     appendSql += String.Format("and e.code in ({0}) ", v.Substring(1));
                 }
                 //服务类型
-                if (!string.IsNullOrEmpty(ServiceTypeName))
+                if (!string.IsNullOrEmpty(ServiceTypeName) && ServiceTypeName != Language.Get("Lang.None"))
                 {
                     appendSql += "and st.name = ? ";
                     parameterlist.Add(ServiceTypeName);

@@ -641,13 +641,13 @@ namespace Primary.ViewModels.FM
                     CountdownEvent cds = new CountdownEvent(selectRow.Count);
                     foreach (var item in selectRow)
                     {
-                        var waybillNum = Core.Proxy.Converter.Convert<string>(item["WAYBILL_NUM"]);
+                        var waybillNum = Core.Proxy.Converter.Convert<string>(item["WAYBILLNUM"]);
 
                         ThreadPool.QueueUserWorkItem(p =>
                         {
                             try
                             {
-                                var map = new { serverbillNum = Core.Proxy.Converter.Convert<string>(item["WAYBILL_NUM"]), freightRate = Core.Proxy.Converter.Convert<decimal?>(item["SERVICEPROVIDER_WEIGHT"]) };
+                                var map = new { serverbillNum = Core.Proxy.Converter.Convert<string>(item["WAYBILLNUM"]), freightRate = Core.Proxy.Converter.Convert<decimal?>(item["WEIGHT"]) };
                                 try
                                 {
                                     // Each selected row sends its own request. The response's
@@ -664,7 +664,7 @@ namespace Primary.ViewModels.FM
                                         {
                                             item["FORECAST_COST"] = Core.Proxy.Converter.Convert<decimal?>(results.Data["forecastCost"]);
                                             item["SERVICEPROVIDER_FORECAST_COST"] = Core.Proxy.Converter.Convert<decimal?>(results.Data["serviceProviderCost"]);
-                                            item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["SERVICEPROVIDER_COST"]) - Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]);
+                                            item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["MONEY"]) - Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]);
                                             // On success a row is marked 1 only when the weight
                                             // difference and the cost difference both equal the
                                             // configured WeightError and CostError exactly. Any
@@ -690,7 +690,7 @@ namespace Primary.ViewModels.FM
                                         lock (this.DataTable)
                                         {
 
-                                            item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["SERVICEPROVIDER_COST"]) - Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]) == null ? 0 : Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]);
+                                            item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["MONEY"]) - Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]) == null ? 0 : Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]);
                                             if (SettingValue.WeightError > Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"])
                                             || SettingValue.CostError > Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]))
                                             {

@@ -34,6 +34,10 @@ namespace Primary.ViewModels.FM
         public String MEMO { get; set; }
         public string HINT_INFORMATION { get; set; }
         public int? COMPARISON_RESULT { get; set; }
+        public decimal? FORECAST_COST { get; set; }
+        public decimal? SERVICEPROVIDER_FORECAST_COST { get; set; }
+        public decimal? DIFF_AMOUNT { get; set; }
+        public decimal? DIFF_WEIGHT { get; set; }
     }
 
     class TotalCostViewModel : NotificationObject

@@ -762,14 +762,15 @@ namespace Primary.ViewModels.OM
             }
             // The ID is an int, so it goes into the text directly rather than as a parameter.
             var baseSql = string.Format("and t.id={0}", id);
-            string sql = SqlUtils.ConvertSql(string.Format(BaseSql, baseSql),
+            string sql = SqlUtils.ConvertSql(string.Format(BaseSql, baseSql, ""),
                10, 0);
             var tables = DataList.Clone();
             // IsSelectedDefaultTrue makes the refreshed row come back ticked.
             tables = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
             var dRow = tables?.Rows[0];
-            // Every grid row with this ID receives the freshly read values.
-            DataList.Select($"[ID] = {id}").ToList().ForEach(r => { r.ItemArray = dRow.ItemArray; });
+            // Every grid row with this ID receives the freshly read values, column by column name; the
+            // grid's ROWNUM_ is its place in the list, so it is kept.
+            DataList.Select($"[ID] = {id}").ToList().ForEach(r => { foreach (DataColumn column in tables.Columns) if (column.ColumnName != "ROWNUM_" && DataList.Columns.Contains(column.ColumnName)) r[column.ColumnName] = dRow[column]; });
         }
 
 
