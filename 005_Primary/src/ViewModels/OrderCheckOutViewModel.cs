@@ -293,6 +293,7 @@ namespace Primary.ViewModels {
                                 }
                             }
                         }
+                        if (SettingValue.BagNumData != null) {
                         var BagItem = (from i in SettingValue.BagNumData.AsEnumerable()
                                        where i["BagNum"].ToString() == WaybillNum.ToString().Trim() && i["BagType"].ToString() == "Out"
                                        select i).ToList();
@@ -318,6 +319,7 @@ namespace Primary.ViewModels {
                             Speech.SpeakAsync(Speech.Setting.CheckOut.InputSuccess);
                             WaybillNum = "";
                             return;
+                        }
                         }
                         if (string.IsNullOrWhiteSpace(SavePackageNum)) {
                             Message = Language.Get("Lang.ScanPackage");
@@ -721,7 +723,7 @@ namespace Primary.ViewModels {
 
         public void DownloadTemplate() {
             List<ExcelGridTextColumn> headers = new List<ExcelGridTextColumn>() {
-                new ExcelGridTextColumn(Language.Get("Lang.WaybillNumber"), "WaybillNum")
+                new ExcelGridTextColumn(Language.Get("Lang.Number"), "WaybillNum")
             };
             ExportUtils.DownloadTemplate(headers, Language.Get("Lang.BatchImportNumberTemplate"));
         }

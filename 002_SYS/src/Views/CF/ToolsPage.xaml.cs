@@ -46,13 +46,11 @@ namespace SYS.Views.CF
         {
             try
             {
-                // Every process whose name contains SYS is killed, including this one, so code
+                // Every process with this program's name is killed, including this one, so code
                 // after the loop may not run.
                 foreach (var p in Process.GetProcesses())
                 {
-                    // The name match is case-sensitive and also hits other programs whose names
-                    // contain SYS.
-                    if (p.ProcessName.Contains("SYS"))
+                    if (p.ProcessName == Process.GetCurrentProcess().ProcessName)
                     {
                         p.Kill();
                     }

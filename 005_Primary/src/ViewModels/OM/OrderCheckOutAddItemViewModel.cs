@@ -1412,7 +1412,7 @@ namespace Primary.ViewModels.OM
         public void DownloadTemplate()
         {
             List<ExcelGridTextColumn> columns = new List<ExcelGridTextColumn>();
-            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.WaybillNumber"), "WaybillNum"));
+            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Number"), "WaybillNum"));
             ExportUtils.DownloadTemplate(columns, Language.Get("Lang.BatchImportNumberTemplate"));
         }
         #endregion
