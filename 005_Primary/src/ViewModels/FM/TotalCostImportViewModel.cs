@@ -250,6 +250,12 @@ namespace Primary.ViewModels.FM
             DataTable.Columns.Add("VOLUME", typeof(decimal));
             DataTable.Columns.Add("MONEY", typeof(decimal));
             DataTable.Columns.Add("MEMO", typeof(string));
+            DataTable.Columns.Add("FORECAST_COST", typeof(decimal));
+            DataTable.Columns.Add("SERVICEPROVIDER_FORECAST_COST", typeof(decimal));
+            DataTable.Columns.Add("DIFF_AMOUNT", typeof(decimal));
+            DataTable.Columns.Add("DIFF_WEIGHT", typeof(decimal));
+            DataTable.Columns.Add("COMPARISON_RESULT", typeof(int));
+            DataTable.Columns.Add("HINT_INFORMATION", typeof(string));
             // A null or non-positive Id means a new bill. Only the empty columns are set up, and
             // no header fields are loaded.
             if (Id > 0)
