@@ -142,29 +142,31 @@ namespace Primary.ViewModels.OM
                                     // Every row gets its own request with a timeout of 300000 ms,
                                     // that is five minutes.
                                     Core.Proxy.Result<string> r = Core.Proxy.DataRequest.Post<string>("/orderAbnormal/add", json, 300000, true);
-                                    if (r.Status == "success")
+                                    Application.Current.Dispatcher.Invoke(new Action(() =>
                                     {
-                                        // These row writes happen on pool threads while the grid
-                                        // is bound to the same table.
-                                        row["RunStatus"] = 1;
-                                        row["RunResult"] = "Success.";
-                                    }
-                                    else
-                                    {
-                                        row["RunStatus"] = 0;
-                                        row["RunResult"] = "Failed." + r.Message;
-                                    }
+                                        if (r.Status == "success")
+                                        {
+                                            // These row writes run on the UI thread, which owns
+                                            // the grid bound to the same table.
+                                            row["RunStatus"] = 1;
+                                            row["RunResult"] = "Success.";
+                                        }
+                                        else
+                                        {
+                                            row["RunStatus"] = 0;
+                                            row["RunResult"] = "Failed." + r.Message;
+                                        }
+                                    }));
 
                                 }
                                 catch (Exception e)
                                 {
-                                    // The lock covers only the exception path; the success and
-                                    // failure writes above take no lock.
-                                    lock (DataList)
+                                    // Like the writes above, these run on the UI thread.
+                                    Application.Current.Dispatcher.Invoke(new Action(() =>
                                     {
                                         row["RunStatus"] = 0;
                                         row["RunResult"] = "Exception." + e.Message;
-                                    }
+                                    }));
                                 }
                                 finally
                                 {
@@ -210,11 +212,11 @@ namespace Primary.ViewModels.OM
                 mappings.Add(Core.Proxy.Language.Get("Lang.Memo5"), "Memo5");
                 mappings.Add(Core.Proxy.Language.Get("Lang.State"), "Status");
                 mappings.Add(Core.Proxy.Language.Get("Lang.Types"), "Type");
-                // Read before the try block, so an exception thrown while reading the file is not
+                // Read inside the try block, so an exception thrown while reading the file is
                 // turned into the Excel error message.
-                DataTable dt = ExcelHelper.ExcelToTable(openFileDialog.FileName, mappings, "");
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(openFileDialog.FileName, mappings, "");
                     // An import replaces every row already in the grid, including any added by
                     // hand.
                     DataList?.Clear();
