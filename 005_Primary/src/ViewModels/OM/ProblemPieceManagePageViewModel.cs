@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -287,8 +288,8 @@ namespace Primary.ViewModels.OM
             this.LoadedCommand = new DelegateCommand(Loaded);
             this.QueryCommand = new DelegateCommand<string>(Query);
             this.MenuCommand = new DelegateCommand<string>(Menu);
-            // Single-record query used only by UpdateRow. Its column list lacks c.name and
-            // c.settler_name, which the list query in Query has.
+            // Single-record query used only by UpdateRow. Its column list matches the list
+            // query in Query.
             BaseSql = @"
                               select t.id,
                                    t.waybill_num,
@@ -314,6 +315,8 @@ namespace Primary.ViewModels.OM
                                    t.length,
                                    t.width,
                                    t.height,
+                                   c.name,
+                                   c.settler_name,
                                    c.manager_name,
                                    c.service_user_name
                               from t_order_abnormal t
@@ -384,11 +387,11 @@ namespace Primary.ViewModels.OM
                 }
                 try
                 {
-                    // The dialog receives the grid's current row, while the refresh afterwards
-                    // uses the ID of the ticked row.
+                    // The dialog receives the ticked row, and the refresh afterwards uses its
+                    // ID.
                     var modwin = new ProblemPieceDetailWindow();
                     //修改窗口VM的值
-                    (modwin.DataContext as ProblemPieceDetailWindowViewModel).Row = Row.Row;
+                    (modwin.DataContext as ProblemPieceDetailWindowViewModel).Row = DataList.AsEnumerable().First(i => bool.Parse(i["IsSelected"].ToString()));
 
                     modwin.ShowDialog();
                     //发送成功检索数据库
@@ -597,10 +600,8 @@ namespace Primary.ViewModels.OM
                 //时间范围
                 if (StartTime != null)
                 {
-                    // Drops the last 8 characters of the current-culture text as the time part and
-                    // turns slashes into hyphens for TO_DATE's yyyy-MM-dd. The result depends on
-                    // that culture's date format.
-                    var value = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for TO_DATE.
+                    var value = StartTime.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     string timeValue = string.Format("{0}{1}{2}", "TO_DATE('", value, "','yyyy-MM-dd')");
                     // trunc compares whole days, so both the start and end days are included.
                     strWhere += string.Format(" AND trunc(T .CREATE_DATE)>={0}", timeValue);
@@ -608,7 +609,7 @@ namespace Primary.ViewModels.OM
                 }
                 if (EndTime != null)
                 {
-                    var value = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    var value = EndTime.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     string timeValue = string.Format("{0}{1}{2}", "TO_DATE('", value, "','yyyy-MM-dd')");
                     strWhere += string.Format(" AND trunc(T .CREATE_DATE)<={0}", timeValue);
                 }
@@ -680,15 +681,15 @@ namespace Primary.ViewModels.OM
                 {
                     // The query runs off the UI thread. RunWorkerCompleted runs back on the thread
                     // that started the worker, where DataList is replaced or extended.
+                    //区分请求的下一页还是全部查询
+                    if (type == 1.ToString())
+                    {
+                        DataList?.Clear();
+                    }
                     BackgroundWorker bgWorker = new BackgroundWorker();
                     bgWorker.DoWork += (sender, e) => {
                         try
                         {
-                            //区分请求的下一页还是全部查询
-                            if (type == 1.ToString())
-                            {
-                                DataList?.Clear();
-                            }
                             IsLoading = true;
                             // The final true and the IsSelectedDefaultFalse helper supply the
                             // IsSelected column, unticked, that the menu actions read.
@@ -702,6 +703,11 @@ namespace Primary.ViewModels.OM
                         }
                     };
                     bgWorker.RunWorkerCompleted += (sender, e) => {
+                        if (!(e.Result is DataTable))
+                        {
+                            IsLoading = false;
+                            return;
+                        }
                         // A fresh search replaces the table. Paging copies values through
                         // ItemArray because rows from another table cannot be added directly, so
                         // both tables need the same column layout.
