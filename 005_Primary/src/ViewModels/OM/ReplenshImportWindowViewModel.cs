@@ -121,8 +121,11 @@ namespace Primary.ViewModels.OM
                         var result1 = Core.Proxy.DataRequest.QueryDictionary(sql1);
                         if (result1 == null)
                         {
-                            item["RunStatus"] = 0;
-                            item["RunResult"] = "Failed. Client name is not exsist";
+                            lock (DataList)
+                            {
+                                item["RunStatus"] = 0;
+                                item["RunResult"] = "Failed. Client name is not exsist";
+                            }
                             e.Signal();
                             continue;
                         }
@@ -148,14 +151,20 @@ namespace Primary.ViewModels.OM
 
                                 if (info.type == null)
                                 {
-                                    item["RunStatus"] = 0;
-                                    item["RunResult"] = "Failed." + Core.Proxy.Language.Get("Lang.ReplenishmentType") + Core.Proxy.Language.Get("Lang.IsRequired");
+                                    lock (DataList)
+                                    {
+                                        item["RunStatus"] = 0;
+                                        item["RunResult"] = "Failed." + Core.Proxy.Language.Get("Lang.ReplenishmentType") + Core.Proxy.Language.Get("Lang.IsRequired");
+                                    }
                                     return;
                                 }
                                 if (info.amount == null)
                                 {
-                                    item["RunStatus"] = 0;
-                                    item["RunResult"] = "Failed." + Core.Proxy.Language.Get("Lang.ReplenishmentAmount") + Core.Proxy.Language.Get("Lang.IsRequired");
+                                    lock (DataList)
+                                    {
+                                        item["RunStatus"] = 0;
+                                        item["RunResult"] = "Failed." + Core.Proxy.Language.Get("Lang.ReplenishmentAmount") + Core.Proxy.Language.Get("Lang.IsRequired");
+                                    }
                                     return;
                                 }
 
@@ -163,15 +172,18 @@ namespace Primary.ViewModels.OM
 
                                 var json = Core.Proxy.DataRequest.Post<string>("/charge/add", temp, 300000, true);
 
-                                if (json.Status == "success")
+                                lock (DataList)
                                 {
-                                    item["RunStatus"] = 1;
-                                    item["RunResult"] = "Success.";
-                                }
-                                else
-                                {
-                                    item["RunStatus"] = 0;
-                                    item["RunResult"] = "Failed." + json.Message;
+                                    if (json.Status == "success")
+                                    {
+                                        item["RunStatus"] = 1;
+                                        item["RunResult"] = "Success.";
+                                    }
+                                    else
+                                    {
+                                        item["RunStatus"] = 0;
+                                        item["RunResult"] = "Failed." + json.Message;
+                                    }
                                 }
                             }
                             catch (Exception ex)
@@ -212,9 +224,9 @@ namespace Primary.ViewModels.OM
                 header.Add(Core.Proxy.Language.Get("Lang.ReplenishmentType"), "Type");
                 header.Add(Core.Proxy.Language.Get("Lang.Instructions"), "Instructions");
 
-                DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, header, "");
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, header, "");
                     DataList?.Clear();
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
