@@ -489,6 +489,7 @@ namespace Primary.ViewModels.OM
                         if (Pictures[i].ImageUrl == ImageStr)
                         {
                             Pictures.RemoveAt(i);
+                            ImageStr = null;
                         }
                     }
                 }
