@@ -172,6 +172,7 @@ namespace Primary.ViewModels.OM
                                 waybillNum = waybillNum,
                                 memo = memo
                             };
+                            list.Clear();
                             list.Add(body);
 
                             String bodyStr = JsonConvert.SerializeObject(list);
@@ -247,9 +248,9 @@ namespace Primary.ViewModels.OM
                 Dictionary<String, String> headers = new Dictionary<String, String>();
                 headers.Add(Language.Get("Lang.WaybillNumber"), "WaybillNum");
                 headers.Add(Language.Get("Lang.Memo"), "Memo");
-                DataTable dataTable = ExcelHelper.ExcelToTable(openFileDialog.FileName, headers, "");
                 try
                 {
+                    DataTable dataTable = ExcelHelper.ExcelToTable(openFileDialog.FileName, headers, "");
                     for (int i = 0; i < dataTable.Rows.Count; i++)
                     {
                         DataRow row = Data.NewRow();
@@ -361,10 +362,10 @@ namespace Primary.ViewModels.OM
                 {
                     return null; ;
                 }
-                // The whole text is trimmed first so the trailing newline that Excel appends does
+                // Trailing line breaks are trimmed first so the trailing newline that Excel appends does
                 // not produce an extra empty row. For example, "A\tB\r\nC\tD\r\n" becomes two rows
                 // of two cells.
-                String[] rowArray = text.Trim().Split('\n');
+                String[] rowArray = text.TrimEnd('\r', '\n').Split('\n');
                 List<string[]> resultArray = new List<string[]>();
                 for (int i = 0; i < rowArray.Length; i++)
                 {
