@@ -176,7 +176,7 @@ namespace Primary.ViewModels.OM
                 {
                     // Case-insensitive partial match. The parameter is upper-cased here and the
                     // column with upper() in SQL.
-                    condition += String.Format("and upper(t. name) like '%'||?||'%'");
+                    condition += String.Format("and upper(t.client_name) like '%'||?||'%'");
 
                     parameterlist.Add(this.ClientName.ToUpper());
                 }
@@ -228,24 +228,22 @@ namespace Primary.ViewModels.OM
 
                 if (this.StartTime != null)
                 {
-                    // Cuts the last 8 characters off the DateTime text to drop the time part, then
-                    // turns '/' into '-' to fit the 'yyyy-MM-dd' mask. This depends on the current
-                    // culture's date format. The date goes into the SQL as text, not as a
-                    // parameter.
-                    string start = this.StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd to fit the
+                    // 'yyyy-MM-dd' mask. The date goes into the SQL as text, not as a parameter.
+                    string start = this.StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string s11 = "TO_DATE(" + "'" + start + "'" + ",'yyyy-MM-dd')";
                     // trunc compares whole days, so both the start and end dates include the full
                     // day.
-                    condition += string.Format(" AND trunc(oc .CREATE_DATE)>={0}", s11);
+                    condition += string.Format(" AND trunc(t.CREATE_DATE)>={0}", s11);
 
                 }
                
 
                 if (this.EndTime != null)
                 {
-                   string  end = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                   string  end = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string s22 = "TO_DATE(" + "'" + end + "'" + ",'yyyy-MM-dd')";
-                    condition += string.Format(" AND trunc(oc .CREATE_DATE)<={0}", s22);
+                    condition += string.Format(" AND trunc(t.CREATE_DATE)<={0}", s22);
                 }
                 if (this.OrderCheckStatus != null)
                 {
@@ -280,9 +278,9 @@ namespace Primary.ViewModels.OM
                         {
                             if (type == "1")
                             {
-                                // Runs on the worker thread, and clears the bound table before the
-                                // new rows arrive.
-                                this.DataTable?.Clear();
+                                // Clears the bound table on the UI thread before the new rows
+                                // arrive.
+                                Application.Current.Dispatcher.Invoke(new Action(() => this.DataTable?.Clear()));
                             }
                             this.IsLoading = true;
                             DataTable queryst = Core.Proxy.DataRequest.Query(paginationSql, parameterlist.ToArray(), Primary.Utils.DataColumnUtils.IsSelectedDefaultFalse);
@@ -496,7 +494,7 @@ namespace Primary.ViewModels.OM
             var result = this.DataTable.Clone();
             // The Clone result is overwritten at once, so r.ItemArray is copied by position. This
             // needs the query to return the same column order as the loaded table.
-            result = DataRequest.Query(paginationSql, DataColumnUtils.IsSelectedDefaultTrue);
+            result = DataRequest.Query(paginationSql, DataColumnUtils.IsSelectedDefaultFalse);
 
             if (result.Rows.Count > 0)
             {
