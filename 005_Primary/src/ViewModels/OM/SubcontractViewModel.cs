@@ -387,6 +387,10 @@ namespace Primary.ViewModels.OM
                     // The query result replaces DataList entirely, which drops all counts from any
                     // earlier load of the same batch.
                     DataList = Core.Proxy.DataRequest.Query(sql, Utils.DataColumnUtils.IsSelectedDefaultFalse);
+                    SaveDataList = null;
+                    WayBillNum = null;
+                    TotalNum = null;
+                    PackageNumbers = null;
                     if (DataList.Rows.Count == 0)
                     {
                         IsSuccess = false;
@@ -892,10 +896,12 @@ namespace Primary.ViewModels.OM
             {
                 if (Converter.Convert<bool>(row["IsSelected"].ToString()))
                 {
-                    selectedDataRows = DataList.AsEnumerable().Where(e => e["TRACKING_NUMBER"].ToString() == row["TRACKING_NUMBER"].ToString()).ToList();
-                    // SaveDataList is read without a null check here, so it must already exist
-                    // before this point.
-                    saveDataRows = SaveDataList.AsEnumerable().Where(e => e["TRACKING_NUMBER"].ToString() == row["TRACKING_NUMBER"].ToString()).ToList();
+                    selectedDataRows = selectedDataRows.Union(DataList.AsEnumerable().Where(e => e["TRACKING_NUMBER"].ToString() == row["TRACKING_NUMBER"].ToString())).ToList();
+                    // SaveDataList stays null until the first package of a batch is scanned.
+                    if (SaveDataList != null)
+                    {
+                        saveDataRows = saveDataRows.Union(SaveDataList.AsEnumerable().Where(e => e["TRACKING_NUMBER"].ToString() == row["TRACKING_NUMBER"].ToString())).ToList();
+                    }
                 }
             }
             foreach (DataRow orderList in DataList.Rows)
