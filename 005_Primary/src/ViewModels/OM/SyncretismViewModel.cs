@@ -415,7 +415,7 @@ namespace Primary.ViewModels.OM
                 });
 
             }
-            else
+            else if (Global.ScanWeightData != null)
             {
                 foreach (var scanWeight in Global.ScanWeightData)
                 {
@@ -694,17 +694,17 @@ namespace Primary.ViewModels.OM
 
             //设置导出列
             List<ExcelGridTextColumn> exportExcelWeight = new List<ExcelGridTextColumn>();
-            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.ClientName"), "CLIENT_NAME"));
-            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.WaybillNumber"), "WAYBILL_NUM"));
-            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.TransportNumber"), "TRANSFER_NUM"));
+            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.ClientName"), "NAME"));
+            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.WaybillNumber"), "TRACKING_NUMBER"));
+            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.TransportNumber"), "REFERENCE_NO"));
             exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.VolumeWeight"), "VOLUMETRIC_WEIGHT"));
-            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.Weighing"), "SCALE_WEIGHT"));
-            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.PriceWeight"), "WEIGHT"));
+            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.Weighing"), "WEIGHT"));
+            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.PriceWeight"), "INORDER_WEIGHT"));
             exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.Fee"), "TOTAL_AMOUNT"));//金额(元)                                 
-            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.Des"), "DES"));//目的地
-            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.ExpressModel"), "EXPRESS_MODEL_NAME"));
+            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.Des"), "RECEIVER_COUNTRY"));//目的地
+            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.ExpressModel"), "CARRIER_NAME"));
             exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.ServiceType"), "SERVICE_TYPE_NAME"));
-            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.OperationMemo"), "OPER_MEMO"));
+            exportExcelWeight.Add(new ExcelGridTextColumn(Language.Get("Lang.OperationMemo"), "MEMO"));
             Controls.ExportWindow exportView = new Controls.ExportWindow();
             (exportView.DataContext as ExportViewModel).DataSouce = DataList;
             (exportView.DataContext as ExportViewModel).Columns = exportExcelWeight;
