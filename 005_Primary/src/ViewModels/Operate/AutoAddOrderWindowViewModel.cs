@@ -359,7 +359,7 @@ namespace Primary.ViewModels.Operate
             }
             try
             {
-                string fbaNum = EscapeSql(FbaNum);
+                string fbaNum = EscapeSql(FbaNum.ToUpper());
                 Dictionary<string, object> dic = DataRequest.QueryDictionary($@"SELECT O.ID,
                                                     C.NAME AS CLIENT_NAME,
                                                     O.CLIENT_ID,
