@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 
@@ -477,13 +478,13 @@ namespace Primary.ViewModels.Operate
 
                 if (BeginDateOfBagging.HasValue)
                 {
-                    var date = BeginDateOfBagging.ToString();
+                    var date = BeginDateOfBagging.Value.ToString("yyyy-MM-dd  HH:mm:ss", CultureInfo.InvariantCulture);
                     parameters.Add(date);
                     sqlWhere += "  and trunc(p.create_date)>=to_date(?,'yyyy-MM-dd  HH24:MI:SS')  ";
                 }
                 if (EndDateOfBagging.HasValue)
                 {
-                    var date = EndDateOfBagging.ToString();
+                    var date = EndDateOfBagging.Value.ToString("yyyy-MM-dd  HH:mm:ss", CultureInfo.InvariantCulture);
                     parameters.Add(date);
                     sqlWhere += "AND trunc(p.create_date) <= to_date(?,'yyyy-MM-dd  HH24:MI:SS') ";
                 }
