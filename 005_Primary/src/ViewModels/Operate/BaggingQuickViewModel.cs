@@ -1,4 +1,5 @@
 using Core.Proxy;
+using Export;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.ViewModel;
 using Microsoft.Win32;
@@ -89,6 +90,9 @@ namespace Primary.ViewModels.Operate
             this.DataTable.Columns.Add("Leght", typeof(string));
             this.DataTable.Columns.Add("Width", typeof(string));
             this.DataTable.Columns.Add("Height", typeof(string));
+            this.DataTable.Columns.Add("BoxNum", typeof(string));
+            this.DataTable.Columns.Add("SKU", typeof(string));
+            this.DataTable.Columns.Add("Quantity", typeof(string));
         }
 
         public void Save(Window win)
@@ -137,9 +141,9 @@ namespace Primary.ViewModels.Operate
                 importFields.Add(Language.Get("Lang.BoxNum"), "BoxNum");
                 importFields.Add(Language.Get("Lang.SKU"), "SKU");
                 importFields.Add(Language.Get("Lang.Quantity"), "Quantity");
-                var dataTable = ExcelHelper.ExcelToTable(ofd.FileName, importFields);
                 try
                 {
+                    var dataTable = ExcelHelper.ExcelToTable(ofd.FileName, importFields);
                     string errorDesc = "";
                     for (int i = 0; i < dataTable.Rows.Count; i++)
                     {
@@ -147,10 +151,13 @@ namespace Primary.ViewModels.Operate
                         var dataRow = DataTable.NewRow();
                         dataRow["IsSelected"] = false;
                         dataRow["WaybillNumber"] = Converter.Convert<string>(row["WaybillNumber"]);
+                        dataRow["BoxNum"] = Converter.Convert<string>(row["BoxNum"]);
+                        dataRow["SKU"] = Converter.Convert<string>(row["SKU"]);
+                        dataRow["Quantity"] = Converter.Convert<string>(row["Quantity"]);
 
                         if (row["WaybillNumber"] == DBNull.Value)
                         {
-                            errorDesc += $"{dataRow["SERVICEPROVIDER_NUMBER"]}:{Language.Get("Lang.Alert.Required", "Lang.WaybillNumber")}\r\n";
+                            errorDesc += $"{dataRow["WaybillNumber"]}:{Language.Get("Lang.Alert.Required", "Lang.WaybillNumber")}\r\n";
                         }
                         else if (row["BoxNum"] == DBNull.Value)
                         {
@@ -187,8 +194,15 @@ namespace Primary.ViewModels.Operate
         public void DownloadTemplate()
         {
             var excelTemplateName = Language.Get("Lang.CheckBoxsQuickTemplate");
-            var templateFile = Directory.GetCurrentDirectory() + string.Format("\\{0}{1}", @"ExcelTemplate\", Language.Get("Lang.ServiceProviderBillTemplate"));
-            ExportUtils.DownloadTemplate(excelTemplateName, templateFile);
+            // The template is written with the headers that Import reads.
+            var templateColumns = new List<ExcelGridTextColumn>
+            {
+                new ExcelGridTextColumn(Language.Get("Lang.WaybillNumber"), "WaybillNumber"),
+                new ExcelGridTextColumn(Language.Get("Lang.BoxNum"), "BoxNum"),
+                new ExcelGridTextColumn(Language.Get("Lang.SKU"), "SKU"),
+                new ExcelGridTextColumn(Language.Get("Lang.Quantity"), "Quantity")
+            };
+            ExportUtils.DownloadTemplate(templateColumns, excelTemplateName);
         }
 
         public void AddLine()
