@@ -1424,7 +1424,7 @@ namespace Primary.ViewModels.Operate
                 _row["SKU"] = sku;
                 _row["NAME"] = "";
                 _row["QUANTITY"] = Proxy.Converter.Convert<int?>(ScanCount);
-                _row["ACTUAL_QUANTITY"] = "";
+                _row["ACTUAL_QUANTITY"] = Proxy.Converter.Convert<int?>(1);
                 _row["WEIGHT"] = "";
                 SkuDataTable.Rows.Add(_row);
                 return true;
@@ -1587,6 +1587,7 @@ namespace Primary.ViewModels.Operate
                             if (dr["PACKING_NO"].ToString() == (k + 1).ToString())
                             {
                                 id = dr["ID"].ToString();
+                                break;
                             }
                             else
                             {
@@ -1688,7 +1689,7 @@ namespace Primary.ViewModels.Operate
                                 {
                                     TipAndSpeech(Proxy.Language.Get("Lang.OrderHasWarehousing"), SpeechSettingModel.CheckIn.SaveFail, false);
                                 }
-                                if (data.Status == "success" && rs.Status == "success")
+                                if (data.Status == "success" && rs != null && rs.Status == "success")
                                 {
                                     ScanCount = 0;
                                     this.TypeMode = "";
