@@ -12,6 +12,7 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using Controls;
+using Export;
 using System.Drawing.Printing;
 using Microsoft.Win32;
 using System.Data.OleDb;
@@ -133,6 +134,9 @@ namespace Primary.ViewModels.Operate
             DataTable.Columns.Add("BoxNum", typeof(string));
             DataTable.Columns.Add("SKU", typeof(string));
             DataTable.Columns.Add("Quantity", typeof(string));
+            DataTable.Columns.Add("Leght", typeof(string));
+            DataTable.Columns.Add("Width", typeof(string));
+            DataTable.Columns.Add("Height", typeof(string));
         }
 
         public void Save(Window win)
@@ -177,9 +181,9 @@ namespace Primary.ViewModels.Operate
                 mapping.Add(Language.Get("Lang.BoxNum"), "BoxNum");
                 mapping.Add(Language.Get("Lang.SKU"), "SKU");
                 mapping.Add(Language.Get("Lang.Quantity"), "Quantity");
-                DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, mapping);
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, mapping);
 
                     string errMsg = "";
 
@@ -248,7 +252,7 @@ namespace Primary.ViewModels.Operate
             {
                 return false;
             }
-            if (SkuSetMap.ContainsKey(sku))
+            if (!SkuSetMap.ContainsKey(sku))
             {
                 var json = JsonConvert.SerializeObject(new {sku = sku });
                 Result<Dictionary<string,object>> res = DataRequest.Post<Dictionary<string, object>>("/good/checkSku", json, 300000, true);
@@ -270,15 +274,20 @@ namespace Primary.ViewModels.Operate
             }
             else
             {
-                return false;
+                return true;
             }
         }
         //下载模板
         public void DownloadTemplate()
         {
             string fileName = Language.Get("Lang.CheckBoxsQuickTemplate");
-            string filePath = System.IO.Directory.GetCurrentDirectory() + string.Format(@"\{0}{1}", "ExcelTemplate\\", Language.Get("Lang.ServiceProviderBillTemplate"));
-            ExportUtils.DownloadTemplate(fileName, filePath);
+            // The template is written with the headers that Import reads.
+            List<ExcelGridTextColumn> columns = new List<ExcelGridTextColumn>();
+            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.WaybillNumber"), "WaybillNumber"));
+            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.BoxNum"), "BoxNum"));
+            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.SKU"), "SKU"));
+            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Quantity"), "Quantity"));
+            ExportUtils.DownloadTemplate(columns, fileName);
         }
         //增加行
         public void AddLine()
