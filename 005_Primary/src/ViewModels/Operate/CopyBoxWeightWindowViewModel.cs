@@ -410,10 +410,12 @@ namespace Primary.ViewModels.Operate
                 return;
             }
             // The suggested start is the box after the source box, so "CT0042" gives 43.
-            // Convert.ToInt32 throws when BoxNum has no trailing digits, because the string is
-            // empty. It also throws when the digits exceed int range. This line sits outside the
-            // try block, so those exceptions escape Query.
-            BeginBoxNum = Convert.ToInt32(IsNumber(BoxNum)) + 1;
+            // When BoxNum has no trailing digits, or the digits exceed int range, no start is
+            // suggested and BeginBoxNum keeps its value.
+            if (int.TryParse(IsNumber(BoxNum), out int boxNo))
+            {
+                BeginBoxNum = boxNo + 1;
+            }
             try
             {
                 // The query filters by BoxId, not by BoxNum. A null BoxId is sent as 0.
