@@ -236,22 +236,21 @@ namespace Primary.ViewModels
                 }
                 if (BeginDate.HasValue)
                 {
-                    // BeginDate.ToString() uses the current culture's format. to_date expects
-                    // YYYY-MM-DD HH24:MI:SS, so this only parses when the culture produces that
-                    // layout.
+                    // BeginDate is formatted in the YYYY-MM-DD HH24:MI:SS layout that to_date
+                    // expects, whatever the current culture is.
                     orderCondition += string.Format(@"and trunc(t.create_date) >= to_date(?,'YYYY-MM-DD HH24:MI:SS') ");
-                    parameters.Add(BeginDate.ToString());
+                    parameters.Add(BeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 }
                 if (EndDate.HasValue)
                 {
                     // One day is added so the end date is inclusive. For example, an EndDate of
                     // 2020-03-05 becomes 2020-03-06 00:00:00. Because create_date is truncated,
-                    // rows from 03-06 also pass the <= test.
+                    // only rows up to 03-05 pass the < test.
                     string endDate = EndDate.ToString();
                     var temDate = DateTime.Parse(endDate);
                     temDate = temDate.AddDays(1);
-                    var queryEndDate = temDate.ToString("yyyy-MM-dd HH:mm:ss");
-                    orderCondition += string.Format(@"and trunc(t.create_date) <= to_date(?,'YYYY-MM-DD HH24:MI:SS') ");
+                    var queryEndDate = temDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                    orderCondition += string.Format(@"and trunc(t.create_date) < to_date(?,'YYYY-MM-DD HH24:MI:SS') ");
                     parameters.Add(queryEndDate);
                 }
 
@@ -309,15 +308,15 @@ namespace Primary.ViewModels
                 // sql is always non-empty at this point, so the background query always runs.
                 if (!string.IsNullOrEmpty(sql))
                 {
+                    // These run on the calling thread, before the worker starts, so UI-bound
+                    // state is touched on the dispatcher.
+                    DataTable?.Clear();
+                    IsLoading = true;
                     BackgroundWorker bw = new BackgroundWorker();
                     bw.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            // These run on the worker thread. Clearing a bound DataTable and
-                            // raising IsLoading from here touch UI-bound state off the dispatcher.
-                            DataTable?.Clear();
-                            IsLoading = true;
                             var result = Core.Proxy.DataRequest.Query(sql, parameters.ToArray(),DataColumnUtils.IsSelectedDefaultFalse, true);
 
                             e.Result = result;
