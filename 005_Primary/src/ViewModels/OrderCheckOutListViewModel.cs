@@ -590,7 +590,7 @@ namespace Primary.ViewModels
                     var providerIds = ServiceProviderData.Where(i => i.IsSelected).Select(i => i.Name).ToList();
                     if (providerIds.Count > 0)
                     {
-                        if (!providerIds.Contains(null))
+                        if (!providerIds.Contains(null) && !providerIds.Contains(Language.Get("Lang.None")))
                         {
                             string addProviderIds = "";
                             // One "?" and one parameter per selected name keep the IN list and the
@@ -622,17 +622,15 @@ namespace Primary.ViewModels
 
                 if (StartTime != null)
                 {
-                    // Cuts the last eight characters of the culture-formatted date to drop the
-                    // time part, then turns slashes into dashes. The result must match the
-                    // 'yyyy-MM-dd' mask below, so this depends on the machine's short date format.
-                    // Trim removes the space left when the time part is shorter.
-                    string newStartTime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date part to match the 'yyyy-MM-dd' mask below, independent of
+                    // the machine's date and time format.
+                    string newStartTime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(newStartTime);
                     sql = sql + " and trunc(a.out_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndTime != null)
                 {
-                    string newEndTime = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string newEndTime = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(newEndTime);
                     sql = sql + " and trunc(a.out_date)<=to_date(?,'yyyy-MM-dd')";
                 }
@@ -683,12 +681,6 @@ namespace Primary.ViewModels
                     {
                         try
                         {
-                            if (type == "1")
-                            {
-                                // On a fresh query, the old rows are cleared before the new result
-                                // replaces the table.
-                                DataTable?.Clear();
-                            }
                             IsLoading = true;
                             var data = DataRequest.Query(sqls, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, strict: true);
 
@@ -708,6 +700,9 @@ namespace Primary.ViewModels
                         {
                             if (type == "1")
                             {
+                                // On a fresh query, the old rows are cleared before the new result
+                                // replaces the table.
+                                DataTable?.Clear();
                                 DataTable = data;
                             }
                             // Appends by value into the existing table, so the next page must
@@ -798,9 +793,9 @@ namespace Primary.ViewModels
             var childSql = string.Format(@"and  a.id={0}", id);
             var sql = SqlUtils.ConvertSql(string.Format(BaseSql, childSql), 10, 0);
             var dtClone = DataTable.Clone();
-            // The refreshed row comes back with IsSelected defaulting to true. At least one row is
+            // The refreshed row comes back with IsSelected defaulting to false. At least one row is
             // expected, because Rows[0] is read next.
-            dtClone = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, strict: true);
+            dtClone = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, strict: true);
             DataRow dRow = dtClone?.Rows[0];
 
             // Overwrites the matching local rows value by value. The query must return the same
