@@ -264,7 +264,7 @@ namespace Primary.ViewModels {
                             WaybillNum = "";
                             return;
                         }
-                        foreach (DataRow item1 in SettingValue.BagRuleData.Rows) {
+                        foreach (DataRow item1 in (SettingValue.BagRuleData ?? new DataTable()).Rows) {
                             string rule = Converter.Convert<string>(item1["BagRule"]);
                             if (!string.IsNullOrWhiteSpace(rule) && Converter.Convert<string>(item1["BagType"]) == "Out") {
                                 Regex re;
@@ -294,7 +294,7 @@ namespace Primary.ViewModels {
                             }
                         }
                         if (SettingValue.BagNumData != null) {
-                        var BagItem = (from i in SettingValue.BagNumData.AsEnumerable()
+                        var BagItem = (from i in (SettingValue.BagNumData ?? new DataTable()).AsEnumerable()
                                        where i["BagNum"].ToString() == WaybillNum.ToString().Trim() && i["BagType"].ToString() == "Out"
                                        select i).ToList();
                         if (BagItem.Count > 0) {
@@ -783,6 +783,7 @@ namespace Primary.ViewModels {
                                     switch (res.Data) {
                                         // 发货成功
                                         case 100:
+                                            Application.Current.Dispatcher.Invoke(new Action(() => {
                                             DataRow row = this.Data.NewRow();
                                             row["IsSelected"] = false;
                                             row["Idx"] = this.Data.Rows.Count + 1;
@@ -799,6 +800,7 @@ namespace Primary.ViewModels {
                                             }
                                             row["Weight"] = Converter.Convert<decimal>(item["SCALE_WEIGHT"]);
                                             this.Data.Rows.Add(row);
+                                            }));
                                             break;
                                         // 欠费
                                         case 1:
@@ -815,6 +817,7 @@ namespace Primary.ViewModels {
                                             break;
                                         // 到件未领取, 到港未领取
                                         case 5:
+                                            Application.Current.Dispatcher.Invoke(new Action(() => {
                                             DataRow row1 = this.Data.NewRow();
                                             row1["IsSelected"] = false;
                                             row1["Idx"] = this.Data.Rows.Count + 1;
@@ -837,6 +840,7 @@ namespace Primary.ViewModels {
                                                     row2["MultiplePieces"] = 3;
                                                 }
                                             }
+                                            }));
                                             Message = Speech.Setting.CheckOut.InputSuccess;
                                             ImportMessage = ImportMessage + waybillNum + Message;
                                             break;
