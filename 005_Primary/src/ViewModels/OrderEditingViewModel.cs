@@ -2164,16 +2164,16 @@ namespace Primary.ViewModels
         private void SelectTabControl(String item)
         {
             // Tab headers are compared with localized texts, so each tab's data loads only when
-            // that tab is selected, and again on each reselect.
+            // that tab is selected. Goods and pieces load once, so unsaved edits are kept.
             if (item == Core.Proxy.Language.Get("Lang.Log"))
             {
                 Log();//获取日志信息
             }
-            if (item == Core.Proxy.Language.Get("Lang.GoodsInfo"))
+            if (item == Core.Proxy.Language.Get("Lang.GoodsInfo") && Data == null)
             {
                 Goods();//获取物品信息
             }
-            if (item == Core.Proxy.Language.Get("Lang.MoreThanOneTicket"))
+            if (item == Core.Proxy.Language.Get("Lang.MoreThanOneTicket") && DataPiece == null)
             {
                 OrderPieces();//获取多件件记录信息
             }
@@ -3252,7 +3252,7 @@ namespace Primary.ViewModels
                     return;
                 }
 
-                if (Converter.Convert<int>(Dic["PIECES"]) == DataPiece.Rows.Count)
+                if ((PieceNum == null || PieceNum == 0) && Converter.Convert<int>(Dic["PIECES"]) == DataPiece.Rows.Count)
                 {
                     MessageBox.Show(Core.Proxy.Language.Get("Lang.ExceededPieces"));
                     return;
@@ -3266,11 +3266,10 @@ namespace Primary.ViewModels
                         int num = int.Parse(i["Num"].ToString());
                         return num == PieceNum;
                     });
-                    if (a != null)
+                    if (a.Any())
                     {
-                        // The row is located by position PieceNum - 1. This relies on Num matching
-                        // row order, as OrderPieces assigns numbers 1, 2, 3 and so on.
-                        DataRow row = DataPiece.Rows[Converter.Convert<int>(PieceNum) - 1];
+                        // The row is located by its Num value, not by its position.
+                        DataRow row = a.First();
                         row.BeginEdit();
                         row["Num"] = PieceNum;
                         row["LENGTH"] = LengthP == null ? 0 : LengthP;
