@@ -678,9 +678,8 @@ namespace Primary.ViewModels
         /// </summary>
         public void Comfirm()
         {
-            // This calls Save directly, without the shelf, number and existence checks that
-            // NOInput makes first.
-            Save();
+            // This runs NOInput, so the shelf, number and existence checks are made before Save.
+            NOInput();
         }
 
         /// <summary>
@@ -708,10 +707,10 @@ namespace Primary.ViewModels
         {
             var messgae = "";
             var databaseRow = new Dictionary<string, object>();
-            // Matching is on upper(tracking_number), so only an upper-case argument can match. For
-            // example, "AB12" finds a stored "ab12" or "Ab12", but "ab12" finds nothing. NOInput
-            // passes the scanned number trimmed but otherwise unchanged.
-            databaseRow = DataRequest.QueryDictionary("select t.id,t.status,t.tracking_number,t.create_date from t_in_order t where upper(t.tracking_number)=?", new object[] { WaybillNum }, true);
+            // Matching is on upper(tracking_number) and the argument is upper-cased here, so case
+            // does not matter. For example, "ab12" finds a stored "AB12" or "Ab12". NOInput
+            // passes the scanned number trimmed.
+            databaseRow = DataRequest.QueryDictionary("select t.id,t.status,t.tracking_number,t.create_date from t_in_order t where upper(t.tracking_number)=?", new object[] { WaybillNum.ToUpper() }, true);
 
             // A null ID means no order matched the number. The returned text names the parcel, and
             // an empty string means the checks passed.
