@@ -180,6 +180,8 @@ namespace Primary.ViewModels
 
         Logger _logger = LogManager.GetCurrentClassLogger();
 
+        private bool _isAutoPrint;
+
         public OrderInboundScanViewModel()
         {
             NOInputCommand = new DelegateCommand(NOInput);
@@ -222,7 +224,7 @@ namespace Primary.ViewModels
                 else
                     Global.ScanWeightData[0].Start(this.ReceiveData);
             }
-            else
+            else if (Global.ScanWeightData != null)
             {
                 foreach (var item in Global.ScanWeightData)
                 {
@@ -661,7 +663,12 @@ namespace Primary.ViewModels
                             }));
                             if (SettingValue.IsAutoPrint)
                             {
-                                this.Print();
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    _isAutoPrint = true;
+                                    this.Print();
+                                    _isAutoPrint = false;
+                                }));
                             }
                         }
                         if (Converter.Convert<int?>(result.Data.Code) == 100)
@@ -722,7 +729,12 @@ namespace Primary.ViewModels
                             }));
                             if (SettingValue.IsAutoPrint)
                             {
-                                this.Print();
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
+                                {
+                                    _isAutoPrint = true;
+                                    this.Print();
+                                    _isAutoPrint = false;
+                                }));
                             }
                         }
                         // Code -1 asks for dimensions. Focus moves to the size fields, editing is
@@ -874,6 +886,7 @@ namespace Primary.ViewModels
             ScaleWeightText = "";
             Width = null;
             Memo = null;
+            PictureBase64 = null;
             IsEnabled = false;
             Attributes = null;
         }
@@ -1023,8 +1036,8 @@ namespace Primary.ViewModels
             {
 
                 int tryAgainTimes = 0;
-                // This loop runs exactly twice in every case, including after a successful upload.
-                // The pause happens only after an exception.
+                // The upload is tried at most twice and stops after a successful one. The pause
+                // happens only after an exception.
                 while (tryAgainTimes < 2)
                 {
                     try
@@ -1034,6 +1047,7 @@ namespace Primary.ViewModels
                         if (returnData.Status == "success")
                         {
                             _logger.Debug("上传照片成功");
+                            break;
                         }
                         else
                         {
@@ -1114,8 +1128,8 @@ namespace Primary.ViewModels
             {
                 string waybillNum = string.Empty;
                 // A selected grid row takes precedence over the last scanned waybill when choosing
-                // which label to print.
-                if (Row != null)
+                // which label to print, except for the automatic print after a save.
+                if (Row != null && !_isAutoPrint)
                 {
                     waybillNum = Row["WAYBILL_NUM"].ToString();
                 }
