@@ -81,7 +81,7 @@ namespace Primary.ViewModels
             DataTable = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse);
 
             // In-memory table of weighed pieces. "NUM" is the piece number shown to staff, and
-            // AddPiece assumes it matches the row's position (NUM 1 at index 0).
+            // AddPiece finds the piece to edit by this number.
             DataPiece = new DataTable();
             DataPiece.Columns.Add("NUM", System.Type.GetType("System.Int32"));
             DataPiece.Columns.Add("WEIGHING", System.Type.GetType("System.Decimal"));
@@ -224,6 +224,10 @@ namespace Primary.ViewModels
         /// </summary>
         public void AddLine()
         {
+            if (DataTable == null)
+            {
+                return;
+            }
             DataRow dataRow = DataTable.NewRow();
             DataTable.Rows.Add(dataRow);
             DataTable = DataTable.DefaultView.ToTable();
@@ -553,6 +557,7 @@ namespace Primary.ViewModels
                         //一单多件保存后重置状态
                         if (SettingValue.IsAutoPrint)
                         {
+                            Row = null;
                             Print();
                         }
                         ClearData();
@@ -600,6 +605,7 @@ namespace Primary.ViewModels
                         //一单多件保存后重置状态
                         if (SettingValue.IsAutoPrint)
                         {
+                            Row = null;
                             Print();
                         }
                         ClearData();
@@ -1106,9 +1112,9 @@ namespace Primary.ViewModels
                     MessageBox.Show(Language.Get("Lang.ChooseCargoType"));
                     return;
                 }
-                // The count limit applies to edits as well, so a full set of pieces cannot be
+                // The count limit applies only to new pieces, so a full set of pieces can still be
                 // re-weighed through this path.
-                if (Data["PIECES"].Convert<int>() == DataPiece.Rows.Count)
+                if ((PieceNum == null || PieceNum == 0) && Data["PIECES"].Convert<int>() == DataPiece.Rows.Count)
                 {
                     MessageBox.Show(Language.Get("Lang.ExceededPieces"));
                     return;
@@ -1119,9 +1125,8 @@ namespace Primary.ViewModels
                     EnumerableRowCollection<DataRow> where = DataPiece.AsEnumerable().Where(i => int.Parse(i["Num"].ToString()) == PieceNum);
                     if (where != null)
                     {
-                        // Rows are addressed by position on the assumption that piece N is at
-                        // index N-1. Example: PieceNum 3 edits Rows[2].
-                        DataRow dr = DataPiece.Rows[PieceNum.Convert<int>() - 1];
+                        // The row is found by its piece number, not by its position in the table.
+                        DataRow dr = where.First();
 
                         dr.BeginEdit();
                         dr["Num"] = PieceNum;
