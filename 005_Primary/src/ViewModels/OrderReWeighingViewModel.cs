@@ -97,6 +97,7 @@ namespace Primary.ViewModels
         private bool? _isSuccess;
         private List<Destination> _destinationg;
         private Dictionary<string, object> _attributes;
+        private bool _isAutoPrint;
 
         /// <summary>
         /// Read again on every access, so a change saved in the settings window applies to the next
@@ -435,6 +436,10 @@ namespace Primary.ViewModels
                 }
 
                 Global.ScanWeightData[0].Start(ReceiveData);
+                return;
+            }
+            if (Global.ScanWeightData == null)
+            {
                 return;
             }
 
@@ -936,11 +941,16 @@ namespace Primary.ViewModels
 
 
 
-                        // Print uses the selected row when there is one, so an automatic print may
-                        // target that row instead of this parcel.
+                        // The automatic print runs on the UI thread and prints this parcel, not
+                        // the selected row.
                         if (SettingValue.IsAutoPrint)
                         {
-                            Print();
+                            Application.Current.Dispatcher.Invoke(new Action(() =>
+                            {
+                                _isAutoPrint = true;
+                                Print();
+                                _isAutoPrint = false;
+                            }));
                         }
                     }
                     else if (Converter.Convert<int?>(result.Data.Code) == 100)
@@ -1002,7 +1012,12 @@ namespace Primary.ViewModels
 
                         if (SettingValue.IsAutoPrint)
                         {
-                            Print();
+                            Application.Current.Dispatcher.Invoke(new Action(() =>
+                            {
+                                _isAutoPrint = true;
+                                Print();
+                                _isAutoPrint = false;
+                            }));
                         }
                         // The "IN" activity is logged only for code 100, not for code 1.
                         var requestDataa = JsonConvert.SerializeObject(new { type = "IN", num = Converter.Convert<string>(WaybillNum), content = "复重成功", org_name = Environmental.OrganizationName });
@@ -1182,6 +1197,7 @@ namespace Primary.ViewModels
             ScaleWeightText = "";
             Width = null;
             Memo = null;
+            PictureBase64 = null;
             IsEnabled = false;
             Attributes = null;
         }
@@ -1352,7 +1368,7 @@ namespace Primary.ViewModels
                             {
                                 _logger.Debug("上传照片成功");
                             }
-
+                            break;
                         }
                         else
                         {
@@ -1441,7 +1457,7 @@ namespace Primary.ViewModels
             try
             {
                 string waybillNum = string.Empty;
-                if (Row != null)
+                if (Row != null && !_isAutoPrint)
                 {
                     waybillNum = Row["WAYBILL_NUM"].ToString();
                 }
