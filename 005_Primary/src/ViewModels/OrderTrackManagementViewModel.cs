@@ -539,17 +539,15 @@ namespace Primary.ViewModels
                         case "业务日期":
                             if (StartTime != null)
                             {
-                                // Dropping the last 8 characters of the culture-formatted value
-                                // removes the time part, and "/" becomes "-" to suit to_date's
-                                // 'yyyy-MM-dd'. This relies on the current culture's date format
-                                // ending in an 8-character time.
-                                string start = StartTime.ToString().Substring(0, (StartTime.ToString().Length - 8)).Replace("/", "-").Trim();
+                                // The date is written as invariant yyyy-MM-dd text to suit
+                                // to_date's 'yyyy-MM-dd'.
+                                string start = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 parameters.Add(start);
                                 sqlStr += " and trunc(o .CREATE_DATE)>=to_date(?,'yyyy-MM-dd')";
                             }
                             if (EndTime != null)
                             {
-                                string end = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                string end = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 parameters.Add(end);
                                 sqlStr += " and trunc(o .CREATE_DATE)<=to_date(?,'yyyy-MM-dd')";
                             }
@@ -557,13 +555,13 @@ namespace Primary.ViewModels
                         case "出库日期":
                             if (StartTime != null)
                             {
-                                string start = StartTime.ToString().Substring(0, (StartTime.ToString().Length - 8)).Replace("/", "-").Trim();
+                                string start = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 parameters.Add(start);
                                 sqlStr += " and trunc(o .OUT_DATE)>=to_date(?,'yyyy-MM-dd')";
                             }
                             if (EndTime != null)
                             {
-                                string end = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                string end = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 parameters.Add(end);
                                 sqlStr += " and trunc(o .OUT_DATE)<=to_date(?,'yyyy-MM-dd')";
                             }
@@ -571,13 +569,13 @@ namespace Primary.ViewModels
                         case "签收日期":
                             if (StartTime != null)
                             {
-                                string start = StartTime.ToString().Substring(0, (StartTime.ToString().Length - 8)).Replace("/", "-").Trim();
+                                string start = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 parameters.Add(start);
                                 sqlStr += " and trunc(o .SIGN_DATE)>=to_date(?,'yyyy-MM-dd')";
                             }
                             if (EndTime != null)
                             {
-                                string end = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                string end = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 parameters.Add(end);
                                 sqlStr += " and trunc(o .SIGN_DATE)<=to_date(?,'yyyy-MM-dd')";
                             }
@@ -773,7 +771,7 @@ namespace Primary.ViewModels
                                     // A refresh empties the current rows before fetching.
                                     // Otherwise the total shown while loading would still count
                                     // the old rows.
-                                    DataTable?.Clear();//刷新时清除数据，否则COUNT不对
+                                    Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));//刷新时清除数据，否则COUNT不对
                                 }
                                 IsLoading = true;
                                 // This runs on a worker thread. If the query throws, e.Result
@@ -953,11 +951,11 @@ namespace Primary.ViewModels
                 {
                     if (sen[i] >= 0x4e00 && sen[i] <= 0x9fbb)//返回的是布尔值
                     {
-                        DataTrack.Select(string.Format("name like '%{0}%'", TrackName)).ToList();
+                        DataTrack = new DataView(SaveTrack, string.Format("name like '%{0}%'", TrackName), "", DataViewRowState.CurrentRows).ToTable();
                     }
                     else
                     {
-                        DataTrack.Select(string.Format("code like '%{0}%'", TrackName.ToUpper().ToString()));
+                        DataTrack = new DataView(SaveTrack, string.Format("code like '%{0}%'", TrackName.ToUpper().ToString()), "", DataViewRowState.CurrentRows).ToTable();
                     }
                     IsDropDownOpenTrack = true;
                 }
@@ -1100,14 +1098,15 @@ namespace Primary.ViewModels
                        }
                        // The selected rows are collected into a list first because removing rows
                        // while enumerating the table itself would throw.
-                       var len = DataTable.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
+                       var table = DataTable.Copy();
+                       var len = table.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
                        foreach (var r in len)
                        {
-                           DataTable.Rows.Remove(r);
+                           table.Rows.Remove(r);
                        }
                        // Copying through DefaultView produces a new table holding only the
                        // remaining rows, which is then swapped in on the UI thread.
-                       e.Result = DataTable.DefaultView.ToTable();
+                       e.Result = table.DefaultView.ToTable();
                    }
                    catch (Exception ex)
                    {
