@@ -428,7 +428,7 @@ namespace Primary.ViewModels
                     // Prefer the tracking network from the order's express model. The outer join
                     // leaves the express columns null when the order has no matching model, so the
                     // order's own tracking network is used instead.
-                    this.NetworkConfiguration = result["EXPRESS_TRACKING_NETWORK"] == null ? result["TRACKING_NETWORK"].ToString() : result["EXPRESS_TRACKING_NETWORK"].ToString();
+                    this.NetworkConfiguration = result["EXPRESS_TRACKING_NETWORK"] == null ? result["TRACKING_NETWORK"]?.ToString() : result["EXPRESS_TRACKING_NETWORK"].ToString();
                 }
                 // The "day" column counts whole days since the previous event. lag() orders by
                 // time and then id, so events with the same time still have a fixed order. The
@@ -674,9 +674,9 @@ namespace Primary.ViewModels
                 // Single quotes are doubled because the waybill number goes straight into the SQL
                 // text.
                 string waybillNum = this.WaybillNum?.Replace("'", "''");
-                string trackingLogSQL = $@"select * from t_tracking_log t 
-                                                 where rownum=1 and t.result='Success' and t.waybill_num='{waybillNum}' 
-                                                  order by t.request_time desc";
+                string trackingLogSQL = $@"select * from (select * from t_tracking_log t 
+                                                 where t.result='Success' and t.waybill_num='{waybillNum}' 
+                                                  order by t.request_time desc) where rownum=1";
                 data = Core.Proxy.DataRequest.Query(trackingLogSQL, DataColumnUtils.IsSelectedDefaultFalse);
                 if (data == null) return;
                 // Response ends up holding the RESPONSE of the last row returned. With no rows it
