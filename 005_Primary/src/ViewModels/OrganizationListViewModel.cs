@@ -116,15 +116,14 @@ namespace Primary.ViewModels
             var sql = string.Format(BaseSql, where);
             if (!String.IsNullOrEmpty(sql))
             {
+                // Runs on the UI thread, before the worker starts.
+                DataTable?.Clear();
+                IsLoading = true;
                 BackgroundWorker worker = new BackgroundWorker();
                 worker.DoWork += (sender, e) =>
                 {
                     try
                     {
-                        // Runs on the worker thread. Clear and IsLoading change bound data from
-                        // off the UI thread.
-                        DataTable?.Clear();
-                        IsLoading = true;
                         var dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse);
                         e.Result = dataTable;
                     }
@@ -151,13 +150,13 @@ namespace Primary.ViewModels
                 string sql = string.Format(this.BaseSql, "where 1=1");
                 if (!String.IsNullOrEmpty(BaseSql))
                 {
+                    DataTable?.Clear();
+                    IsLoading = true;
                     BackgroundWorker worker = new BackgroundWorker();
                     worker.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            DataTable?.Clear();
-                            IsLoading = true;
                             var dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = dataTable;
                         }
@@ -323,7 +322,7 @@ namespace Primary.ViewModels
             DataTable tb = DataTable.Clone();
             // The clone from the line before is discarded and replaced by the query result. If the
             // row no longer exists, Rows[0] throws.
-            tb = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue);
+            tb = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse);
             DataRow dRow = tb?.Rows[0];
 
             // 更新行
