@@ -588,7 +588,7 @@ namespace Primary.ViewModels
 
                 // This reads the mode's own discount from t_price as a fraction. Dic["DISCOUNT"]
                 // from Query holds the same value as a percent string, for example "85%".
-                decimal discount = Converter.Convert<decimal>(dic["DISCOUNT"]);
+                decimal discount = Converter.Convert<decimal?>(dic["DISCOUNT"]) ?? 1m;
 
                 // Discount is rounded to three decimals before it feeds the fee. For example, a
                 // stored 0.8456 becomes 0.846.
@@ -904,6 +904,15 @@ namespace Primary.ViewModels
                                                      order by c.create_date desc)
                                              where rownum <= 5000",where_m);
 
+                // A null parameter array is passed when no waybill placeholder was added. When the
+                // filter comes from Id, that id is formatted straight into the SQL text, so no
+                // parameter is needed.
+                dic =DataRequest.QueryDictionary(strSql, whereParam.Count > 0 ? whereParam.ToArray() : null, true);
+                if (!Id.HasValue && dic != null && dic.ContainsKey("ID"))
+                {
+                    Id = Converter.Convert<int?>(dic["ID"]);
+                }
+
                 string where_d = "";
                 if (!Id.HasValue)
                 {
@@ -940,14 +949,10 @@ namespace Primary.ViewModels
                 List<Object> param = new List<object>();
             
                 // The change log is filtered by Id only. When the order was located by waybill
-                // number, Id is null and the log comes back empty.
+                // number, Id was taken from the loaded order row above.
                 var strSql2 = string.Format(@"select param,create_user,create_date,source from t_log where ref_id=? and source='orderPre' order by modify_date desc");
                 param.Add(Id);
                 DataLog =DataRequest.Query(strSql2,param.ToArray(), DataColumnUtils.IsSelectedDefaultFalse);
-                // A null parameter array is passed when no waybill placeholder was added. When the
-                // filter comes from Id, that id is formatted straight into the SQL text, so no
-                // parameter is needed.
-                dic =DataRequest.QueryDictionary(strSql, whereParam.Count > 0 ? whereParam.ToArray() : null, true);
                 dicc = DataRequest.QueryDictionary(strSqlc, null, true);
                 // Keys already present from the order query win; the client query only adds keys
                 // the order lacks. So TOTAL_AMOUNT and SETTLEMENT_MODE come from the order row,
@@ -1003,15 +1008,18 @@ namespace Primary.ViewModels
                 Width = Converter.Convert<int?>(Dic["WIDTH"]);
                 Height = Converter.Convert<int?>(Dic["HEIGHT"]);
                 ScaleWeight = Converter.Convert<decimal>(Dic["WEIGHT"]);
-                TrackingNetwork = Converter.Convert<string>(Dic["E_TRACKING_NETWORK"]);
+                TrackingNetwork = Converter.Convert<string>(Dic["TRACKING_NETWORK"]);
+                if (string.IsNullOrEmpty(TrackingNetwork))
+                {
+                    TrackingNetwork = Converter.Convert<string>(Dic["E_TRACKING_NETWORK"]);
+                }
                 // Data must be set for AddLine and DeleteLine to work. When an earlier step
-                // throws, this line is skipped, and the catch below drops the error without
-                // showing it.
+                // throws, this line is skipped, and the catch below shows the error.
                 this.Data =DataRequest.Query(pieceSql, DataColumnUtils.IsSelectedDefaultFalse);
             }
             catch (Exception ex)
             { 
-                string str = ex.Message;
+                MessageBox.Show(ex.Message);
             }
         }
 
