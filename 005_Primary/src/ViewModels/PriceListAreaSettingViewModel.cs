@@ -270,7 +270,7 @@ namespace Primary.ViewModels
                        t.price_id,
                        t2.code,
                       t.VOLUMETRIC_METHOD,
-                       (case t2.id when null then 0 else 1 end) as is_valid,
+                       (case when t2.id is null then 0 else 1 end) as is_valid,
                                    (case
                                      when t.discount is null or t.discount = 0 then
                                       null
@@ -299,11 +299,11 @@ namespace Primary.ViewModels
                 DataTable tb = new DataTable();
                 // Clone copies only the schema. Matching rows are copied by value, so edits to the
                 // filtered view do not reach SaveData.
-                tb=this.Data.Clone();
+                tb=this.SaveData.Clone();
                 
                 // The name match is case-sensitive and untrimmed. The code match uppercases and
                 // trims the term, so "  us " finds code "US" but not name "us".
-                var wl = this.Data.AsEnumerable().Where(a => a["NAME"].ToString().Contains(str)|| a["CODE"].ToString().Contains(str.ToUpper().Trim()));
+                var wl = this.SaveData.AsEnumerable().Where(a => a["NAME"].ToString().Contains(str)|| a["CODE"].ToString().Contains(str.ToUpper().Trim()));
                 foreach (DataRow a in wl)
                 {
                     tb.Rows.Add(a.ItemArray);
@@ -454,15 +454,15 @@ namespace Primary.ViewModels
         }
         public void Import()
         {
-            // The grid is cleared before the file dialog opens, so cancelling the dialog still
-            // leaves Data empty. SaveData keeps the last queried rows, and an empty search
+            // The grid is cleared only after a file is chosen, so cancelling the dialog leaves
+            // Data as it was. SaveData keeps the last queried rows, and an empty search
             // restores them.
-            Data.Rows.Clear();
             string message = string.Empty;
             var dialog = new OpenFileDialog();
             dialog.Filter = "Excel文件|*.xls;*.xlsx";
             if (dialog.ShowDialog() == true)
             {
+                Data.Rows.Clear();
                 var dic = new Dictionary<string, string>();
                 dic.Add(Language.Get("Lang.Des"), "NAME");
                 dic.Add(Language.Get("Lang.Partition"), "AREA_ID");
@@ -480,9 +480,9 @@ namespace Primary.ViewModels
                 // though the template has no such heading. That leaves it empty, which sends Save
                 // down the addBatch path.
                 dic.Add("", "PRICE_ID");
-                var dt = ExcelHelper.ExcelToTable(dialog.FileName, dic);
                 try
                 {
+                    var dt = ExcelHelper.ExcelToTable(dialog.FileName, dic);
 
                     // Data is rebuilt with the imported sheet's schema. Only rows whose
                     // destination exists are copied in, so a sheet with 3 rows and 1 unknown name
