@@ -275,6 +275,11 @@ namespace Primary.ViewModels
             // Sends the same update as Save, but with role_id empty, so the current report keeps
             // its name, SQL and variables and loses all roles. The local role fields are cleared
             // only after the server reports success.
+            if (SelectedItem == null)
+            {
+                return;
+            }
+
             var variables = new List<object>();
             var counter = 0;
 
@@ -362,11 +367,12 @@ namespace Primary.ViewModels
 
         public void Selected(TreeView tree)
         {
-            // Clearing the selection blanks the editor fields but leaves Id and the role fields as
+            // Clearing the selection blanks Id and the editor fields but leaves the role fields as
             // they were.
             SelectedItem = tree.SelectedItem as Node;
             if (SelectedItem == null)
             {
+                Id = null;
                 Name = "";
                 ParentName = "";
                 ParentId = null;
