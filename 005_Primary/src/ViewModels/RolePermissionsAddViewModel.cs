@@ -83,8 +83,8 @@ namespace Primary.ViewModels
             {
                 var param = new
                 {
-                    name = Converter.Convert<string>(Data["NAME"]),
-                    description = Converter.Convert<string>(Data["DESCRIPTION"])
+                    name = Data.ContainsKey("NAME") ? Converter.Convert<string>(Data["NAME"]) : null,
+                    description = Data.ContainsKey("DESCRIPTION") ? Converter.Convert<string>(Data["DESCRIPTION"]) : null
                 };
                 if (string.IsNullOrWhiteSpace(param.name))
                 {
