@@ -130,6 +130,7 @@ namespace Primary.ViewModels
                 string sqlWhere = "and t.name like ?";
                 object[] sqlParams = new object[] { "%" + name + "%" };
                 string sqlString = string.Format(BaseSql, sqlWhere);
+                DataTable?.Clear();
                 if (!string.IsNullOrEmpty(sqlString))
                 {
                 
@@ -140,7 +141,6 @@ namespace Primary.ViewModels
                         try
                         {
 
-                            DataTable?.Clear();
                             IsLoading = true;
 
                             DataTable dt = DataRequest.Query(sqlString, sqlParams, DataColumnUtils.IsSelectedDefaultFalse, true);
@@ -172,6 +172,7 @@ namespace Primary.ViewModels
         {
             try
             {
+                DataTable?.Clear();
                 if (!string.IsNullOrEmpty(BaseSql))
                 {
               
@@ -183,7 +184,6 @@ namespace Primary.ViewModels
                         try
                         {
                             string sqlString = String.Format(BaseSql, "");
-                            DataTable?.Clear();
                             IsLoading = true;
                             DataTable dt = DataRequest.Query(sqlString, DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = dt;
@@ -249,6 +249,11 @@ namespace Primary.ViewModels
         public void SettingPerm()
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
+            if (DataTable == null)
+            {
+                MessageBox.Show("请选择需要处理的数据");
+                return;
+            }
             for (int i = 0; i < DataTable.Rows.Count; i++)
             {
                 if (bool.Parse(DataTable.Rows[i]["IsSelected"].ToString()))
@@ -343,7 +348,7 @@ namespace Primary.ViewModels
             string sqlString = string.Format(BaseSql, sqlWhere);
 
             DataTable dtForUpdate = DataTable.Clone();
-            dtForUpdate = DataRequest.Query(sqlString, DataColumnUtils.IsSelectedDefaultTrue, true);
+            dtForUpdate = DataRequest.Query(sqlString, DataColumnUtils.IsSelectedDefaultFalse, true);
 
             DataRow dRow = dtForUpdate?.Rows[0];
             DataTable.Select($"[ID] = {id}").ToList().ForEach(r => r.ItemArray = dRow.ItemArray);
