@@ -1762,9 +1762,8 @@ namespace Primary.ViewModels.service
             FileDragEnterCommand = new DelegateCommand<ExCommandParameter>(AddFileByDragEnter);
             CtrlVCommand = new DelegateCommand(AddFileByCtrlV);
 
-            // Points to the same Export method as ExportCommand, so it only exports the
-            // operation-log tab.
-            PackingListExportCommand = new DelegateCommand(this.Export);
+            // Exports the box grid of the packing list.
+            PackingListExportCommand = new DelegateCommand(ExportPackingListWeight);
             PackingListImportCommand = new DelegateCommand(PackingListImport);
             UpdateOrderStatusCommand = new DelegateCommand<string>(addOrderTrackingItem);
             DownloadPackingListTemplateCommand = new DelegateCommand(DownloadPackingListTemplate);
@@ -2741,6 +2740,8 @@ namespace Primary.ViewModels.service
                         QueryEnclosureList(Id == null ? 0 : Id);
                         QueryOperLog(Id == null ? 0 : Id);
                         queryOrderTrackinglist(Id == null ? 0 : Id);
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
                         if (ItemBoxsData != null && ItemBoxsData.Rows.Count > 0)
                         {
                             // Walks backwards so the last SKU query is for the first box, which is
@@ -2773,6 +2774,7 @@ namespace Primary.ViewModels.service
                             // null check does not block later edits.
                             querySkuByBoxId(0, "", null);
                         }
+                        }));
                     }
                     catch (Exception ex)
                     {
@@ -4501,7 +4503,7 @@ namespace Primary.ViewModels.service
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.RealWeight2"), "ACTUAL_WEIGHT"));
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Length2"), "ACTUAL_LENGTH"));
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Width2"), "ACTUAL_WIDTH"));
-            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Length2"), "ACTUAL_LENGTH"));
+            columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Height2"), "ACTUAL_HEIGHT"));
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.PreWeight2"), "WEIGHT"));
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Length1"), "LENGTH"));
             columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Width1"), "WIDTH"));
