@@ -175,16 +175,14 @@ namespace Primary.ViewModels.ServiceProvider
                 string where = "";
                 if (this.BeginDate.HasValue)
                 {
-                    // Drops the last 8 characters of the culture-formatted date and turns slashes
-                    // into dashes to produce text for to_date(?,'yyyy-MM-dd'); e.g. "2024/1/5
-                    // 0:00:00" becomes "2024-1-5 0". This relies on that exact date/time format.
-                    var beginDate = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // The date is written as invariant yyyy-MM-dd text for to_date(?,'yyyy-MM-dd').
+                    var beginDate = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDate);
                     where += " and trunc(spb.payment_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (this.EndDate.HasValue)
                 {
-                    var endDate = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    var endDate = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDate);
                     where += " and trunc(spb.payment_date)<=to_date(?,'yyyy-MM-dd')";
                 }
@@ -205,7 +203,7 @@ namespace Primary.ViewModels.ServiceProvider
 
                 where += " order by spb.id desc";
                 var sql = $@"
-                                select spb.id,
+                                select * from (select spb.id,
                                        spb.service_provider_id,
                                        sp.name as service_provider_name,
                                        spb.bill_num,
@@ -220,7 +218,7 @@ namespace Primary.ViewModels.ServiceProvider
                                        left join t_service_provider sp
                                             on sp.id = spb.service_provider_id
                                        where 1=1
-                                    and rownum<=100 {where}
+                                    {where}) where rownum<=100
                                     ";
                 if (string.IsNullOrEmpty(sql))
                     return;
@@ -229,8 +227,6 @@ namespace Primary.ViewModels.ServiceProvider
                 {
                     try
                     {
-                        // Cleared from the worker thread while it is bound to the grid.
-                        this.DataTable?.Clear();
                         this.IsLoading = true;
                         e.Result = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                     }
@@ -244,6 +240,7 @@ namespace Primary.ViewModels.ServiceProvider
                     this.DataTable = (System.Data.DataTable)e.Result;
                     this.IsLoading = false;
                 };
+                this.DataTable?.Clear();
                 backgroundWorker.RunWorkerAsync();
             }
             catch (Exception ex)
