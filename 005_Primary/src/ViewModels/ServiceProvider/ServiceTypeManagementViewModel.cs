@@ -294,7 +294,7 @@ namespace Primary.ViewModels.ServiceProvider
                 }
                 AddCostWindow AddCost = new AddCostWindow();
                 (AddCost.DataContext as AddCostViewModel).ServeTypeId = Proxy.Converter.Convert<int?>(Row["ID"]);
-                (AddCost.DataContext as AddCostViewModel).CostId = Proxy.Converter.Convert<int?>(CostRow["ID"]);
+                (AddCost.DataContext as AddCostViewModel).CostId = Proxy.Converter.Convert<int?>(dr[0]["ID"]);
                 (AddCost.DataContext as AddCostViewModel).OperType = "Mod";
                 AddCost.ShowDialog();
                 if (AddCost.DialogResult == false)
@@ -849,11 +849,10 @@ namespace Primary.ViewModels.ServiceProvider
                         {
                             foreach (var property in ServiceProviderConnectionMessage.PropertyList)
                             {
-                                // Every configured property name must be a key in the stored
-                                // API_CONFIG JSON; a missing key throws KeyNotFoundException,
-                                // which the empty catch swallows, so the properties after it keep
-                                // their previous values.
-                                property.Value = propertyValues[property.Name];
+                                // A configured property name that is not a key in the stored
+                                // API_CONFIG JSON gets a null value.
+                                string value;
+                                property.Value = propertyValues.TryGetValue(property.Name, out value) ? value : null;
                             }
                         }
                     }
