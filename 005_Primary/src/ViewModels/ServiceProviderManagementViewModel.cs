@@ -270,6 +270,8 @@ namespace Primary.ViewModels
         }
         public void Save()
         {
+            try
+            {
             if (Id == null || Id == 0)
             {
                 var param = new
@@ -348,6 +350,11 @@ namespace Primary.ViewModels
                 {
                     MessageBox.Show(Language.Get("Lang.SaveFailed") + " " + r.Message);
                 }
+            }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message);
             }
         }
         public void BalanceDetail()
