@@ -673,7 +673,7 @@ namespace Primary.ViewModels
         /// </summary>
         public void UpdateCost()
         {
-            if (CostData.Rows == null)
+            if (CostData == null)
                 return;
             // IsSelected is the column added by DataColumnUtils.IsSelectedDefaultFalse in
             // SelectCost; bool.Parse needs its text to be "True" or "False", or it throws.
@@ -692,7 +692,7 @@ namespace Primary.ViewModels
                 }
                 AddCostWindow acw = new AddCostWindow();
                 (acw.DataContext as AddCostViewModel).ServeTypeId = Converter.Convert<int?>(Row["ID"]);
-                (acw.DataContext as AddCostViewModel).CostId = Converter.Convert<int?>(CostRow["ID"]);
+                (acw.DataContext as AddCostViewModel).CostId = Converter.Convert<int?>(list[0]["ID"]);
                 (acw.DataContext as AddCostViewModel).OperType = "Mod";
                 acw.ShowDialog();
                 if (acw.DialogResult == false)
@@ -877,6 +877,10 @@ namespace Primary.ViewModels
                 {
                     SelectCost(Converter.Convert<int?>(Row["ID"]));
                 }
+                else if (CostData != null)
+                {
+                    CostData = CostData.Clone();
+                }
                 if (!string.IsNullOrWhiteSpace(config))
                 {
                     try
@@ -889,10 +893,9 @@ namespace Primary.ViewModels
                         {
                             foreach (var item in this.ServiceProviderConnectionMessage.PropertyList)
                             {
-                                // A config without an entry for some property name throws here;
-                                // the catch below then ends the method, so properties before it
-                                // keep their new values and later ones keep their old ones.
-                                item.Value = dictionary[item.Name];
+                                // A property name without an entry in the config gets a null value.
+                                string value;
+                                item.Value = dictionary.TryGetValue(item.Name, out value) ? value : null;
                             }
 
                         }
@@ -900,7 +903,7 @@ namespace Primary.ViewModels
                     }
                     catch (Exception)
                     {
-                        // Any parse or lookup failure of the stored config ends the method
+                        // Any parse failure of the stored config ends the method
                         // quietly; Id, Name and the other fields are already set by this point.
                         return;
                     }
