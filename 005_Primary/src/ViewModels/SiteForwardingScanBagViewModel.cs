@@ -392,7 +392,7 @@ namespace Primary.ViewModels
         {
             // An empty or whitespace-only entry is rejected with a spoken failure. Any non-empty
             // entry is tested as a bag label first and only then as a waybill number.
-            if (string.IsNullOrEmpty(WayBillNumber.Trim()))
+            if (string.IsNullOrWhiteSpace(WayBillNumber))
             {
                 WayBillNumber = "";
                 Speech.SpeakAsync(Core.Proxy.Language.Get("Lang.ScanFailed"));
