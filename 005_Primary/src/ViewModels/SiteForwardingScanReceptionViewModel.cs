@@ -274,7 +274,7 @@ namespace Primary.ViewModels
 
         public void Scan()
         {
-            if (string.IsNullOrEmpty(this.WayBillNumber.Trim()))
+            if (string.IsNullOrWhiteSpace(this.WayBillNumber))
             {
                 WayBillNumber = "";
                 Speech.SpeakAsync(Language.Get("Lang.PleaseScanningBarcode"));
@@ -337,6 +337,7 @@ namespace Primary.ViewModels
                     }
 
                 }
+                BatchNum = dic1["BATCH_NUM"] == null ? null : dic1["BATCH_NUM"].ToString();
                 IsBag();
             }
             else
@@ -357,6 +358,9 @@ namespace Primary.ViewModels
                         IsBag();
                         return;
                     }
+                    WayBillNumber = "";
+                    IsWaybillnumberFocus = true;
+                    return;
                 }
                 else
                 {
@@ -493,9 +497,12 @@ namespace Primary.ViewModels
                 }
                 catch (Exception e1)
                 {
-                    // Any failure during waybill handling is swallowed. The input box is then not
-                    // cleared, because the clearing lines are skipped.
+                    // Any failure during waybill handling is shown as a message, and the input box
+                    // is cleared.
                     string s = e1.Message;
+                    MessageBox.Show(s);
+                    WayBillNumber = "";
+                    IsWaybillnumberFocus = true;
 
                 }
             }
@@ -726,21 +733,30 @@ namespace Primary.ViewModels
 
                 }
                 SaveData = dt;
-                // The grid is rebuilt from the rows found before the merge. Those rows come from
-                // SaveData as it was, so edits merged just above for this same bag do not appear
-                // in it.
-                DataTableBagDetail = row2.CopyToDataTable();
+                // The grid is rebuilt from the merged rows of this bag, so edits merged just above
+                // for this same bag appear in it.
+                DataTableBagDetail = dt.AsEnumerable().Where(i => i["BAG_NUM"].ToString() == bagNum).ToList().CopyToDataTable();
             }
             else//如果保存数据没有这个袋号，= 多加一个数据集，和袋数据中数据相同
             {
-                // The bag has no rows in SaveData yet, so the scan query result is appended whole
-                // and also becomes the visible detail table.
+                // The bag has no rows in SaveData yet. The visible detail rows are merged first, so
+                // a bag shown now keeps its counts. Otherwise the scan query result is appended
+                // whole and also becomes the visible detail table.
                 DataTable dt = SaveData.Copy();
-                for (int i = 0; i < ScanData.Rows.Count; i++)
+                MergeDetailInto(dt);
+                List<DataRow> merged = dt.AsEnumerable().Where(i => i["BAG_NUM"].ToString() == bagNum).ToList();
+                if (merged.Count > 0)
                 {
-                    dt.Rows.Add(ScanData.Rows[i].ItemArray);
+                    DataTableBagDetail = merged.CopyToDataTable();
                 }
-                DataTableBagDetail = ScanData;
+                else
+                {
+                    for (int i = 0; i < ScanData.Rows.Count; i++)
+                    {
+                        dt.Rows.Add(ScanData.Rows[i].ItemArray);
+                    }
+                    DataTableBagDetail = ScanData;
+                }
                 SaveData = dt;
             }
             // Exactly one bag row stays checked, the one just shown, so the rest of the code can
@@ -758,6 +774,29 @@ namespace Primary.ViewModels
             }
         }
 
+
+        private void MergeDetailInto(DataTable dt)
+        {
+            for (int i = 0; i < DataTableBagDetail.Rows.Count; i++)
+            {
+                bool b = false;
+                for (int j = 0; j < dt.Rows.Count; j++)
+                {
+                    if (dt.Rows[j]["WAYBILL_NUM"] == DataTableBagDetail.Rows[i]["WAYBILL_NUM"])
+                    {
+                        dt.Rows[j]["SEND_PIECES"] = DataTableBagDetail.Rows[i]["SEND_PIECES"];
+                        dt.Rows[j]["RECEIVE_PIECES"] = DataTableBagDetail.Rows[i]["RECEIVE_PIECES"];
+                        dt.Rows[j]["MATCH_STATUS"] = DataTableBagDetail.Rows[i]["MATCH_STATUS"];
+                        b = true;
+                        break;
+                    }
+                }
+                if (!b)
+                {
+                    dt.Rows.Add(DataTableBagDetail.Rows[i].ItemArray);
+                }
+            }
+        }
 
         /// <summary>
         /// 删除选中
@@ -914,7 +953,8 @@ namespace Primary.ViewModels
                         // from this form. The memo is taken per bag from its grid row.
                         siteForwardingUpdateParam.receiveStatus = 2;
                         DataTable dtTemp = DataTableBagDetail.Clone();
-                        // The rows sent for a bag come from SaveData when that bag was saved
+                        // The rows sent for a bag come from the visible detail table when it shows
+                        // that bag, else from SaveData when that bag was saved
                         // there. Otherwise they come from the visible detail table, which holds
                         // the current bag when only one bag was scanned.
                         if (SaveData == null)
@@ -924,6 +964,11 @@ namespace Primary.ViewModels
                         else
                         {
                             List<DataRow> rowTemp = SaveData.AsEnumerable().Where(i => i["BAG_NUM"].ToString() == item["BagNum"].ToString()).ToList();
+                            List<DataRow> rowShown = DataTableBagDetail.AsEnumerable().Where(i => i["BAG_NUM"].ToString() == item["BagNum"].ToString()).ToList();
+                            if (rowShown.Count > 0)
+                            {
+                                rowTemp = rowShown;
+                            }
                             if (rowTemp.Count > 0)//如果保存数据里有这个袋号，之前扫描过
                             {
                                 foreach (DataRow item1 in rowTemp)
