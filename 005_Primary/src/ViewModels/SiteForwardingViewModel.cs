@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -372,28 +373,28 @@ namespace Primary.ViewModels
 
                 if (StartSendDate.HasValue)
                 {
-                    string start = StartSendDate.ToString().Substring(0, StartSendDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string start = StartSendDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     var startCondition = "TO_DATE('" + start + "','yyyy-MM-dd')";
                     str += string.Format(" AND trunc(T .SEND_DATE)>={0}", startCondition);
                 }
 
                 if (EndSendDate.HasValue)
                 {
-                    string end = EndSendDate.ToString().Substring(0, EndSendDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string end = EndSendDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     var endCondition = "TO_DATE('" + end + "','yyyy-MM-dd')";
                     str += string.Format(" AND trunc(T .SEND_DATE)<={0}", endCondition);
                 }
 
                 if (StartReceiveDate.HasValue)
                 {
-                    string start = StartReceiveDate.ToString().Substring(0, StartReceiveDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string start = StartReceiveDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     var startCondition = "TO_DATE('" + start + "','yyyy-MM-dd')";
                     str += string.Format(" AND trunc(T .RECEIVE_DATE)>={0}", startCondition);
                 }
 
                 if (EndReceiveDate.HasValue)
                 {
-                    string end = EndReceiveDate.ToString().Substring(0, EndReceiveDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string end = EndReceiveDate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     var endCondition = "TO_DATE('" + end + "','yyyy-MM-dd')";
                     str += string.Format(" AND trunc(T .RECEIVE_DATE)<={0}", endCondition);
                 }
@@ -471,14 +472,14 @@ namespace Primary.ViewModels
 
                 if (!string.IsNullOrEmpty(sql))
                 {
+                    DataTable?.Clear();
+                    //正在加载
+                    IsLoading = true;
                     BackgroundWorker backgroundWorker = new BackgroundWorker();
                     backgroundWorker.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            DataTable?.Clear();
-                            //正在加载
-                            IsLoading = true;
 
                             var data = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
 
