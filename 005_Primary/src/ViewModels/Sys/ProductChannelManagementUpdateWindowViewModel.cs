@@ -800,7 +800,7 @@ namespace Primary.ViewModels.Sys
                     CreateDate = Converter.Convert<DateTime?>(Result["CREATE_DATE"] == null ? null : Result["CREATE_DATE"]);
                     ModifyDate = Converter.Convert<DateTime?>(Result["MODIFY_DATE"] == null ? null : Result["MODIFY_DATE"]);
                     VolumetricMethod = Converter.Convert<int?>(Result["VOLUMETRIC_METHOD"] == null ? "" : Result["VOLUMETRIC_METHOD"]);
-                    VolumetricRatio = Converter.Convert<int?>(Result["VOLUMETRIC_RATIO"] == null ? "" : Result["VOLUMETRIC_RATIO"]);
+                    VolumetricRatio = Converter.Convert<decimal?>(Result["VOLUMETRIC_RATIO"] == null ? "" : Result["VOLUMETRIC_RATIO"]);
                     VolumetricValidated = Converter.Convert<int?>(Result["VOLUMETRIC_VALIDATED"] == null ? "" : Result["VOLUMETRIC_VALIDATED"]);
                     Insured = Converter.Convert<int?>(Result["INSURED"] == null ? "" : Result["INSURED"]);
                     VolumetricType = Converter.Convert<int?>(Result["VOLUMETRIC_TYPE"] == null ? "" : Result["VOLUMETRIC_TYPE"]);
