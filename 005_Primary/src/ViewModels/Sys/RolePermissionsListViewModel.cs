@@ -314,7 +314,7 @@ namespace Primary.ViewModels.Sys
         public void SettingPerm()
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            for (int i = 0; i < DataTable.Rows.Count; i++)
+            for (int i = 0; DataTable != null && i < DataTable.Rows.Count; i++)
             {
                 //如果IsSelected列为选中状态true
                 if (System.Boolean.Parse(DataTable.Rows[i]["IsSelected"].ToString()))
