@@ -97,7 +97,8 @@ namespace Primary.ViewModels.Sys
                     {
                         if (IsSelectAll == true)
                         {
-                            this.IsSelectAll = false;
+                            _IsSelectAll = false;
+                            RaisePropertyChanged("IsSelectAll");
                         }
                     }
                     else
