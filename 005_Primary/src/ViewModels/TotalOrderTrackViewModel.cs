@@ -368,9 +368,9 @@ namespace Primary.ViewModels
             if (select == true)
             {
                 // Only an exactly empty string replaces the value with the whole dialog result. A
-                // null value also takes this branch, and null += "A" gives "A". A filled value
-                // gets the single chosen code appended with no separator, so "A" plus "B" gives
-                // "AB".
+                // null value also takes this branch, and null plus "A" gives "A". A filled value
+                // gets the single chosen code appended after a comma, so "A" plus "B" gives
+                // "A,B".
                 if (TrackingNetwork != "")
                 {
                     string NetworkSelect = (trackNetwork.DataContext as LineSetting.ViewModels.TrackNetworkSelectWindowViewModel).Result;
@@ -383,7 +383,7 @@ namespace Primary.ViewModels
                         return;
                     }
 
-                    TrackingNetwork += sArray[0];
+                    TrackingNetwork = string.IsNullOrEmpty(TrackingNetwork) ? sArray[0] : TrackingNetwork + "," + sArray[0];
                 }
                 else
                 {
