@@ -62,8 +62,16 @@ namespace LineSetting.ViewModels
                 try
                 {
                     // Clone copies the schema only, so the filtered rows start with empty columns
-                    // apart from Name and Website.
+                    // apart from Name, Website and IsSelected.
                     DataTable dataTable = DataTable.Clone();
+                    // Carry the ticks made in the shown rows back into the full list.
+                    foreach (DataRow shown in DataTable.Rows)
+                    {
+                        foreach (DataRow saved in SaveData.AsEnumerable().Where(s => Equals(s["Name"], shown["Name"])))
+                        {
+                            saved["IsSelected"] = shown["IsSelected"];
+                        }
+                    }
                     // KeyWords goes into a DataTable LIKE expression. A null keyword gives '%%',
                     // which matches every row.
                     string expression = string.Format("Name like '%{0}%'", KeyWords);
@@ -71,10 +79,11 @@ namespace LineSetting.ViewModels
                     foreach (DataRow dr in selecteddata)
                     {
                         DataRow row = dataTable.NewRow();
-                        // Only Name and Website are copied; IsSelected and any other column take
-                        // their defaults in the new row.
+                        // Only Name, Website and IsSelected are copied; any other column takes
+                        // its default in the new row.
                         row["Name"] = dr["Name"];
                         row["Website"] = dr["Website"];
+                        row["IsSelected"] = dr["IsSelected"];
                         dataTable.Rows.Add(row);
                     }
                     DataTable = dataTable;
