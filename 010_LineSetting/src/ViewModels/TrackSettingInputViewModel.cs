@@ -245,6 +245,7 @@ namespace LineSetting.ViewModels
                         name = Converter.Convert<string>(Name),
                         alias = Converter.Convert<string>(Alias),
                         trackstatus = Converter.Convert<string>(TrackStatus),
+                        status = Converter.Convert<string>(Status),
                         memo = Converter.Convert<string>(Memo)
                     };
                     string json = JsonConvert.SerializeObject(TrackSetting);
