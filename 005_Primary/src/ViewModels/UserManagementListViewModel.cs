@@ -212,13 +212,13 @@ namespace Primary.ViewModels
                     // The query runs on a worker thread. The result is assigned in
                     // RunWorkerCompleted, which runs on the thread that started the worker, so the
                     // bound DataTable changes there.
+                    this.DataTable?.Clear();
+                    IsLoading = true;
                     BackgroundWorker backgroundWorker = new BackgroundWorker();
                     backgroundWorker.DoWork += delegate (Object sender, DoWorkEventArgs e)
                     {
                         try
                         {
-                            this.DataTable?.Clear();
-                            IsLoading = true;
                             DataTable dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
                             // If the query throws, e.Result stays null and the completed handler
                             // sets DataTable to null.
@@ -255,13 +255,13 @@ namespace Primary.ViewModels
                 string sql = string.Format(BaseSql, extend);
                 if (!string.IsNullOrEmpty(sql))
                 {
+                    this.DataTable?.Clear();
+                    IsLoading = true;
                     BackgroundWorker backgroundWorker = new BackgroundWorker();
                     backgroundWorker.DoWork += delegate (Object sender, DoWorkEventArgs e)
                     {
                         try
                         {
-                            this.DataTable?.Clear();
-                            IsLoading = true;
                             DataTable dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dataTable;
                         }
@@ -422,8 +422,10 @@ namespace Primary.ViewModels
             this.DataTable.Select(string.Format("[ID] = {0}", id)).ToList().ForEach(r =>
             {
                 // Overwriting ItemArray copies every column, including IsSelected, which this
-                // query fills with the default-true setting.
+                // query fills with the default-true setting; the row's own IsSelected is put back.
+                object selected = r["IsSelected"];
                 r.ItemArray = dRow.ItemArray;
+                r["IsSelected"] = selected;
             });
         }
     }
