@@ -300,12 +300,12 @@ namespace Primary.ViewModels.WH
                 {
                     // The query runs on a BackgroundWorker so the page stays responsive.
                     // RunWorkerCompleted replaces DataList with the returned table.
+                    DataList?.Clear();
                     BackgroundWorker bgWorker = new BackgroundWorker();
                     bgWorker.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            DataList?.Clear();
                             IsLoading = true;
                             // Print and bulk delete read an IsSelected column on each row; rows
                             // are loaded with DataColumnUtils.IsSelectedDefaultFalse.
@@ -319,7 +319,10 @@ namespace Primary.ViewModels.WH
                     };
                     bgWorker.RunWorkerCompleted += (sender, e) =>
                     {
-                        DataList = (DataTable)e.Result;
+                        if (e.Result != null)
+                        {
+                            DataList = (DataTable)e.Result;
+                        }
                         IsLoading = false;
                     };
                     bgWorker.RunWorkerAsync();
@@ -394,7 +397,7 @@ namespace Primary.ViewModels.WH
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
-                    throw;
+                    MessageBox.Show("Exception:" + e.Message);
                 }
             }
             if (aOperType.Equals("del"))
