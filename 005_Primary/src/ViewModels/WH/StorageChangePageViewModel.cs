@@ -315,11 +315,9 @@ namespace Primary.ViewModels.WH
                 #region 时间
                 if (StartTime.HasValue)
                 {
-                    // Removes the last 8 characters, expected to be the time part of the culture's
-                    // date string. It then turns "/" into "-" so the text fits the 'yyyy-MM-dd'
-                    // mask. This relies on ToString giving year, month and day in that order
-                    // separated by "/".
-                    string startTime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Writes only the date part, in invariant yyyy-MM-dd text, to fit the
+                    // 'yyyy-MM-dd' mask.
+                    string startTime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string timeFrom = "TO_DATE('" + startTime + "','yyyy-MM-dd')";
                     // trunc drops the time of day from create_date, so both the start and end
                     // bounds include the whole day.
@@ -328,7 +326,7 @@ namespace Primary.ViewModels.WH
 
                 if (EndTime.HasValue)
                 {
-                    string endTime = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endTime = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string timeTo = "TO_DATE('" + endTime + "','yyyy-MM-dd')";
                     parameter = parameter + string.Format(" AND trunc(si.create_date)<={0}", timeTo);
                 }
@@ -359,12 +357,12 @@ namespace Primary.ViewModels.WH
 
                 if (!string.IsNullOrEmpty(QuerySql))
                 {
+                    DataList?.Clear();
                     var bwData = new BackgroundWorker();
                     bwData.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            DataList?.Clear();
                             IsLoading = true;
 
                             // Runs on a worker thread and reads the QuerySql and Parameters fields
@@ -433,7 +431,7 @@ namespace Primary.ViewModels.WH
                         catch (Exception c)
                         {
                             Console.WriteLine(c);
-                            throw;
+                            MessageBox.Show(c.Message);
                         }
                     }
                     else
@@ -447,7 +445,7 @@ namespace Primary.ViewModels.WH
                 catch (Exception e)
                 {
                     Console.WriteLine(e);
-                    throw;
+                    MessageBox.Show(e.Message);
                 }
             }
             if (aOperType.Equals("printOld"))
@@ -516,7 +514,11 @@ namespace Primary.ViewModels.WH
                     {
                         // Result is set only after the PDF was written. A failed print therefore
                         // opens nothing but still clears IsLoading.
-                        if (e.Result != null)
+                        if (e.Error != null)
+                        {
+                            MessageBox.Show(e.Error.Message);
+                        }
+                        else if (e.Result != null)
                         {
                             System.Diagnostics.Process.Start((string)e.Result);
                         }
@@ -535,8 +537,7 @@ namespace Primary.ViewModels.WH
             #region 盘点变更
             if (aOperType.Equals("inventoryChanges"))
             {
-                // Exactly one row must be ticked. The window nevertheless receives the grid's
-                // current Row, not the ticked row.
+                // Exactly one row must be ticked. The window receives the ticked row.
                 var models = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
                 if (models == null || models.Count != 1)
                 {
@@ -547,7 +548,7 @@ namespace Primary.ViewModels.WH
                 try
                 {
                     var win = new StorageInventoryChangesWindow();
-                    (win.DataContext as StorageInventoryChangesWindowViewModel).ParaRow = Row;
+                    (win.DataContext as StorageInventoryChangesWindowViewModel).ParaRow = DataList.DefaultView.Cast<DataRowView>().First(v => v.Row == models[0]);
                     win.ShowDialog();
                     var d = win.DialogResult;
                     if (d == true)
@@ -566,9 +567,8 @@ namespace Primary.ViewModels.WH
             #region 明细
             if (aOperType.Equals("detail"))
             {
-                // Exactly one ticked row is required. As with count changes, the detail window is
-                // given the current Row.
-                var ids = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["ID"].ToString()).ToList();
+                // Exactly one ticked row is required. The detail window is given the ticked row.
+                var ids = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["STORAGE_ITEM_ID"].ToString()).ToList();
                 if (ids == null || ids.Count != 1)
                 {
                     MessageBox.Show(Language.TryGet("Lang.PleaseSelectedOne"));
@@ -578,7 +578,7 @@ namespace Primary.ViewModels.WH
                 try
                 {
                     var win = new StorageChangeDetailWindow();
-                    (win.DataContext as StorageChangeDetailWindowViewModel).ParaRow = Row;
+                    (win.DataContext as StorageChangeDetailWindowViewModel).ParaRow = DataList.DefaultView.Cast<DataRowView>().First(v => bool.Parse(v["IsSelected"].ToString()));
                     win.ShowDialog();
                     var d = win.DialogResult;
                     if (d == true)
