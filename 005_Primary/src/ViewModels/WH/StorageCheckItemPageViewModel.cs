@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -254,16 +255,15 @@ namespace Primary.ViewModels.WH
                 }
                 if (this.StartTime.HasValue)
                 {
-                    // Drops the last eight characters of the culture's date-time text to cut off
-                    // the time part, and turns slashes into dashes to fit the 'yyyy-MM-dd' mask
-                    // below. trunc on create_date makes both bounds whole days and inclusive.
-                    string startTime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Writes only the date part, in invariant yyyy-MM-dd text, to fit the
+                    // 'yyyy-MM-dd' mask below. trunc on create_date makes both bounds whole days and inclusive.
+                    string startTime = StartTime.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     string parameterStart = "TO_DATE('" + startTime + "','yyyy-MM-dd')";
                     parameter += string.Format(" AND trunc(t.create_date)>={0}", parameterStart);
                 }
                 if (this.EndTime.HasValue)
                 {
-                    string endTime = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endTime = EndTime.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     string parameterEnd = "TO_DATE('" + endTime + "','yyyy-MM-dd')";
                     parameter += string.Format(" AND trunc(t.create_date)<={0}", parameterEnd);
                 }
@@ -290,13 +290,12 @@ namespace Primary.ViewModels.WH
                     // that started the worker, which is where DataList and IsLoading are finally
                     // set.
                     BackgroundWorker bgw = new BackgroundWorker();
+                    DataList?.Clear();
+                    IsLoading = true;
                     bgw.DoWork += (sender, e) =>
                     {
                         try
                         {
-
-                            DataList?.Clear();
-                            IsLoading = true;
                             DataTable dtTemp = DataRequest.Query(this.QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse);
                             // When the query throws, e.Result stays null, so the completed handler
                             // sets DataList to null and TotalCount to 0.
@@ -377,7 +376,7 @@ namespace Primary.ViewModels.WH
                 try
                 {
                     StorageCheckItemEditWindow win = new StorageCheckItemEditWindow();
-                    (win.DataContext as StorageCheckItemEditWindowViewModel).ParaRow = this.Row;
+                    (win.DataContext as StorageCheckItemEditWindowViewModel).ParaRow = DataList.DefaultView.Cast<DataRowView>().First(r => r["ID"].ToString() == idList[0]);
                     win.ShowDialog();
                     if (win.DialogResult == true)
                     {
@@ -418,7 +417,7 @@ namespace Primary.ViewModels.WH
                 try
                 {
                     StorageCheckItemSolveWindow win = new StorageCheckItemSolveWindow();
-                    (win.DataContext as StorageCheckItemSolveWindowViewModel).ParaRow = this.Row;
+                    (win.DataContext as StorageCheckItemSolveWindowViewModel).ParaRow = DataList.DefaultView.Cast<DataRowView>().First(r => r["ID"].ToString() == idList[0]);
                     win.ShowDialog();
                     if (win.DialogResult == true)
                     {
