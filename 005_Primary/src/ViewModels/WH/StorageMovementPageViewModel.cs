@@ -215,18 +215,16 @@ namespace Primary.ViewModels.WH
                 // as their clauses: start date first, then end date.
                 if (Starttime != null)
                 {
-                    // Dropping the last 8 characters removes the time part of the
-                    // culture-formatted text, e.g. " 0:00:00". Replacing '/' with '-' only yields
-                    // the 'yyyy-MM-dd' that to_date expects when the current culture orders year,
-                    // month, day.
-                    string startt = Starttime.ToString().Substring(0, Starttime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Writes only the date part, in invariant yyyy-MM-dd text, which is the
+                    // 'yyyy-MM-dd' that to_date expects.
+                    string startt = Starttime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     Parameters.Add(startt);
                     parameter += " AND trunc(t.create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
 
                 if (Endtime != null)
                 {
-                    string endt = Endtime.ToString().Substring(0, Endtime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endt = Endtime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     Parameters.Add(endt);
                     parameter += " AND trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
@@ -251,12 +249,12 @@ namespace Primary.ViewModels.WH
 
                 if (!string.IsNullOrEmpty(QuerySql))
                 {
+                    DataList?.Clear();
                     BackgroundWorker bg = new BackgroundWorker();
                     bg.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            DataList?.Clear();
                             IsLoading = true;
                             e.Result = DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                         }
@@ -298,7 +296,7 @@ namespace Primary.ViewModels.WH
                 try
                 {
                     StorageMovementDetailWindow sw = new StorageMovementDetailWindow();
-                    (sw.DataContext as StorageMovementDetailWindowViewModel).ParaRow = this.Row;
+                    (sw.DataContext as StorageMovementDetailWindowViewModel).ParaRow = this.DataList.DefaultView.Cast<DataRowView>().First(v => v["ID"].ToString() == ids[0]);
                     sw.ShowDialog();
                     // The list is reloaded from the first page only when the dialog closes with a
                     // true result.
