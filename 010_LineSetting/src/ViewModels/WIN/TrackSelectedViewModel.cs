@@ -138,7 +138,7 @@ namespace LineSetting.ViewModels.WIN
                 }
 
                 var keyWord = this.TrackText.Replace("'", "''");
-                var wordCondition = string.Format("and t .code like '%{0}%' or t .name like '%{1}%' or t .name like '%{2}%'", keyWord, keyWord, keyWord);
+                var wordCondition = string.Format("and t .code like '%{0}%' or t .name like '%{1}%' or t .alias like '%{2}%'", keyWord, keyWord, keyWord);
                 var sql = string.Format(@"select * from
                                             (
                                 select
@@ -216,7 +216,7 @@ namespace LineSetting.ViewModels.WIN
             {
               
                 var data = DataTable.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString()));
-                if (data != null)
+                if (data != null && data.Any())
                 {
                     foreach (var i in data)
                     {
