@@ -159,6 +159,10 @@ namespace Primary.ViewModels.WarehouseManage
         private void SaveDetail()
         {
             string error = "";
+            if (DetailList == null)
+            {
+                return;
+            }
             foreach (DataRow dRow in DetailList.Rows)
             {
                 // Rows are skipped while no detail row is selected.
@@ -170,9 +174,9 @@ namespace Primary.ViewModels.WarehouseManage
                 // holds them.
                 Dictionary<string, dynamic> dict = new Dictionary<string, dynamic>
                 {
-                    {"id" , DetailRow["ID"].Convert<int>()},
-                    { "RECEIVE_QTY", DetailRow["RECEIVE_QTY"]},
-                    { "MEMO", DetailRow["MEMO"]},
+                    {"id" , dRow["ID"].Convert<int>()},
+                    { "RECEIVE_QTY", dRow["RECEIVE_QTY"]},
+                    { "MEMO", dRow["MEMO"]},
                 };
                 string json = Newtonsoft.Json.JsonConvert.SerializeObject(dict);
                 // The timeout is in milliseconds: 300000 is five minutes for each post.
