@@ -907,7 +907,7 @@ namespace Primary.ViewModels.WarehouseManage
                     }
                     else
                     {
-                        Bsb += $" and nvl(f.STATUS,'') <> 'SUCCESS'";
+                        Bsb += $" and (f.STATUS is null or f.STATUS <> 'SUCCESS')";
                     }
                 }
 
@@ -924,7 +924,7 @@ namespace Primary.ViewModels.WarehouseManage
                             WaybillNumbers.Add(thisValueString);
                         }
                     }
-                    Os += $"and ({SqlUtils.getOracleSQLIn(WaybillNumbers, " i.transfer_num ")} or {SqlUtils.getOracleSQLIn(WaybillNumbers, " i.shipping_num ")} or {SqlUtils.getOracleSQLIn(WaybillNumbers, " i.transfer_num ")})";
+                    Os += $"and ({SqlUtils.getOracleSQLIn(WaybillNumbers, " i.transport_num ")} or {SqlUtils.getOracleSQLIn(WaybillNumbers, " i.shipping_num ")} or {SqlUtils.getOracleSQLIn(WaybillNumbers, " i.transport_num ")})";
                 }
 
 
@@ -961,17 +961,17 @@ namespace Primary.ViewModels.WarehouseManage
                 QuerySql = String.Format(SqlUtils.ConvertSql(string.Format(BaseSql, Bsb, Os, BaseSqlOrder), PageArgument.RowsStart, PageArgument.RowsEnd));
                 if (!string.IsNullOrEmpty(QuerySql))
                 {
+                    if (type == "1")
+                    {
+                        DataList?.Clear();
+                        PreData?.Clear();
+                        ScanData?.Clear();
+                    }
                     BackgroundWorker worker = new BackgroundWorker();
                     worker.DoWork += (object sender, DoWorkEventArgs e) =>
                     {
                         try
                         {
-                            if (type == "1")
-                            {
-                                DataList?.Clear();
-                                PreData?.Clear();
-                                ScanData?.Clear();
-                            }
                             IsLoading = true;
                             var temp = DataRequest.Query(QuerySql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = temp;
@@ -1170,7 +1170,7 @@ namespace Primary.ViewModels.WarehouseManage
                         try
                         {
                             InBoundDetailWindow inBoundDetail = new InBoundDetailWindow();
-                            (inBoundDetail.DataContext as InBoundDetailViewModel).Row = Row;
+                            (inBoundDetail.DataContext as InBoundDetailViewModel).Row = DataList.DefaultView.Cast<DataRowView>().First(v => v["ID"].ToString() == Ids[0]);
                             inBoundDetail.ShowDialog();
                             var r = inBoundDetail.DialogResult;
                             if (r == true)
@@ -1203,7 +1203,7 @@ namespace Primary.ViewModels.WarehouseManage
                         try
                         {
                             InBoundPackDetailWindow inBoundDetail = new InBoundPackDetailWindow();
-                            (inBoundDetail.DataContext as InBoundPackDetailWindowViewModel).ParaRow = Row;
+                            (inBoundDetail.DataContext as InBoundPackDetailWindowViewModel).ParaRow = DataList.DefaultView.Cast<DataRowView>().First(v => v["ID"].ToString() == Ids[0]);
                             inBoundDetail.ShowDialog();
                             var r = inBoundDetail.DialogResult;
                             if (r == true)
@@ -1313,13 +1313,13 @@ namespace Primary.ViewModels.WarehouseManage
                               and pre.goods_id = s.id
                            ",
                            masterId);//准备sql
+                PreData?.Clear();
+                ScanData?.Clear();
                 BackgroundWorker worker = new BackgroundWorker();
                 worker.DoWork += (object sender, DoWorkEventArgs e) =>
                 {
                     try
                     {
-                        PreData?.Clear();
-                        ScanData?.Clear();
                         IsPreDataLoading = true;
                         IsScanDataLoading = true;
                         var temp = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
