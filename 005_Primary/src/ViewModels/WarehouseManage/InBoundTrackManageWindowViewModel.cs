@@ -681,17 +681,16 @@ namespace Primary.ViewModels.WarehouseManage
                     sqlWhere += " and to_char(i.CREATE_DATE,'yyyy-MM-dd') = ? ";
                 }
 
-                    // This condition is written to statusString, which is never placed into the
-                    // query, so the forwarding filter has no effect on results.
+                    // This condition limits results by the forwarding status of the order.
                     if (IsDelivered != null)
                     {
                         if (IsDelivered.Equals(1))
                         {
-                            statusString += " and nvl(f.STATUS,'') = 'SUCCESS'";
+                            sqlWhere += " and nvl(f.STATUS,'') = 'SUCCESS'";
                         }
                         else
                         {
-                            statusString += " and nvl(f.STATUS,'') <> 'SUCCESS'";
+                            sqlWhere += " and (f.STATUS is null or f.STATUS <> 'SUCCESS')";
                         }
                     }
                     if (!string.IsNullOrWhiteSpace(WaybillNum))
@@ -711,7 +710,7 @@ namespace Primary.ViewModels.WarehouseManage
                         // Each BuildInClause call appends its values to parameters right away, so
                         // the three calls must stay in this order to match the placeholder order.
                         // The list is bound three times over, once per call.
-                        sqlWhere += $"and ({BuildInClause(waybillNums, " i.transfer_num ", parameters)} or {BuildInClause(waybillNums, " i.shipping_num ", parameters)} or {BuildInClause(waybillNums, " i.transfer_num ", parameters)})";
+                        sqlWhere += $"and ({BuildInClause(waybillNums, " i.transport_num ", parameters)} or {BuildInClause(waybillNums, " i.shipping_num ", parameters)} or {BuildInClause(waybillNums, " i.transport_num ", parameters)})";
                     }
                     if (!string.IsNullOrEmpty(Depot))
                     {
@@ -756,12 +755,6 @@ namespace Primary.ViewModels.WarehouseManage
                     {
                         try
                         {
-                            // This clears the bound table from the worker thread, while the grid
-                            // is bound to it on the UI thread.
-                            if (type == "1")
-                            {
-                                DataList?.Clear();
-                            }
                             IsLoading = true;
                             // The query result includes an IsSelected column defaulting to false,
                             // which all the selection commands rely on via bool.Parse.
@@ -782,6 +775,7 @@ namespace Primary.ViewModels.WarehouseManage
                         {
                             if (type == "1")
                             {
+                                DataList?.Clear();
                                 DataList = t;
                             }
                             if (type == "2")
@@ -863,11 +857,10 @@ namespace Primary.ViewModels.WarehouseManage
             if (aOperType.Equals("Track"))
             {
                 List<DataRow> selected = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
-                // Exactly one row must be checked, yet the id is read from Row, the row focused in
-                // the grid, which can be a different row from the checked one.
+                // Exactly one row must be checked, and the id is read from that checked row.
                 if (ValidateSelectData.ValidateOne(selected))
                 {
-                    int? Id = Converter.Convert<int?>(Row["ID"]);
+                    int? Id = Converter.Convert<int?>(selected[0]["ID"]);
                     InboundOrderTrackingWindow inboundOrderTrackingWindow = new InboundOrderTrackingWindow();
                     (inboundOrderTrackingWindow.DataContext as Primary.ViewModels.WarehouseManage.InboundOrderTrackingViewModel).Id = Id;
                     inboundOrderTrackingWindow.ShowDialog();
