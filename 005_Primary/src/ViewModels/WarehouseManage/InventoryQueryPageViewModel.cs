@@ -708,15 +708,15 @@ namespace Primary.ViewModels.WarehouseManage
                 QuerySql = string.Format(SqlUtils.ConvertSql(string.Format(BaseSql, parameter, BaseSqlOrder), PageArgument.RowsStart, PageArgument.RowsEnd));
                 if (!String.IsNullOrEmpty(QuerySql))
                 {
+                    // A fresh query clears the grid first, so old rows do not stay visible
+                    // while loading.
+                    if (type == "1")
+                        DataList?.Clear();
                     BackgroundWorker worker = new BackgroundWorker();
                     worker.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            // A fresh query clears the grid first, so old rows do not stay visible
-                            // while loading.
-                            if (type == "1")
-                                DataList?.Clear();
 
 
                             IsLoading = true;
@@ -725,7 +725,7 @@ namespace Primary.ViewModels.WarehouseManage
                         }
                         catch (Exception ex)
                         {
-                            new TextWindow { Text = ex.Message }.ShowDialog();
+                            Application.Current.Dispatcher.Invoke(new Action(() => new TextWindow { Text = ex.Message }.ShowDialog()));
                         }
                     };
                     worker.RunWorkerCompleted += (sender, e) =>
@@ -775,7 +775,7 @@ namespace Primary.ViewModels.WarehouseManage
         {
 
             // The inventory-record window needs exactly one checked row, and it reads its SKU and
-            // depot from the current Row.
+            // depot from that checked row.
             if (aOperType.Equals("InventoryRecord"))
             {
                 var items = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
@@ -785,8 +785,8 @@ namespace Primary.ViewModels.WarehouseManage
                     return;
                 }
                 var win = new InventoryRecWindow();
-                (win.DataContext as InventoryRecWindowViewModel).SKU = Row["SKU"].ToString();
-                (win.DataContext as InventoryRecWindowViewModel).Depot = Row["DEPOT_CODE"].ToString();
+                (win.DataContext as InventoryRecWindowViewModel).SKU = items[0]["SKU"].ToString();
+                (win.DataContext as InventoryRecWindowViewModel).Depot = items[0]["DEPOT_CODE"].ToString();
                 (win.DataContext as InventoryRecWindowViewModel).Caller = "OTHER";
                 win.ShowDialog();
             }
@@ -798,14 +798,14 @@ namespace Primary.ViewModels.WarehouseManage
                     MessageBox.Show(Language.TryGet("Lang.PleaseSelectedOne"));
                     return;
                 }
-                // Opens the external storage page for the current row's SKU in the default
+                // Opens the external storage page for the checked row's SKU in the default
                 // browser.
-                System.Diagnostics.Process.Start("http://logistics-portal.example/ru/cabinet/storage?storage_item=" + Row["SKU"].ToString());
+                System.Diagnostics.Process.Start("http://logistics-portal.example/ru/cabinet/storage?storage_item=" + items[0]["SKU"].ToString());
 
             }
             if (aOperType.Equals("Mod"))
             {
-                var items = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["ID"].ToString()).ToList();
+                var items = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["I_ID"].ToString()).ToList();
                 if (items == null || items.Count != 1)
                 {
                     MessageBox.Show(Language.TryGet("Lang.PleaseSelectedOne"));
@@ -829,7 +829,7 @@ namespace Primary.ViewModels.WarehouseManage
                             foreach (var item in items)
                             {
                                 Dictionary<string, int> key = new Dictionary<string, int>();
-                                key.Add("id", int.Parse(item["ID"].ToString()));
+                                key.Add("id", int.Parse(item["I_ID"].ToString()));
                                 keys.Add(key);
                             }
                             var param = JsonConvert.SerializeObject(keys);
