@@ -67,7 +67,7 @@ namespace Primary.ViewModels.WarehouseManage
                     RaisePropertyChanged("ForwardToVisible");
                 }
             }
-            private Visibility _modVisibleVisibility;
+            private Visibility _modVisibleVisibility = Visibility.Collapsed;
             public Visibility ModVisible
             {
                 get { return _modVisibleVisibility; }
@@ -270,7 +270,7 @@ namespace Primary.ViewModels.WarehouseManage
             ClientCommand = new DelegateCommand(Client);
             UnLoadedCommand = new DelegateCommand(UnLoaded);
             RefreshCommand = new DelegateCommand(Refresh);
-            QueryCommand = new DelegateCommand(Query);
+            QueryCommand = new DelegateCommand(() => { CurrentPage = 1; Query(); });
             RowDoubleClickCommand = new DelegateCommand(RowDoubleClick);
             SearchAction = Search;
             MenuCommand = new DelegateCommand<string>(Menu);
@@ -415,17 +415,14 @@ namespace Primary.ViewModels.WarehouseManage
                     }
                     else
                     {
-                        strStatus += " and nvl(f.STATUS,'') <> 'SUCCESS'";
+                        strStatus += " and (f.STATUS is null or f.STATUS <> 'SUCCESS')";
                     }
                 }
 
-                // This drops the last 8 characters of the culture-formatted date and swaps "/" for
-                // "-". For example, "2023/05/04 12:00:00" becomes "2023-05-04 " and then
-                // "2023-05-04" after Trim. It relies on the current culture putting the time in
-                // that tail.
+                // The date is written as invariant yyyy-MM-dd text, for example "2023-05-04".
                 if (StartTime != null)
                 {
-                    string startDate = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string startDate = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string toDate = $"{ "TO_DATE('"}{ startDate}{ "','yyyy-MM-dd')"}";
                     // trunc compares whole days, so the start and end dates both include their
                     // full day.
@@ -433,7 +430,7 @@ namespace Primary.ViewModels.WarehouseManage
                 }
                 if (EndTime != null)
                 {
-                    string endDate = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endDate = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string toDate = $"{ "TO_DATE('"}{ endDate}{ "','yyyy-MM-dd')"}";
                     strWhere += string.Format(" AND trunc(t.create_date)<={0}", toDate);
                 }
@@ -501,7 +498,7 @@ namespace Primary.ViewModels.WarehouseManage
                     {
                         try
                         {
-                            DataList?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             
                             IsLoading = true;
                             // GetPageSql also runs the count query and sets TotalPage and
@@ -636,7 +633,7 @@ namespace Primary.ViewModels.WarehouseManage
                         return;
                     }
                     OutBoundRecordEditWindow editWindow = new OutBoundRecordEditWindow();
-                    (editWindow.DataContext as OutboundRecordEditViewModel).Row = Row;
+                    (editWindow.DataContext as OutboundRecordEditViewModel).Row = DataList.DefaultView.Cast<DataRowView>().First(v => bool.Parse(v["IsSelected"].ToString()));
                     editWindow.ShowDialog();
                     if (editWindow.DialogResult == true)
                     {
