@@ -220,7 +220,7 @@ namespace Primary.ViewModels.WarehouseManage
                                       from t_client_bill_item bi, t_client_bill b
                                      where bi.bill_id = b.id
                                        and bi.type <> 2) bill
-                             where cli.id = t.client_id(+)
+                             where t.client_id = cli.id(+)
                                and t.model_code = m.code(+)
                                and t.waybill_num = bill.waybill_num(+)
                                and t.waybill_num = f.client_number(+)
@@ -518,8 +518,8 @@ namespace Primary.ViewModels.WarehouseManage
 
 
         /// <summary>
-        /// All four menu visibilities start collapsed except ModVisible, which MenuInit only ever
-        /// sets to Visible.
+        /// All four menu visibilities start collapsed, and MenuInit only ever sets them to
+        /// Visible.
         /// </summary>
         MenuPermition _permition = new MenuPermition();
         public MenuPermition Permition
@@ -1030,17 +1030,15 @@ namespace Primary.ViewModels.WarehouseManage
                     }
                     else
                     {
-                        outcdt += " and nvl(f.STATUS,'') <> 'SUCCESS'";
+                        outcdt += " and (f.STATUS is null or f.STATUS <> 'SUCCESS')";
                     }
                 }
 
-                // The date is converted to text using the current culture's DateTime format. The
-                // last 8 characters (a space plus a time like 0:00:00) are cut off and slashes
-                // become dashes, which only fits TO_DATE's yyyy-MM-dd when the culture prints
-                // year-month-day.
+                // The date is formatted as yyyy-MM-dd with the invariant culture, which fits
+                // TO_DATE's yyyy-MM-dd format.
                 if (StartTime != null)
                 {
-                    string startTime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string startTime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string s = "TO_DATE('" + startTime + "','yyyy-MM-dd')";
                     if (Time == Language.Get("Lang.CreationTime"))
                     {
@@ -1060,7 +1058,7 @@ namespace Primary.ViewModels.WarehouseManage
 
                 if (EndTime != null)
                 {
-                    string endTime = this.EndTime.ToString().Substring(0, this.EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endTime = this.EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string s2 = "TO_DATE('" + endTime + "','yyyy-MM-dd')";
                     if (Time == Language.Get("Lang.CreationTime"))
                     {
@@ -1196,11 +1194,12 @@ namespace Primary.ViewModels.WarehouseManage
                 }
                 // A search with no other condition is limited to orders created in the last 30
                 // days, so an empty search cannot load the whole table. IsDelivered builds outcdt,
-                // which is not added to the query, so it does not count as a condition here.
+                // which is added after this check, so it does not count as a condition here.
                 if (cdt == "")
                 {
                     cdt += string.Format(" AND TRUNC(T.CREATE_DATE)>SYSDATE-30 ");
                 }
+                cdt += outcdt;
 
                 // Fresh query: the first window is sized by PageCount, with RowsEnd 0 as the start
                 // offset.
@@ -1226,6 +1225,10 @@ namespace Primary.ViewModels.WarehouseManage
                 QuerySql = string.Format(sql);
                 if (!string.IsNullOrEmpty(QuerySql))
                 {
+                    if (type == "1")
+                    {
+                        DataList?.Clear();
+                    }
                     BackgroundWorker bg = new BackgroundWorker();
                     // DoWork runs on a worker thread. On an exception, e.Result stays null, so the
                     // completed handler leaves DataList unchanged and only shows the empty-result
@@ -1234,10 +1237,6 @@ namespace Primary.ViewModels.WarehouseManage
                     {
                         try
                         {
-                            if (type == "1")
-                            {
-                                DataList?.Clear();
-                            }
                             IsLoading = true;
                             var data = DataRequest.Query(QuerySql, parameters?.ToArray(),
                                     DataColumnUtils.IsSelectedDefaultFalse, true);
@@ -1261,13 +1260,17 @@ namespace Primary.ViewModels.WarehouseManage
                             }
                             if (type == "2")
                             {
-                                // Appended rows are added to the existing table without assigning
-                                // DataList again, so the three totals keep the values from the
-                                // first page.
+                                // Appended rows are added to the existing table, and DataList is
+                                // then assigned again so the three totals include them.
+                                if (DataList == null)
+                                {
+                                    DataList = returnData.Clone();
+                                }
                                 foreach (DataRow item in returnData.Rows)
                                 {
                                     DataList.Rows.Add(item.ItemArray);
                                 }
+                                DataList = DataList;
                             }
                             TotalCount = DataList.Rows.Count;
                         }
@@ -1414,9 +1417,7 @@ namespace Primary.ViewModels.WarehouseManage
             {
                 try
                 {
-                    // Exactly one row must be checked. The edit window itself receives Row, the
-                    // grid's current row, so the checked count only controls whether the window
-                    // opens.
+                    // Exactly one row must be checked. The edit window receives that checked row.
                     var ids = DataList?.AsEnumerable()
                         .Where(i => bool.Parse(i["IsSelected"].ToString()) == true)
                         .Select(i => i["WAYBILL_NUM"].ToString()).ToList();
@@ -1427,13 +1428,14 @@ namespace Primary.ViewModels.WarehouseManage
                     }
 
                     OutBoundRecordEditWindow editMenu = new OutBoundRecordEditWindow();
-                    (editMenu.DataContext as OutboundRecordEditViewModel).Row = Row;
+                    DataRowView checkedRow = DataList.DefaultView.Cast<DataRowView>().First(i => bool.Parse(i["IsSelected"].ToString()));
+                    (editMenu.DataContext as OutboundRecordEditViewModel).Row = checkedRow;
                     editMenu.ShowDialog();
                     if (editMenu.DialogResult == true)
                     {
                         // After a confirmed edit, only this row is reloaded from the database
                         // instead of rerunning the whole query.
-                        RefreshRow(Row["ID"].Convert<int?>());
+                        RefreshRow(checkedRow["ID"].Convert<int?>());
                     }
                 }
                 catch (Exception ex)
@@ -1578,6 +1580,10 @@ namespace Primary.ViewModels.WarehouseManage
                                     {
                                         MessageBox.Show(Language.Get("Lang.CancelSuccess"));
                                     }
+                                    this.IsLoading = false;
+                                }
+                                else
+                                {
                                     this.IsLoading = false;
                                 }
                             }
@@ -1754,8 +1760,8 @@ namespace Primary.ViewModels.WarehouseManage
         }
 
         /// <summary>
-        /// Shows each action only when the user holds its permission. Cancel, ReCal and ForwardTo
-        /// default to Collapsed.
+        /// Shows each action only when the user holds its permission. Cancel, ReCal, ForwardTo and
+        /// Mod default to Collapsed.
         /// </summary>
         private void MenuInit()
         {
@@ -1789,10 +1795,9 @@ namespace Primary.ViewModels.WarehouseManage
             Visibility _forwardToVisible = Visibility.Collapsed;
             public Visibility ForwardToVisible { get { return _forwardToVisible; } set { _forwardToVisible = value; RaisePropertyChanged("ForwardToVisible"); } }
             /// <summary>
-            /// This field has no initializer, so it starts at default(Visibility), which is
-            /// Visible. The Mod item is therefore shown even when MenuInit does not grant it.
+            /// This field starts Collapsed, so the Mod item is shown only when MenuInit grants it.
             /// </summary>
-            Visibility _modVisibleVisibility;
+            Visibility _modVisibleVisibility = Visibility.Collapsed;
             public Visibility ModVisible { get { return _modVisibleVisibility; } set { _modVisibleVisibility = value; RaisePropertyChanged("ModVisible"); } }
         }
     }
