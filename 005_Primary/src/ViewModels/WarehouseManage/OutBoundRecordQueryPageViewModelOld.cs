@@ -36,8 +36,8 @@ namespace Primary.ViewModels.WarehouseManage
     class OutBoundRecordQueryPageViewModelOld : NotificationObject
     {
         /// <summary>
-        /// Menu item visibility for the signed-in user. Cancel, recalculate and forward start
-        /// collapsed. ModVisible starts at default(Visibility), which is Visible.
+        /// Menu item visibility for the signed-in user. Cancel, recalculate, forward and modify
+        /// start collapsed.
         /// </summary>
         public class MenuPermition : NotificationObject
         {
@@ -80,7 +80,7 @@ namespace Primary.ViewModels.WarehouseManage
                     this.RaisePropertyChanged("ForwardToVisible");
                 }
             }
-            private Visibility _modVisibleVisibility;
+            private Visibility _modVisibleVisibility = Visibility.Collapsed;
             public Visibility ModVisible
             {
                 get
@@ -108,7 +108,7 @@ namespace Primary.ViewModels.WarehouseManage
             ClientCommand = new DelegateCommand(this.Client);
             UnLoadedCommand = new DelegateCommand(this.UnLoaded);
             RefreshCommand = new DelegateCommand(this.Refresh);
-            QueryCommand = new DelegateCommand(this.Query);
+            QueryCommand = new DelegateCommand(() => { CurrentPage = 1; this.Query(); });
             ClearCommand = new DelegateCommand(this.Clear);
             RowDoubleClickCommand = new DelegateCommand(this.RowDoubleClick);
             SearchAction = new Action<string>(this.Search);
@@ -527,21 +527,21 @@ and t.id = detail.sendout_order_id(+)
                     }
                     else
                     {
-                        strOrderSql = strOrderSql + " and nvl(f.STATUS,'') <> 'SUCCESS'";
+                        strOrderSql = strOrderSql + " and (f.STATUS is null or f.STATUS <> 'SUCCESS')";
                     }
                 }
                 if (StartTime != null)
                 {
-                    // The trailing 8 characters of the date's string form are cut off and slashes
-                    // become dashes, so the text can match the 'yyyy-MM-dd' mask. Both bounds
-                    // compare trunc(create_date), so the end day is included in full.
-                    string dateTime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // The date is written as invariant yyyy-MM-dd text, to match the 'yyyy-MM-dd'
+                    // mask. Both bounds compare trunc(create_date), so the end day is included in
+                    // full.
+                    string dateTime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string Time = "TO_DATE(" + "'" + dateTime + "'" + "," + "'yyyy-MM-dd')";
                     strSql += string.Format(" AND trunc(t.create_date)>={0}", Time);
                 }
                 if (EndTime != null)
                 {
-                    string dateTime = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string dateTime = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string Time = "TO_DATE(" + "'" + dateTime + "'" + "," + "'yyyy-MM-dd')";
                     strSql += string.Format(" AND trunc(t.create_date)<={0}", Time);
                 }
@@ -648,12 +648,12 @@ and t.id = detail.sendout_order_id(+)
                 {
                     // The count and page queries run off the UI thread. If they throw, e.Result
                     // stays null, so DataList becomes null and the empty-result toast appears.
+                    DataList?.Clear();
                     BackgroundWorker backgroundWorker = new BackgroundWorker();
                     backgroundWorker.DoWork += (object sender, DoWorkEventArgs e) =>
                     {
                         try
                         {
-                            DataList?.Clear();
                             IsLoading = true;
                             // GetPageSql also runs the count query, which sets TotalPage and
                             // TotalCount before this page is fetched. Both use the same parameters
@@ -777,14 +777,15 @@ and t.id = detail.sendout_order_id(+)
                     }
                     // The row is reloaded from the database before editing so the editor starts
                     // from current values. It is reloaded again only when the dialog returns true.
-                    RefreshRow(Converter.Convert<int?>(Row["ID"]));
+                    DataRowView checkedRow = DataList.DefaultView.Cast<DataRowView>().First(i => Boolean.Parse(i["IsSelected"].ToString()));
+                    RefreshRow(Converter.Convert<int?>(checkedRow["ID"]));
 
                     OutBoundRecordEditWindow outBoundRecordEditWindow = new OutBoundRecordEditWindow();
-                    (outBoundRecordEditWindow.DataContext as OutboundRecordEditViewModel).Row = Row;
+                    (outBoundRecordEditWindow.DataContext as OutboundRecordEditViewModel).Row = checkedRow;
                     outBoundRecordEditWindow.ShowDialog();
                     if (outBoundRecordEditWindow.DialogResult == true)
                     {
-                        RefreshRow(Converter.Convert<int?>(Row["ID"]));
+                        RefreshRow(Converter.Convert<int?>(checkedRow["ID"]));
                     }
                 }
                 catch (Exception e)
