@@ -398,9 +398,9 @@ namespace Primary.ViewModels.WarehouseManage
                         {
                             if (type == "1")
                             {
-                                // This clear and the IsLoading set run on the worker thread, not
-                                // on the UI thread.
-                                DataList?.Clear();
+                                // The clear is passed to the UI thread; the IsLoading set runs on
+                                // the worker thread.
+                                Application.Current.Dispatcher.Invoke(() => DataList?.Clear());
                             }
                             IsLoading = true;
                             DataTable data = DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse,true);
@@ -461,8 +461,7 @@ namespace Primary.ViewModels.WarehouseManage
         {
             if (aOperType.Equals("InventoryRec"))
             {
-                // Exactly one row must be ticked. The history window still opens for the current
-                // Row, which is the grid's focused row and not necessarily the ticked one.
+                // Exactly one row must be ticked. The history window opens for the ticked row.
                 List<string> values = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["ID"].ToString()).ToList();
                 if (values == null || values.Count != 1)
                 {
@@ -470,7 +469,7 @@ namespace Primary.ViewModels.WarehouseManage
                     return;
                 }
                 InventoryRecWindow iw = new InventoryRecWindow();
-                (iw.DataContext as InventoryRecWindowViewModel).SKU = Row["SKU"].ToString();
+                (iw.DataContext as InventoryRecWindowViewModel).SKU = DataList.AsEnumerable().First(i => i["ID"].ToString() == values[0])["SKU"].ToString();
                 iw.ShowDialog();
             }
 
