@@ -82,6 +82,10 @@ namespace Primary.ViewModels.WarehouseManage
         /// <param name="parameter"></param>
         public void Meun(string parameter)
         {
+            if (_isSaving && parameter != "DownloadTemplate")
+            {
+                return;
+            }
             if (parameter == "AddLine")
             {
                 try
@@ -121,10 +125,10 @@ namespace Primary.ViewModels.WarehouseManage
                     excelGridTextColumns.Add(Language.Get("Lang.GOODS_CN_NAME"), "GoodscName");
                     excelGridTextColumns.Add(Language.Get("Lang.GoodsEnName"), "GoodsEnName");
                     excelGridTextColumns.Add(Language.Get("Lang.GoodsValue"), "GoodsValue");
-                    DataTable dataTable = ExcelHelper.ExcelToTable(dialog.FileName, excelGridTextColumns);
 
                     try
                     {
+                        DataTable dataTable = ExcelHelper.ExcelToTable(dialog.FileName, excelGridTextColumns);
                         // Importing replaces the rows already in the grid.
                         this.Data?.Clear();
                         for (int i = 0; i < dataTable.Rows.Count; i++)
@@ -156,8 +160,14 @@ namespace Primary.ViewModels.WarehouseManage
         /// 保存
         /// </summary>
         public DelegateCommand SaveCommand { get; set; }
+        private bool _isSaving;
         public void Save()
         {
+            if (_isSaving)
+            {
+                return;
+            }
+            _isSaving = true;
             BackgroundWorker backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += delegate (object sender, DoWorkEventArgs e)
             {
@@ -243,6 +253,7 @@ namespace Primary.ViewModels.WarehouseManage
             };
             backgroundWorker.RunWorkerCompleted += delegate (object sender, RunWorkerCompletedEventArgs e)
             {
+                _isSaving = false;
             };
             backgroundWorker.RunWorkerAsync();
         }
@@ -269,6 +280,10 @@ namespace Primary.ViewModels.WarehouseManage
         public DelegateCommand DeleteRowCommand { get; set; }
         public void DeleteRow()
         {
+            if (_isSaving)
+            {
+                return;
+            }
             HashSet<DataRow> rows = new HashSet<DataRow>();
             var items = _dataGrid?.SelectedCells;
             if (items == null)
