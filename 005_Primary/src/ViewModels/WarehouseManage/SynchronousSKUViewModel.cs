@@ -141,6 +141,10 @@ namespace Primary.ViewModels.WarehouseManage
             // close the loading window.
             worker.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null)
+                {
+                    errMsg += e.Error.Message;
+                }
                 if (!String.IsNullOrEmpty(errMsg))
                 {
                     Primary.Utils.MessageUtils.Show(errMsg);
