@@ -38,7 +38,7 @@ namespace Primary.ViewModels
             {
                 string strId = null;
                 // WorkOrderIdList must be set before Send runs; if it is null, the loop throws and
-                // the catch below swallows it silently.
+                // the catch below shows a failure message.
                 foreach (var index in WorkOrderIdList)
                 {
                     var data = new
@@ -81,7 +81,8 @@ namespace Primary.ViewModels
             }
             catch (Exception)
             {
-                // Any exception ends the send with no message, and the window stays open.
+                // Any exception ends the send with a failure message, and the window stays open.
+                MessageBox.Show(Language.Get("Lang.SaveFailed"));
                 return;
             }
 
