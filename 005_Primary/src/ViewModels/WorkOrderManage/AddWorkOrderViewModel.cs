@@ -533,7 +533,7 @@ namespace Primary.ViewModels.WorkOrderManage
                 }
 
                 //判断物流单号是否存在，并在相同类型工单下判断
-                if (CheckingWorkOrderIsRepeat(LogisticsNumber.ToString(), WorkOrderType))
+                if (CheckingWorkOrderIsRepeat(LogisticsNumber ?? "", WorkOrderType))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Repeat", Language.Get("Lang.WorkOrder")));
                     return;
