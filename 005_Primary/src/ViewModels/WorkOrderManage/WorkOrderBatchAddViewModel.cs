@@ -96,9 +96,9 @@ namespace Primary.ViewModels.WorkOrderManage
                 // Spreadsheet headers are mapped through the current UI language into column
                 // names. A file whose headers were written in another language will not map onto
                 // these columns.
-                DataTable dtExcel = ExcelHelper.ExcelToTable(openFileDialog.FileName, Col, "");
                 try
                 {
+                    DataTable dtExcel = ExcelHelper.ExcelToTable(openFileDialog.FileName, Col, "");
                     // The grid is emptied before import, so any pasted or typed rows are lost.
                     Data?.Clear();
                     for (int i = 0; i < dtExcel.Rows.Count; i++)
@@ -110,7 +110,7 @@ namespace Primary.ViewModels.WorkOrderManage
                         Dictionary<string, object> clientInfo = QueryClientName(dtExcel.Rows[i]["WayBillNum"].ToString());
                         if (clientInfo != null)
                         {
-                            dr["ClientId"] = clientInfo["id"] == null ? null : clientInfo["id"];
+                            dr["ClientId"] = clientInfo["id"] == null ? (object)DBNull.Value : clientInfo["id"];
                             dr["ClientName"] = clientInfo["name"] == null ? "" : clientInfo["name"];
                         }
                         dr["WayBillNum"] = dtExcel.Rows[i]["WayBillNum"] == null ? "" : dtExcel.Rows[i]["WayBillNum"].ToString();
@@ -189,6 +189,7 @@ namespace Primary.ViewModels.WorkOrderManage
                         catch (Exception e)
                         {
                             MessageBox.Show(e.ToString());
+                            tempcolumnindex = tempcolumnindex + 1;
                         }
                     }
                     rowindex = rowindex + 1;
@@ -208,7 +209,7 @@ namespace Primary.ViewModels.WorkOrderManage
                 // Clipboard text from a spreadsheet has rows split by newlines and cells split by
                 // tabs. Trimming first drops the trailing newline, so no empty last row is
                 // produced. For example, "A\tB\r\nC\tD\r\n" gives two rows of two cells each.
-                string[] array = text.Trim().Split('\n');
+                string[] array = text.TrimEnd('\r', '\n').Split('\n');
                 List<string[]> list = new List<string[]>();
                 for (int i = 0; i < array.Length; i++)
                 {
@@ -359,7 +360,7 @@ namespace Primary.ViewModels.WorkOrderManage
                         var clientInfo = QueryClientName(dr["WayBillNum"].ToString());
                         if (clientInfo != null)
                         {
-                            dr["ClientId"] = clientInfo["id"] == null ? null : clientInfo["id"];
+                            dr["ClientId"] = clientInfo["id"] == null ? (object)DBNull.Value : clientInfo["id"];
                             dr["ClientName"] = clientInfo["name"] == null ? "" : clientInfo["name"];
                         }
                         else
