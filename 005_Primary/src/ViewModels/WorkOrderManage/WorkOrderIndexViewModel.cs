@@ -573,9 +573,9 @@ namespace Primary.ViewModels.WorkOrderManage
                         //等于1，表示查询从新执行查询
                         if (type == "1")
                         {
-                            // Clearing runs on the worker thread while the grid may still be bound
+                            // Clearing is sent to the UI thread because the grid may still be bound
                             // to this table.
-                            Data?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => Data?.Clear()));
                         }
 
                         // IsLoading is only set once the work starts and is reset in the completed
