@@ -707,7 +707,7 @@ namespace Primary.ViewModels.WorkOrderManage
             set
             {
                 _visible = value;
-                RaisePropertyChanged("visible");
+                RaisePropertyChanged("Visible");
             }
         }
         private int _totalCount = 0;
@@ -969,16 +969,16 @@ namespace Primary.ViewModels.WorkOrderManage
                 string sql = SqlUtils.ConvertSql(string.Format(BaseSql, where), PageArgument.RowsStart, PageArgument.RowsEnd);
                 if (!string.IsNullOrEmpty(sql))
                 {
+                    if (type == "1")
+                        this.Data?.Clear();
                     BackgroundWorker bw = new BackgroundWorker();
                     // DoWork runs off the UI thread. The database call happens here so the screen
-                    // stays responsive. Data is cleared here for type "1" before the new table
-                    // arrives.
+                    // stays responsive. Data is cleared for type "1" on the UI thread before the
+                    // worker starts.
                     bw.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            if (type == "1")
-                                this.Data?.Clear();
                             IsLoading = true;
                             System.Data.DataTable dt = Core.Proxy.DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse,true);
                             e.Result = dt;
@@ -1221,7 +1221,7 @@ namespace Primary.ViewModels.WorkOrderManage
         {
             try
             {
-                this.Data = SaveData;
+                this.Data = SaveData?.Copy();
                 Visible = "Collapsed";
                 TotalCount = this.Data.Rows.Count;
             }
