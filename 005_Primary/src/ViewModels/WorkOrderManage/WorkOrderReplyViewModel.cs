@@ -877,21 +877,19 @@ namespace Primary.ViewModels.WorkOrderManage
                     {
                         string filename = AttachmentPath(dir, dataRow["INFO"].ToString() + dataRow["INFOTYPE"].ToString());
                         // DownloadFile swallows every failure and returns "". In that case the
-                        // Bitmap below may read a missing or partial file and throw, which ends
-                        // the whole load.
-                        DownloadFile(FileServerURL + "/" + dataRow["FILE_ID"].ToString(), dir, filename);
+                        // attachment is listed as a plain file instead of being read as an image.
+                        bool downloaded = DownloadFile(FileServerURL + "/" + dataRow["FILE_ID"].ToString(), dir, filename) != "";
                         // Only these three extensions are shown inline as images. The comparison
                         // is case-sensitive, so ".PNG" is listed as a plain file.
-                        if (".jpg".Equals(dataRow["INFOTYPE"].ToString()) || ".jpeg".Equals(dataRow["INFOTYPE"].ToString()) || ".png".Equals(dataRow["INFOTYPE"].ToString()))
+                        if (downloaded && (".jpg".Equals(dataRow["INFOTYPE"].ToString()) || ".jpeg".Equals(dataRow["INFOTYPE"].ToString()) || ".png".Equals(dataRow["INFOTYPE"].ToString())))
                         {
                             // A message counts as sent by this user when the display name equals
                             // the login account. A client whose name equals the account would also
                             // be shown on the sender side.
                             if (Environmental.Account.Equals(dataRow["NAME"].ToString()))
                             {
-                                // Own messages show the current local time, not the stored send
-                                // time. Every reload therefore re-stamps them.
-                                string a = string.Format("{0} {1}", Environmental.Account, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                                // Own messages show the stored send time.
+                                string a = string.Format("{0} {1}", Environmental.Account, dataRow["TIME"]);
                                 Messages.Add(new ChatMessage
                                 {
                                     MsgId = dataRow["MSGID"].ToString(),
@@ -928,7 +926,7 @@ namespace Primary.ViewModels.WorkOrderManage
                         {
                             if (Environmental.Account.Equals(dataRow["NAME"].ToString()))
                             {
-                                string a = string.Format("{0} {1}", Environmental.Account, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                                string a = string.Format("{0} {1}", Environmental.Account, dataRow["TIME"]);
                                 string fileeName = string.Format("{0}{1}", dataRow["INFO"].ToString(), dataRow["INFOTYPE"]);
                                 Messages.Add(new ChatMessage
                                 {
@@ -965,7 +963,7 @@ namespace Primary.ViewModels.WorkOrderManage
                     {
                         if (Environmental.Account.Equals(dataRow["NAME"].ToString()))
                         {
-                            string a = string.Format("{0} {1}", Environmental.Account, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                            string a = string.Format("{0} {1}", Environmental.Account, dataRow["TIME"]);
                             Messages.Add(new ChatMessage
                             {
                                 MsgId = dataRow["MSGID"].ToString(),
@@ -1024,16 +1022,14 @@ namespace Primary.ViewModels.WorkOrderManage
                 att.Add("image", file);
                 if (this.FilePath != null)
                 {
-                    // The file name is taken after the last backslash. Only the segment after the
-                    // first dot becomes the type, and only the segment before it the name. For
-                    // example "a.b.txt" sends name "a" and type ".b". A name with no dot makes
-                    // sArray1[1] throw, and this method has no catch.
+                    // The file name is taken after the last backslash. The part from the last dot
+                    // becomes the type, and the part before it the name. For example "a.b.txt"
+                    // sends name "a.b" and type ".txt". A name with no dot sends an empty type.
                     string[] sArray = FilePath.Split('\\');
                     int length = sArray.Length;
                     string file1name = sArray[length - 1];
-                    string[] sArray1 = file1name.Split('.');
-                    att.Add("type", "." + sArray1[1]);
-                    att.Add("name", sArray1[0]);
+                    att.Add("type", Path.GetExtension(file1name));
+                    att.Add("name", Path.GetFileNameWithoutExtension(file1name));
                 }
                 lst.Add(att);
                 var message = new { workOrderId = WorkOrderID, userId = Environmental.Id, content = MessageInput, attachmentFile = lst };
