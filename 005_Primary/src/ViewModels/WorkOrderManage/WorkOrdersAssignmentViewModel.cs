@@ -270,6 +270,7 @@ namespace Primary.ViewModels.WorkOrderManage
             }
             catch (Exception ex)
             {
+                MessageBox.Show(Core.Proxy.Language.Get("Lang.SaveFailed") + Environment.NewLine + ex.Message);
             }
         }
 
