@@ -408,14 +408,14 @@ namespace Primary.Views.LC
                 if (!string.IsNullOrEmpty(sql))
                 {
                     var worker = new BackgroundWorker();
+                    // Clearing and setting IsLoading happen on the calling thread before the
+                    // worker starts.
+                    DataList?.Clear();
+                    IsLoading = true;
                     worker.DoWork += new DoWorkEventHandler((sender, e) =>
                     {
                         try
                         {
-                            // Clearing and setting IsLoading happen on the worker thread, not the
-                            // UI thread.
-                            DataList?.Clear();
-                            IsLoading = true;
                             var list = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = list;
                         }
@@ -493,10 +493,10 @@ namespace Primary.Views.LC
             try
             {
                 ServiceAddWindow win = new ServiceAddWindow();
-                // ids is null only when DataList is null; an empty selection is not null and gets
-                // past both checks.
+                // ids is null only when DataList is null. With no checked row the highlighted row
+                // is edited; with neither, the same check rejects.
                 var ids = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["ID"]);
-                if (ids == null)
+                if (ids == null || (!ids.Any() && Row == null))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Select", "Lang.Data"));
                     return;
@@ -508,7 +508,7 @@ namespace Primary.Views.LC
                     return;
                 }
                 (win.DataContext as ServiceAddWindowViewModel).ServiceProviderId = ServiceId;
-                (win.DataContext as ServiceAddWindowViewModel).ServiceProviderTransactionId = Converter.Convert<int>(Row.Row["ID"]);
+                (win.DataContext as ServiceAddWindowViewModel).ServiceProviderTransactionId = Converter.Convert<int>(ids.Any() ? ids.First() : Row.Row["ID"]);
                 (win.DataContext as ServiceAddWindowViewModel).Type = "Update";
                 (win.DataContext as ServiceAddWindowViewModel).BeforeAmount = Balance;
                 (win.DataContext as ServiceAddWindowViewModel).IsEnabled1 = false;
