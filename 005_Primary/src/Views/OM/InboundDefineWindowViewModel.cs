@@ -368,7 +368,7 @@ namespace Primary.Views.OM
         }
         private void Cancel(Window win)
         {
-            win.DialogResult = true;
+            win.DialogResult = false;
         }
         #region mothed
         private void Loaded()
@@ -419,12 +419,12 @@ namespace Primary.Views.OM
                 QuerySql = SqlUtils.ConvertSql(string.Format(BaseSql, parameter, BaseSqlOrder), PageArgument.RowsStart, PageArgument.RowsEnd);
                 if (!string.IsNullOrEmpty(QuerySql))
                 {
+                    DataList?.Clear();
                     var worker = new BackgroundWorker();
                     worker.DoWork += delegate (object sender, DoWorkEventArgs e)
                     {
                         try
                         {
-                            DataList?.Clear();
                             this.IsLoading = true;
                             DataTable result = DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = result;
