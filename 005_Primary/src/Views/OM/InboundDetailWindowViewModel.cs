@@ -303,6 +303,7 @@ namespace Primary.Views.OM
           left join T_INBOUND_ACCEPT_ITEM ai
             on a.id = ai.inbound_accept_id
          where a.inbound_id = i.inbound_id
+           and ai.storage_item_id = i.storage_item_id
          group by ai.storage_item_id) acc
   FROM t_Inbound_Item i
   left join t_storage_item si
@@ -355,12 +356,12 @@ namespace Primary.Views.OM
                 QuerySql = SqlUtils.ConvertSql(string.Format(BaseSql, parameter, BaseSqlOrder), PageArgument.RowsStart, PageArgument.RowsEnd);
                 if (!string.IsNullOrEmpty(QuerySql))
                 {
+                    DataList?.Clear();
                     var worker = new BackgroundWorker();
                     worker.DoWork += delegate (object sender, DoWorkEventArgs e)
                     {
                         try
                         {
-                            DataList?.Clear();
                             this.IsLoading = true;
                             DataTable result = DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = result;
