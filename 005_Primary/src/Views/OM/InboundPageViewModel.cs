@@ -348,11 +348,8 @@ namespace Primary.Views.OM
                 Parameters = new List<object>();
                 if (StartTime != null)
                 {
-                    // The date text is StartTime.ToString() with its last 8 characters cut off and
-                    // slashes turned into hyphens. This only yields a 'yyyy-MM-dd' string when the
-                    // current culture prints the date as year/month/day followed by an 8-character
-                    // "HH:mm:ss" time.
-                    var start = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // The date is written as invariant yyyy-MM-dd text.
+                    var start = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     var sttr = string.Format("{0}{1}{2}", "TO_DATE('", start, "','yyyy-MM-dd')");
                     // trunc drops the time of day from create_date, so the start day is included
                     // in full.
@@ -360,7 +357,7 @@ namespace Primary.Views.OM
                 }
                 if (EndTime != null)
                 {
-                    var start = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    var start = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     var sttr = string.Format("{0}{1}{2}", "TO_DATE('", start, "','yyyy-MM-dd')");
                     // Because create_date is truncated too, every record created on the end day is
                     // included.
@@ -407,12 +404,12 @@ namespace Primary.Views.OM
                     PageArgument.RowsStart, PageArgument.RowsEnd);
                 if (!string.IsNullOrEmpty(QuerySql))
                 {
+                    DataList?.Clear();
                     BackgroundWorker worker = new BackgroundWorker();
                     worker.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            DataList?.Clear();
                             IsLoading = true;
                             DataTable dt = DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             // If the query throws, e.Result stays null. The completed handler then
@@ -492,7 +489,7 @@ namespace Primary.Views.OM
                 try
                 {
                     InboundDetailWindow defineWindow = new InboundDetailWindow();
-                    (defineWindow.DataContext as InboundDetailWindowViewModel).ParaRow = Row;
+                    (defineWindow.DataContext as InboundDetailWindowViewModel).ParaRow = DataList.DefaultView.Cast<DataRowView>().First(v => v["ID"].ToString() == items[0]);
                     defineWindow.ShowDialog();
                     if (defineWindow.DialogResult == true)
                     {
@@ -515,26 +512,30 @@ namespace Primary.Views.OM
                     {
                         try
                         {
-                            // The "del" body is a single object such as {"ID":7}, built from the
-                            // focused Row.
-                            var parameters = new
+                            // The "del" body is a single object such as {"ID":7}, sent once for
+                            // each checked row.
+                            foreach (var it in items)
                             {
-                                ID = Converter.Convert<int?>(Row["ID"].ToString())
-                            };
-                            var mstr = JsonConvert.SerializeObject(parameters);
-                            var result = DataRequest.Post<int?>("/inbound/delete", mstr, 300000, true);
-                            if (result.Status == "success")
-                            {
-                                MessageBox.Show(Language.Get("Lang.DeleteSuccess"));
-                                foreach (var it in items)
+                                var parameters = new
                                 {
-                                    DataList.Rows.Remove(Row.Row);
+                                    ID = Converter.Convert<int?>(it)
+                                };
+                                var mstr = JsonConvert.SerializeObject(parameters);
+                                var result = DataRequest.Post<int?>("/inbound/delete", mstr, 300000, true);
+                                if (result.Status == "success")
+                                {
+                                    foreach (var r in DataList.Select(string.Format("[ID] = {0}", it)))
+                                    {
+                                        DataList.Rows.Remove(r);
+                                    }
+                                }
+                                else
+                                {
+                                    MessageBox.Show(Language.Get("Lang.DeleteFailed") + " " + result.Message);
+                                    return;
                                 }
                             }
-                            else
-                            {
-                                MessageBox.Show(Language.Get("Lang.DeleteFailed") + " " + result.Message);
-                            }
+                            MessageBox.Show(Language.Get("Lang.DeleteSuccess"));
                         }
                         catch (Exception e)
                         {
@@ -550,10 +551,10 @@ namespace Primary.Views.OM
             }
             if (aOperType.Equals("delMany"))
             {
-                var items = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString()))
+                var items = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString()))
                     .ToList();
-                // This path continues only when exactly one row is checked.
-                if (items != null && items.Count == 1)
+                // This path continues only when at least one row is checked.
+                if (items != null && items.Count > 0)
                 {
                     if (MessageBox.Show(Language.Get("Lang.Tips.ConfirmDelete"), Language.Get("Lang.Title.Alert"),
                             MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
