@@ -471,7 +471,7 @@ namespace Primary.Views
                         }
                         catch (Exception exp)
                         {
-
+                            columnindex = columnindex + 1;
                         }
                     }
                     RowIndex++;
@@ -560,9 +560,9 @@ namespace Primary.Views
                 mapping.Add(Language.Get("Lang.RECEIVER_SMS"), "RECEIVER_SMS");
                 mapping.Add(Language.Get("Lang.RECEIVER_IDNUMBER"), "RECEIVER_IDNUMBER");
                 mapping.Add(Language.Get("Lang.ReceiverTaxNumber"), "RECEIVER_TAXNUMBER");
-                DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, mapping);
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, mapping);
                     // Imported rows are added after the existing rows; nothing already in the grid
                     // is replaced.
                     for (int i = 0; i < dt.Rows.Count; i++)
@@ -641,7 +641,7 @@ namespace Primary.Views
                 }
                 // Trimming first drops the trailing line break that spreadsheet copies add, so no
                 // empty last row is pasted.
-                string[] row1s = ss.Trim().Split('\n');
+                string[] row1s = ss.TrimEnd('\r', '\n').Split('\n');
                 List<string[]> row1 = new List<string[]>();
                 for (int i = 0; i < row1s.Length; i++)
                 {
