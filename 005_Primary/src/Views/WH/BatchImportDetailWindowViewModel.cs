@@ -213,12 +213,12 @@ namespace Primary.Views.WH
                 {
                     // The query runs on a worker thread so the window stays responsive.
                     // RunWorkerCompleted then hands the table back through e.Result.
+                    DataList?.Clear();
                     BackgroundWorker backgroundWorker = new BackgroundWorker();
                     backgroundWorker.DoWork += (sender, e) =>
                     {
                         try
                         {
-                            DataList?.Clear();
                             IsLoading = true;
                             var result = DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = result;
@@ -278,7 +278,7 @@ namespace Primary.Views.WH
                                 var container = new { name = row["NAME"], memo = row["MEMO"] };
                                 // Rows with no name add one line to msg and are left out of the
                                 // post. The remaining rows are still sent.
-                                if (container.name == null)
+                                if (container.name == null || container.name is DBNull)
                                 { msg += Language.Get("Lang.Alert.Required", "Lang.ContainerName"); msg += "\r\n"; continue; }
                                 containers.Add(container);
                             }
