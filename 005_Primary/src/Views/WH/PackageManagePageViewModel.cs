@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -237,18 +238,16 @@ namespace Primary.Views.WH
                 }
                 if (StartTime != null)
                 {
-                    // Cuts the last 8 characters, the time part of ToString(), and turns slashes
-                    // into dashes, e.g. "yyyy/M/d 0:00:00" becomes "yyyy-M-d". With a two-digit
-                    // hour one space remains, which Trim removes. The date goes into the SQL text,
-                    // not into Parameters.
-                    string str = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date part as yyyy-MM-dd, independent of the machine culture.
+                    // The date goes into the SQL text, not into Parameters.
+                    string str = StartTime.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     string strstartTime = "TO_DATE('" + str + "','yyyy-MM-dd')";
                     // trunc drops the time of day, so both bounds include the whole chosen day.
                     parameter += string.Format(" AND trunc(t.create_date)>={0}", strstartTime);
                 }
                 if (EndTime != null)
                 {
-                    string str = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string str = EndTime.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     string strEndTime = "TO_DATE('" + str + "','yyyy-MM-dd')";
                     parameter += string.Format(" AND trunc(t.create_date)<={0}", strEndTime);
                 }
@@ -273,6 +272,7 @@ namespace Primary.Views.WH
                 {
                     // The query runs off the UI thread. RunWorkerCompleted comes back on the UI
                     // thread, where DataList is replaced.
+                    DataList?.Clear();
                     BackgroundWorker processWorker = new BackgroundWorker();
                     processWorker.DoWork += (sender, e) =>
                     {
@@ -280,7 +280,6 @@ namespace Primary.Views.WH
                         // reads null instead of throwing on e.Result.
                         try
                         {
-                            DataList?.Clear();
                             IsLoading = true;
                             var res = DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = res;
@@ -350,7 +349,7 @@ namespace Primary.Views.WH
                 try
                 {
                     PackageManageDetailWindow wnd = new PackageManageDetailWindow();
-                    (wnd.DataContext as PackageManageDetailWindowViewModel).ParaRow = Row;
+                    (wnd.DataContext as PackageManageDetailWindowViewModel).ParaRow = DataList.DefaultView.Cast<DataRowView>().FirstOrDefault(v => v["ID"].ToString() == ids[0]);
                     wnd.ShowDialog();
                     if (wnd.DialogResult == true)
                     {
@@ -366,7 +365,7 @@ namespace Primary.Views.WH
             {
                 // Needs at least one checked row. Deletion goes through the service, not through
                 // SQL.
-                var data = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
+                var data = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
                 if (data != null && data.Count > 0)
                 {
                     if (MessageBox.Show(Language.Get("Lang.Tips.ConfirmDelete"), Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
