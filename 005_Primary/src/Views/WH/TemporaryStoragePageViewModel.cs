@@ -192,19 +192,18 @@ namespace Primary.Views.WH
                 Parameters = new List<object>();
                 if (this.StartTime.HasValue)
                 {
-                    // Relies on the current culture printing the date year first with "/"
-                    // separators and an 8-character time tail such as " 0:00:00", so that trimming
-                    // leaves text matching the 'yyyy-MM-dd' mask of TO_DATE.
-                    var strTime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // The date is written as invariant yyyy-MM-dd text, matching the
+                    // 'yyyy-MM-dd' mask of TO_DATE.
+                    var strTime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     var sbarValue = string.Format("{0}{1}{2}", "TO_DATE('", strTime, "','yyyy-MM-dd')");
                     parameter = parameter + string.Format(" AND trunc(t.create_date)>={0}", sbarValue);
 
                 }
                 if (this.EndTime.HasValue)
                 {
-                    // Same culture rule as the start date. Because the comparison uses trunc, the
+                    // Same format as the start date. Because the comparison uses trunc, the
                     // whole end day is included.
-                    var strTime = this.EndTime.ToString().Substring(0, this.EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    var strTime = this.EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     var sbarValue = string.Format("{0}{1}{2}", "TO_DATE('", strTime, "','yyyy-MM-dd')");
                     parameter = parameter + string.Format(" AND trunc(t.create_date)<={0}", sbarValue);
 
@@ -239,6 +238,7 @@ namespace Primary.Views.WH
 
                 if (!string.IsNullOrEmpty(QuerySql))
                 {
+                    DataList?.Clear();
                     BackgroundWorker bk = new BackgroundWorker();
                     // DoWork runs off the UI thread and reads the QuerySql and Parameters fields
                     // at run time.
@@ -246,7 +246,6 @@ namespace Primary.Views.WH
                     {
                         try
                         {
-                            DataList?.Clear();
                             IsLoading = true;
 
                             var dt = DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
@@ -349,7 +348,7 @@ namespace Primary.Views.WH
                     {
 
                         var win = new TemporaryStorageDetailWindow();
-                        (win.DataContext as TemporaryStorageDetailWindowViewModel).ParaRow = Row;
+                        (win.DataContext as TemporaryStorageDetailWindowViewModel).ParaRow = this.DataList.DefaultView.Cast<DataRowView>().First(r => bool.Parse(r["IsSelected"].ToString()));
                         win.ShowDialog();
                         bool? b = win.DialogResult;
                         // Same reload rule as the add dialog.
@@ -372,7 +371,7 @@ namespace Primary.Views.WH
             {
                 // ToList takes a snapshot so rows can be removed later without changing the table
                 // while it is being enumerated.
-                var selectedData = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
+                var selectedData = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
                 if (selectedData != null && selectedData.Count > 0)
                 {
                     // Deletion goes ahead only on OK. Cancel leaves both the server and the list
