@@ -139,6 +139,7 @@ namespace Primary.Views.WarehouseManage
                     Mark = Converter.Convert<string>(item["MARK"]);
                     Sku = Converter.Convert<string>(item["SKU"]);
                     Status = Converter.Convert<int?>(item["STATUS"]);
+                    Memo = Converter.Convert<string>(item["MEMO"]);
                 }
                 catch (Exception)
                 {
