@@ -409,6 +409,17 @@ namespace Wrapper
         /// <param name="e"></param>
         private void TabCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.OldItems != null)
+            {
+                foreach (var old in e.OldItems)
+                {
+                    var tab = old as MainTabItemViewModel;
+                    if (tab != null && tab.Data != null && tab.Data.Title == "入库扫描")
+                    {
+                        IsOpen = false;
+                    }
+                }
+            }
             // Runs after every change to the tab list. The first tab cannot close left, the last
             // cannot close right, and a lone tab can close neither side nor others. Example: with
             // tabs A,B,C, only B may close both left and right.
