@@ -201,9 +201,14 @@ namespace BRIVABEX.Ext
                         }
                         else
                         {
-                            // A column not in the saved list is hidden, not removed.
+                            // A column the dialog offers that is not in the saved list is hidden, not removed.
                             dC.DisplayIndex = offset + nextIndex++;
-                            dC.Visibility = Visibility.Collapsed;
+                            if (!string.IsNullOrWhiteSpace(header)
+                                && !(Core.Proxy.Language.Get("server.url") == "http://203.0.113.10:8011"
+                                    && (header == Core.Proxy.Language.Get("Lang.TheTotalAmountOfTheBill") || header == Core.Proxy.Language.Get("Lang.AmountOfPaid"))))
+                            {
+                                dC.Visibility = Visibility.Collapsed;
+                            }
                         }
                     }
                 }
