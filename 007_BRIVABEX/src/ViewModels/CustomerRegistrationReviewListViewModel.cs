@@ -7,6 +7,7 @@ using CM.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Export;
@@ -242,11 +243,9 @@ namespace BRIVABEX.ViewModels
                 }
                 if (Sdate.HasValue)
                 {
-                    // Drops the last 8 characters of the nullable date's ToString(), the time part
-                    // in the current culture's format, and turns '/' into '-' so the text fits
-                    // TO_DATE's 'yyyy-MM-dd'. A culture whose date or time layout differs gives a
-                    // string that TO_DATE will not parse.
-                    string sdate = Sdate.ToString().Substring(0, Sdate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture so the text always fits
+                    // TO_DATE's 'yyyy-MM-dd', whatever the current culture's layout.
+                    string sdate = Sdate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     // This fragment starts with a space, unlike the others. Fragments are joined
                     // with no separator, so each relies on the trailing space of the one before
                     // it.
@@ -255,9 +254,9 @@ namespace BRIVABEX.ViewModels
                 }
                 if (Edate.HasValue)
                 {
-                    // Same trimming as the start date. Both bounds compare against
+                    // Same formatting as the start date. Both bounds compare against
                     // trunc(CREATE_DATE), so the end date's whole day is included.
-                    string edate = Edate.ToString().Substring(0, Edate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string edate = Edate.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     sele += string.Format("AND trunc(T .CREATE_DATE)<=TO_DATE(?,'yyyy-MM-dd')");
                     parameters.Add(edate);
                 }
@@ -296,10 +295,8 @@ namespace BRIVABEX.ViewModels
                     {
                         try
                         {
-                            // Runs on the worker thread. Clearing and setting IsLoading here touch
-                            // bound properties off the UI thread.
-                            this.DataTable?.Clear();
-                            this.IsLoading = true;
+                            // Runs on the worker thread. The table is cleared and IsLoading set on
+                            // the UI thread before the worker starts.
                             var dt = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dt;
                         }
@@ -316,6 +313,8 @@ namespace BRIVABEX.ViewModels
                         this.DataTable = (DataTable)e.Result;
                         this.IsLoading = false;
                     };
+                    this.DataTable?.Clear();
+                    this.IsLoading = true;
                     backgroundWorker.RunWorkerAsync();
                 }
             }
@@ -407,22 +406,23 @@ namespace BRIVABEX.ViewModels
             }
             // Rows are checked and sent one by one. A missing field stops the loop, but earlier
             // rows have already been activated, so a batch can be partly applied.
+            bool activated = false;
             foreach (var row in rows)
             {
                 if (string.IsNullOrEmpty(row["NAME"].ToString()))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Name"));
-                    return;
+                    break;
                 }
                 if (string.IsNullOrEmpty(row["mobile_phone"].ToString()))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.MobliePhone"));
-                    return;
+                    break;
                 }
                 if (string.IsNullOrEmpty(row["email"].ToString()))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Email"));
-                    return;
+                    break;
                 }
                 // Status 2 marks the client as activated. The ID is sent as a string.
                 string result = JsonConvert.SerializeObject(new { id = row["ID"] == null ? "" : row["ID"].ToString(), status = 2 });
@@ -431,14 +431,17 @@ namespace BRIVABEX.ViewModels
                 {
 
                     Toast.Show(Language.Get("Lang.UpdateSuccess"));
-                    // Query runs after every successful row, so activating N rows starts N
-                    // background reloads.
-                    Query();
+                    // The list is reloaded once after the loop when any row succeeded.
+                    activated = true;
                 }
                 else
                 {
                     MessageBox.Show(Language.Get("Lang.UpdateFailed") + ":" + res.Message);
                 }
+            }
+            if (activated)
+            {
+                Query();
             }
 
         }
