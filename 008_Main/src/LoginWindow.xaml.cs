@@ -181,7 +181,7 @@ namespace Main
                         //设置本地序列化信息里的信息
                         var setting = SerializeUtils.Get<LoginSettingModel>();
                         setting.Account = account;
-                        setting.Password = password;
+                        setting.Password = isRememberPassword ? password : string.Empty;
                         setting.IsRememberPassword = isRememberPassword;
                         setting.IsAutoLogin = isAutoLogin;
                         SerializeUtils.Save<LoginSettingModel>();
