@@ -20,7 +20,7 @@ namespace Core.Proxy
         {
             Type targetType = typeof(T);
             dynamic result = Convert(value, targetType);
-            return (T)result;
+            return result is DBNull ? default(T) : (T)result;
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Core.Proxy
             }
             catch (Exception)
             {
-                return 0;
+                return type.IsValueType ? Activator.CreateInstance(type) : null;
             }
         }
 
