@@ -308,9 +308,9 @@ namespace Core.Proxy
                 DataColumnCollection columns = dataTable.Columns;
                 //把查询到的结果插入到对象中并返回该对象。
                 Type type = typeof(T);
-                if (type.Equals(typeof(string)) || type.Equals(typeof(int)) || type.Equals(typeof(int?)) || type.Equals(typeof(short)) || type.Equals(typeof(short?)) || type.Equals(typeof(long)) || type.Equals(typeof(long?)) || type.Equals(typeof(decimal)) || type.Equals(typeof(decimal?)) || type.Equals(typeof(bool?)) || type.Equals(typeof(bool?)))
+                if (type.Equals(typeof(string)) || type.Equals(typeof(int)) || type.Equals(typeof(int?)) || type.Equals(typeof(short)) || type.Equals(typeof(short?)) || type.Equals(typeof(long)) || type.Equals(typeof(long?)) || type.Equals(typeof(decimal)) || type.Equals(typeof(decimal?)) || type.Equals(typeof(bool)) || type.Equals(typeof(bool?)))
                 {
-                    T cast = (dynamic)Converter.Convert(dataRow[0], type);
+                    T cast = Converter.Convert<T>(dataRow[0]);
                     return cast;
                 }
                 T obj = Activator.CreateInstance<T>();
@@ -323,7 +323,7 @@ namespace Core.Proxy
                         PropertyInfo property = type.GetProperty(propertyName);
                         if (property != null)
                         {
-                            object v = System.Convert.ChangeType(dataRow[realColumnName], property.PropertyType);
+                            object v = ToPropertyValue(dataRow[realColumnName], property.PropertyType);
                             property.SetValue(obj, v);
                         }
                     }
@@ -395,7 +395,7 @@ namespace Core.Proxy
                 {
                     Type type = typeof(T);
                     //如果是简单类型
-                    if (type.Equals(typeof(string)) || type.Equals(typeof(int)) || type.Equals(typeof(int?)) || type.Equals(typeof(short)) || type.Equals(typeof(short?)) || type.Equals(typeof(long)) || type.Equals(typeof(long?)) || type.Equals(typeof(decimal)) || type.Equals(typeof(decimal?)) || type.Equals(typeof(bool?)) || type.Equals(typeof(bool?)))
+                    if (type.Equals(typeof(string)) || type.Equals(typeof(int)) || type.Equals(typeof(int?)) || type.Equals(typeof(short)) || type.Equals(typeof(short?)) || type.Equals(typeof(long)) || type.Equals(typeof(long?)) || type.Equals(typeof(decimal)) || type.Equals(typeof(decimal?)) || type.Equals(typeof(bool)) || type.Equals(typeof(bool?)))
                     {
                         list.Add(Converter.Convert<T>(row[0]));
                     }
@@ -410,7 +410,7 @@ namespace Core.Proxy
                                 PropertyInfo property = type.GetProperty(propertyName);
                                 if (property != null)
                                 {
-                                    object v = System.Convert.ChangeType(row[item.Idx - 1], property.PropertyType);
+                                    object v = ToPropertyValue(row[item.Idx - 1], property.PropertyType);
                                     property.SetValue(value, v);
                                 }
                             }
@@ -440,6 +440,15 @@ namespace Core.Proxy
             {
                 throw new Exception(result.Message);
             }
+        }
+
+        private static object ToPropertyValue(object raw, Type propertyType)
+        {
+            if (raw == null || raw is DBNull)
+            {
+                return null;
+            }
+            return System.Convert.ChangeType(raw, Nullable.GetUnderlyingType(propertyType) ?? propertyType);
         }
 
         public static string Post(string url, string json,int timeout =300000,bool alert =true)
@@ -546,7 +555,7 @@ namespace Core.Proxy
                 {
                     if (i > 0)
                         builder.Append("&");
-                    builder.AppendFormat("{0}={1}", item.Key, item.Value);
+                    builder.AppendFormat("{0}={1}", HttpUtility.UrlEncode(item.Key, Encoding.UTF8), HttpUtility.UrlEncode(item.Value, Encoding.UTF8));
                     i++;
                 }
 
