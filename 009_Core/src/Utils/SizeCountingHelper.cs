@@ -122,8 +122,20 @@ namespace Core.Utils
                             string sendmsg = "服务端发送信息";
                             byte[] arrSendMsg = Encoding.UTF8.GetBytes(sendmsg);
                             byte[] buffer = BitConverter.GetBytes(arrSendMsg.Length);
-                            socket.Send(arrSendMsg);
-                            socket.Send(buffer);
+                            try
+                            {
+                                socket.Send(arrSendMsg);
+                                socket.Send(buffer);
+                            }
+                            catch (SocketException)
+                            {
+                                try
+                                {
+                                    socket.Close();
+                                }
+                                catch (Exception) { }
+                                continue;
+                            }
 
                             //定义接收客户端消息的线程
                             Thread thread = new Thread(() =>
