@@ -207,6 +207,16 @@ namespace LineSetting.ViewModels
 
         public void QueryPrice(string text)
         {
+            if (PriceData != null && SavePriceData != null && PriceData != SavePriceData)
+            {
+                foreach (DataRow filtered in PriceData.Rows)
+                {
+                    foreach (DataRow full in SavePriceData.AsEnumerable().Where(r => r["Id"].Equals(filtered["Id"])))
+                    {
+                        full["IsSelected"] = filtered["IsSelected"];
+                    }
+                }
+            }
             if (string.IsNullOrEmpty(text))
             {
                 // An empty search shows the full list itself, so checkbox changes made here go
@@ -216,7 +226,7 @@ namespace LineSetting.ViewModels
             else
             {
                 // Clone copies only the column schema, so the filtered table starts empty and
-                // receives just the matching rows; the full list in SavePriceData stays untouched
+                // receives just the matching rows; the full list in SavePriceData keeps every row
                 // for the next search.
                 PriceData = SavePriceData.Clone();
                 // The match is a case-sensitive substring test on Name, so searching "Fuel" shows
@@ -324,7 +334,7 @@ namespace LineSetting.ViewModels
                     // enumerated.
                     var costIds = PriceData?.AsEnumerable().Where(i => i["IsSelected"].ToString() == "True")
                           .Select(i => i["Id"].ToString());
-                    if (costIds != null && costIds.Count() >= 0)
+                    if (costIds != null && costIds.Count() > 0)
                     {
                         if (string.IsNullOrEmpty(CostName))
                         {
