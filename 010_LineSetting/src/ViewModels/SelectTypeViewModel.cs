@@ -148,14 +148,14 @@ namespace LineSetting.ViewModels
             }
         }
         /// <summary>
-        /// Requires Query to have filled DataTable with an IsSelected column; a null table throws
-        /// before any message is shown.
+        /// Requires Query to have filled DataTable with an IsSelected column; a null table shows
+        /// the check-data message.
         /// </summary>
         public void OK(Window window)
         {
             // Boolean.Parse needs every IsSelected cell to read "True" or "False"; a DBNull cell
             // renders as an empty string and throws.
-            var datas = DataTable.AsEnumerable().Where(i => Boolean.Parse(i["IsSelected"].ToString())).ToList();
+            var datas = DataTable == null ? null : DataTable.AsEnumerable().Where(i => Boolean.Parse(i["IsSelected"].ToString())).ToList();
             if (datas != null && datas.Count > 0)
             {
                 List<string> sts = new List<string>();
