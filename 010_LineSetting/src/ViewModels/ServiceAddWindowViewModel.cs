@@ -422,9 +422,9 @@ namespace LineSetting.ViewModels
                         }
                         Id =Converter.Convert<int?>(DataList.Rows[0]["ID"].ToString());
                         this.TatalAmount = Converter.Convert<double?>(DataList.Rows[0]["AMOUNT"].ToString());
-                        // Fills PaymentDate from CREATE_DATE rather than TRANSFER_DATE, although
+                        // Fills PaymentDate from TRANSFER_DATE rather than CREATE_DATE, although
                         // the query selects both.
-                        this.PaymentDate = Converter.Convert<DateTime?>(DataList.Rows[0]["CREATE_DATE"].ToString());
+                        this.PaymentDate = Converter.Convert<DateTime?>(DataList.Rows[0]["TRANSFER_DATE"].ToString());
                         this.PaymentAccountName = Converter.Convert<string>(DataList.Rows[0]["SYSTEM_ACCOUNT"].ToString());
                         this.ReferenceNo = Converter.Convert<string>(DataList.Rows[0]["REFERENCE_NO"].ToString());
                         // The last two fields convert the cell itself rather than its string form,
