@@ -105,11 +105,28 @@ namespace LineSetting.ViewModels
                             // A provider whose name already exists is marked failed and is not
                             // posted; quotes are doubled so a name with an apostrophe still
                             // queries correctly.
-                            var result = DataRequest.QueryDictionary($"select * from t_service_provider where name= '{item["Name"].ToString().Replace("'", "''")}'");
-                            if (result!=null)
+                            bool exists;
+                            try
                             {
-                                item["RunStatus"] = 0;
-                                item["RunResult"] = Language.Get("Lang.Alert.Existed", "Lang.Permission.R_ServiceProvider");
+                                exists = DataRequest.QueryDictionary($"select * from t_service_provider where name= '{item["Name"].ToString().Replace("'", "''")}'") != null;
+                            }
+                            catch (Exception)
+                            {
+                                lock (DataList)
+                                {
+                                    item["RunStatus"] = 0;
+                                    item["RunResult"] = Language.Get("Lang.RunFailed");
+                                }
+                                countdown.Signal();
+                                continue;
+                            }
+                            if (exists)
+                            {
+                                lock (DataList)
+                                {
+                                    item["RunStatus"] = 0;
+                                    item["RunResult"] = Language.Get("Lang.Alert.Existed", "Lang.Permission.R_ServiceProvider");
+                                }
                                 countdown.Signal();
                                 continue;
                             }
@@ -150,17 +167,20 @@ namespace LineSetting.ViewModels
                                     }
                                     var parmas = Newtonsoft.Json.JsonConvert.SerializeObject(Import);
                                     var result = DataRequest.Post<int?>("/serviceProvider/add", parmas, 300000, true);
-                                    if (result.Status == "success")
+                                    lock (DataList)
                                     {
-                                        //导入成功
-                                        item["RunStatus"] = 1;
-                                        item["RunResult"] = Language.Get("Lang.RunSuccess");
-                                    }
-                                    else
-                                    {
-                                        //导入失败
-                                        item["RunStatus"] = 0;
-                                        item["RunResult"] = Language.Get("Lang.RunFailed");
+                                        if (result.Status == "success")
+                                        {
+                                            //导入成功
+                                            item["RunStatus"] = 1;
+                                            item["RunResult"] = Language.Get("Lang.RunSuccess");
+                                        }
+                                        else
+                                        {
+                                            //导入失败
+                                            item["RunStatus"] = 0;
+                                            item["RunResult"] = Language.Get("Lang.RunFailed");
+                                        }
                                     }
                                 }
                                 catch (Exception)
@@ -212,9 +232,9 @@ namespace LineSetting.ViewModels
                 keyValuePairs.Add(Language.Get("Lang.ContactsUser"),"Contact");
                 keyValuePairs.Add(Language.Get("Lang.ContactPhone"),"Phone");
                 keyValuePairs.Add(Language.Get("Lang.Memo"), "Memo");
-                DataTable dataTable = ExcelHelper.ExcelToTable(openFileDialog.FileName, keyValuePairs);
                 try
                 {
+                    DataTable dataTable = ExcelHelper.ExcelToTable(openFileDialog.FileName, keyValuePairs);
                     DataList?.Clear();
                     for (int i = 0; i < dataTable.Rows.Count; i++)
                     {
