@@ -489,6 +489,7 @@ namespace RPT.ViewModels
             this.SelectedItem = tree.SelectedItem as Node;
             if (this.SelectedItem == null)//当没有选中任何节点的时候，将控件清空
             {
+                this.Id = null;
                 this.Name = "";
                 this.ParentName = "";
                 this.ParentId = null;
