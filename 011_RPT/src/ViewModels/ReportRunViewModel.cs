@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using Core.Proxy;
@@ -381,8 +382,8 @@ namespace RPT.ViewModels
 
                     if (!string.IsNullOrEmpty(variable.Variable))
                     {
-                        sql = sql.Replace("@" + variable.Variable + ".length", length.ToString());
-                        sql = sql.Replace("@" + variable.Variable, value);
+                        sql = Regex.Replace(sql, "@" + Regex.Escape(variable.Variable) + @"\.length(?!\w)", m => length.ToString());
+                        sql = Regex.Replace(sql, "@" + Regex.Escape(variable.Variable) + @"(?!\w)", m => value);
                     }
                 }
 
@@ -437,7 +438,7 @@ namespace RPT.ViewModels
                     {
                         columns.Add(new ExcelGridTextColumn(ReportResult.Columns[i].ToString(), ReportResult.Columns[i].ToString()));
                     }
-                    ExportUtils.ToExcel(ReportResult, columns, SelectedItem.Name);
+                    ExportUtils.ToExcel(ReportResult, columns, SelectedItem?.Name);
                 }
                 else
                 {
@@ -462,7 +463,7 @@ namespace RPT.ViewModels
                         columns.Add(new ExcelGridTextColumn(ReportResult.Columns[i].ToString(), ReportResult.Columns[i].ToString()));
                     }
 
-                    ExportUtils.ToCSV(ReportResult, SelectedItem.Name);
+                    ExportUtils.ToCSV(ReportResult, SelectedItem?.Name);
                 }
                 else
                 {
@@ -522,8 +523,13 @@ namespace RPT.ViewModels
                         }
                         foreach (DataRow dictionaryRow in dictionaryTable.Rows)
                         {
+                            var dictionaryKey = Converter.Convert<string>(dictionaryRow["VALUE"]);
+                            if (dictionaryKey == null || dictionary.ContainsKey(dictionaryKey))
+                            {
+                                continue;
+                            }
                             dictionary.Add(
-                                Converter.Convert<string>(dictionaryRow["VALUE"]),
+                                dictionaryKey,
                                 Converter.Convert<string>(dictionaryRow["NAME"])
                                 );
                         }
