@@ -167,7 +167,7 @@ namespace Main
                         {
                             var setting = Core.Proxy.SerializeUtils.Get<Core.LoginSettingModel>();
                             setting.Account = account;
-                            setting.Password = password;
+                            setting.Password = isRememberPassword ? password : string.Empty;
                             setting.IsRememberPassword = isRememberPassword;
                             setting.IsAutoLogin = isAutoLogin;
                             Core.Proxy.SerializeUtils.Save<Core.LoginSettingModel>();
