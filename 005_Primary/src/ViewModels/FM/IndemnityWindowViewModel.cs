@@ -114,18 +114,20 @@ namespace Primary.ViewModels.FM
                                            // The timeout is 300000 ms, which is five minutes per
                                            // line.
                                            Result<String> postResult = Core.Proxy.DataRequest.Post<String>("/fm/compensation", sentDataStr, 300000, true);
-                                           if (postResult.Status == "success")
+                                           lock (DataTable)
                                            {
-                                               // The rows are written from pool threads. On this
-                                               // path no lock is taken, while the failure path
-                                               // locks the table.
-                                               row["RunStatus"] = 3;
-                                               row["RunResult"] = Language.Get("Lang.RunSuccess");
-                                           }
-                                           else
-                                           {
-                                               row["RunStatus"] = 2;
-                                               row["RunResult"] = postResult.Message;
+                                               if (postResult.Status == "success")
+                                               {
+                                                   // The rows are written from pool threads, so
+                                                   // every path locks the table.
+                                                   row["RunStatus"] = 3;
+                                                   row["RunResult"] = Language.Get("Lang.RunSuccess");
+                                               }
+                                               else
+                                               {
+                                                   row["RunStatus"] = 2;
+                                                   row["RunResult"] = postResult.Message;
+                                               }
                                            }
 
                                        }
@@ -201,12 +203,11 @@ namespace Primary.ViewModels.FM
                 tempDic.Add(Language.Get("Lang.IndemnityAmount"), "IndemnityAmount");
                 tempDic.Add(Language.Get("Lang.IndemnityType"), "IndemnityType");
                 tempDic.Add(Language.Get("Lang.Memo"), "Memo");
-                DataTable dt = ExcelHelper.ExcelToTable(fileDialog.FileName, tempDic, "");
                 try
                 {
-                    // Import replaces all current lines rather than adding to them. If the file
-                    // read above throws, the exception escapes before this point, because it sits
-                    // outside the try.
+                    DataTable dt = ExcelHelper.ExcelToTable(fileDialog.FileName, tempDic, "");
+                    // Import replaces all current lines rather than adding to them. A file that
+                    // cannot be read throws inside the try and shows the Excel error message.
                     this.DataTable?.Clear();
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
