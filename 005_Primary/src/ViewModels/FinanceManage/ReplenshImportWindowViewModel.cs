@@ -107,14 +107,20 @@ namespace Primary.ViewModels.FinanceManage
                                 Dictionary<string, object> client = DataRequest.QueryDictionary(String.Format("select * from t_client where name = '{0}'", items["ClientName"].ToString().Replace("'", "''")));
                                 if (client == null)
                                 {
-                                    items["RunStatus"] = 0;
-                                    items["RunResult"] = "Failed. Client name is not exsist";
+                                    lock (DataList)
+                                    {
+                                        items["RunStatus"] = 0;
+                                        items["RunResult"] = "Failed. Client name is not exsist";
+                                    }
                                     handler.Signal();
                                     continue;
                                 }
 
-                                items["ClientId"] = client["ID"];
-                                items["managerName"] = client["MANAGER_NAME"];
+                                lock (DataList)
+                                {
+                                    items["ClientId"] = client["ID"];
+                                    items["managerName"] = client["MANAGER_NAME"];
+                                }
                             }
 
                             ThreadPool.QueueUserWorkItem((p) =>
@@ -134,30 +140,39 @@ namespace Primary.ViewModels.FinanceManage
 
                                     if (entity.type == null)
                                     {
-                                        items["RunStatus"] = 0;
-                                        items["RunResult"] = "Failed." + Language.Get("Lang.ReplenishmentType") + Language.Get("Lang.IsRequired");
+                                        lock (DataList)
+                                        {
+                                            items["RunStatus"] = 0;
+                                            items["RunResult"] = "Failed." + Language.Get("Lang.ReplenishmentType") + Language.Get("Lang.IsRequired");
+                                        }
                                         return;
                                     }
 
                                     if (entity.amount == null)
                                     {
-                                        items["RunStatus"] = 0;
-                                        items["RunResult"] = "Failed." + Language.Get("Lang.ReplenishmentAmount") + Language.Get("Lang.IsRequired");
+                                        lock (DataList)
+                                        {
+                                            items["RunStatus"] = 0;
+                                            items["RunResult"] = "Failed." + Language.Get("Lang.ReplenishmentAmount") + Language.Get("Lang.IsRequired");
+                                        }
                                         return;
                                     }
 
                                     var json = JsonConvert.SerializeObject(entity);
 
                                     var result = DataRequest.Post<string>("/charge/add", json, 300000, true);
-                                    if (result.Status == "success")
+                                    lock (DataList)
                                     {
-                                        items["RunStatus"] = 1;
-                                        items["RunResult"] = "Success.";
-                                    }
-                                    else
-                                    {
-                                        items["RunStatus"] = 0;
-                                        items["RunResult"] = "Failed." + result.Message;
+                                        if (result.Status == "success")
+                                        {
+                                            items["RunStatus"] = 1;
+                                            items["RunResult"] = "Success.";
+                                        }
+                                        else
+                                        {
+                                            items["RunStatus"] = 0;
+                                            items["RunResult"] = "Failed." + result.Message;
+                                        }
                                     }
                                 }
                                 catch (Exception ex)
@@ -216,10 +231,9 @@ namespace Primary.ViewModels.FinanceManage
                 dic.Add(Language.Get("Lang.ReplenishmentType"), "Type");
                 dic.Add(Language.Get("Lang.Instructions"), "Instructions");
 
-                var importTable = ExcelHelper.ExcelToTable(dialog.FileName, dic);
-
                 try
                 {
+                    var importTable = ExcelHelper.ExcelToTable(dialog.FileName, dic);
                     DataList?.Clear();
                     for (int i = 0; i < importTable.Rows.Count; i++)
                     {
