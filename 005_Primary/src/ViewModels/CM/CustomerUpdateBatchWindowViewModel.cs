@@ -171,7 +171,7 @@ namespace Primary.ViewModels.CM
                     return null;
                 }
 
-                string[] lines = pasteString.Trim().Split('\n');
+                string[] lines = pasteString.TrimEnd('\r', '\n').Split('\n');
                 List<string[]> excelArr = new List<string[]>();
 
                 for (int i = 0; i < lines.Length; i++)
