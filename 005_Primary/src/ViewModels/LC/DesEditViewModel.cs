@@ -369,9 +369,9 @@ namespace Primary.ViewModels.LC
                         return null;
                     }
                     // Spreadsheet clipboard text uses '\n' between rows and '\t' between cells.
-                    // Trim removes the trailing newline, so no empty last row appears; it also
-                    // removes any '\r' at the end of each line except the last.
-                    string[] rows = text.Trim().Split('\n');
+                    // TrimEnd removes the trailing line break, so no empty last row appears; the
+                    // tabs of blank first or last cells stay.
+                    string[] rows = text.TrimEnd('\r', '\n').Split('\n');
                     List<string[]> arr = new List<string[]>();
                     for (int i = 0; i < rows.Length; i++)
                     {
