@@ -893,7 +893,7 @@ namespace Primary.ViewModels
             {
                 string str = Clipboard.GetText();
                 if (string.IsNullOrEmpty(str)) return null;
-                string[] strings = str.Trim().Split('\n');
+                string[] strings = str.TrimEnd('\r', '\n').Split('\n');
                 List<string[]> data = new List<string[]>();
                 for (int i = 0; i < strings.Length; i++)
                 {
