@@ -241,13 +241,13 @@ namespace Primary.ViewModels.CM
                         {Language.Get("Lang.Memo"),"Memo"},
 
                     };
-                    var table = ExcelHelper.ExcelToTable(openFileDialog.FileName,
-                        rules,
-                        ""
-                        );
 
                     try
                     {
+                        var table = ExcelHelper.ExcelToTable(openFileDialog.FileName,
+                            rules,
+                            ""
+                            );
                         Data?.Clear();
                         for (int i = 0; i < table.Rows.Count; i++)
                         {
