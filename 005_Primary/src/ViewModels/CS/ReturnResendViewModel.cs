@@ -816,9 +816,9 @@ namespace Primary.ViewModels.CS
                 dicColumn.Add(Language.Get("Lang.ModifiedPerson"), "MODIFY_USER");
                 dicColumn.Add(Language.Get("Lang.ModifiedTime"), "MODIFY_DATE");
 
-                DataTable dt = ExcelHelper.ExcelToTable(open.FileName, dicColumn, "");
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(open.FileName, dicColumn, "");
                     if (DataTable != null)
                     {
                         DataTable.Clear();
