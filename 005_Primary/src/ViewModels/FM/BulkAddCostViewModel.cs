@@ -179,9 +179,9 @@ namespace Primary.ViewModels.FM {
                 Dictionary<string, string> dic = new Dictionary<string, string>();
                 dic.Add(Language.Get("Lang.Number"), "Number");
                 dic.Add(Language.Get("Lang.Money"), "Amount");
-                DataTable _tempData = ExcelHelper.ExcelToTable(a.FileName, dic, "");
                 try
                 {
+                    DataTable _tempData = ExcelHelper.ExcelToTable(a.FileName, dic, "");
                     for (int i = 0; i < _tempData.Rows.Count; i++)
                     {
                         DataRow row = DataAmount.NewRow();
