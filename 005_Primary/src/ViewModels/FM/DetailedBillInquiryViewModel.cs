@@ -528,11 +528,11 @@ namespace Primary.ViewModels.FM
                 expParam.Add((string)Core.Proxy.Language.Get("Lang.BillingAmount"), "AMOUNT");
                 expParam.Add((string)Core.Proxy.Language.Get("Lang.Instructions"), "MEMO");
 
-                DataTable dt = ExcelHelper.ExcelToTable(openFileDialog.FileName, expParam, "");
 
 
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(openFileDialog.FileName, expParam, "");
                     var postData = new List<object>();
                     foreach (DataRow dr in dt.Rows)
                     {
@@ -583,9 +583,9 @@ namespace Primary.ViewModels.FM
                 expParam.Add((string)Core.Proxy.Language.Get("Lang.Memo"), "MEMO2");
                 expParam.Add((string)Core.Proxy.Language.Get("Lang.Instructions"), "MEMO");
 
-                DataTable dt = ExcelHelper.ExcelToTable(openFileDialog.FileName, expParam, "");
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(openFileDialog.FileName, expParam, "");
 
                     foreach (DataRow dr in dt.Rows)
                     {
