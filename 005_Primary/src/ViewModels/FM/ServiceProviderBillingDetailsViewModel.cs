@@ -236,9 +236,9 @@ namespace Primary.ViewModels.FM
                 column.Add(Language.Get("Lang.CostOfServiceProviders"), "SERVICEPROVIDER_COST");
                 column.Add(Language.Get("Lang.ServiceProviderMemo"), "SERVICEPROVIDER_MEMO");
 
-                var table = ExcelHelper.ExcelToTable(sender.FileName, column, "");
                 try
                 {
+                    var table = ExcelHelper.ExcelToTable(sender.FileName, column, "");
                     string str = "";
                     for (int i = 0; i < table.Rows.Count; i++)
                     {
