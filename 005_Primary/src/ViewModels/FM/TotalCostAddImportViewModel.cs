@@ -285,10 +285,10 @@ namespace Primary.ViewModels.FM
                 dic.Add(Language.Get("Lang.Volume"), "VOLUME");
                 dic.Add(Language.Get("Lang.Money"), "MONEY");
                 dic.Add(Language.Get("Lang.Memo"), "MEMO");
-                DataTable dt = ExcelHelper.ExcelToTable(fileDialog.FileName, dic, "");
 
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(fileDialog.FileName, dic, "");
                     string ss = "";
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
