@@ -233,9 +233,9 @@ namespace Primary.ViewModels.Finance
                 mp.Add(Language.Get("Lang.OtherFee"), "OtherFee");
                 mp.Add(Language.Get("Lang.Insurance"), "Insurance");
 
-                DataTable td = ExcelHelper.ExcelToTable(OpenFileDialog.FileName, mp);
                 try
                 {
+                    DataTable td = ExcelHelper.ExcelToTable(OpenFileDialog.FileName, mp);
                     InitDataTable();
                     for (int i = 0; i < td.Rows.Count; i++)
                     {
