@@ -275,9 +275,9 @@ namespace Primary.ViewModels.Finance
                 Dictionary<string, string> dic = new Dictionary<string, string>();
                 dic.Add(Language.Get("Lang.Number"), "Number");
                 dic.Add(Language.Get("Lang.Money"), "Amount");
-                DataTable dt = ExcelHelper.ExcelToTable(ofd.FileName, dic);
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(ofd.FileName, dic);
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         DataRow dr = DataAmount.NewRow();
