@@ -185,9 +185,9 @@ namespace Primary.ViewModels.FinanceManage
                 columns.Add(Language.Get("Lang.IndemnityType"), "IndemnityType");
                 columns.Add(Language.Get("Lang.Memo"), "Memo");
 
-                DataTable dataTable = ExcelHelper.ExcelToTable(openFileDialog.FileName, columns);
                 try
                 {
+                    DataTable dataTable = ExcelHelper.ExcelToTable(openFileDialog.FileName, columns);
                     this.DataTable?.Clear();
                     for (int i = 0; i < dataTable.Rows.Count; i++)
                     {
