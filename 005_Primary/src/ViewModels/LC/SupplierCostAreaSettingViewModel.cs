@@ -427,9 +427,9 @@ namespace Primary.ViewModels.LC
                 // The empty header is mapped to PRICE_ID. Imported rows therefore normally have no
                 // PRICE_ID, and Save sends them to addBatch.
                 dict.Add("", "PRICE_ID");
-                DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, dict, "");
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, dict, "");
                     // Data takes its columns from the imported sheet, not from the query. Only
                     // columns named in the mapping above are present afterwards.
                     Data = dt.Clone();
