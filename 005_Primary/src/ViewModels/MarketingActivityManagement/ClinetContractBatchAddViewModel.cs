@@ -259,9 +259,9 @@ namespace Primary.ViewModels.MarketingActivityManagement
                 map.Add(Language.Get("Lang.StandardAmount"), "StandardAmount");
 
 
-                var dt = Primary.Utils.ExcelHelper.ExcelToTable(openfile.FileName, map);
                 try
                 {
+                    var dt = Primary.Utils.ExcelHelper.ExcelToTable(openfile.FileName, map);
                     string msg = ""; //存储必填字段未填错误信息
                     // Rows missing a client id or start date are skipped and listed together in
                     // one message, not added. The date is converted before the skip checks, so the
