@@ -1812,9 +1812,9 @@ namespace Primary.ViewModels.Operate
                 dic.Add(Language.Get("Lang.Memo"), "Memo");
                 // Template headers are matched by their localized text, so the column titles in
                 // the file must match the current language's text.
-                DataTable dt = ExcelHelper.ExcelToTable(openFileDialog.FileName, dic);
                 try
                 {
+                    DataTable dt = ExcelHelper.ExcelToTable(openFileDialog.FileName, dic);
                     // Import replaces the whole bag table. If a row fails validation partway
                     // through, the rows already read stay in the table.
                     InitDataTable();
