@@ -1019,9 +1019,9 @@ namespace Primary.ViewModels
                 dic.Add(Language.Get("Lang.Memo3"), "Memo3");
                 dic.Add(Language.Get("Lang.Memo4"), "Memo4");
                 dic.Add(Language.Get("Lang.Memo5"), "Memo5");
-                DataTable exceltable = ExcelHelper.ExcelToTable(openFileDialog.FileName, dic, "");
                 try
                 {
+                    DataTable exceltable = ExcelHelper.ExcelToTable(openFileDialog.FileName, dic, "");
                     for (int i = 0; i < exceltable.Rows.Count; i++)
                     {
                         DataRow dr = Data.NewRow();
