@@ -258,13 +258,13 @@ namespace Primary.ViewModels.CS
 
                 if (BeginDate.HasValue)
                 {
-                    string beginTime = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string beginTime = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(beginTime);
                     condithion += " and trunc(t.create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    string endTime = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endTime = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(endTime);
                     condithion += " and trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
