@@ -1764,17 +1764,15 @@ namespace Primary.ViewModels.CS
                         case "业务日期":
                             if (StartTime.HasValue)
                             {
-                                // The date is cut from DateTime.ToString() by dropping its last
-                                // eight characters and changing "/" to "-", so the result depends
-                                // on the current culture's date format matching the 'yyyy-MM-dd'
-                                // mask given to TO_DATE.
-                                string start = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                // Formats the date with the invariant culture as yyyy-MM-dd for the
+                                // 'yyyy-MM-dd' mask given to TO_DATE.
+                                string start = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 string startsTime = "TO_DATE('" + start + "','yyyy-MM-dd')";
                                 parms = parms + string.Format(" AND trunc(T .CREATE_DATE)>={0}", startsTime);
                             }
                             if (EndTime.HasValue)
                             {
-                                string end = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                string end = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 string endsTime = "TO_DATE('" + end + "','yyyy-MM-dd')";
                                 parms = parms + string.Format(" AND trunc(T .CREATE_DATE)<={0}", endsTime);
                             }
@@ -1782,13 +1780,13 @@ namespace Primary.ViewModels.CS
                         case "出库日期":
                             if (StartTime.HasValue)
                             {
-                                string start = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                string start = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 string startsTime = "TO_DATE('" + start + "','yyyy-MM-dd')";
                                 parms = parms + string.Format(" AND trunc(T .OUT_DATE)>={0}", startsTime);
                             }
                             if (EndTime.HasValue)
                             {
-                                string end = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                string end = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 string endsTime = "TO_DATE('" + end + "','yyyy-MM-dd')";
                                 parms = parms + string.Format(" AND trunc(T .OUT_DATE)<={0}", endsTime);
                             }
@@ -1796,13 +1794,13 @@ namespace Primary.ViewModels.CS
                         case "签收日期":
                             if (StartTime.HasValue)
                             {
-                                string start = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                string start = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 string startsTime = "TO_DATE('" + start + "','yyyy-MM-dd')";
                                 parms = parms + string.Format(" AND trunc(T .SIGN_DATE)>={0}", startsTime);
                             }
                             if (EndTime.HasValue)
                             {
-                                string end = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                                string end = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                                 string endsTime = "TO_DATE('" + end + "','yyyy-MM-dd')";
                                 parms = parms + string.Format(" AND trunc(T .SIGN_DATE)<={0}", endsTime);
                             }
