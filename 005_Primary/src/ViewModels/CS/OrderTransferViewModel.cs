@@ -642,10 +642,9 @@ namespace Primary.ViewModels.CS
                 }
                 if (StartTime != null && StartTime.HasValue)
                 {
-                    // The last eight characters of the culture-formatted date-time (the time part)
-                    // are cut off, and slashes become dashes to fit the yyyy-MM-dd mask given to
-                    // TO_DATE, so the result depends on the machine's date format.
-                    string stt = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8);
+                    // The date is formatted with the invariant culture as yyyy-MM-dd to fit the
+                    // yyyy-MM-dd mask given to TO_DATE.
+                    string stt = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     stt = stt.Replace("/", "-").Trim();
                     string stetMM = "TO_DATE('" + stt + "','yyyy-MM-dd')";
                     // Dates are written into the SQL text rather than bound, and trunc compares
@@ -654,7 +653,7 @@ namespace Primary.ViewModels.CS
                 }
                 if (EndTime != null && EndTime.HasValue)
                 {
-                    string stt = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8);
+                    string stt = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     stt = stt.Replace("/", "-").Trim();
                     string stetMM = "TO_DATE('" + stt + "','yyyy-MM-dd')";
                     orderForwardingSQL += string.Format(@" AND trunc(t .create_date)<={0}", stetMM);
