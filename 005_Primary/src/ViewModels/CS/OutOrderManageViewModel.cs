@@ -1112,12 +1112,10 @@ namespace Primary.ViewModels.CS
                 {
                     if (TimeText == Proxy.Language.Get("Lang.BusinessDate"))
                     {
-                        // The date text is taken from DateTime.ToString() under the current
-                        // culture. The last 8 characters, expected to be the time part, are cut
-                        // off and "/" is turned into "-". For example, "2024/5/7 0:00:00" becomes
-                        // "2024-5-7". The result is inlined into TO_DATE rather than bound as a
+                        // The date is formatted with the invariant culture as yyyy-MM-dd, for example
+                        // "2024-05-07". The result is inlined into TO_DATE rather than bound as a
                         // parameter.
-                        string DateStr = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        string DateStr = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         string DateStr2 = string.Format("{0}{1}{2}", "TO_DATE('", DateStr, "','yyyy-mm-dd')");
                         // Both sides are compared by day, because trunc drops the time of
                         // CREATE_DATE and the bound is a bare date. The start and end bounds are
@@ -1126,7 +1124,7 @@ namespace Primary.ViewModels.CS
                     }
                     else if (TimeText == Proxy.Language.Get("Lang.CheckOutDate"))
                     {
-                        string DateStr = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        string DateStr = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         string DateStr2 = string.Format("{0}{1}{2}", "TO_DATE('", DateStr, "','yyyy-mm-dd')");
                         Whrere += string.Format("AND trunc(t.OUT_DATE)>={0}", DateStr2);
                     }
@@ -1136,13 +1134,13 @@ namespace Primary.ViewModels.CS
                 {
                     if (TimeText == Proxy.Language.Get("Lang.BusinessDate"))
                     {
-                        string DateStr = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        string DateStr = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         string DateStr2 = string.Format("{0}{1}{2}", "TO_DATE('", DateStr, "','yyyy-mm-dd')");
                         Whrere += string.Format("AND trunc(t.CREATE_DATE)<={0}", DateStr2);
                     }
                     else if (TimeText == Proxy.Language.Get("Lang.CheckOutDate"))
                     {
-                        string DateStr = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        string DateStr = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         string DateStr2 = string.Format("{0}{1}{2}", "TO_DATE('", DateStr, "','yyyy-mm-dd')");
                         Whrere += string.Format(" AND trunc(t.OUT_DATE)<={0}", DateStr2);
                     }
