@@ -685,13 +685,13 @@ namespace Primary.ViewModels.CS
 
                 if (this.StartTime.HasValue)
                 {
-                    string start = this.StartTime.ToString().Substring(0, this.StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string start = this.StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string Start = "TO_DATE('" + start + "','yyyy-mm-dd')";
                     flag += string.Format("AND trunc(p.CREATE_DATE)>={0}", Start);
                 }
                 if (this.EndTime.HasValue)
                 {
-                    string end = this.EndTime.ToString().Substring(0, this.EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string end = this.EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string End = "TO_DATE('" + end + "','yyyy-mm-dd')";
                     flag += string.Format(" AND trunc(p.CREATE_DATE)<={0}", End);
                 }
