@@ -163,16 +163,15 @@ namespace Primary.ViewModels.CS
 
                 if (BeginDate.HasValue)
                 {
-                    // Drops the last 8 characters of the default DateTime text (the time part,
-                    // assuming a "H:mm:ss" form) and swaps '/' for '-' so it fits to_date's
-                    // 'yyyy-MM-dd'. This depends on the current culture's date format.
-                    string beginTime = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date's
+                    // 'yyyy-MM-dd' mask.
+                    string beginTime = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(beginTime);
                     condithion += " and trunc(t.create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    string endTime = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endTime = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(endTime);
                     condithion += " and trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
