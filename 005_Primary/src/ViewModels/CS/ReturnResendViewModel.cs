@@ -532,10 +532,8 @@ namespace Primary.ViewModels.CS
                 {
                     if (StartTime != null)
                     {
-                        // Drops the last eight characters of the DateTime text, taken as the time
-                        // part, and turns slashes into dashes so the rest reads as 'yyyy-MM-dd'
-                        // for TO_DATE.
-                        var datetime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        // Formats the date with the invariant culture as yyyy-MM-dd for TO_DATE.
+                        var datetime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         var newStartTime = "TO_DATE('" + datetime + "','yyyy-MM-dd')";
                         // trunc on the column compares whole days, so the start and end bounds are
                         // both inclusive.
@@ -543,7 +541,7 @@ namespace Primary.ViewModels.CS
                     }
                     if (EndTime != null)
                     {
-                        var datetime1 = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        var datetime1 = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         var newEndTime = "TO_DATE('" + datetime1 + "','yyyy-MM-dd')";
                         wheres += string.Format(" and trunc(t .return_time)<=" + newEndTime);
                     }
@@ -554,13 +552,13 @@ namespace Primary.ViewModels.CS
                 {
                     if (StartTime != null)
                     {
-                        var datetime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        var datetime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         var newStartTime = "TO_DATE('" + datetime + "','yyyy-MM-dd')";
                         wheres += string.Format(" and trunc(o.modify_date)>=" + newStartTime);
                     }
                     if (EndTime != null)
                     {
-                        var datetime1 = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        var datetime1 = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         var newEndTime = "TO_DATE('" + datetime1 + "','yyyy-MM-dd')";
                         wheres += string.Format(" and trunc(o.modify_date)<=" + newEndTime);
                     }
