@@ -152,17 +152,15 @@ namespace Primary.ViewModels.CS
                 }
                 if (BeginDate.HasValue)
                 {
-                    // Drops the last eight characters of the culture's date-time text (the time
-                    // part) and turns slashes into dashes so the result matches 'yyyy-MM-dd'. This
-                    // only holds when the current culture prints dates that way with a time of
-                    // that length.
-                    var value = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date's
+                    // 'yyyy-MM-dd' mask.
+                    var value = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(value);
                     sql1 += " and trunc(t.create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    var value1 = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    var value1 = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(value1);
 
                     sql1 += " and trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
