@@ -257,10 +257,9 @@ namespace Primary.ViewModels.CS
 
                 if (BeginDate.HasValue)
                 {
-                    // Cuts the last 8 characters of the current culture's date-time text, e.g.
-                    // "2024/5/6 0:00:00" becomes "2024-5-6", before to_date with yyyy-MM-dd; this
-                    // relies on the culture's date-time format.
-                    string beginDateString = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture, e.g. "2024-05-06", for to_date
+                    // with yyyy-MM-dd.
+                    string beginDateString = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDateString);
                     // trunc drops the time from create_date so the whole end day is included in
                     // the range.
@@ -269,7 +268,7 @@ namespace Primary.ViewModels.CS
                 }
                 if (EndDate.HasValue)
                 {
-                    string endDateString = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endDateString = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDateString);
                     sqlAdd += " and trunc(l.create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
