@@ -625,11 +625,10 @@ namespace Primary.ViewModels.Customer
                 //业务时间
                 if (BusinessStartTime.HasValue)
                 {
-                    // The date part is cut out of the DateTime text by dropping its last 8
-                    // characters and turning slashes into dashes, which then goes through TO_DATE
-                    // with yyyy-mm-dd. This depends on the current culture's date format, for
-                    // example "2020/5/3 0:00:00" becomes "2020-5-3".
-                    string starttime = BusinessStartTime.ToString().Substring(0, BusinessStartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // The date is formatted with the invariant culture as yyyy-MM-dd, which then
+                    // goes through TO_DATE with yyyy-mm-dd; for example 3 May 2020 becomes
+                    // "2020-05-03".
+                    string starttime = BusinessStartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(starttime);
                     string d_starttime = "TO_DATE(?,'yyyy-mm-dd')";
                     // The business dates filter on order creation dates. A customer matches if any
@@ -639,7 +638,7 @@ namespace Primary.ViewModels.Customer
                 }
                 if (BusinessEndTime.HasValue)
                 {
-                    string endtime = BusinessEndTime.ToString().Substring(0, BusinessEndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endtime = BusinessEndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endtime);
                     string d_endtime = "TO_DATE(?,'yyyy-mm-dd')";
                     wherecondition += string.Format("and t.id in (select distinct(o.client_id)  from t_order o where trunc(o.CREATE_DATE)<={0})", d_endtime);
