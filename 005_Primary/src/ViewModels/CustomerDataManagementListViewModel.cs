@@ -290,13 +290,11 @@ namespace Primary.ViewModels
                     whereSql = whereSql + String.Format(" AND upper(i .NAME) like upper('%'||?||'%')");
                     parameters.Add(Data["NAME"].ToString());
                 }
-                // The last 8 characters of the nullable DateTime's text are cut off, and "/" is
-                // replaced with "-" so the result fits the yyyy-mm-dd mask. This relies on the
-                // culture putting a " H:mm:ss" time of 8 characters at the end, for example "
-                // 0:00:00".
+                // The nullable DateTime's value is formatted with the invariant culture as
+                // yyyy-MM-dd, so the result fits the yyyy-mm-dd mask.
                 if (StartTime.HasValue)
                 {
-                    string SDate = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string SDate = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string TO_DATESStart = "TO_DATE('" + SDate + "','yyyy-mm-dd')";
                     // CREATE_DATE is truncated to the day, so both bounds are inclusive of the
                     // whole chosen day.
@@ -304,20 +302,20 @@ namespace Primary.ViewModels
                 }
                 if (EndTime.HasValue)
                 {
-                    string EDate = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string EDate = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string TO_DATESEnd = "TO_DATE('" + EDate + "','yyyy-mm-dd')";
                     whereSql += string.Format(" AND trunc（i .CREATE_DATE)<={0}", TO_DATESEnd);
                 }
                 //业务记录查询
                 if (BusinessStartTime.HasValue)
                 {
-                    string BDateSatrt = BusinessStartTime.ToString().Substring(0, BusinessStartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string BDateSatrt = BusinessStartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string TO_DATESBStart = "TO_DATE('" + BDateSatrt + "','yyyy-mm-dd')";
                     whereSql += string.Format(" and i.id in (select distinct(o.client_id)  from t_order o where trunc（o .CREATE_DATE)>={0})", TO_DATESBStart);
                 }
                 if (BusinessEndTime.HasValue)
                 {
-                    string BDateEnd = BusinessEndTime.ToString().Substring(0, BusinessEndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string BDateEnd = BusinessEndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string TO_DATESBEnd = "TO_DATE('" + BDateEnd + "','yyyy-mm-dd')";
                     whereSql += string.Format(" and i.id in (select distinct(o.client_id)  from t_order o where trunc（o.CREATE_DATE)<={0})", TO_DATESBEnd);
                 }
