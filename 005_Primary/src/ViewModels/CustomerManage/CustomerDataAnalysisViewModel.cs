@@ -188,14 +188,14 @@ namespace Primary.ViewModels.CustomerManage
                     if (StartTime != null && StartTime.HasValue)
                     {
 
-                        string start = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        string start = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         string starttime = "TO_DATE('" + start + "','yyyy-MM-dd')";
                         whereSql1 += string.Format(@"AND trunc(T.CREATE_DATE)>={0}", starttime);
 
                     }
                     if (EndTime != null && EndTime.HasValue)
                     {
-                        string end = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                        string end = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         string endtime = "TO_DATE('" + end + "','yyyy-MM-dd')";
                         whereSql1 += string.Format(@"AND trunc(T.CREATE_DATE)<={0}", endtime);
                     }
