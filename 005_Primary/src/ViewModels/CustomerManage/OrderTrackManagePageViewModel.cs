@@ -896,10 +896,10 @@ m.TRACKING_NETWORK
 
                 if (StartTime != null)
                 {
-                    // Drops the last 8 characters of the date text, which hold the time of day,
-                    // and turns slashes into dashes to fit the 'yyyy-MM-dd' mask. The result is
-                    // written into the SQL as a literal and adds nothing to parameters.
-                    string startTime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd to fit the
+                    // 'yyyy-MM-dd' mask. The result is written into the SQL as a literal and adds
+                    // nothing to parameters.
+                    string startTime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string StartTimeSql = "TO_DATE('" + startTime + "','yyyy-MM-dd')";
                     if (Time == Language.Get("Lang.CreationTime"))
                     {
@@ -916,7 +916,7 @@ m.TRACKING_NETWORK
                 }
                 if (EndTime != null)
                 {
-                    string endTime = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endTime = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string EndTimeSql = "TO_DATE('" + endTime + "','yyyy-MM-dd')";
                     if (Time == Language.Get("Lang.CreationTime"))
                     {
