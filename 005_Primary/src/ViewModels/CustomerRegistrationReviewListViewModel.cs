@@ -210,18 +210,16 @@ namespace Primary.ViewModels
                 }
                 if (Sdate.HasValue)
                 {
-                    // Cuts the last 8 characters (the time part) from the current-culture text and
-                    // turns slashes into dashes, e.g. "2/5/2024 12:00:00 AM" gives "2/5/2024 12:"
-                    // then "2-5-2024 12:". The result depends on the machine's date format and
-                    // must match 'yyyy-MM-dd' for TO_DATE to work.
-                    string startDate = Sdate.ToString().Substring(0, Sdate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd, e.g. "2024-02-05",
+                    // to match TO_DATE's 'yyyy-MM-dd'.
+                    string startDate = Sdate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     // trunc drops the time of day, so both bounds are inclusive whole days.
                     condition += " AND trunc(T .CREATE_DATE)>=TO_DATE(?,'yyyy-MM-dd')";
                     parameters.Add(startDate);
                 }
                 if (Edate.HasValue)
                 {
-                    string endDate = Edate.ToString().Substring(0, Edate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endDate = Edate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     condition += "AND trunc(T .CREATE_DATE)<=TO_DATE(?,'yyyy-MM-dd')";
                     parameters.Add(endDate);
                 }
