@@ -206,16 +206,15 @@ namespace Primary.ViewModels.FM
 				}
 				if (BeginDate != null)
 				{
-					// The trailing 8 characters of the culture's default text (a space plus a time
-					// such as "0:00:00") are cut off and slashes become dashes, so the text fits
-					// to_date(?,'yyyy-MM-dd'). This depends on the current culture's date format.
-					string beginTime = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+					// Formats the date with the invariant culture as yyyy-MM-dd, so the text fits
+					// to_date(?,'yyyy-MM-dd').
+					string beginTime = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 					parameters.Add(beginTime);
 					sqlWhere += " and trunc(o.create_date) >= to_date(?,'yyyy-MM-dd')";
 				}
 				if (EndDate != null)
 				{
-					string endTime = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+					string endTime = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 					parameters.Add(endTime);
 					sqlWhere += " and trunc(o.create_date) <= to_date(?,'yyyy-MM-dd')";
 				}
