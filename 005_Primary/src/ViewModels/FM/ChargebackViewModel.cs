@@ -266,11 +266,9 @@ namespace Primary.ViewModels.FM
                 //查询开始日期
                 if (BeginDate.HasValue)
                 {
-                    // Drops the last 8 characters of the culture-formatted value, on the
-                    // assumption that this is the time part " 0:00:00". Slashes become dashes to
-                    // fit to_date's 'yyyy-MM-dd' mask. With another culture or time format the
-                    // result no longer matches that mask.
-                    var beginDate = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date's
+                    // 'yyyy-MM-dd' mask.
+                    var beginDate = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(beginDate);
                     sqlWhere += " and trunc(t.create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
@@ -278,7 +276,7 @@ namespace Primary.ViewModels.FM
                 //查询截止日期
                 if (EndDate.HasValue)
                 {
-                    var endDate = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    var endDate = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(endDate);
                     sqlWhere += " and trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
