@@ -422,18 +422,15 @@ namespace Primary.ViewModels.FM
                 }
                 if (BeginDate.HasValue)
                 {
-                    // The date part is taken by dropping the last 8 characters of the
-                    // culture-formatted value and turning slashes into dashes; under a "yyyy/M/d
-                    // H:mm:ss" style format, "2020/1/5 0:00:00" becomes "2020-1-5", which the
-                    // 'yyyy-MM-dd' mask accepts. Other culture formats would give a different
-                    // string.
-                    string beginDate = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // The date is formatted with the invariant culture as yyyy-MM-dd, so 5 January
+                    // 2020 becomes "2020-01-05", which the 'yyyy-MM-dd' mask accepts.
+                    string beginDate = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDate);
                     sqlWhere += " and trunc(ot.create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    string endDate = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endDate = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDate);
                     sqlWhere += " and trunc(ot.create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
