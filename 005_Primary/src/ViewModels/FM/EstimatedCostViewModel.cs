@@ -538,11 +538,9 @@ namespace Primary.ViewModels.FM
                 }
                 if (this.StartTime != null)
                 {
-                    // This cuts the last 8 characters off the culture-formatted DateTime string to
-                    // drop the time part. It works only when the current culture prints a time of
-                    // exactly 8 characters, such as "00:00:00", after the date. A 12-hour or other
-                    // format leaves a string that TO_DATE with 'yyyy-MM-dd' cannot read.
-                    string s = this.StartTime.ToString().Substring(0, this.StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for TO_DATE with
+                    // 'yyyy-MM-dd'.
+                    string s = this.StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string startDate = "TO_DATE('" + s + "','yyyy-MM-dd')";
                     // The bound is compared against trunc(o.create_date), so a start date includes
                     // the whole of that day.
@@ -550,7 +548,7 @@ namespace Primary.ViewModels.FM
                 }
                 if (this.EndTime != null)
                 {
-                    string s = this.EndTime.ToString().Substring(0, this.EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string s = this.EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string endDate = "TO_DATE('" + s + "','yyyy-MM-dd')";
                     // Truncating create_date makes the end date inclusive: any time on that day
                     // still passes "<=".
