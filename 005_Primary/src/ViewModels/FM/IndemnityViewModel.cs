@@ -112,17 +112,15 @@ namespace Primary.ViewModels.FM
                 }
                 if (BeginDate.HasValue)
                 {
-                    // The date string comes from the current culture's DateTime text with its last
-                    // 8 characters cut off, to drop a time part such as "00:00:00". For "2020/5/1
-                    // 00:00:00" this gives "2020-5-1", which the 'yyyy-MM-dd' mask then reads.
-                    // Another culture format would yield a different string.
-                    String dr = this.BeginDate.ToString().Substring(0, this.BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // The date string is formatted with the invariant culture as yyyy-MM-dd. For 1
+                    // May 2020 this gives "2020-05-01", which the 'yyyy-MM-dd' mask then reads.
+                    String dr = this.BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(dr);
                     where += " and trunc(t .create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (this.EndDate.HasValue)
                 {
-                    String dt = this.EndDate.ToString().Substring(0, this.EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    String dt = this.EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(dt);
                     where += " and trunc(t .create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
