@@ -158,10 +158,8 @@ namespace Primary.ViewModels.FM
 
                 if (BeginDate.HasValue)
                 {
-                    // This drops the last 8 characters of the culture-formatted value, which hold
-                    // the midnight time, and turns slashes into dashes for to_date. It depends on
-                    // the current culture writing the date first and the time as 8 characters.
-                    string beginDateStr = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date.
+                    string beginDateStr = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDateStr);
                     // trunc removes the time of day, so both bounds include the whole day.
                     sqlWhere += " and trunc(spb.payment_date)>=to_date(?,'yyyy-MM-dd')";
@@ -169,7 +167,7 @@ namespace Primary.ViewModels.FM
 
                 if (EndDate.HasValue)
                 {
-                    string endDateStr = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endDateStr = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDateStr);
                     sqlWhere += " and trunc(spb.payment_date)<=to_date(?,'yyyy-MM-dd')";
                 }
