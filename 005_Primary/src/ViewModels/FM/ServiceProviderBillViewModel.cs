@@ -564,17 +564,15 @@ namespace Primary.ViewModels.FM
                 // only one of the two lists misbinds every later value.
                 if (BeginDate.HasValue)
                 {
-                    // This drops the last 8 characters of the culture-formatted value, meant to
-                    // remove the time part, and then turns '/' into '-' to match the 'yyyy-MM-dd'
-                    // pattern. It depends on the current culture's date format having that exact
-                    // shape.
-                    string beginDate = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd to match the
+                    // 'yyyy-MM-dd' pattern.
+                    string beginDate = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDate);
                     cond += " and trunc(pp.create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    string endDate = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endDate = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDate);
                     cond += " and trunc(pp.create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
