@@ -306,15 +306,13 @@ namespace Primary.ViewModels.FM {
                 List<object> parameters = new List<object>();
                 string condition = "";
                 if (BeginDate.HasValue) {
-                    // Cuts the last 8 characters of the culture-formatted DateTime to drop the
-                    // time part, then turns slashes into dashes for to_date. This depends on the
-                    // current culture's date format.
-                    string start = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date.
+                    string start = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(start );
                     condition += " and trunc(t.payment_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue) {
-                    string end = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string end = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(end);
                     condition += " and trunc(t.payment_date)<=to_date(?,'yyyy-MM-dd')";
                 }
