@@ -337,18 +337,16 @@ namespace Primary.ViewModels.FM
                 string condition = "";
                 if (BeginDate.HasValue)
                 {
-                    // The text is cut by dropping the last 8 characters of the current-culture
-                    // string, which assumes it ends in an 8-character time part. The slashes
-                    // become dashes for the 'yyyy-MM-dd' mask. A culture with a different date or
-                    // time layout would give a string that to_date rejects.
-                    string beginDate = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date's
+                    // 'yyyy-MM-dd' mask.
+                    string beginDate = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDate);
                     condition += " and trunc(t.modify_date)>=to_date(?,'yyyy-MM-dd')";
                 }
 
                 if (EndDate.HasValue)
                 {
-                    string endDate = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    string endDate = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDate);
                     condition += " and trunc(t.modify_date)<=to_date(?,'yyyy-MM-dd')";
                 }
