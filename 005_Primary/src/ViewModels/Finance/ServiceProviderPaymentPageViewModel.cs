@@ -182,17 +182,15 @@ namespace Primary.ViewModels.Finance
                 string whereSql = "";
                 if (BeginDate.HasValue)
                 {
-                    // Assumes the current culture prints the date with slashes and a " 0:00:00"
-                    // time. Cutting the last 8 characters (the space plus seven time characters)
-                    // leaves the date part, and the slashes become dashes for to_date.
-                    var BeginDateStr = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date.
+                    var BeginDateStr = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(BeginDateStr);
                     // trunc drops the time of day, so the whole begin day counts.
                     whereSql += " and trunc(payment_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    var EndDateStr = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    var EndDateStr = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(EndDateStr);
                     // Inclusive end day: rows from any time on EndDate still match.
                     whereSql += " and trunc(payment_date)<=to_date(?,'yyyy-MM-dd')";
