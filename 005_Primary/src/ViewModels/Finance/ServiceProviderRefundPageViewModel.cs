@@ -190,16 +190,16 @@ namespace Primary.ViewModels.Finance
                 string whereSql = "";
                 if (BeginDate.HasValue)
                 {
-                    // Same date handling as the payment screen. It drops the trailing " 0:00:00"
-                    // (8 characters) and swaps slashes for dashes to match 'yyyy-MM-dd'.
-                    var BeginDateStr = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Same date handling as the payment screen: the date is formatted with the
+                    // invariant culture as yyyy-MM-dd to match 'yyyy-MM-dd'.
+                    var BeginDateStr = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(BeginDateStr);
                     // Refunds are filtered by last modify date, not refund date.
                     whereSql += " and trunc(t.modify_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    var EndDateStr = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    var EndDateStr = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(EndDateStr);
                     whereSql += " and trunc(t.modify_date)<=to_date(?,'yyyy-MM-dd')";
                 }
