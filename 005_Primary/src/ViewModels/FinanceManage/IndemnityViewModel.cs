@@ -152,17 +152,15 @@ namespace Primary.ViewModels.FinanceManage
                 }
                 if (BeginDate != null)
                 {
-                    // Cuts the last 8 characters of the date's ToString to drop the time part and
-                    // turns "/" into "-" for to_date 'yyyy-MM-dd'. This depends on the current
-                    // culture's date format; a different format yields a string Oracle cannot
-                    // parse.
-                    string beginDate = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace(@"/", @"-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date
+                    // 'yyyy-MM-dd'.
+                    string beginDate = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDate);
                     filter += @" and trunc(t .create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate != null)
                 {
-                    string endDate = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace(@"/", @"-").Trim();
+                    string endDate = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDate);
                     filter += @" and trunc(t .create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
