@@ -585,14 +585,13 @@ t.waybill_num,
                     parameter += " and   t.model_code  = ?";
                     parameters.Add(ModelCode);
                 }
-                // StartTime and EndTime cut the last 8 characters of the culture-formatted
-                // DateTime, which is taken to be the time part, and turn "/" into "-". The result
-                // goes into the SQL as a TO_DATE literal, not as a bound parameter. DateText
-                // decides whether create_date or out_date is filtered.
+                // StartTime and EndTime are formatted with the invariant culture as yyyy-MM-dd.
+                // The result goes into the SQL as a TO_DATE literal, not as a bound parameter.
+                // DateText decides whether create_date or out_date is filtered.
                 if (StartTime != null)
                 {
                     var STanewt = StartTime.ToString();
-                    var STanewt1 = STanewt.Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    var STanewt1 = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     if (DateText == Language.Get("Lang.CreationDate"))
                     {
                         var sTtime1 = string.Format("{0}{1}{2}", "TO_DATE('", STanewt1, "','yyyy-MM-dd')");
@@ -609,7 +608,7 @@ t.waybill_num,
                 if (EndTime != null)
                 {
                     var ENewt = EndTime.ToString();
-                    var ENewt1 = ENewt.Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    var ENewt1 = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     if (DateText == Language.Get("Lang.CreationDate"))
                     {
                         var eNtime1 = string.Format("{0}{1}{2}", "TO_DATE('", ENewt1, "','yyyy-MM-dd')");
