@@ -423,32 +423,30 @@ i.depot_code depot_name,
                 }
                 if (StartTime != null)
                 {
-                    // This drops the last 8 characters of the culture-formatted value, taken to be
-                    // the time part, and turns "/" into "-" so the text matches the 'yyyy-MM-dd'
-                    // mask. It depends on the current culture putting the date first and an
-                    // 8-character time last.
-                    string str = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8);
+                    // The date is formatted with the invariant culture as yyyy-MM-dd, so the text
+                    // matches the 'yyyy-MM-dd' mask.
+                    string str = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     str = str.Replace("/", "-").Trim();
                     string sTime = "TO_DATE('" + str + "','yyyy-MM-dd')";
                     parameter += string.Format(" AND trunc(t.warehousing_date)>={0}", sTime);
                 }
                 if (EndTime != null)
                 {
-                    string str = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8);
+                    string str = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     str = str.Replace("/", "-").Trim();
                     string eTime = "TO_DATE('" + str + "','yyyy-MM-dd')";
                     parameter += string.Format(" AND trunc(t.warehousing_date)<={0}", eTime);
                 }
                 if (StartFeeTime != null)
                 {
-                    string str = StartFeeTime.ToString().Substring(0, StartFeeTime.ToString().Length - 8);
+                    string str = StartFeeTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     str = str.Replace("/", "-").Trim();
                     string sTime = "TO_DATE('" + str + "','yyyy-MM-dd')";
                     parameter += string.Format(" AND trunc(t.CREATE_DATE)>={0}", sTime);
                 }
                 if (EndFeeTime != null)
                 {
-                    string str = EndFeeTime.ToString().Substring(0, EndFeeTime.ToString().Length - 8);
+                    string str = EndFeeTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     str = str.Replace("/", "-").Trim();
                     string eTime = "TO_DATE('" + str + "','yyyy-MM-dd')";
                     parameter += string.Format(" AND trunc(t.CREATE_DATE)<={0}", eTime);
