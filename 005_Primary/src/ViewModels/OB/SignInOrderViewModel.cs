@@ -149,16 +149,16 @@ namespace Primary.ViewModels.OB
                 }
                 if (BeginDate.HasValue)
                 {
-                    // Cuts the last eight characters and turns '/' into '-'. What remains must
-                    // read as yyyy-MM-dd for to_date below. EndDate follows the same rule.
-                    String date = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for to_date below.
+                    // EndDate follows the same rule.
+                    String date = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(date);
                     // trunc drops the time of day, so both bounds include whole days.
                     sqlWhere += " and trunc(t.create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    String date = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    String date = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     sqlParameters.Add(date);
                     sqlWhere += " and trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
