@@ -137,7 +137,7 @@ namespace Primary.ViewModels.OM
             }
             if (BeginDate.HasValue)
             {
-                string startt = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                string startt = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 sqlParameters.Add(startt);
 
 
@@ -146,7 +146,7 @@ namespace Primary.ViewModels.OM
 
             if (EndDate.HasValue)
             {
-                string endt = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                string endt = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 sqlParameters.Add(endt);
 
                 parameter += " and trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
