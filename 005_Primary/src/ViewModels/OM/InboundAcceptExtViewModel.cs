@@ -212,16 +212,14 @@ namespace Primary.ViewModels.OM
             // order their placeholders are added to where.
             if (BeginDate != null)
             {
-                // Drops a trailing 8-character time such as " 0:00:00" and turns slashes into
-                // dashes to fit 'yyyy-MM-dd'. This relies on the current culture's default date
-                // format.
-                string createDateFrom = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                // Formats the date with the invariant culture as yyyy-MM-dd to fit 'yyyy-MM-dd'.
+                string createDateFrom = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 sqlParameters.Add(createDateFrom);
                 where += " and trunc(t.create_date)>=to_date(?,'yyyy-MM-dd')";
             }
             if (this.EndDate != null)
             {
-                string createDateTo = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                string createDateTo = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 sqlParameters.Add(createDateTo);
                 where += " and trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
             }
