@@ -250,15 +250,14 @@ namespace Primary.ViewModels.OM
             }
             if (BeginDate.HasValue)
             {
-                // The trailing eight characters of the DateTime text are dropped as the time part.
-                // The rest must read as year-month-day once "/" becomes "-", or to_date fails.
-                string beginDate = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                // The date is formatted with the invariant culture as yyyy-MM-dd for to_date.
+                string beginDate = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 sqlParameters.Add(beginDate);
                 where += $" and trunc(t.create_date)>=to_date(?,'yyyy-MM-dd')";
             }
             if (EndDate.HasValue)
             {
-                string endDate = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                string endDate = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 sqlParameters.Add(endDate);
                 where += $" and trunc(t.create_date)<=to_date(?,'yyyy-MM-dd')";
             }
