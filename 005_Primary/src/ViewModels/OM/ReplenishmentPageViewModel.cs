@@ -409,21 +409,17 @@ namespace Primary.ViewModels.OM
                 }
                 if (BeginDate.HasValue)
                 {
-                    // BeginDate.ToString() follows the current culture; cutting the last 8
-                    // characters assumes a trailing time part of exactly that length, such as
-                    // "2020/5/1 0:00:00" becoming "2020/5/1", then "2020-5-1" after the slash
-                    // swap. A culture with AM/PM or another separator gives a string that
-                    // to_date(?,'yyyy-MM-dd') cannot read.
-                    var date = BeginDate.ToString().Substring(0, BeginDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd, such as 1 May 2020
+                    // becoming "2020-05-01", for to_date(?,'yyyy-MM-dd').
+                    var date = BeginDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(date);
                     sqlcondition += " and trunc(t .create_date)>=to_date(?,'yyyy-MM-dd')";
                 }
                 if (EndDate.HasValue)
                 {
-                    // Same culture-dependent trimming as the begin date; trunc on both sides keeps
-                    // the end day inclusive, so charges created at any time on EndDate still
-                    // match.
-                    var date = EndDate.ToString().Substring(0, EndDate.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Same formatting as the begin date; trunc on both sides keeps the end day
+                    // inclusive, so charges created at any time on EndDate still match.
+                    var date = EndDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(date);
                     sqlcondition += " and trunc(t .create_date)<=to_date(?,'yyyy-MM-dd')";
                 }
