@@ -649,12 +649,10 @@ namespace Primary.ViewModels.OrderManagementFor8Exp
                 parameters = new List<object>();
                 if (StartTime != null)
                 {
-                    // The date is turned into text by dropping the last 8 characters of the
-                    // current culture's string form and swapping "/" for "-". This relies on that
-                    // form ending in an 8-character time and putting the year first, to match the
+                    // The date is formatted with the invariant culture as yyyy-MM-dd to match the
                     // 'yyyy-MM-dd' mask. Dates are written into the SQL text, so they add no
                     // parameters.
-                    string x1 = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string x1 = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string xs = $@"{"TO_DATE('"}{x1}{"','yyyy-MM-dd')"}";
                     // When Time matches none of the three labels, the date bound is ignored.
                     if (Time == Lang.Get("Lang.CreationTime"))
@@ -672,7 +670,7 @@ namespace Primary.ViewModels.OrderManagementFor8Exp
                 }
                 if (EndTime != null)
                 {
-                    string x1 = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    string x1 = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string xs = $@"{"TO_DATE('"}{x1}{"','yyyy-MM-dd')"}";
                     if (Time == Lang.Get("Lang.CreationTime"))
                     {
