@@ -737,10 +737,9 @@ namespace Primary.ViewModels
 
                 if (StartTime != null)
                 {
-                    // This cuts the last 8 characters off the DateTime text, which is meant to be
-                    // the time part such as " 0:00:00", and turns slashes into dashes for
-                    // TO_DATE's yyyy-MM-dd mask. It relies on the current culture's date format.
-                    var startTime = StartTime.ToString().Substring(0, StartTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    // Formats the date with the invariant culture as yyyy-MM-dd for TO_DATE's
+                    // yyyy-MM-dd mask.
+                    var startTime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     var arg1 = string.Format("{0}{1}{2}", "TO_DATE('", startTime, "','yyyy-MM-dd')");
                     // trunc drops the time of day from CREATE_DATE, so orders from anywhere on the
                     // start day are included.
@@ -749,7 +748,7 @@ namespace Primary.ViewModels
 
                 if (EndTime != null)
                 {
-                    var endTime = EndTime.ToString().Substring(0, EndTime.ToString().Length - 8).Replace("/", "-").Trim();
+                    var endTime = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     var arg2 = string.Format("{0}{1}{2}", "TO_DATE('", endTime, "','yyyy-MM-dd')");
                     // Because CREATE_DATE is truncated, this bound includes the whole end day.
                     sql += string.Format(@" AND trunc(T .CREATE_DATE)<={0}", arg2);
