@@ -214,9 +214,8 @@ namespace SYS.ViewModels
                     {
                         try
                         {
-                            // This runs on the worker thread, clearing the table that the grid is
-                            // bound to.
-                            Data?.Clear();
+                            // The table that the grid is bound to is cleared on the UI thread.
+                            Application.Current.Dispatcher.Invoke(new Action(() => Data?.Clear()));
                             //以下代码是执行后台操作的地方
                             DataTable tableTemp = DataRequest.Query(progress, DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = tableTemp;
