@@ -117,9 +117,10 @@ namespace SYS.ViewModels
                 {
                     try
                     {
-                        // IsLoading and the table are changed from the worker thread. On failure
+                        // IsLoading is set from the worker thread; the table is cleared on the UI
+                        // thread. On failure
                         // e.Result is null, so the completed handler sets DataTable to null.
-                        DataTable?.Clear();
+                        Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                         IsLoading = true;
                         //以下代码是执行后台操作的地方
                         DataTable tableTemp = DataRequest.Query(progress, SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
@@ -157,7 +158,7 @@ namespace SYS.ViewModels
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             //以下代码是执行后台操作的地方
                             DataTable tableTemp = DataRequest.Query(progress, SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
