@@ -197,13 +197,13 @@ namespace SYS.ViewModels
                 if (!string.IsNullOrEmpty(sql))
                 {
                     BackgroundWorker worker = new BackgroundWorker();
-                    // DoWork runs on a worker thread. It clears the bound table and sets IsLoading
-                    // from there, and a query error is shown from that thread too.
+                    // DoWork runs on a worker thread. It clears the bound table on the UI thread,
+                    // sets IsLoading from the worker, and a query error is shown from there too.
                     worker.DoWork += delegate (object sender, DoWorkEventArgs e)
                     {
                         try
                         {
-                            this.DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => this.DataTable?.Clear()));
                             this.IsLoading = true;
                             DataTable dt = Core.Proxy.DataRequest.Query(sql, parameters, DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dt;
@@ -253,7 +253,7 @@ namespace SYS.ViewModels
                     {
                         try
                         {
-                            this.DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => this.DataTable?.Clear()));
                             this.IsLoading = true;
                             // New rows get IsSelected defaulting to false, so Delete sees nothing
                             // selected until the user ticks rows.
