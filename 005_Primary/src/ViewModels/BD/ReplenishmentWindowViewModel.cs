@@ -270,7 +270,7 @@ namespace Primary.ViewModels.BD
                         try
                         {
                             // Clearing first empties the grid while the new rows load.
-                            DataList?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             IsLoading = true;
                             e.Result = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse);
                         }
