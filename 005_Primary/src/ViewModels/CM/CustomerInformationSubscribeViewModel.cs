@@ -221,7 +221,7 @@ namespace Primary.ViewModels.CM
                             {
                                 // Clearing the old rows at the start of a fresh query keeps the
                                 // grid from showing stale data while the new rows load.
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             // Rows come back with the IsSelected column unchecked, and Delete and
