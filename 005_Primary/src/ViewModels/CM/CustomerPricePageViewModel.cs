@@ -184,7 +184,7 @@ namespace Primary.ViewModels.CM
                         {
                             // Clearing the old rows at the start keeps the grid from showing stale
                             // data while the new rows load.
-                            DataList?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             IsLoading = true;
                             var dt = Core.Proxy.DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dt;
