@@ -315,7 +315,7 @@ namespace Primary.ViewModels.CS
                         {
                             if (type == "1")
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             DataTable dataList = Core.Proxy.DataRequest.Query(sql, sqlParameters.ToArray(), Utils.DataColumnUtils.IsSelectedDefaultFalse);
