@@ -1858,7 +1858,7 @@ namespace Primary.ViewModels.CS
                             // query fails.
                             if (type == "1")
                             {
-                                DataTable?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             }
                             IsLoading = true;
                             DataTable table = DataRequest.Query(sql, parameterlist.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
