@@ -175,7 +175,7 @@ namespace Primary.ViewModels.CS
                         {
                             // Emptying the old rows first stops stale statements from showing
                             // while the new query runs.
-                            DataList?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             IsLoading = true;
                             // The columns come back as the statement fields plus the per-statement
                             // totals bill_amount, bill_weight and num (item count).
