@@ -678,7 +678,7 @@ namespace Primary.ViewModels.CS
                         {
                             // The old rows are cleared before the new query runs, so a failed
                             // query leaves the grid empty rather than showing stale rows.
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             DataTable dataTable = DataRequest.Query(sql, parameters.ToArray(), new DataColumn[] { DataColumnUtils.IsSelectedDefaultFalse, DataColumnUtils.RowStatus, DataColumnUtils.RowResult }, true);
                             e.Result = dataTable;
