@@ -233,7 +233,7 @@ namespace Primary.ViewModels.CS
                             {
                                 // On a fresh search the old rows are cleared before the new ones
                                 // arrive.
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             DataTable dataList = Core.Proxy.DataRequest.Query(sql, sqlParameters.ToArray(), Utils.DataColumnUtils.IsSelectedDefaultFalse);
