@@ -591,7 +591,7 @@ namespace Primary.ViewModels.CS
                             {
                                 // A fresh query empties the grid before the new rows arrive. "Load
                                 // more" keeps the existing rows.
-                                DataTable?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             }
 
                             IsLoading = true;
