@@ -226,7 +226,7 @@ namespace Primary.ViewModels.CS
                             // On a fresh query the old rows are cleared before loading.
                             if (type == "1")
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }                            
                             IsLoading = true;
                             // The IsSelectedDefaultFalse column is added here, and the remove and
