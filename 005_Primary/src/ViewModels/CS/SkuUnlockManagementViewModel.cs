@@ -316,9 +316,9 @@ namespace Primary.ViewModels.CS
                         {
                             if (type == "1")
                             {
-                                // Clearing runs on the worker thread while the grid may be bound
-                                // to this table.
-                                DataList?.Clear();
+                                // Clearing runs on the UI thread, since the grid may be bound to
+                                // this table.
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             DataTable data_ = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse);
