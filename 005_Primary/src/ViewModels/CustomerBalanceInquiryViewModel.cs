@@ -285,7 +285,7 @@ namespace Primary.ViewModels
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             // Only the SQL text is formatted. User input travels in the parameter
                             // array.
