@@ -374,7 +374,7 @@ namespace Primary.ViewModels
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             // IsSelectedDefaultFalse supplies the IsSelected column, set to false.
                             // Select-all, Delete, Remove and Keep all parse that column, so they
