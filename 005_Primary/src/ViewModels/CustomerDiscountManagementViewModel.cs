@@ -225,9 +225,9 @@ namespace Primary.ViewModels {
                     BackgroundWorker backgroudWorker = new BackgroundWorker();
                     backgroudWorker.DoWork += (sender, e) => {
                         try {
-                            // This work runs on a background thread. Clearing the bound table and
-                            // showing the message box from here both happen outside the UI thread.
-                            DataTable?.Clear();
+                            // This work runs on a background thread. The bound table is cleared on
+                            // the UI thread; the message box is shown from here.
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             var dt = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dt;
