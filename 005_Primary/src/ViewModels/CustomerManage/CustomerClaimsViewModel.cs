@@ -502,7 +502,7 @@ namespace Primary.ViewModels.CustomerManage
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             var dt = Core.Proxy.DataRequest.Query(sql,
                                 DataColumnUtils.IsSelectedDefaultFalse, true);
@@ -566,7 +566,7 @@ namespace Primary.ViewModels.CustomerManage
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             var dt = Core.Proxy.DataRequest.Query(sql,
                                 DataColumnUtils.IsSelectedDefaultFalse, true);
