@@ -386,7 +386,7 @@ namespace Primary.ViewModels.CustomerManage
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             var temp = DataRequest.Query(sql, this.parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = temp;
