@@ -297,9 +297,9 @@ namespace Primary.ViewModels.CustomerManage
                     {
                         try
                         {
-                            // This clears the bound table and sets IsLoading from the worker
-                            // thread, not the UI thread.
-                            DataTable?.Clear();
+                            // This clears the bound table on the UI thread and sets IsLoading
+                            // from the worker thread.
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             var dt = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = dt;
