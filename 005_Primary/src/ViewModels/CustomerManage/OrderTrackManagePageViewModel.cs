@@ -1064,7 +1064,7 @@ m.TRACKING_NETWORK
                             // runs, so a new search empties the grid at once.
                             if (type == "1")
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             var dataTable = DataRequest.Query(QuerySql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
