@@ -256,9 +256,9 @@ namespace Primary.ViewModels
                     {
                         try
                         {
-                            // Runs on the worker thread, and IsLoading is set from here too, so
-                            // these changes reach the bound UI from off the UI thread.
-                            DataTable?.Clear();
+                            // The bound table is cleared on the UI thread; IsLoading is set from
+                            // the worker thread.
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             // The extra IsSelected column, starting false, is what Delete and
                             // Activate read to find ticked rows.
