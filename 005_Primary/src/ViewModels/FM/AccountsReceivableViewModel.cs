@@ -106,7 +106,7 @@ namespace Primary.ViewModels.FM
                         {
                             if (DataTable != null)
                             {
-                                DataTable.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataTable.Clear()));
                             }
                             IsLoading = true;
                             DataTable table = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
@@ -148,7 +148,7 @@ namespace Primary.ViewModels.FM
                         {
                             if (DataTable != null)
                             {
-                                DataTable.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataTable.Clear()));
                             }
                             IsLoading = true;
                             DataTable table = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
