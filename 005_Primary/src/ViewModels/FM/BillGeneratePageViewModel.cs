@@ -394,7 +394,7 @@ namespace Primary.ViewModels.FM
 							{
 								// A fresh query empties the current grid before loading. A "2"
 								// query keeps the rows so the next block can be appended.
-								DataList?.Clear();
+								Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
 							}
 							IsLoading = true;
 							// The IsSelectedDefaultFalse argument is passed so the result carries
