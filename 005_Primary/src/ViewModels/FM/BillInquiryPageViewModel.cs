@@ -884,7 +884,7 @@ namespace Primary.ViewModels.FM
                             {
                                 // A new query empties the current list before fetching, so the
                                 // grid shows no stale rows while loading.
-                                this.DataList?.Clear();
+                                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => this.DataList?.Clear()));
                             }
                             IsLoading = true;
                             DataTable dt = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
