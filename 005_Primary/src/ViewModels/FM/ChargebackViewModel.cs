@@ -331,9 +331,9 @@ namespace Primary.ViewModels.FM
                         {
                             if (type == "1")
                             {
-                                // This runs on the worker thread while the table may still be
-                                // bound to the grid.
-                                DataList?.Clear();
+                                // The table may still be bound to the grid, so it is cleared on
+                                // the UI thread.
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
 
                             //显示加载中..
