@@ -553,11 +553,11 @@ namespace Primary.ViewModels.FM
                     {
                         try
                         {
-                            // Clearing happens on the worker thread while the grid may still be
+                            // Clearing happens on the UI thread, since the grid may still be
                             // bound to DataList.
                             if (type == "1")
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             DataTable table = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
