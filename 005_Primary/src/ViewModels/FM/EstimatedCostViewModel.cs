@@ -581,9 +581,9 @@ namespace Primary.ViewModels.FM
                         {
                             if (type == "1")
                             {
-                                // This runs on the worker thread. It clears the bound table and
-                                // raises IsLoading off the UI thread.
-                                Data?.Clear();
+                                // The bound table is cleared on the UI thread; IsLoading is raised
+                                // from the worker thread.
+                                Application.Current.Dispatcher.Invoke(new Action(() => Data?.Clear()));
                             }
 
                             IsLoading = true;
