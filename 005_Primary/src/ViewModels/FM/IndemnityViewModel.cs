@@ -174,9 +174,9 @@ namespace Primary.ViewModels.FM
                         {
                             if (type == "1")
                             {
-                                // A fresh search clears the old rows before loading. This runs
-                                // inside DoWork, so it touches the bound table off the UI thread.
-                                this.DataList?.Clear();
+                                // A fresh search clears the old rows before loading, on the UI
+                                // thread, which owns the bound table.
+                                Application.Current.Dispatcher.Invoke(new Action(() => this.DataList?.Clear()));
                             }
                             IsLoading = true;
                             System.Data.DataTable table = Core.Proxy.DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
