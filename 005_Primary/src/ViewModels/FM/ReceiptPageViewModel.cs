@@ -266,7 +266,7 @@ namespace Primary.ViewModels.FM
 
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             this.IsLoading = true;
                             var result = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = result;
