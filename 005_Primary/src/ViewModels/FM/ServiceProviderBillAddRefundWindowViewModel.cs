@@ -248,7 +248,7 @@ namespace Primary.ViewModels.FM
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             // The query, the pay-item lookup and the IsRefund update all run on
                             // the worker thread; DataTable is cleared first so the grid shows no
