@@ -218,7 +218,7 @@ namespace Primary.ViewModels.FM
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             DataTable dt = DataRequest.Query(sql, parameters.ToArray(), Utils.DataColumnUtils.IsSelectedDefaultFalse, true);//转换datatable
                             e.Result = dt;
