@@ -682,11 +682,11 @@ namespace Primary.ViewModels.FM
                     {
                         try
                         {
-                            // The table is cleared on the worker thread before the new query runs,
+                            // The table is cleared on the UI thread before the new query runs,
                             // so the grid is empty while a reload is in progress.
                             if (type == "1")
                             {
-                                DataTable?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             }
                             IsLoading = true;
                             // New rows come back with IsSelected set to false, so nothing is
