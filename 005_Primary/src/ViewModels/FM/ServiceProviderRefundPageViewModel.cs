@@ -450,7 +450,7 @@ namespace Primary.ViewModels.FM
                     {
                         try
                         {
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new System.Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             var result = DataRequest.Query(command, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = result;
