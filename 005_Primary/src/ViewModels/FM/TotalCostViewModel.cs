@@ -121,7 +121,7 @@ namespace Primary.ViewModels.FM
                     backgroundWorker.DoWork += delegate (object sender, DoWorkEventArgs e) {
                         try
                         {
-                            this.DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => this.DataTable?.Clear()));
                             this.IsLoading = true;
                             DataTable dataTable = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dataTable;
@@ -156,7 +156,7 @@ namespace Primary.ViewModels.FM
                     backgroundWorker.DoWork += delegate (object sender, DoWorkEventArgs e) {
                         try
                         {
-                            this.DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => this.DataTable?.Clear()));
                             this.IsLoading = true;
                             DataTable dataTable = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dataTable;
