@@ -1989,7 +1989,7 @@ namespace Primary.ViewModels.Finance
                             // already shown, and the completion handler appends the new batch.
                             if (type == "1")
                             {
-                                DataList?.Clear();
+                                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
 
