@@ -258,7 +258,7 @@ namespace Primary.ViewModels.Finance
                         try
                         {
                             // Empties the current grid before the new result arrives.
-                            DataTable?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             // The last two arguments come from this project's helper.
                             // DataColumnUtils.IsSelectedDefaultFalse appears to set up a selection
