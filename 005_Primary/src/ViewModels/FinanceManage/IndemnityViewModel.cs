@@ -209,11 +209,11 @@ namespace Primary.ViewModels.FinanceManage
                     {
                         try
                         {
-                            // This clear runs on the worker thread against a table bound to the
+                            // This clear runs on the UI thread, since the table is bound to the
                             // view.
                             if (type == "1")
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             this.IsLoading = true;
                             // Exceptions here are shown and swallowed, leaving e.Result null, so
