@@ -649,7 +649,7 @@ t.waybill_num,
                             // them and adds the new rows in RunWorkerCompleted.
                             if (type == 1.ToString())
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             var dt = DataRequest.Query(QuerySql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
