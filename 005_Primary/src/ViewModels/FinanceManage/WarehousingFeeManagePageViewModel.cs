@@ -518,7 +518,7 @@ i.depot_code depot_name,
                             {
                                 // For a new load the old rows are cleared before fetching. For "2"
                                 // they are kept and appended to.
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
 
                             IsLoading = true;
