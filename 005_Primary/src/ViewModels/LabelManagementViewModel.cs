@@ -215,7 +215,7 @@ namespace Primary.ViewModels
                     {
                         try
                         {
-                            this.Data?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => this.Data?.Clear()));
                             DataTable table = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse,true);
                             e.Result = table;
                         }
