@@ -639,7 +639,7 @@ namespace Primary.ViewModels.MarketingActivityManagement
                                 // Type "1" is a normal query, and the current rows are cleared
                                 // before the new table replaces them. Type "2" loads more and
                                 // appends results to the existing DataList.
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             // Rows come back with an IsSelected column defaulted to false. Keep,
