@@ -578,11 +578,11 @@ namespace Primary.ViewModels.MarketingActivityManagement
                         try
                         {
                             // Type "1" replaces the grid with fresh results and type "2" appends
-                            // them. The clear happens on the worker thread, before the results
+                            // them. The clear happens on the UI thread, before the results
                             // arrive.
                             if (type == "1")
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             //　是否正在加载
                             IsLoading = true;
