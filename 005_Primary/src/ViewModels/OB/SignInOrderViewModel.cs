@@ -203,7 +203,7 @@ namespace Primary.ViewModels.OB
                         try {
                             if (type == "1")
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             DataTable dataTable = DataRequest.Query(sql, sqlParameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
