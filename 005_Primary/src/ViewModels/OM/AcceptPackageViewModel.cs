@@ -181,7 +181,7 @@ namespace Primary.ViewModels.OM
                         // loaded rows.
                         if (type == "1")
                         {
-                            Data?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => Data?.Clear()));
                         }
 
                         IsLoading = true;
