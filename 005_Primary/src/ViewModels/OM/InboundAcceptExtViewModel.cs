@@ -250,7 +250,7 @@ namespace Primary.ViewModels.OM
                     {
                         if (type == "1")
                         {
-                            this.Data?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => this.Data?.Clear()));
                         }
 
                         IsLoading = true;
