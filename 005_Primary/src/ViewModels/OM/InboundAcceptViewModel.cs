@@ -287,7 +287,7 @@ namespace Primary.ViewModels.OM
                     {
                         if (type == "1")
                         {
-                            Data?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => Data?.Clear()));
                         }
                         IsLoading = true;
                         DataTable data = DataRequest.Query(wholeSql, sqlParameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
