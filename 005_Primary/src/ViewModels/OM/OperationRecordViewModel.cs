@@ -254,11 +254,11 @@ namespace Primary.ViewModels.OM
                     {
                         try
                         {
-                            // Clearing on the worker thread empties the table the grid is bound to
+                            // Clearing on the UI thread empties the table the grid is bound to
                             // before the new result arrives.
                             if (type == "1")
                             {
-                                DataTable?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             }
                             IsLoading = true;
                             // Rows come back with IsSelected defaulting to false, so a fresh query
