@@ -449,9 +449,9 @@ namespace Primary.ViewModels.OM
                         {
                             if (type == "1")
                             {
-                                // Clearing here runs on the worker thread while the grid may still
-                                // be bound to the same table.
-                                DataList?.Clear();
+                                // Clearing runs on the UI thread, since the grid may still be
+                                // bound to the same table.
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             var result = Core.Proxy.DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
@@ -524,7 +524,7 @@ namespace Primary.ViewModels.OM
                         {
                             try
                             {
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                                 IsLoading = true;
                                 var result = Core.Proxy.DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                                 e.Result = result;
