@@ -143,10 +143,10 @@ namespace Primary.ViewModels
             {
                 try
                 {
-                    // This runs on the worker thread. Clearing the table, setting IsLoading and
-                    // assigning Data here change bound state off the UI thread, and the clear runs
-                    // before the new query does. On error, Data is left empty.
-                    this.Data?.Clear();
+                    // This runs on the worker thread. The table is cleared on the UI thread before
+                    // the new query runs; setting IsLoading and assigning Data here change bound
+                    // state off the UI thread. On error, Data is left empty.
+                    Application.Current.Dispatcher.Invoke(new Action(() => this.Data?.Clear()));
                     this.IsLoading = true;
                     // Every editable column is loaded twice. The plain column is what the grid
                     // edits and Save sends. The _OLD copy is the reference that ReCalc overwrites
