@@ -769,7 +769,7 @@ namespace Primary.ViewModels.OrderManagementFor8Exp
                             {
                                 // Only a fresh search clears the old rows. A "load more" keeps
                                 // them so new rows can be appended.
-                                DataList?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             }
                             IsLoading = true;
                             // The IsSelectedDefaultFalse option gives every row an IsSelected
