@@ -800,7 +800,7 @@ namespace Primary.ViewModels
                             if (type == "1")
                             {
                                 if (DataTable != null)
-                                    DataTable.Clear();
+                                    Application.Current.Dispatcher.Invoke(new Action(() => DataTable.Clear()));
                             }
                             IsLoading = true;
                             var data = DataRequest.Query(finalSql, parameterlist.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
