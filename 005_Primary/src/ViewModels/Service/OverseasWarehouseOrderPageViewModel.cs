@@ -1291,11 +1291,11 @@ namespace Primary.ViewModels.service
                     {
                         try
                         {
-                            // Clearing here runs on the worker thread while the grid may still be
+                            // Clearing runs on the UI thread, since the grid may still be
                             // bound to DataTable. If the query then fails, e.Result stays null and
                             // the grid is left empty.
                             if (type == "1")
-                                DataTable?.Clear();
+                                Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             // Bound values in parameters line up by position with the "?" marks in
                             // sqlArgs. They are added in the same order the clauses are appended,
