@@ -501,10 +501,10 @@ namespace Primary.ViewModels.ServiceProvider
         {
           try
           {
-            // Clears the bound table from the worker thread before the new result arrives.
+            // Clears the bound table on the UI thread before the new result arrives.
             DataTable dataTable = this.DataTable;
             if (dataTable != null)
-              dataTable.Clear();
+              Application.Current.Dispatcher.Invoke(new Action(() => dataTable.Clear()));
             this.IsLoading = true;
             e.Result = DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
           }
