@@ -191,7 +191,7 @@ namespace Primary.ViewModels.WH
                         try
                         {
 
-                            DataList?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             IsLoading = true;
                             DataTable dtTemp = DataRequest.Query(this.QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = dtTemp;
