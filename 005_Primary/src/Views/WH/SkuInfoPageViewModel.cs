@@ -350,7 +350,7 @@ namespace Primary.Views.WH
                 {
                     try
                     {
-                        DataList?.Clear();
+                        Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                         IsLoading = true;//加载进度条开始
                         DataTable dt = W.DataRequest.Query(QuerySql, Parameters.ToArray(),
                                                             DataColumnUtils.IsSelectedDefaultFalse);
