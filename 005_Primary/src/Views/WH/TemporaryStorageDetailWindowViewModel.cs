@@ -134,7 +134,7 @@ namespace Primary.Views.WH
                     {
                         try
                         {
-                            DataList?.Clear();
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataList?.Clear()));
                             IsLoading = true;
                             DataTable dt = Core.Proxy.DataRequest.Query(QuerySql, Parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dt;
