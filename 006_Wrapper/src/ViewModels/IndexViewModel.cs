@@ -446,9 +446,9 @@ namespace Wrapper.ViewModels
                 {
                     try
                     {
-                        // This clears the current table on the worker thread before the new data
+                        // This clears the current table on the UI thread before the new data
                         // arrives, so the old rows disappear while IsLoading is true.
-                        CscDistributeData?.Clear();
+                        Application.Current.Dispatcher.Invoke(new Action(() => CscDistributeData?.Clear()));
                         IsLoading = true;
                         var dt = DataRequest.Query(sql, paramList.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
                         e.Result = dt;
