@@ -222,9 +222,9 @@ namespace LineSetting.ViewModels
                     {
                         try
                         {
-                            // Runs on the worker thread, so these changes reach bound controls
-                            // from off the UI thread.
-                            DataTable?.Clear();
+                            // The bound table is cleared on the UI thread; the rest runs on the
+                            // worker thread.
+                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             // Adds an IsSelected column defaulting to false, which Delete reads
                             // for the checkbox selection.
