@@ -157,7 +157,7 @@ namespace LineSetting.ViewModels
             {
                 try
                 {
-                    DataTable?.Clear();
+                    Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                     IsLoading = true;
                     string sql = $@" select *
                                       from (select t.id, t.code, t.name, t.alias, t.tracking_status
