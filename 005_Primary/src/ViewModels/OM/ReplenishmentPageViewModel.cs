@@ -537,8 +537,13 @@ namespace Primary.ViewModels.OM
                         //worker完成操作时的代码；不能访问不同线程的东西（就是子线程创建的窗体,使用RunWorkerCompletedEventArgs参数）     
                         BackgroundData.RunWorkerCompleted += (sender, e) =>
                         {
-                            // Unlike Query, a null result is assigned as well, so the following
-                            // line throws when the request failed.
+                            // As in Query, a failed request leaves e.Result null, and the
+                            // current table is kept.
+                            if (!(e.Result is DataTable))
+                            {
+                                IsLoading = false;
+                                return;
+                            }
                             DataList = (DataTable)e.Result;
                             TotalCount = DataList.Rows.Count;
                             IsLoading = false;
