@@ -47,10 +47,10 @@ namespace Tests
         }
 
         [Fact]
-        public void ValueThatCannotConvertGivesZero()
+        public void ValueThatCannotConvertGivesTheTypesDefault()
         {
             Assert.Equal(0, Converter.Convert(Guid.Empty, typeof(int)));
-            Assert.Equal(0, Converter.Convert("abc", typeof(int?)));
+            Assert.Null(Converter.Convert("abc", typeof(int?)));
         }
     }
 
