@@ -52,6 +52,15 @@ namespace Tests
             Assert.Equal(0, Converter.Convert(Guid.Empty, typeof(int)));
             Assert.Null(Converter.Convert("abc", typeof(int?)));
         }
+
+        [Fact]
+        public void NullAndDbNullGiveTheDefaultOfAPlainValueType()
+        {
+            Assert.Equal(0, Converter.Convert<int>(null));
+            Assert.Equal(0m, Converter.Convert<decimal>(DBNull.Value));
+            Assert.False(Converter.Convert<bool>(DBNull.Value));
+            Assert.Equal(DBNull.Value, Converter.Convert(null, typeof(int)));
+        }
     }
 
     public class JsonTests
