@@ -104,8 +104,8 @@ namespace Primary.Ext
 
                                 {
                                     // For this server value the two amount columns are hidden from
-                                    // the dialog, so they are never saved as selected and render
-                                    // collapses them.
+                                    // the dialog, so they are never saved and render leaves them as
+                                    // they are.
                                     if (Core.Proxy.Language.Get("server.url") == "http://203.0.113.10:8011")
                                     {
                                         if (item.Header == Core.Proxy.Language.Get("Lang.TheTotalAmountOfTheBill")) continue;
@@ -178,8 +178,8 @@ namespace Primary.Ext
 
         /// <summary>
         /// Applies a saved layout: matched columns become visible at offset plus their saved index,
-        /// with their saved width when it is not zero; unmatched columns are collapsed and placed
-        /// after them. For three saved columns and a checkbox first, an unmatched column gets
+        /// with their saved width when it is not zero; unmatched columns are placed after them, and
+        /// collapsed when the dialog offers them. For three saved columns and a checkbox first, an unmatched column gets
         /// DisplayIndex 1 + 3 = 4, the next 5.
         /// </summary>
         private static void render(List<Column> list, ObservableCollection<DataGridColumn> columns)
@@ -249,7 +249,12 @@ namespace Primary.Ext
                                 column.DisplayIndex = offset + maxDisplayIndex++;
 
                                 #region visiblitiy
-                                column.Visibility = Visibility.Collapsed;
+                                if (!string.IsNullOrWhiteSpace(header)
+                                    && !(Core.Proxy.Language.Get("server.url") == "http://203.0.113.10:8011"
+                                        && (header == Core.Proxy.Language.Get("Lang.TheTotalAmountOfTheBill") || header == Core.Proxy.Language.Get("Lang.AmountOfPaid"))))
+                                {
+                                    column.Visibility = Visibility.Collapsed;
+                                }
                                 #endregion
                             }
                         }
