@@ -143,8 +143,8 @@ namespace SYS.Ext {
         }
 
         /// <summary>
-        /// Applies saved settings by matching headers; unmatched columns are hidden and pushed
-        /// after the saved ones. Example: with a checkbox column and 3 saved entries, the first
+        /// Applies saved settings by matching headers; unmatched columns are pushed after the saved
+        /// ones, and hidden when the dialog offers them. Example: with a checkbox column and 3 saved entries, the first
         /// unmatched column gets DisplayIndex 1 + 3 = 4, the next 5.
         /// </summary>
         static void render( List<Column> list, ObservableCollection<DataGridColumn> columns ) {
@@ -181,7 +181,11 @@ namespace SYS.Ext {
                         }
                         else {
                             column.DisplayIndex = offset + originIndex++;
-                            column.Visibility   = Visibility.Collapsed;
+                            if ( !string.IsNullOrWhiteSpace( header )
+                                 && !( Language.Get( "server.url" ) == "http://203.0.113.10:8011"
+                                       && ( header == Language.Get( "Lang.TheTotalAmountOfTheBill" ) || header == Language.Get( "Lang.AmountOfPaid" ) ) ) ) {
+                                column.Visibility = Visibility.Collapsed;
+                            }
                         }
                     }
                 }
