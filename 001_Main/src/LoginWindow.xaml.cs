@@ -246,7 +246,7 @@ namespace Main
                     {
                         var loginSetting = SerializeUtils.Get<LoginSettingModel>();
                         loginSetting.Account = account;
-                        loginSetting.Password = password;
+                        loginSetting.Password = isRememberPassword ? password : string.Empty;
                         loginSetting.IsRememberPassword = isRememberPassword;
                         loginSetting.IsAutoLogin = isAutoLogin;
                         string per = (result.Data == null ? "" : result.Data["permission"]).Convert<string>();
