@@ -410,19 +410,20 @@ namespace Primary.ViewModels.CustomerManage
                 MessageBox.Show(Language.Get("Lang.PleaseCheckTheSata"));
                 return;
             }
+            bool reviewed = false;
             foreach (DataRow data in datas)
             {
                 if (string.IsNullOrEmpty(data["NAME"].ToString()))
                 {
-                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Name")); return;
+                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Name")); break;
                 }
                 if (string.IsNullOrEmpty(data["mobile_phone"].ToString()))
                 {
-                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.MobliePhone")); return;
+                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.MobliePhone")); break;
                 }
                 if (string.IsNullOrEmpty(data["email"].ToString()))
                 {
-                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Email")); return;
+                    MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Email")); break;
                 }
 
                 string json = JsonConvert.SerializeObject(new
@@ -431,12 +432,12 @@ namespace Primary.ViewModels.CustomerManage
                     Sign = 2
                 });
                 var res = DataRequest.Post<int?>("/client/update", json);
-                // The list is re-queried and a message is shown after every row, not once per
-                // batch.
+                // A message is shown after every row; the list is re-queried once after the
+                // loop when any row succeeded.
                 if (res.Status == "success")
                 {
                     MessageBox.Show(Language.Get("Lang.UpdateSuccess"));
-                    Query();
+                    reviewed = true;
                 }
                 else
                 {
@@ -444,6 +445,10 @@ namespace Primary.ViewModels.CustomerManage
                 }
 
 
+            }
+            if (reviewed)
+            {
+                Query();
             }
 
 
