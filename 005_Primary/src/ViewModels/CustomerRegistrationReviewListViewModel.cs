@@ -369,22 +369,23 @@ namespace Primary.ViewModels
             }
             // Rows are sent one at a time. A row that fails a required-field check stops the loop,
             // but rows before it have already been updated.
+            bool activated = false;
             foreach (DataRow row in rows)
             {
                 if (string.IsNullOrEmpty(row["NAME"].ToString()))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Name"));
-                    return;
+                    break;
                 }
                 if (string.IsNullOrEmpty(row["mobile_phone"].ToString()))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.MobliePhone"));
-                    return;
+                    break;
                 }
                 if (string.IsNullOrEmpty(row["email"].ToString()))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Email"));
-                    return;
+                    break;
                 }
                 var client = new
                 {
@@ -396,14 +397,17 @@ namespace Primary.ViewModels
                 if (result.Status == "success")
                 {
                     Toast.Show(Language.Get("Lang.UpdateSuccess"));
-                    // Query is called once for each successful row, so selecting several rows
-                    // starts several reloads.
-                    Query();
+                    // The list is reloaded once after the loop when any row succeeded.
+                    activated = true;
                 }
                 else
                 {
                     MessageBox.Show(Language.Get("Lang.UpdateFailed") + ":" + result.Message);
                 }
+            }
+            if (activated)
+            {
+                Query();
             }
         }
 
