@@ -67,8 +67,20 @@ namespace WeightScanner
                             {
                                 byte[] byteArray = Encoding.UTF8.GetBytes("服务端发送信息");
                                 byte[] messageLenth = BitConverter.GetBytes(byteArray.Length);
-                                socket.Send(byteArray);
-                                socket.Send(messageLenth);
+                                try
+                                {
+                                    socket.Send(byteArray);
+                                    socket.Send(messageLenth);
+                                }
+                                catch (SocketException)
+                                {
+                                    try
+                                    {
+                                        socket.Close();
+                                    }
+                                    catch (Exception) { }
+                                    continue;
+                                }
                             }
 
                             Thread thread = new Thread(() => Receive(socket));
