@@ -112,16 +112,15 @@ namespace SYS.ViewModels
             string progress = string.Format(BaseSql, andSql);
             if (!string.IsNullOrEmpty(progress))
             {
+                DataTable?.Clear();
+                IsLoading = true;
                 BackgroundWorker backgroundWorker = new BackgroundWorker();
                 backgroundWorker.DoWork += (object sender, DoWorkEventArgs e) =>
                 {
                     try
                     {
-                        // IsLoading is set from the worker thread; the table is cleared on the UI
-                        // thread. On failure
-                        // e.Result is null, so the completed handler sets DataTable to null.
-                        Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
-                        IsLoading = true;
+                        // On failure e.Result is null, so the completed handler sets DataTable
+                        // to null.
                         //以下代码是执行后台操作的地方
                         DataTable tableTemp = DataRequest.Query(progress, SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
                         e.Result = tableTemp;
@@ -153,13 +152,13 @@ namespace SYS.ViewModels
                 string progress = string.Format(BaseSql, "where 1=1");
                 if (!String.IsNullOrEmpty(BaseSql))
                 {
+                    DataTable?.Clear();
+                    IsLoading = true;
                     BackgroundWorker backgroundWorker = new BackgroundWorker();
                     backgroundWorker.DoWork += (object sender, DoWorkEventArgs e) =>
                     {
                         try
                         {
-                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
-                            IsLoading = true;
                             //以下代码是执行后台操作的地方
                             DataTable tableTemp = DataRequest.Query(progress, SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
                             e.Result = tableTemp;
@@ -312,9 +311,9 @@ namespace SYS.ViewModels
             string andSql = string.Format("where o.id={0}",id);
             string sql = string.Format(BaseSql, andSql);
             DataTable rowTable = DataTable.Clone();
-            // Reloads the edited record with IsSelectedDefaultTrue, so it comes back ticked. The
+            // Reloads the edited record with IsSelectedDefaultFalse, so it comes back unticked. The
             // Clone result on the line above is replaced and never used.
-            rowTable = Core.Proxy.DataRequest.Query(sql, SYS.Utils.DataColumnUtils.IsSelectedDefaultTrue);
+            rowTable = Core.Proxy.DataRequest.Query(sql, SYS.Utils.DataColumnUtils.IsSelectedDefaultFalse);
             var rowItem = rowTable?.Rows[0];
             var rows = DataTable.Select(string.Format("[ID] = {0}", id)).ToList();
             rows.ForEach(r =>
