@@ -188,10 +188,10 @@ namespace Primary.ViewModels.FM
                 // ORDER BY is appended last so that it follows every optional condition.
                 sqlWhere += " order by spb.id desc";
 
-                // Oracle evaluates rownum in the WHERE clause before ORDER BY, so the limit
-                // selects 100 matching rows first, and those rows are then sorted by id.
+                // The limit is applied outside the ordered query, so it keeps the 100 rows with
+                // the highest ids.
                 string sql = string.Format(@"
-                                select spb.id,
+                                select * from (select spb.id,
                                        spb.service_provider_id,
                                        sp.name as service_provider_name,
                                        spb.bill_num,
@@ -206,11 +206,12 @@ namespace Primary.ViewModels.FM
                                        left join t_service_provider sp
                                             on sp.id = spb.service_provider_id
                                        where 1=1
-                                    and rownum<=100 {0}
+                                    {0}) where rownum<=100
                                     ", sqlWhere);
                 if (!string.IsNullOrEmpty(sql))
                 {
 
+                    DataTable?.Clear();
                     BackgroundWorker worker = new BackgroundWorker();
                     // DoWork runs on a pool thread. The table is passed to the UI side only
                     // through e.Result.
@@ -218,7 +219,6 @@ namespace Primary.ViewModels.FM
                     {
                         try
                         {
-                            Application.Current.Dispatcher.Invoke(new Action(() => DataTable?.Clear()));
                             IsLoading = true;
                             DataTable dt = DataRequest.Query(sql, parameters.ToArray(), Utils.DataColumnUtils.IsSelectedDefaultFalse, true);//转换datatable
                             e.Result = dt;
