@@ -216,7 +216,7 @@ namespace Primary.ViewModels.LC
                        t.description,
                        t.price_id,
                        t2.code,
-                       (case t2.id when null then 0 else 1 end) as is_valid,
+                       (case when t2.id is null then 0 else 1 end) as is_valid,
                                    (case
                                      when t.discount is null or t.discount = 0 then
                                       null
@@ -229,8 +229,8 @@ namespace Primary.ViewModels.LC
                  where t.price_id = ?";
 
             // The same query runs twice so that Data and SaveData are two separate tables. Edits
-            // and filtering act on Data, and SaveData keeps the rows as loaded so that Search can
-            // go back to them.
+            // act on Data, and SaveData keeps the rows as loaded so that Search filters them and
+            // can go back to them.
             Data = DataRequest.Query(sql, new object[] { Id },DataColumnUtils.IsSelectedDefaultFalse, true);
             SaveData = DataRequest.Query(sql, new object[] { Id }, DataColumnUtils.IsSelectedDefaultFalse, true);
         }
@@ -246,10 +246,10 @@ namespace Primary.ViewModels.LC
                 var newDatatale = new DataTable();
                 // Clone copies only the columns. Matching rows are added as value copies, so edits
                 // in a filtered view stay in that new table.
-                newDatatale = Data.Clone();
+                newDatatale = SaveData.Clone();
                 // NAME is matched against the term as typed, and CODE against its trimmed
                 // upper-case form. For "abc " the CODE match uses "ABC".
-                var varlist = Data.AsEnumerable().Where(a => a["NAME"].ToString().Contains(str) || a["CODE"].ToString().Contains(str.ToUpper().Trim()));
+                var varlist = SaveData.AsEnumerable().Where(a => a["NAME"].ToString().Contains(str) || a["CODE"].ToString().Contains(str.ToUpper().Trim()));
                 foreach (var item in varlist)
                 {
                     newDatatale.Rows.Add(item.ItemArray);
@@ -400,15 +400,15 @@ namespace Primary.ViewModels.LC
         /// </summary>
         public void Import()
         {
-            // The grid is emptied before the file dialog opens, so cancelling the dialog still
-            // leaves Data empty.
-            Data.Rows.Clear();
+            // The grid is emptied only after a file is chosen, so cancelling the dialog leaves
+            // Data as it was.
             string warn = string.Empty;
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Filter = "Excel文件|*.xls;*.xlsx";
             bool? result = dialog.ShowDialog();
             if (result == true)
             {
+                Data.Rows.Clear();
                 // Keys are the localized header texts of the spreadsheet. Two headers that
                 // translate to the same text would make Add throw, because dictionary keys must be
                 // unique.
