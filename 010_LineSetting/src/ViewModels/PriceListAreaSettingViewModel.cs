@@ -174,7 +174,7 @@ namespace LineSetting.ViewModels
                         t.LENGTH_LIMIT,
                         t.VOLUME_LIMIT,
                         t.DESCRIPTION,
-                        (case t2.id when null then 0 else 1 end) as is_valid
+                        (case when t2.id is null then 0 else 1 end) as is_valid
                         FROM       t_area t
                   left join t_des t2
                     on t.name = t2.name
