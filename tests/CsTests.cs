@@ -74,6 +74,31 @@ namespace Tests
         }
 
         [Fact]
+        public void OrderTrackFilterNarrowsTheSuggestionsByNameOrCode()
+        {
+            var vm = Bare("Primary.ViewModels.OrderTrackManagementViewModel");
+            var tracks = new DataTable();
+            tracks.Columns.Add("NAME");
+            tracks.Columns.Add("CODE");
+            tracks.Rows.Add("到达中转站", "ARRIVE");
+            tracks.Rows.Add("派送中", "DELIVER");
+            tracks.Rows.Add("已签收", "SIGNED");
+            Set(vm, "SaveTrack", tracks);
+            Set(vm, "DataTrack", tracks);
+
+            Set(vm, "TrackName", "派送");
+            Call(vm, "SelectTrack");
+            var shown = ((DataTable)Get(vm, "DataTrack")).AsEnumerable().Select(r => r["NAME"]).ToList();
+            Assert.Equal(new object[] { "派送中" }, shown);
+
+            Set(vm, "TrackName", "sign");
+            Call(vm, "SelectTrack");
+            shown = ((DataTable)Get(vm, "DataTrack")).AsEnumerable().Select(r => r["NAME"]).ToList();
+            Assert.Equal(new object[] { "已签收" }, shown);
+            Assert.Equal(3, tracks.Rows.Count);
+        }
+
+        [Fact]
         public void PreRecordDeleteLineRemovesOnlyTheTickedCargoLines()
         {
             var vm = Bare("Primary.ViewModels.PreRecordEditViewModel");
