@@ -196,15 +196,15 @@ namespace SYS.ViewModels
                                             ) where rownum<=5000",sqlwhere);
                 if (!string.IsNullOrEmpty(sql))
                 {
+                    this.DataTable?.Clear();
+                    this.IsLoading = true;
                     BackgroundWorker worker = new BackgroundWorker();
-                    // DoWork runs on a worker thread. It clears the bound table on the UI thread,
-                    // sets IsLoading from the worker, and a query error is shown from there too.
+                    // DoWork runs on a worker thread. The bound table is cleared and IsLoading set
+                    // before it starts; a query error is shown from that thread.
                     worker.DoWork += delegate (object sender, DoWorkEventArgs e)
                     {
                         try
                         {
-                            Application.Current.Dispatcher.Invoke(new Action(() => this.DataTable?.Clear()));
-                            this.IsLoading = true;
                             DataTable dt = Core.Proxy.DataRequest.Query(sql, parameters, DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dt;
                         }
@@ -248,13 +248,13 @@ namespace SYS.ViewModels
                 string sql = string.Format(BaseSql, sqlwhere);
                 if (!string.IsNullOrEmpty(sql))
                 {
+                    this.DataTable?.Clear();
+                    this.IsLoading = true;
                     BackgroundWorker worker = new BackgroundWorker();
                     worker.DoWork += delegate (object sender, DoWorkEventArgs e)
                     {
                         try
                         {
-                            Application.Current.Dispatcher.Invoke(new Action(() => this.DataTable?.Clear()));
-                            this.IsLoading = true;
                             // New rows get IsSelected defaulting to false, so Delete sees nothing
                             // selected until the user ticks rows.
                             DataTable dt = Core.Proxy.DataRequest.Query(sql, parameters.ToArray(), DataColumnUtils.IsSelectedDefaultFalse, true);
@@ -419,8 +419,8 @@ namespace SYS.ViewModels
             string sqlwhere = string.Format("and s.id={0}", id);
             var sql = string.Format(BaseSql, sqlwhere);
             var dt = this.DataTable.Clone();
-            // The refetched row gets IsSelected defaulting to true, so an edited row comes back
-            // ticked.
+            // The refetched row gets IsSelected defaulting to true; the row's own IsSelected is
+            // put back below.
             dt = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
             var dRow = dt?.Rows[0];
             // Assigning ItemArray copies the values by column position. This relies on the refetch
@@ -428,7 +428,12 @@ namespace SYS.ViewModels
             // BaseSql.
             this.DataTable.Select(string.Format("[ID] = {0}", id))
                 .ToList()
-                .ForEach(r => r.ItemArray = dRow.ItemArray);
+                .ForEach(r =>
+                {
+                    object selected = r["IsSelected"];
+                    r.ItemArray = dRow.ItemArray;
+                    r["IsSelected"] = selected;
+                });
         }
     }
 }
