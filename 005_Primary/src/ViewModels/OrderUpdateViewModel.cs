@@ -880,6 +880,7 @@ namespace Primary.ViewModels
                         catch (Exception ex)
                         {
                             MessageBox.Show(ex.ToString());
+                            index++;
                         }
                     }
                     rowIndex++;
