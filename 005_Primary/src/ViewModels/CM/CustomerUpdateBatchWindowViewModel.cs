@@ -149,6 +149,7 @@ namespace Primary.ViewModels.CM
                         catch (Exception e)
                         {
                             MessageBox.Show(e.ToString());
+                            k++;
                         }
                     }
                     index++;
