@@ -349,7 +349,7 @@ namespace Primary.ViewModels.LC
                                 c_index++;
                             }
                             catch (Exception ex)
-                            { }
+                            { c_index++; }
                         }
                         start_row_index++;
                     }
