@@ -339,8 +339,8 @@ namespace Primary.ViewModels.LC
                         }
                         Id = Converter.Convert<int?>(DataList.Rows[0]["ID"].ToString());
                         TatalAmount = Converter.Convert<double?>(DataList.Rows[0]["AMOUNT"].ToString());
-                        // PaymentDate is filled from create_date, not transfer_date.
-                        PaymentDate = Converter.Convert<DateTime?>(DataList.Rows[0]["CREATE_DATE"].ToString());
+                        // PaymentDate is filled from transfer_date, not create_date.
+                        PaymentDate = Converter.Convert<DateTime?>(DataList.Rows[0]["TRANSFER_DATE"].ToString());
                         PaymentAccountName = Converter.Convert<string>(DataList.Rows[0]["SYSTEM_ACCOUNT"].ToString());
                         ReferenceNo = Converter.Convert<string>(DataList.Rows[0]["REFERENCE_NO"].ToString());
                         Payer = Converter.Convert<string>(DataList.Rows[0]["CREATE_USER"]);
