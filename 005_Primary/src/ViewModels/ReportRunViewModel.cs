@@ -14,6 +14,7 @@ using System.Data;
 using System.Linq;
 using System.Speech.Synthesis;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -354,8 +355,8 @@ namespace Primary.ViewModels
 
                 if (!string.IsNullOrEmpty(item.Variable))
                 {
-                    sql = sql.Replace("@" + item.Variable + ".length", length.ToString());
-                    sql = sql.Replace("@" + item.Variable, variableValue);
+                    sql = Regex.Replace(sql, "@" + Regex.Escape(item.Variable) + @"\.length(?!\w)", m => length.ToString());
+                    sql = Regex.Replace(sql, "@" + Regex.Escape(item.Variable) + @"(?!\w)", m => variableValue);
                 }
 
             }
@@ -408,7 +409,7 @@ namespace Primary.ViewModels
                     {
                         headers.Add(new ExcelGridTextColumn(ReportResult.Columns[i].ToString(), ReportResult.Columns[i].ToString()));
                     }
-                    ExportUtils.ToExcel(ReportResult, headers, SelectedItem.Name);
+                    ExportUtils.ToExcel(ReportResult, headers, SelectedItem?.Name);
                 }
                 else
                 {
@@ -432,7 +433,7 @@ namespace Primary.ViewModels
                     {
                         headers.Add(new ExcelGridTextColumn(ReportResult.Columns[i].ToString(), ReportResult.Columns[i].ToString()));
                     }
-                    ExportUtils.ToCSV(ReportResult, SelectedItem.Name);
+                    ExportUtils.ToCSV(ReportResult, SelectedItem?.Name);
                 }
                 else
                 {
@@ -490,7 +491,12 @@ namespace Primary.ViewModels
                     }
                     foreach (DataRow r in table.Rows)
                     {
-                        dictionary.Add(Converter.Convert<string>(r["VALUE"]), Converter.Convert<string>(r["NAME"]));
+                        var dictionaryKey = Converter.Convert<string>(r["VALUE"]);
+                        if (dictionaryKey == null || dictionary.ContainsKey(dictionaryKey))
+                        {
+                            continue;
+                        }
+                        dictionary.Add(dictionaryKey, Converter.Convert<string>(r["NAME"]));
                     }
 
                     variable1.InputDictionary = dictionary;
