@@ -396,7 +396,7 @@ namespace Primary.ViewModels.CS
                 }
                 if (PickUpBeginDate.HasValue)
                 {
-                    strBuffer += string.Format("AND P.PICKUP_DATE >= to_date('{0}','YYYY-MM-DD HH24:MI:SS') ", PickUpBeginDate.ToString());
+                    strBuffer += string.Format("AND P.PICKUP_DATE >= to_date('{0}','YYYY-MM-DD HH24:MI:SS') ", PickUpBeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
 
                 }
                 if (PickUpEndDate.HasValue)
@@ -405,7 +405,7 @@ namespace Primary.ViewModels.CS
                     string endDate;
                     DateTime datetime = DateTime.Parse(beginDate);
                     datetime = datetime.AddDays(1);
-                    endDate = datetime.ToString("yyyy-MM-dd HH:mm:ss");
+                    endDate = datetime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     strBuffer += string.Format("AND P.PICKUP_DATE <= to_date('{0}','YYYY-MM-DD HH24:MI:SS') ", endDate);
 
                 }
