@@ -610,15 +610,15 @@ namespace Primary.ViewModels.Customer
                 if (StartTime.HasValue)
                 {
                     // Creation dates are truncated to the day. The start bound is inclusive and
-                    // the end bound exclusive, and both are sent as DateTime text in the current
-                    // culture's format.
-                    var starttime = StartTime.ToString();
+                    // the end bound exclusive, and both are sent as invariant yyyy-MM-dd HH:mm:ss
+                    // text.
+                    var starttime = StartTime.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(starttime);
                     wherecondition += "  and trunc(t.create_date)>=to_date(?,'yyyy-MM-dd  HH24:MI:SS') ";
                 }
                 if (EndTime.HasValue)
                 {
-                    var endtime = EndTime.ToString();
+                    var endtime = EndTime.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endtime);
                     wherecondition += " and trunc(t.create_date)< to_date(?,'yyyy-MM-dd  HH24:MI:SS') ";
                 }
