@@ -199,13 +199,13 @@ namespace Primary.ViewModels.FM
 
                 if (this.BeginDate != null)
                 {
-                    where += $"AND trunc(T.CREATE_DATE) >= to_date('{this.BeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss")}','YYYY-MM-DD HH24:MI:SS') ";
+                    where += $"AND trunc(T.CREATE_DATE) >= to_date('{this.BeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}','YYYY-MM-DD HH24:MI:SS') ";
                 }
 
                 if (this.EndDate != null)
                 {
                     string date = EndDate.ToString();
-                    var endDate = DateTime.Parse(date).AddDays(1).ToString("yyyy-MM-dd HH:mm:ss");
+                    var endDate = DateTime.Parse(date).AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     where += $"AND trunc(T.CREATE_DATE) <= to_date('{endDate}','YYYY-MM-DD HH24:MI:SS') ";
                 }
 
