@@ -1683,13 +1683,13 @@ namespace Primary.ViewModels.Finance
                 {
                     if (BeginDate != null)
                     {
-                        parameters.Add(BeginDate);
+                        parameters.Add(BeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                         sql += "  and trunc(ot.STORAGE_DATE)>=to_date(?,'yyyy-MM-dd  HH24:MI:SS') ";
                     }
                     if (EndDate != null)
                     {
                         DateTime date = DateTime.Parse(EndDate.ToString()).AddDays(1);
-                        parameters.Add(date);
+                        parameters.Add(date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                         sql += " and trunc(ot.STORAGE_DATE)< to_date(?,'yyyy-MM-dd  HH24:MI:SS') ";
                     }
                 }
