@@ -175,13 +175,13 @@ namespace Primary.ViewModels.FinanceManage
                 }
                 if (BeginDate.HasValue)
                 {
-                    strWhere += $@"AND trunc(t.create_date) >= to_date('{BeginDate.ToString()}','YYYY-MM-DD HH24:MI:SS') ";
+                    strWhere += $@"AND trunc(t.create_date) >= to_date('{BeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)}','YYYY-MM-DD HH24:MI:SS') ";
                 }
                 if (EndDate.HasValue)
                 {
                     var endDatet = DateTime.Parse(EndDate.ToString());
                     endDatet = endDatet.AddDays(1);
-                    var endDate = endDatet.ToString("yyyy-MM-dd HH:mm:ss");
+                    var endDate = endDatet.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     strWhere += $@"AND trunc(t.create_date) <= to_date('{endDate}','YYYY-MM-DD HH24:MI:SS') ";
                 }
                 strWhere += $@"  order by t.waybill_num ";
