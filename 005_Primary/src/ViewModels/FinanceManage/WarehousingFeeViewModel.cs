@@ -125,13 +125,13 @@ namespace Primary.ViewModels.FinanceManage
                 }
                 if (BeginDate.HasValue)
                 {
-                    sqlWhere += string.Format("AND trunc(t.warehousing_date) >= to_date('{0}','YYYY-MM-DD HH24:MI:SS') ", BeginDate.ToString());
+                    sqlWhere += string.Format("AND trunc(t.warehousing_date) >= to_date('{0}','YYYY-MM-DD HH24:MI:SS') ", BeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 }
                 if (EndDate.HasValue)
                 {
                     var end = DateTime.Parse(EndDate.ToString());
                     end = end.AddDays(1);
-                    string endTime = end.ToString("yyyy-MM-dd HH:mm:ss");
+                    string endTime = end.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     sqlWhere += string.Format("AND trunc(t.warehousing_date) <= to_date('{0}','YYYY-MM-DD HH24:MI:SS') ", endTime);
                 }
                 if (PaymentStatus.HasValue)
