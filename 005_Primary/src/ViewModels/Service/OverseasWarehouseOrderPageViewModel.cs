@@ -1116,10 +1116,9 @@ namespace Primary.ViewModels.service
                 //入库时间查询
                 if (CheckInBeginDate != null)
                 {
-                    // DateTime.ToString uses the current culture's format. The SQL parses it as
-                    // 'YYYY-MM-DD HH24:MI:SS', so a culture with a different date layout will not
-                    // parse.
-                    string beginDate = CheckInBeginDate.ToString();
+                    // The dates are written in the 'YYYY-MM-DD HH24:MI:SS' layout that the SQL
+                    // parses, whatever the current culture is.
+                    string beginDate = CheckInBeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDate);
                     // trunc drops the time of day on the stored date, so both bounds are inclusive
                     // whole days.
@@ -1127,20 +1126,20 @@ namespace Primary.ViewModels.service
                 }
                 if (CheckInEndDate != null)
                 {
-                    string endDate = CheckInEndDate.ToString();
+                    string endDate = CheckInEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDate);
                     sqlArgs += " and trunc(o.STORAGE_DATE) <= to_date(?,'YYYY-MM-DD HH24:MI:SS') ";
                 }
                 //出库时间查询
                 if (CheckOutBeginDate != null)
                 {
-                    string beginDate = CheckOutBeginDate.ToString();
+                    string beginDate = CheckOutBeginDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(beginDate);
                     sqlArgs += " and trunc(o.out_date) >= to_date(?,'yyyy-mm-dd hh24:mi:ss') ";
                 }
                 if (CheckOutEndDate != null)
                 {
-                    string endDate = CheckOutEndDate.ToString();
+                    string endDate = CheckOutEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     parameters.Add(endDate);
                     sqlArgs += " and trunc(o.out_date) <= to_date(?,'YYYY-MM-DD HH24:MI:SS') ";
                 }
