@@ -2325,7 +2325,7 @@ namespace Primary.ViewModels.CS
             // window arguments passed to ConvertSql.
             var sql = SqlUtils.ConvertSql(string.Format(BaseSql, parms), 10, 0);
             DataTable table = DataTable.Clone();
-            table = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            table = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
             // If the order is no longer returned, Rows[0] throws, which Update does not catch.
             var dRow = table?.Rows[0];
 
