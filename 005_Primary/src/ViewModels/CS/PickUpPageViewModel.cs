@@ -550,7 +550,7 @@ namespace Primary.ViewModels.CS
 
             string WithPagination = SqlUtils.ConvertSql(sql, 10, 0);
 
-            DataTable dt = DataRequest.Query(WithPagination, DataColumnUtils.IsSelectedDefaultTrue, true);
+            DataTable dt = DataRequest.Query(WithPagination, DataColumnUtils.IsSelectedDefaultFalse, true);
 
             DataRow dRow = dt?.Rows[0];
             var list = this.DataTable.Select(String.Format("[ID] = {0}", id)).ToList();
