@@ -775,7 +775,7 @@ namespace Primary.ViewModels.Customer
             // copied into the grid row column by column name: this query has no auth_id column,
             // unlike the main query, and its RN is not the row's place in the list, so it is kept.
             var dataTable = DataTable.Clone();
-            dataTable = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            dataTable = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
             // If the query returns nothing, Rows[0] throws. If it returns null, dataRow is null
             // and the copy below throws.
             var dataRow = dataTable?.Rows[0];
