@@ -395,7 +395,7 @@ namespace Primary.ViewModels.CustomerManage
                                         on t.client_id = c.id where t.client_id={0}", id);
             var dt = DataTable.Clone();
             dt = Core.Proxy.DataRequest.Query(sql,
-            DataColumnUtils.IsSelectedDefaultTrue, true);
+            DataColumnUtils.IsSelectedDefaultFalse, true);
             var temp = dt?.Rows[0];
             DataTable.Select(string.Format("[CLIENT_ID] = {0}",id)).ToList().ForEach(r => r.ItemArray = temp.ItemArray);
         }
