@@ -1242,8 +1242,8 @@ m.TRACKING_NETWORK
             // Row values are overwritten in place for every row with this ID, so the grid keeps
             // its position and the other rows.
             var dataList = DataList.Clone();
-            // IsSelectedDefaultTrue keeps the edited row marked as selected after the refresh.
-            dataList = DataRequest.Query(QuerySql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            // IsSelectedDefaultFalse brings the edited row back unticked after the refresh.
+            dataList = DataRequest.Query(QuerySql, DataColumnUtils.IsSelectedDefaultFalse, true);
             DataRow dRow = dataList?.Rows[0];
             DataList.Select(string.Format("[ID] = {0}", id)).ToList().ForEach(r =>
             {
