@@ -322,7 +322,7 @@ namespace Primary.ViewModels
             var clauses = string.Format("where t.id={0}", id);
             var sql = string.Format(BaseSql, clauses);
             var table = DataTable.Clone();
-            table = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            table = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
             var row = table?.Rows[0];
 
             foreach (DataRow r in DataTable.Rows)
