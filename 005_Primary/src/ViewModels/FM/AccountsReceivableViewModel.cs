@@ -189,7 +189,7 @@ namespace Primary.ViewModels.FM
             var sql = string.Format("select * from t_fund_account t where t.id={0}", id);
 
             DataTable newTable = DataTable.Clone();
-            newTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            newTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
             DataRow newRow = newTable?.Rows[0];
             DataTable.Select(string.Format("[ID] = {0}", id)).ToList().ForEach(r =>
             {
