@@ -805,8 +805,8 @@ namespace Primary.ViewModels.FM
 
                 DataTable dataTable = DataTable.Clone();
                 // This replaces the cloned table from the line above. The refreshed row arrives
-                // with IsSelected true, so the edited bill shows as ticked.
-                dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+                // with IsSelected false, so the edited bill shows unticked.
+                dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
                 // The refresh expects the query to return at least one row for this id.
                 DataRow row = dataTable?.Rows[0];
                 // Assigning ItemArray overwrites every column of each matching row, including
