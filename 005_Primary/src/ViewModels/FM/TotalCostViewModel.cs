@@ -311,7 +311,7 @@ namespace Primary.ViewModels.FM
             string search = string.Format("and t.id={0}", id);
             string sql = string.Format(BaseSql, search);
             DataTable dt = DataTable.Clone();
-            dt = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            dt = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
             var returnData = dt?.Rows[0];
             DataTable.Select(string.Format("[ID] = {0}", id)).ToList().ForEach(r =>
             {
