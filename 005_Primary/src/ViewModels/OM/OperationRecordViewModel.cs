@@ -433,8 +433,8 @@ namespace Primary.ViewModels.OM
             var sql = string.Format(BaseSql, where);
             var dt = DataTable.Clone();
             // Assigning the query result replaces the clone. The refetched row comes back with
-            // IsSelected set to true.
-            dt = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            // IsSelected set to false.
+            dt = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
             if (dt.Rows.Count > 0)
             {
                 var dRow = dt?.Rows[0];
