@@ -1298,8 +1298,8 @@ namespace Primary.ViewModels
             var finalSql = string.Format(@"and t.id={0}", id);
             var sql = SqlUtils.ConvertSql(string.Format(BaseSql, finalSql), 10, 0);
             var dataTable = DataTable.Clone();
-            // IsSelectedDefaultTrue means the refreshed row comes back ticked.
-            dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            // IsSelectedDefaultFalse means the refreshed row comes back unticked.
+            dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
             var dRow = dataTable?.Rows[0];
             // Rows are matched by ID and overwritten with ItemArray, so the column order of this
             // query must match the loaded table.
