@@ -206,7 +206,7 @@ namespace Primary.ViewModels.FM
                 {
                     string date = EndDate.ToString();
                     var endDate = DateTime.Parse(date).AddDays(1).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                    where += $"AND trunc(T.CREATE_DATE) <= to_date('{endDate}','YYYY-MM-DD HH24:MI:SS') ";
+                    where += $"AND trunc(T.CREATE_DATE) < to_date('{endDate}','YYYY-MM-DD HH24:MI:SS') ";
                 }
 
                 if (!string.IsNullOrEmpty(this.DocNum))
