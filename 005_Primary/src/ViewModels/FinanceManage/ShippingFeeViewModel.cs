@@ -182,7 +182,7 @@ namespace Primary.ViewModels.FinanceManage
                     var endDatet = DateTime.Parse(EndDate.ToString());
                     endDatet = endDatet.AddDays(1);
                     var endDate = endDatet.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                    strWhere += $@"AND trunc(t.create_date) <= to_date('{endDate}','YYYY-MM-DD HH24:MI:SS') ";
+                    strWhere += $@"AND trunc(t.create_date) < to_date('{endDate}','YYYY-MM-DD HH24:MI:SS') ";
                 }
                 strWhere += $@"  order by t.waybill_num ";
                 string sql = $@" 
