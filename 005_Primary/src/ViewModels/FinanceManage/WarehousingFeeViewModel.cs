@@ -132,7 +132,7 @@ namespace Primary.ViewModels.FinanceManage
                     var end = DateTime.Parse(EndDate.ToString());
                     end = end.AddDays(1);
                     string endTime = end.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                    sqlWhere += string.Format("AND trunc(t.warehousing_date) <= to_date('{0}','YYYY-MM-DD HH24:MI:SS') ", endTime);
+                    sqlWhere += string.Format("AND trunc(t.warehousing_date) < to_date('{0}','YYYY-MM-DD HH24:MI:SS') ", endTime);
                 }
                 if (PaymentStatus.HasValue)
                 {
