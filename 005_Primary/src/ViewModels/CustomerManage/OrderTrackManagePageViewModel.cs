@@ -1120,7 +1120,7 @@ m.TRACKING_NETWORK
         {
             if (aOperType.Equals("Detail"))
             {
-                // Exactly one row must be ticked. The window receives Row, the grid's current row.
+                // Exactly one row must be ticked. The window receives that ticked row.
                 var rows = DataList?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
                 if (rows == null || rows.Count != 1)
                 {
@@ -1130,7 +1130,7 @@ m.TRACKING_NETWORK
                 try
                 {
                     var win = new OrderTrackingWindow();
-                    (win.DataContext as OrderTrackingViewModel).ParaRow = Row;
+                    (win.DataContext as OrderTrackingViewModel).ParaRow = DataList.DefaultView.Cast<DataRowView>().First(v => v.Row == rows[0]);
                     win.ShowDialog();
                 }
                 catch (Exception e)
@@ -1150,12 +1150,13 @@ m.TRACKING_NETWORK
                         MessageBox.Show(Language.Get("Lang.OnlyOneCanBeSelected"));
                         return;
                     }
+                    DataRowView checkedRow = DataList.DefaultView.Cast<DataRowView>().First(i => bool.Parse(i["IsSelected"].ToString()));
                     var win = new OutBoundRecordEditWindow();
-                    (win.DataContext as OutboundRecordEditViewModel).Row = Row;
+                    (win.DataContext as OutboundRecordEditViewModel).Row = checkedRow;
                     win.ShowDialog();
                     if (win.DialogResult == true)
                     {
-                        RefreshRow(Converter.Convert<int?>(Row["ID"]));
+                        RefreshRow(Converter.Convert<int?>(checkedRow["ID"]));
                     }
                 }
                 catch (Exception e)
