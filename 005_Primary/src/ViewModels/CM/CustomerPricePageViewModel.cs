@@ -242,11 +242,11 @@ namespace Primary.ViewModels.CM
                 }
                 try
                 {
-                    // The client is read from the current row (Row), not from the checked row, so
-                    // the two can differ if the user moved the cursor.
+                    // The client is read from the checked row.
+                    var checkedRow = DataList.AsEnumerable().First(i => bool.Parse(i["IsSelected"].ToString()));
                     var detWin = new CustomerPriceDetailWindow();
-                    (detWin.DataContext as CustomerPriceDetailWindowViewModel).ClientId = Core.Proxy.Converter.Convert<int?>(Row["CLIENT_ID"]);
-                    (detWin.DataContext as CustomerPriceDetailWindowViewModel).ClientName =Core.Proxy.Converter.Convert<string>(Row["CLIENT_NAME"]);
+                    (detWin.DataContext as CustomerPriceDetailWindowViewModel).ClientId = Core.Proxy.Converter.Convert<int?>(checkedRow["CLIENT_ID"]);
+                    (detWin.DataContext as CustomerPriceDetailWindowViewModel).ClientName =Core.Proxy.Converter.Convert<string>(checkedRow["CLIENT_NAME"]);
                     detWin.ShowDialog();
                     var result = detWin.DialogResult;
                     if (result == true)
