@@ -1159,15 +1159,16 @@ namespace Primary.ViewModels.FM
         {
             try
             {
-                // Only the first checked bill is extended, but paid status and date and memo are
-                // read from the current Row, which may not be that bill.
+                // Only the first checked bill is extended; its paid status, date and memo are
+                // read from that checked row.
                 var list = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["BILL_ID"].ToString())?.ToList();
                 if (list.Count == 0)
                 {
                     MessageBox.Show(Language.Get("Lang.PleaseCheckTheData"));
                     return;
                 }
-                if (Row["PAYMENT_STATUS"].Convert<int?>() == 1)
+                var checkedRow = DataList.AsEnumerable().First(i => bool.Parse(i["IsSelected"].ToString()));
+                if (checkedRow["PAYMENT_STATUS"].Convert<int?>() == 1)
                 {
                     MessageBox.Show(Language.Get("Lang.BillPaid"));
                     return;
@@ -1176,8 +1177,8 @@ namespace Primary.ViewModels.FM
                 string billId = "";
                 billId = list[0].ToString();
                 (win.DataContext as ChangePeriodWindowViewModel).BillId = billId;
-                (win.DataContext as ChangePeriodWindowViewModel).BillDate = Row["BILL_DATE"].Convert<DateTime?>();
-                (win.DataContext as ChangePeriodWindowViewModel).Memo = Row["MEMO"].Convert<string>();
+                (win.DataContext as ChangePeriodWindowViewModel).BillDate = checkedRow["BILL_DATE"].Convert<DateTime?>();
+                (win.DataContext as ChangePeriodWindowViewModel).Memo = checkedRow["MEMO"].Convert<string>();
                 var sql = @"select t.bill_date,
                                                        t.modify_user,
                                                        t.modify_date,
@@ -1348,7 +1349,7 @@ namespace Primary.ViewModels.FM
                 string billId = "";
                 billId = list[0].ToString();
                 (win.DataContext as UpdateMemoViewModel).BillId = billId;
-                (win.DataContext as UpdateMemoViewModel).Memo = Row["MEMO"].Convert<string>();
+                (win.DataContext as UpdateMemoViewModel).Memo = DataList.AsEnumerable().First(i => bool.Parse(i["IsSelected"].ToString()))["MEMO"].Convert<string>();
                 var result = win.ShowDialog();
                 if (result == true)
                 {
