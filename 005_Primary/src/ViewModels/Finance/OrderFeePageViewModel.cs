@@ -1464,7 +1464,8 @@ namespace Primary.ViewModels.Finance
                     return;
                 }
                 //判断账单状态
-                if (Converter.Convert<int?>(Row["IS_PAYMENT_COMPLETED"]) == 1)
+                var checkedRows = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
+                if (Converter.Convert<int?>(checkedRows[0]["IS_PAYMENT_COMPLETED"]) == 1)
                 {
                     MessageBox.Show(Language.Get("Lang.BillPaid"));
                     return;
@@ -1481,8 +1482,8 @@ namespace Primary.ViewModels.Finance
                 }
 
                 (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).OrderId = OrderId;
-                (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).BillDate = Converter.Convert<DateTime?>(Row["BILL_DATE"]);
-                (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).Memo = Converter.Convert<string>(Row["MEMO"]);
+                (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).BillDate = Converter.Convert<DateTime?>(checkedRows[0]["BILL_DATE"]);
+                (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).Memo = Converter.Convert<string>(checkedRows[0]["MEMO"]);
                 // Reads type 1 processing records for the ID text as the change history. With
                 // three or more records, the window's VisilLog is collapsed.
                 DataTable dt = DataRequest.Query("select t.bill_date,\r\n                                                       t.modify_user,\r\n                                                       t.modify_date,\r\n                                                       t.memo from T_CLIENT_BILL_PROCESSING t where t.type=1 and t.order_id=?", new object[] { OrderId }, new DataColumn[] { DataColumnUtils.IsSelectedDefaultFalse });
