@@ -495,7 +495,7 @@ namespace Primary.ViewModels.FinanceManage
                             if (res.Status == "success")
                             {
                                 Toast.Show(Language.Get("Lang.DeleteSuccess"));
-                                this.ItemData.Rows.Remove(Row.Row);//刷新
+                                this.ItemData.AsEnumerable().Where(i => Boolean.Parse(i["IsSelected"].ToString())).ToList().ForEach(r => this.ItemData.Rows.Remove(r));//刷新
 
                             }
                             else
