@@ -167,7 +167,7 @@ namespace Primary.ViewModels.LineChinel
                     return;
                 }
 
-                int? id = Converter.Convert<int?>(Row["ID"]);
+                int? id = Converter.Convert<int?>(lstSelIds[0]);
                 var editWin = new DestinationEditWindow();
                 (editWin.DataContext as DestinationEditViewModel).Id = id;
                 editWin.ShowDialog();
