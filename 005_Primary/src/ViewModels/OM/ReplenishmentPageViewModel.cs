@@ -659,9 +659,8 @@ namespace Primary.ViewModels.OM
             if (aOperType.Equals("Mod"))
             {
                 DataTable search = DataList;
-                // Editing needs exactly one checked row, yet the dialog is given Row, the grid's
-                // current row, which can differ from the checked one; the refresh after saving
-                // uses the checked ID.
+                // Editing needs exactly one checked row. The dialog is given that checked row, and
+                // the refresh after saving uses its ID.
                 List<string> rows = search?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["ID"].ToString()).ToList();
                 if (rows == null || rows.Count != 1)
                 {
@@ -672,7 +671,7 @@ namespace Primary.ViewModels.OM
                 try
                 {
                     ReplenishmentAddWindow form = new ReplenishmentAddWindow();
-                    (form.DataContext as ReplenishmentAddWindowViewModel).Row = Row.Row;
+                    (form.DataContext as ReplenishmentAddWindowViewModel).Row = search.AsEnumerable().First(i => bool.Parse(i["IsSelected"].ToString()));
                     (form.DataContext as ReplenishmentAddWindowViewModel).OperType = "Mod";
                     form.ShowDialog();
                     bool? result = form.DialogResult;
