@@ -665,7 +665,7 @@ namespace LineSetting.ViewModels
                 }
                 AddCostWindow add = new AddCostWindow();
                 (add.DataContext as AddCostViewModel).ServeTypeId = Converter.Convert<int?>(Row["ID"]);
-                (add.DataContext as AddCostViewModel).CostId = Converter.Convert<int?>(CostRow["ID"]);
+                (add.DataContext as AddCostViewModel).CostId = Converter.Convert<int?>(list[0]["ID"]);
                 (add.DataContext as AddCostViewModel).OperType = "Mod";
                 add.ShowDialog();
                 bool? dialogResult = add.DialogResult;
