@@ -17,12 +17,12 @@ namespace SYS.Ext
                 new FrameworkPropertyMetadata(false, new PropertyChangedCallback(OnChanged)));
         public static string GetIsSync(DependencyObject obj)
         {
-            return (string)obj.GetValue(IsSyncProperty);
+            return Convert.ToString(obj.GetValue(IsSyncProperty));
         }
         public static void SetIsSync(DependencyObject obj, string value)
         {
 
-            obj.SetValue(IsSyncProperty, value);
+            obj.SetValue(IsSyncProperty, Convert.ToBoolean(value));
         }
         /// <summary>
         /// Setting the value back to false does not remove a Loaded handler or key binding that was
