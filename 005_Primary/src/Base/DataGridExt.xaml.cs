@@ -198,7 +198,9 @@ namespace  Primary.Base
         public DataGridExt()
         {
             InitializeComponent();
-            if (!DataSql.Equals("")&&!ColumnNames.Equals("")&&!ColumnTexts.Equals(""))
+            this.Loaded += (s, e) =>
+            {
+            if (sql == null && !DataSql.Equals("")&&!ColumnNames.Equals("")&&!ColumnTexts.Equals(""))
             {
 
 
@@ -213,6 +215,7 @@ namespace  Primary.Base
                 }
                 _Init(DataSql, list);
            }
+            };
 
         }
         /// <summary>
