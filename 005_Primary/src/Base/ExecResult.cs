@@ -77,7 +77,7 @@ namespace  Primary.Base
 
         public static ExecResult SetResultError(Object aReturnObject)
         {
-            return new ExecResult(true, aReturnObject, null, null, "");
+            return new ExecResult(false, aReturnObject, null, null, "");
         }
 
         /// <summary>
