@@ -10,7 +10,7 @@ namespace  Primary.Base
         public static bool? AscShowDialog(this Page page)
         {
             var win = new Window();
-            win.DataContext = page;
+            win.Content = page;
             return win.ShowDialog();
         }
     }
@@ -23,9 +23,9 @@ namespace  Primary.Base
 
            
             var load = new LoadingWindow();
-            win.Dispatcher.BeginInvoke((Action)delegate
+            win.Dispatcher.Invoke((Action)delegate
             {              
-                load.ShowDialog();
+                load.Show();
                 result = win.ShowDialog();
                 load.Close();
             });
