@@ -5,7 +5,8 @@ namespace Primary.Converters
 {
     /// <summary>
     /// Inverts a boolean-like value in both directions. Strings "true"/"false" match
-    /// case-insensitively, and 0/1 as int or decimal are accepted too. Anything else gives null.
+    /// case-insensitively, and 0/1 as int or decimal are accepted too. A bool is inverted
+    /// directly. Anything else gives null.
     /// </summary>
     public class ReverseConverter : IValueConverter
     {
@@ -24,7 +25,11 @@ namespace Primary.Converters
                 return null;
             }
 
-            if (value is string)
+            if (value is bool)
+            {
+                _value = (bool)value;
+            }
+            else if (value is string)
             {
                 if ((value as string).ToLower().Equals("true"))
                     _value = true;
@@ -72,7 +77,11 @@ namespace Primary.Converters
                 return null;
             }
 
-            if (value is string)
+            if (value is bool)
+            {
+                _value = (bool)value;
+            }
+            else if (value is string)
             {
                 if ((value as string).ToLower().Equals("true"))
                     _value = true;
