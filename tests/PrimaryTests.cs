@@ -142,4 +142,28 @@ namespace Tests
             Assert.False(" ".IsNull());
         }
     }
+
+    /// <summary>
+    /// The stored key/value settings (Primary.Utils.ConstantCache).
+    /// </summary>
+    public class ConstantCacheTests
+    {
+        [Fact]
+        public void SavingAKeyAgainKeepsTheNewValue()
+        {
+            // SerializeUtils names the file by the MD5 of the type's full name, in the working folder.
+            var hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.Default.GetBytes(typeof(Primary.Models.AppDictionary).FullName));
+            string file = string.Concat(hash.Select(b => b.ToString("x2")));
+            try
+            {
+                Assert.True(ConstantCache.Save("printer", "A"));
+                Assert.True(ConstantCache.Save("printer", "B"));
+                Assert.Equal("B", ConstantCache.Get("printer"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
 }

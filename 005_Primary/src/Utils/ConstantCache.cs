@@ -7,8 +7,8 @@ namespace Primary.Utils
     public class ConstantCache
     {
         /// <summary>
-        /// Read-modify-write of the whole stored AppDictionary. Any exception, including one from
-        /// Add, is swallowed and reported as false.
+        /// Read-modify-write of the whole stored AppDictionary. Any exception is swallowed and
+        /// reported as false.
         /// </summary>
         public static bool Save(string key, object value)
         {
@@ -19,7 +19,7 @@ namespace Primary.Utils
                 // succeeds.
                 if (m == null) m = new AppDictionary();
 
-                m.Setting.Add(key, value);
+                m.Setting[key] = value;
 
                 SerializeUtils.Serialize(m);
 
