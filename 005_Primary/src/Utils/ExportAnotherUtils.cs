@@ -77,8 +77,8 @@ namespace Primary.Utils
                 var saveFileDialog = new SaveFileDialog
                 {
                     FileName = defaultName,
-                    DefaultExt = "xlsx",
-                    Filter = "excel|*.xlsx",
+                    DefaultExt = "csv",
+                    Filter = "csv|*.csv",
                     AddExtension = true,
                     RestoreDirectory = true,
                 };
