@@ -70,7 +70,7 @@ namespace Primary.Utils
                         while (bytesToRead > 0)
                         {
                             // Read may return fewer bytes than requested, so the loop runs until
-                            // the buffer is full or the stream ends.
+                            // the stream ends, growing the buffer whenever it is full.
                             int n = stream.Read(bytes, bytesRead, bytesToRead);
                             if (n == 0)
                             {
@@ -79,6 +79,11 @@ namespace Primary.Utils
 
                             bytesRead += n;
                             bytesToRead -= n;
+                            if (bytesToRead == 0)
+                            {
+                                Array.Resize(ref bytes, bytes.Length * 2);
+                                bytesToRead = bytes.Length - bytesRead;
+                            }
                         }
                         reader.Dispose();
                         stream.Dispose();
