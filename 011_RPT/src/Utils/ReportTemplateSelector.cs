@@ -20,7 +20,7 @@ namespace RPT.Utils
             DataTemplate tpl = null;
             if (var != null && ele != null)
             {
-                tpl = ele.FindResource(var.InputType) as DataTemplate;
+                tpl = ele.TryFindResource(var.InputType) as DataTemplate;
             }
             
             return tpl;
