@@ -283,6 +283,8 @@ namespace Primary.ViewModels.CM
         public void Save()
         {
 
+            var rows = Data.Rows.Cast<DataRow>().ToArray();
+            var copy = Data.Copy();
             var bgWorker = new BackgroundWorker();
             //连接方法
             bgWorker.DoWork += new DoWorkEventHandler((sender, e) =>
@@ -291,15 +293,16 @@ namespace Primary.ViewModels.CM
                 {
 
 
-                    foreach (DataRow row in Data.Rows)
+                    for (int i = 0; i < rows.Length; i++)
                     {
+                        var target = rows[i];
+                        var row = copy.Rows[i];
                         var ClientName = Converter.Convert<string>(row["ClientName"]);
                       
                         int? ClientId = SelectIdByName(ClientName);
                         if (ClientId == null)
                         {
-                            row["RunResult"] = "2";
-                            row["RunResultMsg"] = Language.Get("Lang.Alert.NotExist", Language.Get("Lang.Enum.Source.CLIENT"));
+                            SetRunResult(target, "2", Language.Get("Lang.Alert.NotExist", Language.Get("Lang.Enum.Source.CLIENT")));
 
                             continue;
                             
@@ -332,13 +335,11 @@ namespace Primary.ViewModels.CM
                         var result = DataRequest.Post<int?>("/client/update",jsonData,300000,true);
                         if (result.Status == "success")
                         {
-                            row["RunResult"] = "1";
-                            row["RunResultMsg"] = Language.Get("Lang.RunSuccess");
+                            SetRunResult(target, "1", Language.Get("Lang.RunSuccess"));
                         }
                         else
                         {
-                            row["RunResult"] = "2";
-                            row["RunResultMsg"] = result.Message;
+                            SetRunResult(target, "2", result.Message);
                         }
 
                     }
@@ -355,6 +356,15 @@ namespace Primary.ViewModels.CM
             });
             //开始异步读任务
             bgWorker.RunWorkerAsync();
+        }
+
+        private void SetRunResult(DataRow row, string result, string msg)
+        {
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                row["RunResult"] = result;
+                row["RunResultMsg"] = msg;
+            }));
         }
         /// <summary>
         /// 根据名称查询客户ID
