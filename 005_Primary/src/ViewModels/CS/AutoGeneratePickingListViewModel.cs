@@ -128,8 +128,9 @@ namespace Primary.ViewModels.CS
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(Language.Get("Lang.Fail") + " " + ex.Message);
             }
         }
 
@@ -192,6 +193,11 @@ namespace Primary.ViewModels.CS
                 };
                 worker.RunWorkerCompleted += (sender, e) =>
                 {
+                    if (e.Error != null)
+                    {
+                        MessageBox.Show(e.Error.Message);
+                        return;
+                    }
                     var file = (string)e.Result;
 
                     //声明PdfDocument对象用于加载pdf文档并打印。
