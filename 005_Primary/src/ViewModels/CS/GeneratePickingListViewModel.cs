@@ -77,14 +77,14 @@ namespace Primary.ViewModels.CS
 
         public void Generate(Window win)
         {
+            string message = null;
+            int num = 0;
             try
             {
-                string message = null;
-                int num = 0;
                 // Each pass takes the next Quantity rows, so PickingQuantity batches of Quantity
                 // orders each are created. For example, 25 rows, Quantity "10" and PickingQuantity
                 // "3" give two lists of 10; the third pass finds only 5 rows and stops.
-                // Non-numeric text in either box throws, and the empty catch below swallows it.
+                // Non-numeric text in either box throws, and the catch below reports it.
                 for (int i = 0; i < int.Parse(PickingQuantity); i++)
                 {
 
@@ -153,8 +153,9 @@ namespace Primary.ViewModels.CS
                     MessageBox.Show(message);
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                MessageBox.Show(message + Language.Get("Lang.Fail") + " " + ex.Message);
             }
         }
 
@@ -184,9 +185,9 @@ namespace Primary.ViewModels.CS
                     if (result.Status == "success" && !string.IsNullOrEmpty(result.Data))
                     {
                         string path = System.Environment.CurrentDirectory + "\\DownloadTemplate";
-                        // The name has one-second resolution, so two prints in the same second
-                        // write to the same file.
-                        string pdfName = path + "\\捡货单-" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".pdf";
+                        // The name carries the picking list ID, so prints of different lists in
+                        // the same second write to different files.
+                        string pdfName = path + "\\捡货单-" + id + "-" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".pdf";
                         // Base64 text can arrive with '+' changed to spaces, and
                         // Convert.FromBase64String rejects spaces, so they are turned back before
                         // decoding.
@@ -223,6 +224,11 @@ namespace Primary.ViewModels.CS
                 };
                 worker.RunWorkerCompleted += (sender, e) =>
                 {
+                    if (e.Error != null)
+                    {
+                        MessageBox.Show(Language.Get("Lang.PrintFail") + e.Error.Message);
+                        return;
+                    }
                     string PaperName = (string)e.Result;
                     PdfDocument doc = new PdfDocument();
                     try
