@@ -170,8 +170,7 @@ namespace Primary.ViewModels.CS
                     if (result.Status != "success")
                         hint_ += result.Message;
                 }
-                // On any failure the dialog stays open with no message shown, and the collected
-                // text in hint_ is not displayed.
+                // On any failure the dialog stays open and the collected text in hint_ is shown.
                 if (hint_ == null)
                 {
                     Primary.Utils.Toast.Show(Language.Get("Lang.SaveSuccess"));
@@ -179,9 +178,14 @@ namespace Primary.ViewModels.CS
                     // back to the caller.
                     win.DialogResult = true;
                 }
+                else
+                {
+                    MessageBox.Show(hint_);
+                }
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
         public void Cancel(Window win)
