@@ -435,6 +435,12 @@ namespace Primary.ViewModels.CS
                     };
                     bgWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
                     {
+                        if (e.Error != null)
+                        {
+                            this.IsLoading = false;
+                            MessageBox.Show(e.Error.Message);
+                            return;
+                        }
                         var filePath = (string)e.Result;
                         if (filePath == null)
                         {
@@ -542,6 +548,12 @@ namespace Primary.ViewModels.CS
                     };
                     bgWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
                     {
+                        if (e.Error != null)
+                        {
+                            this.IsLoading = false;
+                            MessageBox.Show(e.Error.Message);
+                            return;
+                        }
                         var filePath = (string)e.Result;
                         if (filePath == null)
                         {
@@ -648,7 +660,7 @@ namespace Primary.ViewModels.CS
                     }
                     if (PackingListOrNumber == Language.Get("Lang.MixedNumber"))
                     {
-                        flag += string.Format("and ({0}) or  ({1}))", SqlUtils.getOracleSQLIn(ids, "p.BATCH") , SqlUtils.getOracleSQLIn(ids, @"p.id in
+                        flag += string.Format("and (({0}) or  ({1})))", SqlUtils.getOracleSQLIn(ids, "p.BATCH") , SqlUtils.getOracleSQLIn(ids, @"p.id in
                                                        (SELECT i.picking_list_id
                                                           FROM t_picking_list_item i
                                                          where i.out_order_id in
@@ -678,7 +690,7 @@ namespace Primary.ViewModels.CS
                     }
                     if (NumberType == Language.Get("Lang.MixedNumber"))
                     {
-                        flag += string.Format("and ({0})) or  ({1}))", SqlUtils.getOracleSQLIn(ids, "p.id in(SELECT i.picking_list_id FROM t_picking_list_item i where i.package_number"),SqlUtils.getOracleSQLIn(ids, "p.id in(SELECT i.picking_list_id FROM t_picking_list_item i where i.sku"));
+                        flag += string.Format("and (({0})) or  ({1})))", SqlUtils.getOracleSQLIn(ids, "p.id in(SELECT i.picking_list_id FROM t_picking_list_item i where i.package_number"),SqlUtils.getOracleSQLIn(ids, "p.id in(SELECT i.picking_list_id FROM t_picking_list_item i where i.sku"));
                     }
 
                 }
