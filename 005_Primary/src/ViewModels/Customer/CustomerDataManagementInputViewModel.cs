@@ -231,10 +231,11 @@ namespace Primary.ViewModels.Customer
                     default:IsCheck = false;break;
                 }
 
-                // Unlike the invoice flag, an unmatched value here leaves AutoPay as it was. If
-                // the AUTO_PAY concatenation does not convert to exactly 0 or 1, it goes to the
-                // default branch.
-                switch (Core.Proxy.Converter.Convert<int?>(Data["AUTO_PAY"]))
+                // Unlike the invoice flag, an unmatched value here leaves AutoPay as it was. The
+                // first value of the AUTO_PAY concatenation is used; if it does not convert to
+                // exactly 0 or 1, it goes to the default branch.
+                var autoPayValue = Data["AUTO_PAY"] == null ? null : Data["AUTO_PAY"].ToString().Split(',')[0].Trim();
+                switch (Core.Proxy.Converter.Convert<int?>(autoPayValue))
                 {
                     case 0: AutoPay =false ; break;
                     case 1: AutoPay = true; break;
