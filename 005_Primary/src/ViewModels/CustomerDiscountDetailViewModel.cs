@@ -177,6 +177,9 @@ namespace Primary.ViewModels {
         }
 
         public void AddLine() {
+            if (DataTable == null) {
+                return;
+            }
             var row = DataTable.NewRow();
             DataTable.Rows.Add(row);
             // Rebuilding the table from its view gives the grid a new DataTable instance, which
@@ -184,6 +187,9 @@ namespace Primary.ViewModels {
             DataTable = DataTable.DefaultView.ToTable();
         }
         public void DeleteLine() {
+            if (DataTable == null) {
+                return;
+            }
             var selected = new List<DataRow>();
             foreach (DataRow row in DataTable.Rows) {
                 // The IsSelected column is expected to come from
