@@ -220,7 +220,7 @@ namespace Primary.ViewModels.CustomerManage
                                            "          from T_SENDIN_ORDER t\r\n" +
                                            "         where 1 = 1\r\n" +
                                            "         group by /*to_char(create_date, 'YYYY/MM'),*/ CLIENT_ID) o\r\n" +
-                                           " where t.id = o.client_id order by cnt desc", whereSql1);
+                                           " where t.id = o.client_id {0} order by cnt desc", whereSql1);
 
                 this.DataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse);
             }
