@@ -255,8 +255,8 @@ namespace Primary.ViewModels.CustomerManage
                                        o.auto_pay
                                   from t_client o
                                  left join t_client_payment p
-                                    on o.id = p.client_id
-                                 where p.bill_type is null and o.id =?";
+                                    on o.id = p.client_id and p.bill_type is null
+                                 where o.id =?";
                     this.Data = DataRequest.QueryDictionary(sql, new object[] { Id }, true);
                     if (this.Data["STATUS"] != null)
                     {
