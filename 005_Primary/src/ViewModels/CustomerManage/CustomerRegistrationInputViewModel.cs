@@ -119,9 +119,8 @@ namespace Primary.ViewModels.CustomerManage
         {
             if (Data != null)
             {
-                // Data["NAME"].ToString() throws if the value is null; that exception is not
-                // inside the try below and is not caught here.
-                if (Data["NAME"].ToString() == "")
+                // A null name is read as an empty string, so it fails the required check.
+                if (Convert.ToString(Data["NAME"]) == "")
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Name"));
                     return;
@@ -181,27 +180,25 @@ namespace Primary.ViewModels.CustomerManage
         {
             if (Data != null)
             {
-                if (Data["NAME"].ToString() == "")
+                if (Convert.ToString(Data["NAME"]) == "")
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Name"));
                     return;
                 }
-                // Empty strings and nulls converted to strings both fail these checks. A value
-                // that is null in Data still throws in ToString before the check runs.
-                if (string.IsNullOrEmpty(Data["MOBILE_PHONE"].ToString()))
+                // Empty strings and nulls converted to strings both fail these checks.
+                if (string.IsNullOrEmpty(Convert.ToString(Data["MOBILE_PHONE"])))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.MobliePhone"));
                     return;
                 }
-                if (string.IsNullOrEmpty(Data["EMAIL"].ToString()))
+                if (string.IsNullOrEmpty(Convert.ToString(Data["EMAIL"])))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Email"));
                     return;
                 }
                 try
                 {
-                    // Unlike update, this payload has no wechat field, so a WeChat edit made
-                    // before this save is not sent.
+                    // Like update, this payload carries the wechat field along with the others.
                     string json = JsonConvert.SerializeObject(new
                     {
                         id = Converter.Convert<int?>(Data["ID"]),
@@ -215,6 +212,7 @@ namespace Primary.ViewModels.CustomerManage
                         city = Data["CITY"] == null ? "" : Data["CITY"].ToString(),
                         address = Data["ADDRESS"] == null ? "" : Data["ADDRESS"].ToString(),
                         qq = Data["QQ"] == null ? "" : Data["QQ"].ToString(),
+                        wechat = Data["WECHAT"] == null ? "" : Data["WECHAT"].ToString(),
                         msn = Data["MSN"] == null ? "" : Data["MSN"].ToString(),
                         skype = Data["SKYPE"] == null ? "" : Data["SKYPE"].ToString(),
                         fax = Data["FAX"] == null ? "" : Data["FAX"].ToString(),
