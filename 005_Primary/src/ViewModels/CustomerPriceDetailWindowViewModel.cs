@@ -153,6 +153,10 @@ namespace Primary.ViewModels
 
         public void AddLine()
         {
+            if (DataTable == null)
+            {
+                return;
+            }
             DataRow row = DataTable.NewRow();
 
             DataTable.Rows.Add(row);
@@ -168,6 +172,10 @@ namespace Primary.ViewModels
         /// </summary>
         public void DeleteLine()
         {
+            if (DataTable == null)
+            {
+                return;
+            }
             List<DataRow> rows = new List<DataRow>();
             foreach (DataRow row in DataTable.Rows)
             {
@@ -200,8 +208,7 @@ namespace Primary.ViewModels
                 MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.Client"));
                 return;
             }
-            // keyMap is never filled, so duplicate delivery models are not checked and are posted
-            // as they stand.
+            // keyMap records each delivery model so a repeated one stops the save before posting.
             Dictionary<int?, bool> keyMap = new Dictionary<int?, bool>();
             List<object> ll = new List<object>();
             foreach (DataRow row in rows)
@@ -219,6 +226,12 @@ namespace Primary.ViewModels
                     MessageBox.Show(Language.Get("Lang.Alert.Required", "Lang.PriceList"));
                     return;
                 }
+                if (keyMap.ContainsKey(expressModelId))
+                {
+                    MessageBox.Show(Language.Get("Lang.Validate.Repeat", "Lang.ExpressModel"));
+                    return;
+                }
+                keyMap[expressModelId] = true;
              
 
 
