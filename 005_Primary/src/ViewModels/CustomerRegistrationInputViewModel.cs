@@ -84,8 +84,8 @@ namespace Primary.ViewModels
             try
             {
               
-                // The left join keeps only client rows whose payment row has no bill type, or that
-                // have no payment row; a client with only typed payment rows returns nothing.
+                // The left join matches only payment rows that have no bill type; a client without
+                // such a row still loads, with a null pay account.
                 var sql = string.Format(@" 
                                                 select t.id,
                                                        t.mobile_phone,
@@ -104,7 +104,7 @@ namespace Primary.ViewModels
                                                        t.address,
                                                        p.pay_account
                                                   from t_client t left join t_client_payment p
-                                                         on t.id = p.client_id where  p.bill_type is null and t.id=?");
+                                                         on t.id = p.client_id and p.bill_type is null where t.id=?");
 
                     // The dictionary keys are upper-case column names such as NAME and
                     // MOBILE_PHONE, and both update methods read them.
@@ -128,9 +128,9 @@ namespace Primary.ViewModels
         {
             if (Data != null)
             {
-                // A null NAME value throws here before the null checks in the payload; a key
-                // missing from the dictionary also throws.
-                if (Data["NAME"].ToString() == "")
+                // A null NAME value counts as empty here; a key missing from the dictionary
+                // throws.
+                if (Data["NAME"] == null || Data["NAME"].ToString() == "")
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required",
                             "Lang.Name"));
@@ -189,17 +189,17 @@ namespace Primary.ViewModels
         {
             if (Data != null)
             {
-                if (Data["NAME"].ToString() == "")
+                if (Data["NAME"] == null || Data["NAME"].ToString() == "")
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required",
                             "Lang.Name"));
                 }
-                else if (string.IsNullOrEmpty(Data["MOBILE_PHONE"].ToString()))
+                else if (Data["MOBILE_PHONE"] == null || string.IsNullOrEmpty(Data["MOBILE_PHONE"].ToString()))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required",
                             "Lang.MobliePhone"));
                 }
-                else if (string.IsNullOrEmpty(Data["EMAIL"].ToString()))
+                else if (Data["EMAIL"] == null || string.IsNullOrEmpty(Data["EMAIL"].ToString()))
                 {
                     MessageBox.Show(Language.Get("Lang.Alert.Required",
                             "Lang.Email"));
@@ -208,8 +208,8 @@ namespace Primary.ViewModels
                 {
                     try
                     {
-                        // This payload leaves out wechat, unlike the update payload, so the WeChat
-                        // field is not sent on approval.
+                        // This payload carries the same fields as the update payload, so the WeChat
+                        // field is also sent on approval.
                         var postData = new
                         {
                             id = Converter.Convert<int?>(Data["ID"]),
@@ -223,6 +223,7 @@ namespace Primary.ViewModels
                             city = Data["CITY"] == null ? "" : Data["CITY"].ToString(),
                             address = Data["ADDRESS"] == null ? "" : Data["ADDRESS"].ToString(),
                             qq = Data["QQ"] == null ? "" : Data["QQ"].ToString(),
+                            wechat = Data["WECHAT"] == null ? "" : Data["WECHAT"].ToString(),
                             msn = Data["MSN"] == null ? "" : Data["MSN"].ToString(),
                             skype = Data["SKYPE"] == null ? "" : Data["SKYPE"].ToString(),
                             fax = Data["FAX"] == null ? "" : Data["FAX"].ToString(),
