@@ -877,13 +877,13 @@ namespace Primary.ViewModels
                         {
                             Toast.Show(Language.Get("Lang.SaveSuccess"));
                             // After an update the cached tables are patched in place instead of
-                            // being re-queried. Rows are matched by NAME, and only the first match
+                            // being re-queried. Rows are matched by ID, and only the first match
                             // within each group is changed.
                             foreach (DataSource dataSource in this.DataExpress)
                             {
                                 foreach (DataRow dataRow in dataSource.ChildNode.Rows)
                                 {
-                                    if (dataRow["NAME"].ToString() == data.name)
+                                    if (Converter.Convert<int?>(dataRow["ID"]) == data.id)
                                     {
                                         dataRow["ID"] = data.id;
                                         dataRow["CODE"] = data.code;
@@ -1265,9 +1265,9 @@ namespace Primary.ViewModels
                     {
                         if (DataExpress.Count > 0)
                         {
-                            foreach (DataSource dataSource in DataExpress.ToArray())
+                            DataSource dataSource = DataExpress.FirstOrDefault(d => d.ParentNode == er["EXPRESS_MODEL_GROUP"].ToString());
                             {
-                                if (dataSource.ParentNode == er["EXPRESS_MODEL_GROUP"].ToString())
+                                if (dataSource != null)
                                 {
                                     Param = string.Format("and t.name='{0}'", EscapeSql(er["Name"].ToString()));
                                     var sqlstr = string.Format(BaseSql, Param);
