@@ -305,6 +305,10 @@ namespace Primary.ViewModels.FM
             worker.RunWorkerCompleted += (sender, e) =>
             {
                 IsLoading = false;
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message);
+                }
 
 
             };
