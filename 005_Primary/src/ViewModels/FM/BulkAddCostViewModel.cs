@@ -127,9 +127,8 @@ namespace Primary.ViewModels.FM {
 
             foreach (DataRow i in DataAmount.Rows)
             {
-                // This is a break, not a continue: the first row with a blank number ends the
-                // list, and any rows below it are not sent.
-                if (string.IsNullOrWhiteSpace(Converter.Convert<string>(i["Number"]))) break;
+                // Rows with a blank number are skipped; the rows below them are still sent.
+                if (string.IsNullOrWhiteSpace(Converter.Convert<string>(i["Number"]))) continue;
                 Dictionary<string, object> dic2 = new Dictionary<string, object>();
                 dic2.Add("costType", CostType);
                 dic2.Add("amount", i["Amount"]);
@@ -186,10 +185,8 @@ namespace Primary.ViewModels.FM {
                     {
                         DataRow row = DataAmount.NewRow();
                         row["Number"] = _tempData.Rows[i]["Number"] == null ? "" : _tempData.Rows[i]["Number"].ToString();
-                        // An empty string cannot go into the decimal Amount column and raises an
-                        // exception, which the catch turns into the Excel error message; rows
-                        // added before that stay in the table.
-                        row["Amount"] = _tempData.Rows[i]["Amount"] == null ? "" : _tempData.Rows[i]["Amount"].ToString(); ;
+                        // An empty amount cell is stored as DBNull in the decimal Amount column.
+                        row["Amount"] = _tempData.Rows[i]["Amount"] == null || string.IsNullOrEmpty(_tempData.Rows[i]["Amount"].ToString()) ? (object)DBNull.Value : _tempData.Rows[i]["Amount"].ToString(); ;
                         DataAmount.Rows.Add(row);
                     }
                 }
