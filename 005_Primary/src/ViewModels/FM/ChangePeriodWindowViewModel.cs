@@ -243,8 +243,9 @@ namespace Primary.ViewModels.FM
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(Language.Get("Lang.UpdateFailed") + ":" + ex.Message);
             }
         }
         public void Cancel(Window win)
