@@ -545,7 +545,7 @@ namespace Primary.ViewModels.FM
                             row["IsSelected"] = "False";
                             row["estimatedTime"] = Converter.Convert<string>(item["estimatedTime"]);
                             row["expressModel"] = Converter.Convert<string>(item["expressModel"]);
-                            row["fuelFee"] = Converter.Convert<decimal?>(item["fuelFee"]);
+                            row["fuelFee"] = (object)Converter.Convert<decimal?>(item["fuelFee"]) ?? DBNull.Value;
                             row["memo"] = Converter.Convert<string>(item["memo"]);
                             row["weightLimit"] = Converter.Convert<string>(item["weightLimit"]);
                             row["volumeLimit"] = Converter.Convert<string>(item["volumeLimit"]);
