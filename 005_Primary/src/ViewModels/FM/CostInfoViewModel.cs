@@ -252,9 +252,8 @@ namespace Primary.ViewModels.FM
             {
                 foreach (DataRow row in Data.Rows)
                 {
-                    // The loop stops at the first row with a blank cost type, so that row and
-                    // every row after it are left out of the save, even rows that do have a type.
-                    if (string.IsNullOrWhiteSpace(Core.Proxy.Converter.Convert<String>(row["COST_TYPE"]))) { break; }
+                    // Rows with a blank cost type are skipped; every other row is still saved.
+                    if (string.IsNullOrWhiteSpace(Core.Proxy.Converter.Convert<String>(row["COST_TYPE"]))) { continue; }
                     Dictionary<string, object> model = new Dictionary<string, object>();
                     model.Add("orderId", OrderId);
                     model.Add("costType", row["COST_TYPE"]);
