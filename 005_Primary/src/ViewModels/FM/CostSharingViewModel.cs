@@ -121,6 +121,7 @@ namespace Primary.ViewModels.FM
                                                 where c.batch_num = '{0}'", CostNo.Replace("'", "''"));
 
                 DataTable dt = DataRequest.Query(sql);
+                DataTable.Rows.Clear();
 
 
                 foreach (DataRow row in dt.Rows)
