@@ -91,5 +91,16 @@ namespace Tests
             Assert.Equal(2, now.Rows.Count);
             Assert.Equal(false, now.Rows[1]["IsSelected"]);
         }
+
+        [Fact]
+        public void ReceivableOnlinePayWithNoRowSelectedShowsZeroBalance()
+        {
+            var vm = Bare("Primary.ViewModels.FM.ReceivableViewModel");
+            Set(vm, "PayMethod", 2);
+
+            Call(vm, "FindRemainAmount");
+
+            Assert.Equal("0", Get(vm, "RemainAmountText"));
+        }
     }
 }

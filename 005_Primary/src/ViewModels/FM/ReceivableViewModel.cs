@@ -239,7 +239,7 @@ namespace Primary.ViewModels.FM
             // IsSelected backs the grid's check boxes, and Delete reads it to build its list of
             // ids.
             Data.Columns.Add("IsSelected", typeof(Boolean));
-            QueryCommand = new DelegateCommand(this.Query);
+            QueryCommand = new DelegateCommand(() => { this.Data.Clear(); this.Query(); });
             FindRemainAmountCommand = new DelegateCommand(this.FindRemainAmount);
             SelectionChangeCommand = new DelegateCommand(this.SelectionChanged);
             PayMethodChangeCommand = new DelegateCommand(this.PayMethodChange);
@@ -331,7 +331,11 @@ namespace Primary.ViewModels.FM
             }
             if (PayMethod == 2)
             {///在线支付（未开通）
-                Row["REMAINAMOUNT"] = Converter.Convert<decimal>(0);
+                if (Row != null)
+                {
+                    Row["REMAINAMOUNT"] = Converter.Convert<decimal>(0);
+                }
+                RemainAmountText = "0";
             }
         }
 
