@@ -177,7 +177,7 @@ namespace Primary.ViewModels.FM
                     MessageBoxButton.OKCancel, MessageBoxImage.Question);
                 if (dr == MessageBoxResult.OK)
                 {
-                    if (ServiceProviderId == 0)
+                    if (ServiceProviderId == null || ServiceProviderId == 0)
                     {
                         MessageBox.Show(Language.Get("Lang.ServiceProvider") + Language.Get("Lang.IsRequired"));
                         return;
@@ -210,7 +210,7 @@ namespace Primary.ViewModels.FM
                     {
                         serviceProviderId = ServiceProviderId,
                         billNum = string.IsNullOrEmpty(BillNum) ? "" : BillNum,
-                        paymentDate = DateTime.Now,
+                        paymentDate = PaymentDate.Value,
                         deserviceProviderAmount = deserviceProviderAmount,
                         memo = Description,
                         deductionDate = Converter.Convert<String>(Memo)
