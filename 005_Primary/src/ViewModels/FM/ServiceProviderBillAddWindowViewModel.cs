@@ -268,7 +268,7 @@ namespace Primary.ViewModels.FM
                 Currency = Converter.Convert<string>(data["CURRENCY"] == null ? "" : data["CURRENCY"]);
                 OrderCount = Converter.Convert<int?>(data["ORDER_COUNT"] == null ? "0" : data["ORDER_COUNT"]);
                 BillNum = Converter.Convert<string>(data["BILL_NUM"] == null ? "" : data["BILL_NUM"]);
-                Id = Converter.Convert<long?>(data["ID"] == null ? "" : data["ID"]);
+                Id = Converter.Convert<long?>(data["BILL_ID"] == null ? "" : data["BILL_ID"]);
                 Amount = Converter.Convert<decimal?>(data["TOTAL_AMOUNT"] == null ? "" : data["TOTAL_AMOUNT"]);
                 OriginalAmount = Converter.Convert<decimal?>(data["ORIGINAL_AMOUNT"] == null ? "" : data["ORIGINAL_AMOUNT"]);
                 ExchangeRate = Converter.Convert<decimal?>(data["EXCHANGE_RATE"] == null ? "" : data["EXCHANGE_RATE"]);
