@@ -659,8 +659,12 @@ namespace Primary.ViewModels.FM
                                         SaveList.Add(billData);
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    lock (SaveList)
+                                    {
+                                        hintMsg += item.SERVICEPROVIDER_NUMBER + ":" + ex.Message + "\r\n";
+                                    }
                                 }
                             });
 
@@ -974,12 +978,12 @@ namespace Primary.ViewModels.FM
                                                     // example, a billed cost of 100.00 against a
                                                     // forecast of 92.50 gives 7.50.
                                                     item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["SERVICEPROVIDER_COST"]) - Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]);
-                                                    // COMPARISON_RESULT is 1 when both differences equal
-                                                    // the configured tolerances exactly, and 2
+                                                    // COMPARISON_RESULT is 2 when either difference
+                                                    // exceeds its configured tolerance, and 1
                                                     // otherwise. SettingValue is read again from the
                                                     // stored settings each time it is used.
-                                                    if (SettingValue.WeightError != Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"])
-                                                    || SettingValue.CostError != Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]))
+                                                    if (Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"]) > SettingValue.WeightError
+                                                    || Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]) > SettingValue.CostError)
                                                     {
                                                         item["COMPARISON_RESULT"] = 2;
                                                     }
