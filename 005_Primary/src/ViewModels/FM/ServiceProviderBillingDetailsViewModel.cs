@@ -292,10 +292,10 @@ namespace Primary.ViewModels.FM
         public void DownloadTemplate()
         {
             // The same localized name is both the suggested file name and the template file to
-            // copy, so each UI language needs its own file. With working directory C:\App, the
+            // copy, so each UI language needs its own file. With application folder C:\App, the
             // path is C:\App\ExcelTemplate\ plus that name.
             var name = Language.Get("Lang.ServiceProviderBillTemplate");
-            string path = System.IO.Directory.GetCurrentDirectory() + String.Format("\\{0}{1}", "ExcelTemplate\\",
+            string path = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\') + String.Format("\\{0}{1}", "ExcelTemplate\\",
                 Language.Get("Lang.ServiceProviderBillTemplate"));
             ExportUtils.DownloadTemplate(name, path);
         }

@@ -261,7 +261,7 @@ namespace Primary.ViewModels.Finance
         public void DownloadTemplate()
         {
             string fileName = Language.Get("Lang.Template.7");
-            string filePath = Directory.GetCurrentDirectory() + string.Format("\\{0}", fileName);
+            string filePath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\') + string.Format("\\{0}", fileName);
 
             ExportUtils.DownloadTemplate(fileName, filePath);
         }
