@@ -301,13 +301,13 @@ namespace Primary.ViewModels.FM {
                        on t.service_provider_id = sp.id
                         where 1=1 and t.status<>2 {0}  ", condition);
                 if (!string.IsNullOrEmpty(sql)) {
+                    DataTable?.Clear ( ) ;
                     BackgroundWorker backgroundWorker = new BackgroundWorker ( ) ;
                     // The query runs on a worker thread so the dialog stays responsive while
                     // IsLoading drives the busy indicator.
                     backgroundWorker.DoWork += delegate (object sender , DoWorkEventArgs e )
                     {
                         try {
-                            DataTable?.Clear ( ) ;
                             IsLoading=true;
                             // Confirm reads an "IsSelected" column from this table, so the table
                             // built here has to carry one.
@@ -319,10 +319,10 @@ namespace Primary.ViewModels.FM {
                         }
                     }  ;
                     // This handler runs back on the thread that started the worker. If DoWork
-                    // caught an exception, e.Result is null and DataTable becomes null.
+                    // caught an exception, e.Result is null and DataTable keeps its current table.
                     backgroundWorker.RunWorkerCompleted += delegate (object sender , RunWorkerCompletedEventArgs e )
                     {
-                        DataTable = (DataTable)e.Result;                     
+                        if (e.Result != null) DataTable = (DataTable)e.Result;                     
                         IsLoading=false;
                     }    ;                                                                                                                                                                                                                                                                                                                                                                        
                     backgroundWorker.RunWorkerAsync ( ) ;
