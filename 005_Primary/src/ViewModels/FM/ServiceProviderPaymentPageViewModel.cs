@@ -392,7 +392,6 @@ namespace Primary.ViewModels.FM {
                     backgroundWorker.DoWork += delegate (object sender , DoWorkEventArgs e )
                     {
                         try {
-                            DataTable?.Clear ( ) ;
                             IsLoading=true;
                             DataTable dataTable = Core.Proxy.DataRequest.Query(sql, parameters.ToArray(), Utils.DataColumnUtils.IsSelectedDefaultFalse, true);
                             e.Result = dataTable;
@@ -403,8 +402,8 @@ namespace Primary.ViewModels.FM {
                     }  ;
                     backgroundWorker.RunWorkerCompleted += delegate (object sender , RunWorkerCompletedEventArgs e )
                     {
-                        // A null result means the query failed. The table was already cleared in
-                        // DoWork, so the grid shows it empty.
+                        // A null result means the query failed. A fresh load cleared the table
+                        // before the query started, so the grid shows it empty.
                         DataTable dataTable = (DataTable)e.Result;
                         if(dataTable != null ) {
                             
@@ -425,6 +424,9 @@ namespace Primary.ViewModels.FM {
                         }
                         IsLoading=false;
                     }    ;                                                                                                                                                                                                                                                                                                                                                                        
+                    if (type == "1") {
+                        DataTable?.Clear ( ) ;
+                    }
                     backgroundWorker.RunWorkerAsync ( ) ;
 
                 }
