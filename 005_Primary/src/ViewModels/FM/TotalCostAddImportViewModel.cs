@@ -304,23 +304,23 @@ namespace Primary.ViewModels.FM
                         // order: waybill number, pieces, weight, volume, money.
                         if (DR["WAYBILLNUM"] == DBNull.Value)
                         {
-                            ss = ss + dr["WEIGHT"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.Permission.R_WaybillNum") + "\r\n";
+                            ss = ss + dr["WAYBILLNUM"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.Permission.R_WaybillNum") + "\r\n";
                         }
                         else if (DR["NUMBEROFPIECES"] == DBNull.Value)
                         {
-                            ss = ss + dr["WEIGHT"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.NumberOfPieces") + "\r\n";
+                            ss = ss + dr["WAYBILLNUM"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.NumberOfPieces") + "\r\n";
                         }
                         else if (DR["WEIGHT"] == DBNull.Value)
                         {
-                            ss = ss + dr["WEIGHT"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.Weight") + "\r\n";
+                            ss = ss + dr["WAYBILLNUM"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.Weight") + "\r\n";
                         }
                         else if (DR["VOLUME"] == DBNull.Value)
                         {
-                            ss = ss + dr["VOLUME"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.Volume") + "\r\n";
+                            ss = ss + dr["WAYBILLNUM"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.Volume") + "\r\n";
                         }
                         else if (DR["MONEY"] == DBNull.Value)
                         {
-                            ss = ss + dr["MONEY"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.Money") + "\r\n";
+                            ss = ss + dr["WAYBILLNUM"].ToString() + ":" + Language.Get("Lang.Alert.Required", "Lang.Money") + "\r\n";
                         }
                         else
                         {
