@@ -346,8 +346,8 @@ namespace Primary.ViewModels.Finance
                         {
                             result = DataRequest.QueryDictionary($@"
                                             SELECT
-                                                T.ID AS ORDER_ID，
-                                                T.WAYBILL_NUM AS WAYBILL_NUM，
+                                                T.ID AS ORDER_ID,
+                                                T.WAYBILL_NUM AS WAYBILL_NUM,
                                                 T.TOTAL_AMOUNT,
                                                 T.CLIENT_ID,
                                                 C.NAME AS CLIENT_NAME
