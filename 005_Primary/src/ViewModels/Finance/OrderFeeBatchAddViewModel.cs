@@ -224,7 +224,7 @@ namespace Primary.ViewModels.Finance
             {
                 if (string.IsNullOrWhiteSpace(Converter.Convert<string>(dr["Number"])))
                 {
-                    break;
+                    continue;
                 }
                 Dictionary<string, object> dic = new Dictionary<string, object>();
                 dic.Add("orderFeeType", OrderFeeType);
