@@ -192,11 +192,11 @@ namespace Primary.ViewModels.FinanceManage
                     for (int i = 0; i < dataTable.Rows.Count; i++)
                     {
                         DataRow row = this.DataTable.NewRow();
-                        // Null checks miss DBNull cells; DBNull.ToString gives an empty string,
-                        // and assigning "" to the decimal IndemnityAmount column throws, so a
-                        // blank amount stops the import partway with the rows added so far kept.
+                        // Null checks miss DBNull cells; DBNull.ToString gives an empty string.
+                        // The decimal IndemnityAmount column rejects "", so a blank amount is
+                        // stored as DBNull.
                         row["WaybillNumber"] = dataTable.Rows[i]["WaybillNumber"]==null?"": dataTable.Rows[i]["WaybillNumber"].ToString();
-                        row["IndemnityAmount"] = dataTable.Rows[i]["IndemnityAmount"] == null ? "" : dataTable.Rows[i]["IndemnityAmount"].ToString();
+                        row["IndemnityAmount"] = string.IsNullOrWhiteSpace(System.Convert.ToString(dataTable.Rows[i]["IndemnityAmount"])) ? (object)DBNull.Value : dataTable.Rows[i]["IndemnityAmount"].ToString();
                         row["IndemnityType"] = dataTable.Rows[i]["IndemnityType"] == null?"": dataTable.Rows[i]["IndemnityType"].ToString();
                         row["Memo"] = dataTable.Rows[i]["Memo"] == null ? "" : dataTable.Rows[i]["Memo"].ToString();
                         row["RunStatus"] = 1;
