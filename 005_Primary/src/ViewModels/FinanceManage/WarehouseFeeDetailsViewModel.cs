@@ -120,12 +120,12 @@ namespace Primary.ViewModels.FinanceManage
                     Toast.Show(Language.Get("Lang.QueryEmpty"));
                 }
 
-                // The decode compares sign(p.volume - 1) with itself, so it always matches and
-                // weight_volume is always ceil(volume * 10) / 10. For example, 1.1005 gives
-                // ceil(11.005) / 10 = 1.2, and 0.43 gives ceil(4.3) / 10 = 0.5. A volume that is
+                // The decode rounds a volume below one up with ceil, and otherwise
+                // weight_volume is ceil(volume * 10) / 10. For example, 1.1005 gives
+                // ceil(11.005) / 10 = 1.2, and 0.43 gives ceil(0.43) = 1. A volume that is
                 // already on a tenth, such as 2.3, stays 2.3.
                 String sqlTwo = String.Format(@"select p.volume,
-                                                       decode(sign(p.volume - 1), sign(p.volume - 1), ceil(p.volume * 10) / 10) weight_volume, --计费体积 小于1：向上取整 大于1：如1.1005方 换算成 1.2方
+                                                       decode(sign(p.volume - 1), -1, ceil(p.volume), ceil(p.volume * 10) / 10) weight_volume, --计费体积 小于1：向上取整 大于1：如1.1005方 换算成 1.2方
                                                        p.amount from t_client_bill_warehousing_fee p where p.id={0}", ItemId);
 
                 DataOne = DataRequest.Query(sqlTwo, DataColumnUtils.IsSelectedDefaultFalse);
