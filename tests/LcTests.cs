@@ -80,5 +80,22 @@ namespace Tests
             Assert.Null(vm.Id);
             Assert.False(vm.IsValue);
         }
+
+        [Fact]
+        public void NoSelectionEmptiesTheFields()
+        {
+            // After a delete the reload leaves no row selected; the deleted rule must not stay
+            // in the fields, or Save would update it.
+            Environmental.Permission = "W_SortingRule";
+            var vm = new IntelligentSortingViewModel();
+            vm.Row = Rule(7);
+            vm.SelectionChangeCommand.Execute();
+            vm.Row = null;
+            vm.SelectionChangeCommand.Execute();
+
+            Assert.Null(vm.Id);
+            Assert.Null(vm.Name);
+            Assert.False(vm.IsValue);
+        }
     }
 }

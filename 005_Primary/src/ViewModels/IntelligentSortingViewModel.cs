@@ -423,6 +423,13 @@ namespace Primary.ViewModels
                 //规则
                 Rule = Converter.Convert<string>(Row["RULE"]);
             }
+            else
+            {
+                Id = null;
+                Name = null;
+                Description = null;
+                Rule = null;
+            }
 
             if (Id.HasValue)
             {
