@@ -567,7 +567,7 @@ namespace Primary.ViewModels.LC
                             row["IsSelected"] = "False";
                             row["estimatedTime"] = Converter.Convert<string>(item["estimatedTime"]);
                             row["expressModel"] = Converter.Convert<string>(item["expressModel"]);
-                            row["fuelFee"] = Converter.Convert<decimal?>(item["fuelFee"]);
+                            row["fuelFee"] = (object)Converter.Convert<decimal?>(item["fuelFee"]) ?? DBNull.Value;
                             // This per-fee value is replaced by the rounded total further down.
                             // The grid's baseFee column therefore shows the total price.
                             row["baseFee"] = Converter.Convert<decimal>(item["baseFee"]);
