@@ -148,7 +148,7 @@ namespace Primary.ViewModels.LC
                                                from t_des_alias t1
                                               inner join t_des t2
                                                  on t1.des_id = t2.id
-                                              where upper(t1.alias) != upper(t2.alias)
+                                              where (t2.alias is null or upper(t1.alias) != upper(t2.alias))
                                               group by des_id) tmp
                                     on t.id = tmp.des_id
                                  where t.id = ? ";
