@@ -445,6 +445,7 @@ namespace Primary.ViewModels.LC
                 }
                 catch (Exception ex)
                 {
+                    MessageBox.Show(Language.Get("Lang.UpdateFailed") + ":" + ex.Message);
 
 
 
