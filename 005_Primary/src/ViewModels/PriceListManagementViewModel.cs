@@ -886,7 +886,8 @@ namespace Primary.ViewModels
 
                 // Each row writes the PriceType property rather than a local value. After the
                 // loop, the form shows the type of the last row. The four type labels in the cells
-                // map to 0, 1, 2 and 3 in the order listed.
+                // map to 0, 1, 2 and 3 in the order listed. A blank cell keeps the type above it;
+                // any other label stops the import before anything is sent.
                 var list = new List<object>();
                 foreach (DataRow row in dt.Rows)
                 {
@@ -905,6 +906,11 @@ namespace Primary.ViewModels
                         case "直乘":
                             PriceType = 3;
                             break;
+                        default:
+                            if (string.IsNullOrWhiteSpace(priceType))
+                                break;
+                            MessageBox.Show(Language.Get("Lang.Validate.InvalidFormat", "Lang.Types"));
+                            return;
                     }
                     // areaId is taken from the sheet's zone column, not from the selected zone.
                     // Only PriceId and CargoType come from the screen.

@@ -1227,9 +1227,9 @@ namespace LineSetting.ViewModels
                 var list = new List<object>();
                 foreach (DataRow dr in dt.Rows)
                 {
-                    // Maps the type text in the sheet to PriceType codes 0–3. Unknown or empty
-                    // text leaves PriceType as it already is, from the previous row or the current
-                    // selection. Each row's code goes into its payload.
+                    // Maps the type text in the sheet to PriceType codes 0–3. Empty text leaves
+                    // PriceType as it already is, from the previous row or the current selection;
+                    // unknown text stops the import. Each row's code goes into its payload.
                     switch (dr["PRICE_TYPE"] as string)
                     {
                         case "速查":
@@ -1245,7 +1245,10 @@ namespace LineSetting.ViewModels
                             PriceType = 3;
                             break;
                         default:
-                            break;
+                            if (string.IsNullOrWhiteSpace(dr["PRICE_TYPE"] as string))
+                                break;
+                            System.Windows.MessageBox.Show(Language.Get("Lang.Validate.InvalidFormat", "Lang.Types"));
+                            return;
                     }
 
                     var param = new

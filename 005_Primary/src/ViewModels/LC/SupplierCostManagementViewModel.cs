@@ -769,7 +769,8 @@ namespace Primary.ViewModels.LC
                     // The type column holds one of four fixed labels, mapped here to price type
                     // codes 0 to 3 in the same order the visibility properties use. The mapped
                     // value is also written to PriceType, so after an import the entry form shows
-                    // the field layout for the last row's type.
+                    // the field layout for the last row's type. A blank cell (a merged cell) keeps
+                    // the type above it; any other label stops the import before anything is sent.
                     switch (item["PRICE_TYPE"] as string)
                     {
                         case "速查":
@@ -784,6 +785,11 @@ namespace Primary.ViewModels.LC
                         case "直乘":
                             PriceType = 3;
                             break;
+                        default:
+                            if (string.IsNullOrWhiteSpace(item["PRICE_TYPE"] as string))
+                                break;
+                            MessageBox.Show(Language.Get("Lang.Validate.InvalidFormat", "Lang.Types"));
+                            return;
                     }
                     var row = new {
                         priceId = PriceId,
