@@ -171,7 +171,7 @@ namespace Primary.ViewModels.LC
             int pageSize = 1000;
 
             ExcuteType = Language.TryGet("Lang.Excuting");//正在执行...
-            string[] singleNumbers = OrederNumbers.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] singleNumbers = (OrederNumbers ?? string.Empty).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             TotalNumber = singleNumbers.Length;
             totalPage = (int)Math.Ceiling((double)TotalNumber / (double)pageSize);
             for (int i = 1; i < totalPage + 1; i++)
