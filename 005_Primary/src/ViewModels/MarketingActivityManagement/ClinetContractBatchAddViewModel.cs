@@ -319,7 +319,13 @@ namespace Primary.ViewModels.MarketingActivityManagement
                     this.ClientNum = DataTable.Rows.Count.ToString();
                     // Sums the RechargeAmount column across every row in the grid, including rows
                     // that were there before the import.
-                    this.TotalRechargeAmount = DataTable.Compute("sum(RechargeAmount)", "true").ToString();
+                    decimal total = 0;
+                    foreach (DataRow r in DataTable.Rows)
+                    {
+                        decimal v;
+                        if (decimal.TryParse(r["RechargeAmount"].ToString(), out v)) total += v;
+                    }
+                    this.TotalRechargeAmount = total.ToString();
                 }
                 catch (Exception ex)
                 {
