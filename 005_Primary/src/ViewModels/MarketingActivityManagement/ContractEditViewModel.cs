@@ -239,8 +239,8 @@ namespace Primary.ViewModels.MarketingActivityManagement
                 var customData = new
                 {
                     name = Name,
-                    amountMin = string.IsNullOrEmpty(AmountMin) ? (decimal?)null : decimal.Parse(AmountMin),
-                    amountMax = string.IsNullOrEmpty(AmountMax) ? (decimal?)null : decimal.Parse(AmountMax),
+                    amountMin = ParseAmount(AmountMin),
+                    amountMax = ParseAmount(AmountMax),
                     periodsP = NumberOfPrincipalPeriods,
                     periodsG = NumbeOfBonusPeriods,
                     rate = Rate,
@@ -251,7 +251,8 @@ namespace Primary.ViewModels.MarketingActivityManagement
                     MessageBox.Show(Proxy.Language.Get("Lang.Validate.Required", "Lang.Name"));
                     return;
                 }
-                // A null Nullable<T> gives "" from ToString(), so this test means "value missing".
+                // A null Nullable<T> gives "" from ToString(), so this test means "value missing"
+                // (an amount that cannot be read as a number is also null).
                 // A 0 amount gives "0" and passes. The checks run in field order and return at the
                 // first gap, so the user sees one missing field per attempt.
                 if (string.IsNullOrEmpty(customData.amountMin.ToString()))
@@ -308,8 +309,8 @@ namespace Primary.ViewModels.MarketingActivityManagement
                 {
                     id = Id,
                     name = Name,
-                    amountMin = string.IsNullOrEmpty(AmountMin) ? (decimal?)null : decimal.Parse(AmountMin),
-                    amountMax = string.IsNullOrEmpty(AmountMax) ? (decimal?)null : decimal.Parse(AmountMax),
+                    amountMin = ParseAmount(AmountMin),
+                    amountMax = ParseAmount(AmountMax),
                     periodsP = NumberOfPrincipalPeriods,
                     periodsG = NumbeOfBonusPeriods,
                     rate = Rate,
@@ -369,6 +370,16 @@ namespace Primary.ViewModels.MarketingActivityManagement
         public void Cancel(Window window)
         {
             window.Close();
+        }
+
+        private static decimal? ParseAmount(string text)
+        {
+            decimal value;
+            if (string.IsNullOrEmpty(text) || !decimal.TryParse(text, out value))
+            {
+                return null;
+            }
+            return value;
         }
     }
 
