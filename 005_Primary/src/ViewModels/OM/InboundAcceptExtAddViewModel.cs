@@ -173,7 +173,7 @@ namespace Primary.ViewModels.OM
                     {
                         // Only the first matching row is appended. If none is found, the
                         // registration still reports success.
-                        var a = Core.Proxy.DataRequest.Query($"{BaseSql} where t.inner_number =?", new object[] { parameter.inboundBarcode }, Utils.DataColumnUtils.IsSelectedDefaultFalse, true);
+                        var a = Core.Proxy.DataRequest.Query($"{BaseSql} where i.barcode =?", new object[] { parameter.inboundBarcode }, Utils.DataColumnUtils.IsSelectedDefaultFalse, true);
                         if (a.Rows.Count > 0)
                         {
                             // Only these columns are copied; the others stay empty in the new row.
