@@ -324,7 +324,7 @@ namespace Primary.ViewModels.OM {
                         // off. For example, the input "A\nB" becomes "'A','B'". Number is known to
                         // be non-blank here, so at least one comma exists.
                         nums = nums.Substring(0, nums.LastIndexOf(","));
-                        where += string.Format(@"and t1 .waybill_num in ({0}) or t1.transfer_num in ({1})", nums, nums);
+                        where += string.Format(@"and (t1 .waybill_num in ({0}) or t1.transfer_num in ({1}))", nums, nums);
                     }
                 } else if (NumberType == (int)NumberTypeEnum.BY_WAYBILLNUM) {
                     //配置单选项为运单号查询
@@ -483,9 +483,8 @@ namespace Primary.ViewModels.OM {
                         ClearData();
                     }
                     // Data is never emptied here, so results accumulate across searches. The
-                    // "order required" prompt fires only when nothing has been found in any search
-                    // so far, not when just this search matched nothing.
-                    if (Data.Rows.Count == 0) {
+                    // "order required" prompt fires whenever this search matched nothing.
+                    if (dt.Rows.Count == 0) {
                         Message = Speech.Setting.CheckIn.OrderRequired;
                         Speech.SpeakAsync(Speech.Setting.CheckIn.OrderRequired);
                         ClearData();
