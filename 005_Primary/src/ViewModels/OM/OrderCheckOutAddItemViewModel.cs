@@ -739,6 +739,7 @@ namespace Primary.ViewModels.OM
                             WaybillNum = "";
                             return;
                         }
+                        if (this.SettingValue.BagRuleData != null)
                         foreach (DataRow dataRow in this.SettingValue.BagRuleData.Rows)
                         {
                             string BagRule = Converter.Convert<string>(dataRow["BagRule"]);
@@ -1204,7 +1205,7 @@ namespace Primary.ViewModels.OM
                 columns.Add(new ExcelGridTextColumn(Language.Get("Lang.BagNumber"), "PACKAGE_NUM"));
                 columns.Add(new ExcelGridTextColumn(Language.Get("Lang.Number"), "WAYBILL_NUM"));
                 var export = new ExportWindow();
-                ((ExportViewModel)export.DataContext).DataSouce = Data;
+                ((ExportViewModel)export.DataContext).DataSouce = dt;
                 ((ExportViewModel)export.DataContext).Columns = columns;
                 ((ExportViewModel)export.DataContext).Name = Language.Get("Lang.CheckOutMainWayBill");
                 export.Show();
@@ -1242,6 +1243,7 @@ namespace Primary.ViewModels.OM
             {
                 Dictionary<string, string> mapping = new Dictionary<string, string>();
                 mapping.Add(Language.Get("Lang.Number"), "waybillNum");
+                DataTable table = this.Data.Copy();
                 BackgroundWorker bw = new BackgroundWorker();
                 bw.DoWork += (sender, e) =>
                 {
@@ -1275,9 +1277,9 @@ namespace Primary.ViewModels.OM
                                 {
                                     if (result.Data == 100)
                                     {
-                                        DataRow row = this.Data.NewRow();
+                                        DataRow row = table.NewRow();
                                         row["IsSelected"] = false;
-                                        row["Idx"] = this.Data.Rows.Count + 1;
+                                        row["Idx"] = table.Rows.Count + 1;
                                         row["ID"] = result.Data;
                                         row["OperatingTime"] = DateTime.UtcNow;
                                         row["WaybillNum"] = Wb.Rows[i]["waybillNum"] == null ? "" : Wb.Rows[i]["waybillNum"].ToString();
@@ -1292,7 +1294,7 @@ namespace Primary.ViewModels.OM
                                             row["MultiplePieces"] = 2;
                                         }
                                         row["Weight"] = Converter.Convert<decimal>(dictionarie["SCALE_WEIGHT"]);
-                                        this.Data.Rows.Add(row);
+                                        table.Rows.Add(row);
                                     }
                                     if (result.Data == 1)//需要扣款
                                     {
@@ -1308,9 +1310,9 @@ namespace Primary.ViewModels.OM
                                     }
                                     if (result.Data == 5)
                                     {
-                                        DataRow row = this.Data.NewRow();
+                                        DataRow row = table.NewRow();
                                         row["IsSelected"] = false;
-                                        row["Idx"] = this.Data.Rows.Count + 1;
+                                        row["Idx"] = table.Rows.Count + 1;
                                         row["ID"] = result.Data;
                                         row["OperatingTime"] = DateTime.UtcNow;
                                         row["WaybillNum"] = Wb.Rows[i]["waybillNum"] == null ? "" : Wb.Rows[i]["waybillNum"].ToString();
@@ -1325,8 +1327,8 @@ namespace Primary.ViewModels.OM
                                             row["MultiplePieces"] = 2;
                                         }
                                         row["Weight"] = Converter.Convert<decimal>(dictionarie["SCALE_WEIGHT"]);
-                                        this.Data.Rows.Add(row);
-                                        foreach (DataRow dataRow in this.Data.Rows)
+                                        table.Rows.Add(row);
+                                        foreach (DataRow dataRow in table.Rows)
                                         {
                                             if (Converter.Convert<string>(dataRow["WaybillNum"]) == waybill_num)
                                             {
@@ -1345,7 +1347,7 @@ namespace Primary.ViewModels.OM
                                         }
                                         this.WaybillNum = "";
                                         this.IsWaybillnumberFocus = true;
-                                        return;
+                                        ImportMessage += waybill_num + Speech.Setting.CheckOut.ServiceReject + "\r\n";
                                     }
                                     if (result.Data == 7)
                                     {
@@ -1357,7 +1359,7 @@ namespace Primary.ViewModels.OM
                                         }
                                         this.WaybillNum = "";
                                         this.IsWaybillnumberFocus = true;
-                                        return;
+                                        ImportMessage += waybill_num + Language.Get("Lang.CannotBeAdded") + "\r\n";
                                     }
                                 }
                                 else
@@ -1392,7 +1394,7 @@ namespace Primary.ViewModels.OM
                         win.ShowDialog();
                     }
                     this.IsLoading = false;
-                    this.Data = this.Data.DefaultView.ToTable();
+                    this.Data = table.DefaultView.ToTable();
                     DataView view = new DataView(this.Data);
                     DataTable WaybillDt = view.ToTable(true, "WaybillNum", "PackageNum", "Weight");
                     //扫描输入的总体积重量
