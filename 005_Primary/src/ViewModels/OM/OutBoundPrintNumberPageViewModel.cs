@@ -349,8 +349,8 @@ namespace Primary.ViewModels.OM
                     }
                     if (MessageBox.Show(Language.Get("Lang.ScanNewPickingList"), Language.Get("Lang.HintInformation"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                     {
-                        QueryPicklistNumber();
-                        this.ClearData();
+                        Batch = null;
+                        NOInput();
                     }
                     
                 }
@@ -532,11 +532,7 @@ namespace Primary.ViewModels.OM
         {
             // When the tracking number is already in SaveList, this returns a fixed message
             // without calling the server or printing.
-            if (SaveList.Count == 0) 
-            {
-                SaveList.Add(trackingNumber);
-            }
-            else if (SaveList.Where(s => s.ToString() == trackingNumber).ToList().Count > 0)
+            if (SaveList.Where(s => s.ToString() == trackingNumber).ToList().Count > 0)
             {
                 return "面单重复打印，请手动打印";
             }
@@ -560,6 +556,7 @@ namespace Primary.ViewModels.OM
                         // file. Either failure comes back as the exception text, not a throw.
                         PrintTheDownloadUtils.DownloadForWebClient(result.Message.ToString(), svaepath, true);
                         PrintTheDownloadUtils.print(svaepath);
+                        SaveList.Add(trackingNumber);
                         return Proxy.Language.Get("Lang.PrintSheet");
                     }
                     catch (Exception error)
@@ -580,12 +577,12 @@ namespace Primary.ViewModels.OM
         /// </summary>
         public void Checked(DataRow row,int? scanNum)
         {
-            //更改数据
-            row["SCAN_QUANTITY"] = Proxy.Converter.Convert<int?>(row["SCAN_QUANTITY"]) + 1;
             // Precondition: SaveDataList holds an unfinished row for the current NO. Otherwise
             // rows[0] throws, and NOInput catches it and shows the message.
             List<DataRow> rows = SaveDataList.AsEnumerable().Where(r => Proxy.Converter.Convert<string>(r["PACKAGE_NUMBER"]) == NO && !(Proxy.Converter.Convert<int?>(r["CHECKED"].ToString()) == 1 || Proxy.Converter.Convert<int?>(r["CHECKED"].ToString()) == 4)).ToList();
             rows[0]["SCAN_QUANTITY"] = Proxy.Converter.Convert<int?>(rows[0]["SCAN_QUANTITY"]) + 1;
+            //更改数据
+            row["SCAN_QUANTITY"] = Proxy.Converter.Convert<int?>(row["SCAN_QUANTITY"]) + 1;
             // An exact match marks both copies finished. Otherwise the working copy stays selected
             // as part of the open shipment.
             if (row["SCAN_QUANTITY"].Equals(row["PICK_QUANTITY"]))
@@ -600,6 +597,8 @@ namespace Primary.ViewModels.OM
                 rows[0]["IsSelected"] = true;
             }
 
+            //设置订单顺序
+            row["ISSCANED"] = scanNum;
             string str = "";
             // The label prints only when every row in the working set has scan equal to pick.
             foreach (DataRow dr in SaveDataList.Rows)
@@ -639,8 +638,6 @@ namespace Primary.ViewModels.OM
                 IsSuccess = true;
                 Message = Language.Get("Lang.Speech.CheckOut.InputSuccess");
             }
-            //设置订单顺序
-            row["ISSCANED"] = scanNum;
         }
         /// <summary>
         /// 同一个快递订单数量集合
