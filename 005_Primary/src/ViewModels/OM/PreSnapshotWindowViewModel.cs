@@ -108,13 +108,15 @@ namespace Primary.ViewModels.OM
                         dr = dt.Rows[0];
                     }
                     Dictionary<string, object> dic = new Dictionary<string, object>();
-                    // Clients whose feature is "test" (in any case) are left out; the NAME,
-                    // MANAGER_NAME and SERVICE_USER_NAME keys must be present in the result or the
-                    // indexing below throws.
+                    // Clients whose feature is "test" (in any case) are left out; when no client
+                    // row is returned, the client columns are left empty.
                     dic = Core.Proxy.DataRequest.QueryDictionary("select  t.name,t.MANAGER_NAME,t.SERVICE_USER_NAME from (select * from t_client c where upper( c.feature)!=upper( 'test') or c.feature is null) t where t.id = " + Core.Proxy.Converter.Convert<int?>(dr["CLIENTID"]));
-                    dr["CLIENT_NAME"] = Core.Proxy.Converter.Convert<string>(dic["NAME"]);
-                    dr["MANAGER_NAME"] = Core.Proxy.Converter.Convert<string>(dic["MANAGER_NAME"]);
-                    dr["SERVICE_USER_NAME"] = Core.Proxy.Converter.Convert<string>(dic["SERVICE_USER_NAME"]);
+                    if (dic != null && dic.ContainsKey("NAME"))
+                    {
+                        dr["CLIENT_NAME"] = Core.Proxy.Converter.Convert<string>(dic["NAME"]);
+                        dr["MANAGER_NAME"] = Core.Proxy.Converter.Convert<string>(dic["MANAGER_NAME"]);
+                        dr["SERVICE_USER_NAME"] = Core.Proxy.Converter.Convert<string>(dic["SERVICE_USER_NAME"]);
+                    }
                     // SERVICETYPEID is the serviceTypeId property uppercased by GetDataTable,
                     // since column names are created in upper case.
                     dic = Core.Proxy.DataRequest.QueryDictionary("SELECT name FROM t_service_provider where id = " + Core.Proxy.Converter.Convert<int>(dr["SERVICETYPEID"]));
