@@ -56,7 +56,7 @@ namespace Main
                 myWebClient.DownloadFile(strUpdateServerFile, strServerFile);
 
                 Directory.CreateDirectory(Path.GetDirectoryName(strLocalFile));
-                if (MD5(strLocalFile) != MD5(strServerFile))
+                if (!File.Exists(strLocalFile) || MD5(strLocalFile) != MD5(strServerFile))
                 {
                     File.Copy(strServerFile, strLocalFile, true);
                 }
@@ -373,7 +373,10 @@ namespace Main
                 var root = new MenuUL { Name = Language.Get("Lang.MainMenuItem.SystemManagement"), Icon = "/Primary;component/Resources/Images/Icon2/xitong.png" };
                 root.LI = new ObservableCollection<MenuLI>();
 
-                foreach (var num in Environmental.Permission.Split(','))
+                var perms = Environmental.Permission.Split(',');
+                bool hasOverseas = Array.IndexOf(perms, "Q_Overseas_warehouse") >= 0;
+                bool hasFba = Array.IndexOf(perms, "Q_FBA") >= 0;
+                foreach (var num in perms)
                 {
                     if (num.ToString() == "CheckBox" || num.ToString() == "CheckConfirmation" || num.ToString() == "DownloadPackinglist")
                     {
@@ -394,11 +397,11 @@ namespace Main
 
                     if (num.ToString() == "AddOrder" || num.ToString() == "UpdateOrder" || num.ToString() == "DeleteOrder" || num.ToString() == "ExportOrder" || num.ToString() == "ImportOrder" || num.ToString() == "DoloadOrder" || num.ToString() == "DoloadOrder" || num.ToString() == "DoloadOrder" || num.ToString() == "DoloadOrderBill" || num.ToString() == "DoloadLabelOrder" || num.ToString() == "QueryOrder")
                     {
-                        if (num.ToString() == "Q_Overseas_warehouse")
+                        if (hasOverseas && !hasFba)
                         {
                             service.LI.Add(new MenuLI { Name = "海外仓订单", Url = "pack://application:,,,/Primary;component/Views/Service/OverseasWarehouseOrderPage.xaml" });
                         }
-                        else if (num.ToString() == "Q_FBA")
+                        else if (hasFba && !hasOverseas)
                         {
                             service.LI.Add(new MenuLI { Name = "FBA订单", Url = "pack://application:,,,/Primary;component/Views/Service/OrderListPage.xaml" });
                         }
@@ -414,11 +417,11 @@ namespace Main
                     }
                     if (num.ToString() == "AddTracking" || num.ToString() == "UpdateTracking" || num.ToString() == "DeleteTracking" || num.ToString() == "QueryTracking")
                     {
-                        if (num.ToString() == "Q_Overseas_warehouse")
+                        if (hasOverseas && !hasFba)
                         {
                             service.LI.Add(new MenuLI { Name = "海外仓跟踪", Url = "pack://application:,,,/Primary;component/Views/Service/OrderTrackManagementPage.xaml" });
                         }
-                        else if (num.ToString() == "Q_FBA")
+                        else if (hasFba && !hasOverseas)
                         {
                             service.LI.Add(new MenuLI { Name = "FBA跟踪", Url = "pack://application:,,,/Primary;component/Views/Service/FbaOrderTrackManagementPage.xaml" });
                         }
@@ -467,11 +470,11 @@ namespace Main
 
                     if (num.ToString() == "AddFee" || num.ToString() == "UpdateFee" || num.ToString() == "ImportFee" || num.ToString() == "ResetWeight" || num.ToString() == "ResetWeight" || num.ToString() == "AddChargeback")
                     {
-                        if (num.ToString() == "Q_Overseas_warehouse")
+                        if (hasOverseas && !hasFba)
                         {
                             finance.LI.Add(new MenuLI { Name = "海外仓费用", Url = "pack://application:,,,/Primary;component/Views/Finance/OrderFeePage.xaml" });
                         }
-                        else if (num.ToString() == "Q_FBA")
+                        else if (hasFba && !hasOverseas)
                         {
                             finance.LI.Add(new MenuLI { Name = "FBA费用", Url = "pack://application:,,,/Primary;component/Views/Finance/FbaOrderFeePage.xaml" });
                         }
@@ -494,11 +497,11 @@ namespace Main
 
                     if (num.ToString() == "QueryCost" || num.ToString() == "AddCost" || num.ToString() == "UpdateCost")
                     {
-                        if (num.ToString() == "Q_Overseas_warehouse")
+                        if (hasOverseas && !hasFba)
                         {
                             finance.LI.Add(new MenuLI { Name = "海外仓成本", Url = "pack://application:,,,/Primary;component/Views/Finance/CostManagementPage.xaml" });
                         }
-                        else if (num.ToString() == "Q_FBA")
+                        else if (hasFba && !hasOverseas)
                         {
                             finance.LI.Add(new MenuLI { Name = "FBA成本", Url = "pack://application:,,,/Primary;component/Views/Finance/FbaCostManagementPage.xaml" });
                         }
