@@ -438,6 +438,7 @@ namespace SYS.ViewModels
         {
             // Copies the selected grid row into the edit properties. With no row, everything is
             // cleared so no stale Id remains.
+            LocalTemplateFile = null;
             if (Row != null)
             {
                 Id = Converter.Convert<int?>(Row["ID"]);
