@@ -22,7 +22,7 @@ namespace SYS.ViewModels
     public class OrganizationListViewModel : NotificationObject
     {
         private bool _isLoading;
-        private Visibility _menuVisible;
+        private Visibility _menuVisible = Visibility.Collapsed;
         public Action<string> SearchAction { get; private set; }
         public DelegateCommand AddCommand { get; private set; }
         public DelegateCommand DeleteCommand { get; private set; }
