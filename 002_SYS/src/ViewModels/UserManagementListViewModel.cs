@@ -157,14 +157,19 @@ namespace SYS.ViewModels
             try
             {
                 string sqlwhere = "";
-                // Because "and" binds tighter than "or", this reads as (1 = 1 and name like ?) or
-                // account like ?. That only works because no other filter is appended here.
-                sqlwhere += @" and s. name  like ?   
-                 or s. account  like ? ";
+                // The name and account conditions are grouped so that any further filter applies
+                // to both of them.
+                sqlwhere += @" and (s. name  like ?   
+                 or s. account  like ?) ";
                 // Both placeholders get the same substring pattern, e.g. "li" becomes "%li%" for
                 // name and for account. An empty search string gives "%%", which matches every
                 // non-null name.
                 object[] parameters = new object[] { "%" + str + "%", "%" + str + "%" };
+                if (UserPermition.HasPermition("Q_User"))
+                {
+                    sqlwhere += " and s. account =?";
+                    parameters = parameters.Concat(new object[] { Environmental.Name }).ToArray();
+                }
                 string sql = string.Format(@"
                              select * from
                               (                                
@@ -421,8 +426,20 @@ namespace SYS.ViewModels
             var dt = this.DataTable.Clone();
             // The refetched row gets IsSelected defaulting to true; the row's own IsSelected is
             // put back below.
-            dt = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
-            var dRow = dt?.Rows[0];
+            try
+            {
+                dt = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            if (dt == null || dt.Rows.Count == 0)
+            {
+                return;
+            }
+            var dRow = dt.Rows[0];
             // Assigning ItemArray copies the values by column position. This relies on the refetch
             // producing the same column order as the existing table, which holds because both use
             // BaseSql.
