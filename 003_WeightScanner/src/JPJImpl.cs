@@ -56,6 +56,7 @@ namespace WeightScanner
                 _serverSocket.Bind(new IPEndPoint(ip, _port));
                 _serverSocket.Listen(10);
 
+                Socket listener = _serverSocket;
                 _listenThread = new Thread(() =>
                 {
                     while (true)
@@ -91,6 +92,15 @@ namespace WeightScanner
                         catch (Exception ex)
                         {
                             string message = ex.Message;
+                            _logger.Debug($"监听异常:{message}");
+                            // Unless Stop or a restart has replaced the listener, mark the service
+                            // stopped so that the next Start listens again.
+                            if (listener == _serverSocket)
+                            {
+                                try { listener.Close(); } catch (Exception) { }
+                                _status = false;
+                                StatusChangeEvent?.Invoke(false);
+                            }
                             break;
                         }
                     }
@@ -120,8 +130,14 @@ namespace WeightScanner
                     byte[] RecData;
                     //创建数据接受缓冲数组
                     byte[] byteLenth = new byte[4];
-                    if (socket.Receive(byteLenth) == 0)
-                        throw new SocketException((int)SocketError.ConnectionReset);
+                    int lenthGot = 0;
+                    while (lenthGot < byteLenth.Length)
+                    {
+                        int n = socket.Receive(byteLenth, lenthGot, byteLenth.Length - lenthGot, SocketFlags.None);
+                        if (n == 0)
+                            throw new SocketException((int)SocketError.ConnectionReset);
+                        lenthGot += n;
+                    }
                     int lenth = BitConverter.ToInt32(byteLenth, 0);
                     _logger.Debug("数据长度:" + lenth.ToString());
                     MemoryStream ms = new MemoryStream();
