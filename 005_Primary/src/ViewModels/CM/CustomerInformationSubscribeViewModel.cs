@@ -248,6 +248,7 @@ namespace Primary.ViewModels.CM
                             }
                             if (type == "2")
                             {
+                                DataList = DataList ?? dt.Clone();
                                 // Appended rows are copied by value because a DataRow cannot
                                 // belong to two tables.
                                 foreach (DataRow row in dt.Rows)
@@ -420,7 +421,9 @@ namespace Primary.ViewModels.CM
             // The fetched row comes back with IsSelected checked, so the edited row stays checked
             // in the grid.
             table = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultTrue, true);
-            var row = table?.Rows[0];
+            var row = table != null && table.Rows.Count > 0 ? table.Rows[0] : null;
+            if (row == null)
+                return;
             // Every grid row with this ID is overwritten with the fresh values, and the column
             // order must match the grid's own table.
             DataList.Select($"[ID] = {id}").ToList().ForEach(r => r.ItemArray = row.ItemArray);
