@@ -339,6 +339,7 @@ namespace Primary.ViewModels.CS
                             }
                             if (type == "2")
                             {
+                                DataList = DataList ?? dataList.Clone();
                                 foreach (DataRow dr in dataList.Rows)
                                 {
                                     DataList.Rows.Add(dr.ItemArray);
