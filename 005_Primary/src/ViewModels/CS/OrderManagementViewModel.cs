@@ -777,8 +777,8 @@ namespace Primary.ViewModels.CS
 
             // BaseSql is a format string whose single {0} slot receives the filter clause built by
             // Query or UpdateRow, so every clause appended there must start with "and" and may
-            // reference only the aliases t, c, e, ss, st, oa, i and ch of the inner select; the
-            // column mm used for OutSite is not one of them.
+            // reference only the aliases t, c, e, ss, st, oa, i and ch of the inner select, or
+            // tables of its own subquery.
             BaseSql = @"select         j.id,
                j.client_id,
                j.name,
@@ -1560,7 +1560,7 @@ namespace Primary.ViewModels.CS
 
                 if (!string.IsNullOrEmpty(OutSite))
                 {
-                    parms = parms + string.Format("and mm.out_site = ? ");
+                    parms = parms + string.Format("and exists (select 1 from t_main_waybill_item mi, t_main_waybill m where mi.waybill_num = t.waybill_num and mi.mwb_id = m.id and m.out_site = ?) ");
                     parameterlist.Add(OutSite);
                 }
                 if (!string.IsNullOrEmpty(ProvideName))
@@ -1889,6 +1889,7 @@ namespace Primary.ViewModels.CS
                             // so far, not just the last block.
                             if (type == "2")
                             {
+                                DataTable = DataTable ?? table.Clone();
                                 foreach (DataRow dr in table.Rows)
                                 {
                                     DataTable.Rows.Add(dr.ItemArray);
