@@ -725,9 +725,9 @@ namespace Primary.ViewModels.CS
             try
             {
                 string sql = string.Format(BaseSql, search);
-                // This reloads the table without the RowStatus and RowResult columns that Query
+                // This reloads the table with the same RowStatus and RowResult columns that Query
                 // adds.
-                DataTable = DataRequest.Query(sql, parameters.ToArray(), new DataColumn[] { DataColumnUtils.IsSelectedDefaultFalse }, true);
+                DataTable = DataRequest.Query(sql, parameters.ToArray(), new DataColumn[] { DataColumnUtils.IsSelectedDefaultFalse, DataColumnUtils.RowStatus, DataColumnUtils.RowResult }, true);
             }
             catch (Exception ex)
             {
