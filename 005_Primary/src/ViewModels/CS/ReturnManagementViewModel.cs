@@ -255,7 +255,11 @@ namespace Primary.ViewModels.CS
                             {
                                 DataList = dataList;
                             }
-                            if (type == "2")
+                            if (type == "2" && DataList == null)
+                            {
+                                DataList = dataList;
+                            }
+                            else if (type == "2")
                             {
                                 foreach (DataRow dr in dataList.Rows)
                                 {
