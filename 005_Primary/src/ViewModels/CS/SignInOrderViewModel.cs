@@ -246,13 +246,13 @@ namespace Primary.ViewModels.CS
                         var result = (DataTable)e.Result;
                         if (result != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = result;                
                             }
                             // The next page is appended row by row onto the existing table, so the
                             // new page must have the same columns as DataList.
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow dr in result.Rows)
                                 {
