@@ -193,13 +193,17 @@ namespace Primary.ViewModels.CS
                     if (result.Status != "success")
                         hint_ += result.Message;
                 }
-                catch { continue; }
+                catch (Exception ex) { hint_ += ex.Message; }
             }
             if (hint_ == null)
             {
                 Toast.Show(Language.Get("Lang.UnlockingSucceeded"));
-                // Reloads from the first page after success only; on failure the list keeps
-                // showing the old lock state.
+                // Reloads from the first page so the list shows the current lock state.
+                Query("1");
+            }
+            else
+            {
+                MessageBox.Show(hint_);
                 Query("1");
             }
 
@@ -336,9 +340,9 @@ namespace Primary.ViewModels.CS
                         DataTable data_ = (DataTable)e.Result;
                         if (data_ != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                                 DataList = data_;
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow dr in data_.Rows)
                                 {
