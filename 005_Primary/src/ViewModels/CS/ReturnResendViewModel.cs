@@ -484,7 +484,7 @@ namespace Primary.ViewModels.CS
                 }
                 if (!string.IsNullOrEmpty(Memo))
                 {
-                    wheres += string.Format("and c. memo like '%'||?||'%'");
+                    wheres += string.Format("and t. memo like '%'||?||'%'");
                     parameterlist.Add(Memo);
                 }
                 if (!string.IsNullOrWhiteSpace(ReturnWaybillNumber))
@@ -554,13 +554,13 @@ namespace Primary.ViewModels.CS
                     {
                         var datetime = StartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         var newStartTime = "TO_DATE('" + datetime + "','yyyy-MM-dd')";
-                        wheres += string.Format(" and trunc(o.modify_date)>=" + newStartTime);
+                        wheres += string.Format(" and trunc(r.create_date)>=" + newStartTime);
                     }
                     if (EndTime != null)
                     {
                         var datetime1 = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                         var newEndTime = "TO_DATE('" + datetime1 + "','yyyy-MM-dd')";
-                        wheres += string.Format(" and trunc(o.modify_date)<=" + newEndTime);
+                        wheres += string.Format(" and trunc(r.create_date)<=" + newEndTime);
                     }
                 }
                 // Type "1" starts a fresh query from the first window. RowsEnd of 0 marks the
