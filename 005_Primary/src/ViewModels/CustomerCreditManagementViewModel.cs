@@ -206,7 +206,7 @@ namespace Primary.ViewModels
                 }
                 if (!string.IsNullOrEmpty(SettlerName))
                 {
-                    condition += string.Format(" and t.settlement_mode=?");
+                    condition += string.Format(" and t.settler_name=?");
                     parameters.Add(SettlerName);
                 }
                 // The two branches split customers by the sign of totalbalance, so every query
@@ -270,10 +270,10 @@ namespace Primary.ViewModels
 		                                            select
 			                                            cb.client_id,
 			                                            sum (cb.bill_amount) bill_amount,
-			                                            count (bi. id) cnt
+			                                            sum (bi.cnt) cnt
 		                                            from
 			                                            t_client_bill cb,
-			                                            t_client_bill_item bi
+			                                            (select bill_id, count (id) cnt from t_client_bill_item group by bill_id) bi
 		                                            where
 			                                            cb. id = bi.bill_id
 		                                            and cb.payment_status = 0
