@@ -298,36 +298,36 @@ namespace Primary.ViewModels
                     string TO_DATESStart = "TO_DATE('" + SDate + "','yyyy-mm-dd')";
                     // CREATE_DATE is truncated to the day, so both bounds are inclusive of the
                     // whole chosen day.
-                    whereSql += string.Format("AND trunc（i .CREATE_DATE)>={0}", TO_DATESStart);
+                    whereSql += string.Format(" AND trunc(i .CREATE_DATE)>={0}", TO_DATESStart);
                 }
                 if (EndTime.HasValue)
                 {
                     string EDate = EndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string TO_DATESEnd = "TO_DATE('" + EDate + "','yyyy-mm-dd')";
-                    whereSql += string.Format(" AND trunc（i .CREATE_DATE)<={0}", TO_DATESEnd);
+                    whereSql += string.Format(" AND trunc(i .CREATE_DATE)<={0}", TO_DATESEnd);
                 }
                 //业务记录查询
                 if (BusinessStartTime.HasValue)
                 {
                     string BDateSatrt = BusinessStartTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string TO_DATESBStart = "TO_DATE('" + BDateSatrt + "','yyyy-mm-dd')";
-                    whereSql += string.Format(" and i.id in (select distinct(o.client_id)  from t_order o where trunc（o .CREATE_DATE)>={0})", TO_DATESBStart);
+                    whereSql += string.Format(" and i.id in (select distinct(o.client_id)  from t_order o where trunc(o .CREATE_DATE)>={0})", TO_DATESBStart);
                 }
                 if (BusinessEndTime.HasValue)
                 {
                     string BDateEnd = BusinessEndTime.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     string TO_DATESBEnd = "TO_DATE('" + BDateEnd + "','yyyy-mm-dd')";
-                    whereSql += string.Format(" and i.id in (select distinct(o.client_id)  from t_order o where trunc（o.CREATE_DATE)<={0})", TO_DATESBEnd);
+                    whereSql += string.Format(" and i.id in (select distinct(o.client_id)  from t_order o where trunc(o.CREATE_DATE)<={0})", TO_DATESBEnd);
                 }
                 // Only the exact strings "Record" and "NoRecord" narrow by whether the customer
                 // has any order. Any other value, including null, applies no filter.
-                if (Data["BUSINESS_RECORD"] == "Record")
+                if (Equals(Data["BUSINESS_RECORD"], "Record"))
                 {
-                    whereSql += string.Format(" and  EXISTS (select 1 from t_order o where o.client_id=t.id)");
+                    whereSql += string.Format(" and  EXISTS (select 1 from t_order o where o.client_id=i.id)");
                 }
-                if (Data["BUSINESS_RECORD"] == "NoRecord")
+                if (Equals(Data["BUSINESS_RECORD"], "NoRecord"))
                 {
-                    whereSql += string.Format(" and  NOT EXISTS (select 1 from t_order o where o.client_id=t.id)");
+                    whereSql += string.Format(" and  NOT EXISTS (select 1 from t_order o where o.client_id=i.id)");
                 }
                 // Users holding Q_Client only see customers whose manager name equals their own
                 // login name. This is added after the user's filters, so it always applies on top
