@@ -275,8 +275,8 @@ namespace Primary.ViewModels {
         }
         public void Delete() {
             // Rows with IsSelected blank or missing make bool.Parse throw here, outside the try
-            // block. A null DataTable, before the first query, also throws here.
-            var rows = DataTable.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
+            // block. A null DataTable, before the first query, counts as no selection.
+            var rows = DataTable?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList() ?? new List<DataRow>();
 
             if (rows.Count > 0) {
                 MessageBoxResult result = MessageBox.Show(Language.Get("Lang.Alert.ConfirmDeleteSelected", "Lang.Discount"), Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question);
