@@ -287,34 +287,34 @@ namespace Primary.ViewModels.CustomerManage
                         arrearsAmount = row["ARREARS_AMOUNT"].ToString().Convert<decimal?>(),
                         isCanShip = canShip
                     };
-                    if (string.IsNullOrWhiteSpace(item.totalAmount.Convert<string>()))
+                    if (string.IsNullOrWhiteSpace(row["TOTAL_AMOUNT"].ToString()))
                     {
                         errors += Core.Proxy.Language.Get("Lang.Alert.Required",
                                     "Lang.TotalMoney");
                         errors += "\r\n";
                         continue;
                     }
-                    if (string.IsNullOrWhiteSpace(item.pcAmount.Convert<string>()))
+                    if (string.IsNullOrWhiteSpace(row["PC_AMOUNT"].ToString()))
                     {
                         errors += Core.Proxy.Language.Get("Lang.Alert.Required",
                                     "Lang.Damages");
                         errors += "\r\n";
                         continue;
                     }
-                    if (string.IsNullOrWhiteSpace(item.bcAmount.Convert<string>()))
+                    if (string.IsNullOrWhiteSpace(row["BC_AMOUNT"].ToString()))
                     {
                         errors += Core.Proxy.Language.Get("Lang.Alert.Required",
                                     "Lang.Compensation");
                         errors += "\r\n";
                         continue;
                     }
-                    if (string.IsNullOrWhiteSpace(item.deductionAmount.Convert<string>()))
+                    if (string.IsNullOrWhiteSpace(row["DEDUCTION_AMOUNT"].ToString()))
                     {
                         errors += Core.Proxy.Language.Get("Lang.Alert.Required",
                                   "Lang.DeductibleAmount");
                         continue;
                     }
-                    if (string.IsNullOrWhiteSpace(item.deductionBeginDate.Convert<string>()))
+                    if (string.IsNullOrWhiteSpace(row["DEDUCTION_BEGIN_DATE"].ToString()))
                     {
                         errors += Core.Proxy.Language.Get("Lang.Alert.Required",
                                  "Lang.DateDebitNote");
