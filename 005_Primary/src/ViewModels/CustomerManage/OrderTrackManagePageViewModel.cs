@@ -590,6 +590,7 @@ namespace Primary.ViewModels.CustomerManage
             StartTime = null;
             EndTime = null;
             HandlePerson = null;
+            SelectValue = new List<string>();
             SelectTrackStr = null;
             // Only the IsSelected flags are reset. The lists themselves are kept for the next
             // query.
