@@ -346,7 +346,7 @@ namespace Primary.ViewModels
             else
             {
                 string keyword = str.ToUpper().Replace("'", "''");
-                clauses = string.Format("where t.name like '%{0}%' or t.code like '%{1}%'", keyword, keyword);
+                clauses = string.Format("where upper(t.name) like '%{0}%' or upper(t.code) like '%{1}%'", keyword, keyword);
             }
             try
             {
