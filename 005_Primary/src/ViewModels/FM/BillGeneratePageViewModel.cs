@@ -423,6 +423,10 @@ namespace Primary.ViewModels.FM
 
 							if (type == "2")
 							{
+								if (DataList == null)
+								{
+									DataList = dt.Clone();
+								}
 								// Rows from the new block are copied by value into the existing
 								// table, because a DataRow cannot belong to two tables.
 								foreach (DataRow dr in dt.Rows)
