@@ -371,6 +371,10 @@ namespace Primary.ViewModels.FM
                             {
                                 if (dt != null)
                                 {
+                                    if (DataList == null)
+                                    {
+                                        DataList = dt.Clone();
+                                    }
                                     foreach (DataRow item in dt.Rows)
                                     {
                                         // Copying ItemArray adds a row with the same values,
