@@ -576,11 +576,11 @@ namespace Primary.ViewModels.FM
                         DataTable result = e.Result as DataTable;
                         if (result != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = result;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach(DataRow dr in result.Rows)
                                 {
