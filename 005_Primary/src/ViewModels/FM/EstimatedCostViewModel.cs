@@ -424,6 +424,7 @@ namespace Primary.ViewModels.FM
                                    t_service_type st
                              where t.order_id = o.id(+)
                                and o.client_id = c.id(+)
+                               and (o.client_id is null or c.id is not null)
                                and o.express_model_code = e.code(+)
                                and o.service_type_id = st.id(+)  {0}
                              order by t.modify_date desc";
@@ -609,13 +610,16 @@ namespace Primary.ViewModels.FM
                             if (type == "1")
                             {
                                 // Type "1" replaces the whole table. Type "2" appends copies of
-                                // the rows instead, so Data must already be set before a "2"
-                                // query.
+                                // the rows instead, to an empty copy if no query has set Data yet.
                                 Data = dataTable;
                             }
 
                             if (type == "2")
                             {
+                                if (Data == null)
+                                {
+                                    Data = dataTable.Clone();
+                                }
                                 foreach (DataRow row in dataTable.Rows)
                                 {
                                     // ItemArray copies values into a new row. A DataRow cannot be
@@ -728,10 +732,9 @@ namespace Primary.ViewModels.FM
                             if (data.Status == "success")
                             {
                                 string appendSql = " and o.waybill_num=?";
-                                // The re-read reuses the current paging window. If this waybill's
-                                // row falls outside that window, queryData comes back empty and
-                                // the row is not updated.
-                                var sql = SqlUtils.ConvertSql(string.Format(BaseSql, appendSql), PageArgument.RowsStart, PageArgument.RowsEnd);
+                                // The re-read uses the first window, as a fresh query does, so
+                                // the single waybill's row is found whatever page is loaded.
+                                var sql = SqlUtils.ConvertSql(string.Format(BaseSql, appendSql), PageCount, 0);
                                 var queryData = DataRequest.Query(sql, new Object[] { s.waybillNum }, DataColumnUtils.IsSelectedDefaultFalse, true);
                                 if (queryData != null)
                                 {
