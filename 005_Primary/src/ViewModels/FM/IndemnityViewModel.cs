@@ -202,6 +202,10 @@ namespace Primary.ViewModels.FM
                             }
                             if (type == "2")
                             {
+                                if (DataList == null)
+                                {
+                                    DataList = table.Clone();
+                                }
                                 foreach (DataRow row in table.Rows)
                                 {
                                     // ItemArray copies the values into a new row. A DataRow that
