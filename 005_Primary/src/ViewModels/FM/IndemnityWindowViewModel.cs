@@ -213,9 +213,8 @@ namespace Primary.ViewModels.FM
                     {
                         DataRow row = DataTable.NewRow();
                         row["WaybillNumber"] = dt.Rows[i]["WaybillNumber"] == null ? "" : dt.Rows[i]["WaybillNumber"].ToString();
-                        // An empty amount cell becomes "". Storing it in a Decimal column then
-                        // throws, and the catch stops the import, leaving the rows added so far.
-                        row["IndemnityAmount"] = dt.Rows[i]["IndemnityAmount"] == null ? "" : dt.Rows[i]["IndemnityAmount"].ToString();
+                        // An empty amount cell is stored as DBNull in the Decimal column.
+                        row["IndemnityAmount"] = dt.Rows[i]["IndemnityAmount"] == null || string.IsNullOrEmpty(dt.Rows[i]["IndemnityAmount"].ToString()) ? (object)DBNull.Value : dt.Rows[i]["IndemnityAmount"].ToString();
                         row["IndemnityType"] = dt.Rows[i]["IndemnityType"] == null ? "" : dt.Rows[i]["IndemnityType"].ToString();
                         row["Memo"] = dt.Rows[i]["Memo"] == null ? "" : dt.Rows[i]["Memo"].ToString();
                         // Imported lines start unticked with status 1, so they must be ticked
