@@ -253,8 +253,9 @@ namespace Primary.ViewModels.FM
 	                                T_RECEIPT T
                                     LEFT JOIN (select * from t_client c where upper( c.feature)!=upper( 'test') or c.feature is null) c
                                     ON  C.ID =  T .CLIENT_ID
-                                    WHERE 1=1 AND ROWNUM<=100  {0}
+                                    WHERE 1=1 {0}
                                     ", where);
+                sql = $"SELECT * FROM ({sql}) WHERE ROWNUM<=100";
 
                 if (!string.IsNullOrEmpty(sql))
                 {
