@@ -399,6 +399,11 @@ namespace Primary.ViewModels.FM
         {
             try
             {
+                if (DataTable == null)
+                {
+                    MessageBox.Show(Language.Get("Lang.PleaseCheckTheData"));
+                    return;
+                }
                 //选中的数据
                 List<string> list = DataTable.AsEnumerable().Where(i => Boolean.Parse(i["IsSelected"].ToString())).Select(i => i["ID"].ToString()).ToList();
 
