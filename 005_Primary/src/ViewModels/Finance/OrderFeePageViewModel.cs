@@ -1137,7 +1137,7 @@ namespace Primary.ViewModels.Finance
                 foreach (DataRow data in dataRowList)
                 {
                     TotalFee += Converter.Convert<decimal?>(data["ORDER_AMOUNT"].ToString());
-                    TotalWeight += Converter.Convert<decimal?>(data["SCALE_WEIGHT"].ToString());
+                    TotalWeight += Converter.Convert<decimal?>(data["ACTUAL_WEIGHT"].ToString());
                     dt.Rows.Add(data.ItemArray);
                 }
 
@@ -1465,7 +1465,7 @@ namespace Primary.ViewModels.Finance
                 }
                 //判断账单状态
                 var checkedRows = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
-                if (Converter.Convert<int?>(checkedRows[0]["IS_PAYMENT_COMPLETED"]) == 1)
+                if (checkedRows.Any(i => Converter.Convert<int?>(i["IS_PAYMENT_COMPLETED"]) == 1))
                 {
                     MessageBox.Show(Language.Get("Lang.BillPaid"));
                     return;
@@ -1484,9 +1484,9 @@ namespace Primary.ViewModels.Finance
                 (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).OrderId = OrderId;
                 (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).BillDate = Converter.Convert<DateTime?>(checkedRows[0]["BILL_DATE"]);
                 (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).Memo = Converter.Convert<string>(checkedRows[0]["MEMO"]);
-                // Reads type 1 processing records for the ID text as the change history. With
+                // Reads type 1 processing records for the selected orders as the change history. With
                 // three or more records, the window's VisilLog is collapsed.
-                DataTable dt = DataRequest.Query("select t.bill_date,\r\n                                                       t.modify_user,\r\n                                                       t.modify_date,\r\n                                                       t.memo from T_CLIENT_BILL_PROCESSING t where t.type=1 and t.order_id=?", new object[] { OrderId }, new DataColumn[] { DataColumnUtils.IsSelectedDefaultFalse });
+                DataTable dt = DataRequest.Query("select t.bill_date,\r\n                                                       t.modify_user,\r\n                                                       t.modify_date,\r\n                                                       t.memo from T_CLIENT_BILL_PROCESSING t where t.type=1 and t.order_id in (" + string.Join(",", OrderIdData.Select(i => "?")) + ")", OrderIdData.Cast<object>().ToArray(), new DataColumn[] { DataColumnUtils.IsSelectedDefaultFalse });
                 if (dt.Rows.Count > 0)
                 {
                     (changePeriodWindow.DataContext as ChangePeriodWindowViewModel).DataLog = dt;
@@ -2363,6 +2363,10 @@ namespace Primary.ViewModels.Finance
                 {
                     Result<object> result = (Result<object>)e.Result;
                     IsLoading = false;
+                    if (result == null)
+                    {
+                        return;
+                    }
                     if (result.Status == "success")
                     {
                         SaveFileDialog saveFileDialog = new SaveFileDialog();
