@@ -200,7 +200,7 @@ namespace Primary.ViewModels.FinanceManage
                                           from T_COMPENSATION t, t_sendout_order o, t_client c, t_express_model m
                                          where t.waybill_num = o.waybill_num(+)
                                            and t.client_id = c.id
-                                           and o.model_code = m.code {0}
+                                           and o.model_code = m.code(+) {0}
                                          order by t.create_date desc", filter), PageArgument.RowsStart, PageArgument.RowsEnd);
                 if (!string.IsNullOrEmpty(sql))
                 {
@@ -233,13 +233,13 @@ namespace Primary.ViewModels.FinanceManage
                         DataTable dt = (DataTable)e.Result;
                         if (dt != null)
                         {
-                            if (type=="1")
+                            if (type=="1" || DataList == null)
                             {
                                 DataList = dt;
                             }
                             // Appending copies values by position, so the new page must have the
                             // same column order as the existing table.
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow row in dt.Rows)
                                 {
@@ -308,9 +308,10 @@ namespace Primary.ViewModels.FinanceManage
                 }
                 TotalCount = DataList.Rows.Count;
                 TotalFee = DataList.Compute("sum(amount)", "true").ToString();
-                // scale_weight is not among the selected columns, so this Compute throws after the
-                // rows and the other totals have already changed.
-                TotalWeight = DataList.Compute("sum(scale_weight)", "true").ToString();
+                // scale_weight is not among the selected columns, so the weight total is only
+                // computed when the column is present.
+                if (DataList.Columns.Contains("scale_weight"))
+                    TotalWeight = DataList.Compute("sum(scale_weight)", "true").ToString();
             }
             catch (Exception ex)
             {
@@ -342,7 +343,8 @@ namespace Primary.ViewModels.FinanceManage
                 DataList = newTable;
                 TotalCount = DataList.Rows.Count;
                 TotalFee = DataList.Compute("sum(amount)", "true").ToString();
-                TotalWeight = DataList.Compute("sum(scale_weight)", "true").ToString();
+                if (DataList.Columns.Contains("scale_weight"))
+                    TotalWeight = DataList.Compute("sum(scale_weight)", "true").ToString();
             }
             catch (Exception ex)
             {
