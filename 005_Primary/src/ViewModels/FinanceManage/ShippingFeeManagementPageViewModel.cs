@@ -572,7 +572,7 @@ t.waybill_num,
                 }
                 if (!string.IsNullOrWhiteSpace(SKU))
                 {
-                    parameter += string.Format("and ({0})", BuildInClause(listSku, "t .SKU", parameters));
+                    parameter += string.Format(" and exists (select null from t_sendout_item s where s.sendout_order_id = t.id and ({0}))", BuildInClause(listSku, "s.SKU", parameters));
                 }
                 if (!string.IsNullOrEmpty(DepotCode))
                 {
@@ -667,16 +667,18 @@ t.waybill_num,
                         var dt = e.Result as DataTable;
                         if (dt != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = dt;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow row in dt.Rows)
                                 {
                                     DataList.Rows.Add(row.ItemArray);
                                 }
+                                // Reassigning runs the setter, which recomputes the totals.
+                                DataList = DataList;
                             }
                             TotalCount = DataList.Rows.Count;
                         }
@@ -718,12 +720,18 @@ t.waybill_num,
                             string wayBillNums = "";
                             long? clientId = null;
                             // The waybill numbers are sent as one comma-separated text with a
-                            // trailing comma, e.g. "W1,W2,". clientId is taken from the last
-                            // selected row only.
+                            // trailing comma, e.g. "W1,W2,". A bill belongs to one client, so a
+                            // selection of several clients is refused.
                             foreach (var item in currents)
                             {
                                 wayBillNums += item["WAYBILL_NUM"].ToString() + ",";
-                                clientId = long.Parse(item["CLIENT_ID"].ToString());
+                                var itemClientId = long.Parse(item["CLIENT_ID"].ToString());
+                                if (clientId.HasValue && clientId.Value != itemClientId)
+                                {
+                                    MessageBox.Show(Language.Get("Lang.PleaseCheckTheOneUser"));
+                                    return;
+                                }
+                                clientId = itemClientId;
                             }
 
                             var postData = new
