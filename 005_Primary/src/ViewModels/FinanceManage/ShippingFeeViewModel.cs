@@ -269,7 +269,13 @@ t.depot_code depot,
                         foreach (var item in list)
                         {
                             ids += item["WAYBILL_NUM"].ToString() + ",";
-                            clientId = long.Parse(item["CLIENT_ID"].ToString());
+                            var itemClientId = long.Parse(item["CLIENT_ID"].ToString());
+                            if (clientId.HasValue && clientId.Value != itemClientId)
+                            {
+                                MessageBox.Show(Language.Get("Lang.PleaseCheckTheOneUser"));
+                                return;
+                            }
+                            clientId = itemClientId;
                         }
 
                         var json = new { ids = ids, clientId = clientId };
