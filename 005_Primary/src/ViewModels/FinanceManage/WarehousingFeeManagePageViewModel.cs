@@ -537,11 +537,11 @@ i.depot_code depot_name,
                         DataTable dataTable = (DataTable)e.Result;
                         if (dataTable != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = dataTable;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 // A DataRow cannot belong to two tables, so the values are copied
                                 // in through ItemArray. This needs the new block to have the same
@@ -701,15 +701,21 @@ i.depot_code depot_name,
                     {
                         if (MessageBox.Show(Language.Get("Lang.ConfirmCreateBillsSelected", "Lang.WarehousingFee"), Language.Get("Lang.Title.Hint"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
                         {
-                            // Ids are joined with a trailing comma, for example "12,15,". clientId
-                            // ends up as the CLIENT_ID of the last selected row. An empty
-                            // CLIENT_ID makes long.Parse throw before anything is posted.
+                            // Ids are joined with a trailing comma, for example "12,15,". A bill
+                            // belongs to one client, so a selection of several clients is refused.
+                            // An empty CLIENT_ID makes long.Parse throw before anything is posted.
                             string feeId = "";
                             long? clientId = null;
                             foreach (var row in list)
                             {
                                 feeId += row["ID"].ToString() + ",";
-                                clientId = long.Parse(row["CLIENT_ID"].ToString());
+                                var rowClientId = long.Parse(row["CLIENT_ID"].ToString());
+                                if (clientId.HasValue && clientId.Value != rowClientId)
+                                {
+                                    MessageBox.Show(Language.Get("Lang.PleaseCheckTheOneUser"));
+                                    return;
+                                }
+                                clientId = rowClientId;
                             }
 
                             var paramData = new { WarehousingFeeId = feeId, ClientId = clientId };
