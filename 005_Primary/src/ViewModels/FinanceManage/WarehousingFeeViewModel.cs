@@ -149,7 +149,7 @@ namespace Primary.ViewModels.FinanceManage
          T.SKU,
          T.QUANTITY,
          T.VOLUME, 
-         to_char(T.WAREHOUSING_DATE, ' yyyy-MM-dd HH24:mm:ss')WAREHOUSING_DATE,
+         to_char(T.WAREHOUSING_DATE, ' yyyy-MM-dd HH24:mi:ss')WAREHOUSING_DATE,
          T.FEE,
          T.CREATE_USER,
          T.CREATE_DATE,
@@ -212,7 +212,13 @@ i.depot_code depot_name,
                         foreach (var i in lists)
                         {
                             wareList += i["ID"].ToString() + ",";
-                            client_id = (long.Parse(i["CLIENT_ID"].ToString()));
+                            var rowClientId = long.Parse(i["CLIENT_ID"].ToString());
+                            if (client_id.HasValue && client_id.Value != rowClientId)
+                            {
+                                MessageBox.Show(Core.Proxy.Language.Get("Lang.PleaseCheckTheOneUser"));
+                                return;
+                            }
+                            client_id = rowClientId;
                         }
                         var dt = new { wareList = wareList, client_id = client_id };
                         try
