@@ -266,6 +266,10 @@ namespace Primary.ViewModels
         /// </summary>
         public void Add()
         {
+            if (Data == null)
+            {
+                return;
+            }
             var row = Data.NewRow();
             row["NAME"] = Language.Get("Lang.NewItem");
             row["TYPE"] = "ORDER";
@@ -408,8 +412,8 @@ namespace Primary.ViewModels
                     return;
                 }
 
-                // The update overwrites the template file with whatever LocalTemplateFile holds. A
-                // file picked earlier for another row is sent here unless it was cleared.
+                // The update overwrites the template file with whatever LocalTemplateFile holds.
+                // SelectionChange clears it, so a file picked for another row is not sent here.
                 var str = JsonConvert.SerializeObject(entry);
                 var res = DataRequest.Post<int?>("/label/update", str);
                 if (res.Status == "success")
@@ -490,6 +494,7 @@ namespace Primary.ViewModels
         /// </summary>
         public void SelectionChange()
         {
+            LocalTemplateFile = null;
             if (Row != null)
             {
                 Id = Converter.Convert<int?>(Row["ID"]);
