@@ -198,12 +198,12 @@ namespace Primary.ViewModels.LineChinel
                        t.modify_user,
                        t.modify_date,
                        t.status,
-                       (select count(t3.postcode) from t_des_postcode t3 where t3.des_id = 0) as postcode_count,
+                       (select count(t3.postcode) from t_des_postcode t3 where t3.des_id = t.id) as postcode_count,
                        (
                          case 
                            when t.alias is not null and tmp.alias is not null then t.alias||' | '||tmp.alias 
                            when t.alias is null then tmp.alias 
-                           else null
+                           else t.alias
                           end
                        ) alias
                   from t_des t
@@ -212,7 +212,7 @@ namespace Primary.ViewModels.LineChinel
                        select t1.des_id,listagg(t1.alias,' | ') within group (order by des_id) as alias 
                          from t_des_alias t1 
                    inner join t_des t2 on t1.des_id = t2.id
-                        where upper(t1.alias) != upper(t2.alias) group by des_id
+                        where (t2.alias is null or upper(t1.alias) != upper(t2.alias)) group by des_id
                       ) tmp
                     on t.id = tmp.des_id order by t.modify_date desc
                             ";
@@ -256,12 +256,12 @@ namespace Primary.ViewModels.LineChinel
                        t.modify_user,
                        t.modify_date,
                        t.status,
-                       (select count(t3.postcode) from t_des_postcode t3 where t3.des_id = 0) as postcode_count,
+                       (select count(t3.postcode) from t_des_postcode t3 where t3.des_id = t.id) as postcode_count,
                        (
                          case 
                            when t.alias is not null and tmp.alias is not null then t.alias||' | '||tmp.alias 
                            when t.alias is null then tmp.alias 
-                           else null
+                           else t.alias
                           end
                        ) alias
                   from t_des t
@@ -270,7 +270,7 @@ namespace Primary.ViewModels.LineChinel
                        select t1.des_id,listagg(t1.alias,' | ') within group (order by des_id) as alias 
                          from t_des_alias t1 
                    inner join t_des t2 on t1.des_id = t2.id
-                        where upper(t1.alias) != upper(t2.alias) group by des_id
+                        where (t2.alias is null or upper(t1.alias) != upper(t2.alias)) group by des_id
                       ) tmp
                     on t.id = tmp.des_id {whereSql}  order by t.modify_date desc";
 
