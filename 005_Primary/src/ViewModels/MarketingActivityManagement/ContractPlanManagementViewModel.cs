@@ -664,14 +664,14 @@ namespace Primary.ViewModels.MarketingActivityManagement
                         DataTable mDataTable = (DataTable)e.Result;
                         if (mDataTable != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = mDataTable;
                             }
                             // When loading more, rows are copied in by ItemArray. This needs
-                            // DataList to be non-null and to have the same column layout as the
-                            // new table.
-                            if (type == "2")
+                            // DataList to have the same column layout as the new table; with no
+                            // DataList yet, the fetch above becomes the list.
+                            else if (type == "2")
                             {
                                 foreach (DataRow dr in mDataTable.Rows)
                                 {
