@@ -327,13 +327,13 @@ namespace Primary.ViewModels.MarketingActivityManagement
        pi.manager_name
   FROM t_group_activity t
   left join (SELECT t.id,
-                    count(1) NumberOfGroupBuyers,
+                    count(distinct p.id) NumberOfGroupBuyers,
                     max(p.manager_name) manager_name
                 FROM t_group_participate p 
                left join t_group_activity t
                  on t.id = p.group_activity_id
                left join t_group_participate_item pi
-                 on p.group_activity_id = pi.group_participate_id
+                 on p.id = pi.group_participate_id
               group by t.id) pi
     on t.id = pi.id
     ) g)t where 1=1 {0} {1}";
@@ -604,17 +604,16 @@ namespace Primary.ViewModels.MarketingActivityManagement
                         DataTable dt = (DataTable)e.Result;
                         if (dt != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = dt;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow row in dt.Rows)
                                 {
                                     // Appending copies values by position, so the incoming table
-                                    // must have the same column order as DataList. A null DataList
-                                    // here throws inside the completed handler.
+                                    // must have the same column order as DataList.
                                     DataList.Rows.Add(row.ItemArray);
                                 }
                             }
