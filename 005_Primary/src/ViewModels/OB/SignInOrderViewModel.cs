@@ -222,11 +222,11 @@ namespace Primary.ViewModels.OB
                         DataTable datatable = (DataTable)e.Result;
                         if (datatable != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || (type == "2" && DataList == null))
                             {
                                 DataList = datatable;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 // A DataRow cannot belong to two tables, so rows are copied by
                                 // value through ItemArray. The batch columns must line up with
