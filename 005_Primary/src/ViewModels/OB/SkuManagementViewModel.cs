@@ -232,11 +232,11 @@ select t.id,
                         DataTable datatable = (DataTable)e.Result;
                         if (datatable != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = datatable;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 // Rows are copied through ItemArray because a row owned by the
                                 // batch table cannot be added to DataList.
