@@ -205,7 +205,7 @@ namespace Primary.ViewModels.OM
                 }
                 else
                 {
-                    where += $"and ({BuildParameterIn(number, "i.inner_number", sqlParameters)})  or  ({BuildParameterIn(number, "i.batch_number", sqlParameters)}) or  ({BuildParameterIn(number, "i.barcode", sqlParameters)})";
+                    where += $"and (({BuildParameterIn(number, "i.inner_number", sqlParameters)})  or  ({BuildParameterIn(number, "i.batch_number", sqlParameters)}) or  ({BuildParameterIn(number, "i.barcode", sqlParameters)})) ";
                 }
             }
             // Each ? is filled from sqlParameters in order, so values are appended in the same
@@ -271,11 +271,11 @@ namespace Primary.ViewModels.OM
                     var a = (DataTable)e.Result;
                     if (a != null)
                     {
-                        if (type == "1")
+                        if (type == "1" || this.Data == null)
                         {
                             this.Data = a;
                         }
-                        if (type == "2")
+                        else if (type == "2")
                         {
                             // Appended by value, so the batch must have the same column layout as
                             // Data.
