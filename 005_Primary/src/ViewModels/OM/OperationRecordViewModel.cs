@@ -280,11 +280,11 @@ namespace Primary.ViewModels.OM
 
                         if (dt != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataTable == null)
                             {
                                 DataTable = dt;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow item in dt.Rows)
                                 {
