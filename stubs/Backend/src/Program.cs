@@ -1,4 +1,4 @@
-// Plain stand-in for the backend service at server.url (008_Main/src/Resources/Lang.xaml,
+// Plain stand-in for the backend service at server.url (Main/src/Resources/Lang.xaml,
 // http://localhost:8086). The real service checks accounts, runs the client's SQL on the
 // company's Oracle database and serves several hundred business routes; none of that can be had
 // here. This stand-in only lets the program start and log in: POST /user/login checks the account
