@@ -241,7 +241,7 @@ namespace SYS.ViewModels
             {
                 // Rows are selected by the IsSelected column. Its text must parse as a bool, or
                 // bool.Parse throws and the outer catch reports the error.
-                var selectedRow = DataTable.AsEnumerable().Where(i => bool.Parse((string)i["IsSelected"].ToString())).ToList();
+                var selectedRow = DataTable.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
                 if(selectedRow.Count > 0)
                 {
                     if (MessageBox.Show(Language.Get("Lang.Alert.ConfirmDeleteSelected", "Lang.Organization"), Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.OK)
