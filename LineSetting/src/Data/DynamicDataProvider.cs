@@ -630,24 +630,24 @@ namespace LineSetting.Data
         {
             get
             {
-                List<ServiceProviderConnectionMessage> listsubscribe = null;
+                List<ServiceProviderConnectionMessage> list = null;
 
                 if (Cache)
                 {
-                    listsubscribe = DataCache.ConnectedServiceProvider; 
+                    list = DataCache.ConnectedServiceProvider; 
                 }
-                if (listsubscribe == null)
+                if (list == null)
                 {
-                    listsubscribe = DataCache.LoadConnectedServiceProvider();
+                    list = DataCache.LoadConnectedServiceProvider();
                 }
                 if (Optional)
                 {
                     // A null list passes through unchanged, and callers get null with no "none"
                     // entry.
-                    if(listsubscribe != null)
-                        listsubscribe.Insert(0, new ServiceProviderConnectionMessage() { Name = Language.Get("Lang.None") });
+                    if(list != null)
+                        list.Insert(0, new ServiceProviderConnectionMessage() { Name = Language.Get("Lang.None") });
                 }
-                return listsubscribe;
+                return list;
             }
         }
 
