@@ -4,12 +4,12 @@ namespace Primary.ViewModels.FM
     /// Body of /serviceProviderBill/update: the bill ids and the payment status to set on them
     /// (1 paid, 0 unpaid).
     /// </summary>
-    public class ct<T1, T2>
+    public class ServiceProviderBillUpdateParam<T1, T2>
     {
         public T1 ids { get; }
         public T2 status { get; }
 
-        public ct(T1 ids, T2 status)
+        public ServiceProviderBillUpdateParam(T1 ids, T2 status)
         {
             this.ids = ids;
             this.status = status;

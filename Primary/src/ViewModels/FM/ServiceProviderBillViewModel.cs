@@ -433,7 +433,7 @@ namespace Primary.ViewModels.FM
 
                         // The body sent is the id list together with the status code. For ids 3
                         // and 7 marked paid, this is the list [3, 7] with 1.
-                        ct<List<int>,int> c = new ct<List<int>,int>(paras,operType);
+                        ServiceProviderBillUpdateParam<List<int>,int> c = new ServiceProviderBillUpdateParam<List<int>,int>(paras,operType);
                         string str = Newtonsoft.Json.JsonConvert.SerializeObject(c);
 
                         var result = DataRequest.Post<int?>("/serviceProviderBill/update", str, 300000, true);
