@@ -723,7 +723,7 @@ namespace Primary.ViewModels.FM
                     {
                         foreach (DataRow item in dataRowList)
                         {
-                            cd<string> s = new cd<string>(item["WAYBILL_NUM"].Convert<string>());
+                            OrderBudgetCostParam<string> s = new OrderBudgetCostParam<string>(item["WAYBILL_NUM"].Convert<string>());
                             string bodyParameter = JsonConvert.SerializeObject(s);
                             // The timeout is 300000, which the call takes as milliseconds (5
                             // minutes) per waybill. The waybills run one after another, so a large

@@ -19,11 +19,11 @@ namespace Primary.ViewModels.FM
     /// <summary>
     /// Body of /order/budgetCost: the waybill number whose cost is estimated.
     /// </summary>
-    public class cd<T>
+    public class OrderBudgetCostParam<T>
     {
         public T waybillNum { get; }
 
-        public cd(T waybillNum)
+        public OrderBudgetCostParam(T waybillNum)
         {
             this.waybillNum = waybillNum;
         }
