@@ -119,10 +119,10 @@ namespace Primary.ViewModels.Operate
 
                 // Volume is scaled by 1,000,000 before dividing, e.g. 0.5 * 1000000 = 500000; with
                 // ratio 100 and mode 5000 this gives 500000 * 1 / 5000 = 100.000.
-                num = (decimal)RealOrderVolume.Value * 1000000;
+                num = RealOrderVolume.Value * 1000000;
             // Ratio is a percentage, so 100 keeps the full value and 50 halves it; a mode of zero
             // throws DivideByZeroException, which the catch reports.
-            VolumetricWeight = decimal.Round(num * ((decimal)VolumetricWeightRatio.Value / 100) / VolumetricWeightMode.Value, 3);
+            VolumetricWeight = decimal.Round(num * (VolumetricWeightRatio.Value / 100) / VolumetricWeightMode.Value, 3);
             // Keeps a readable formula beside the result so the saved record shows how the number
             // was reached.
             VolumetricWeightDescription = string.Format("=(({0}*1000000)*({1}/{2}))/{3}", RealOrderVolume, VolumetricWeightRatio, 100, VolumetricWeightMode);
