@@ -565,9 +565,9 @@ namespace Primary.ViewModels.OM
             try
             {
                 string sql = "select t.id,t.client_id from t_order_pre t where t.waybill_num=?";
-                // Looks up the pre-order by the waybill number of the current row. Reading "ID"
-                // from the returned dictionary throws when there is no match, and the catch shows
-                // that error.
+                // Looks up the pre-order by the waybill number of the current row. With no match,
+                // forceKey gives null ID and CLIENT_ID, and the edit window opens without them. A
+                // failed query returns null, and reading "ID" then throws into the catch.
                 order = DataRequest.QueryDictionary(sql, new object[] { waybillNumber }, true);
                 int? id = Core.Proxy.Converter.Convert<int?>(order["ID"]);
                 int? clientId = Core.Proxy.Converter.Convert<int?>(order["CLIENT_ID"]);
