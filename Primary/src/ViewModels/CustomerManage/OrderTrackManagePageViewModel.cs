@@ -1061,7 +1061,7 @@ m.TRACKING_NETWORK
                     {
                         try
                         {
-                            // Clearing the old rows happens on the worker thread before the query
+                            // Clearing the old rows happens on the UI thread before the query
                             // runs, so a new search empties the grid at once.
                             if (type == "1")
                             {
