@@ -1781,7 +1781,7 @@ namespace Primary.ViewModels
                                                            end) status from t_picking_list o  where 1 = 1 {0}", sql);
                 // The result is kept in Dic because Modify reads the ID, BATCH, PICKING_USER and
                 // PICKING_BEGIN_TIME keys back out of it when it sends the update.
-                Dic = dic = (Dictionary<string,object>)DataRequest.QueryDictionary(queryWaybillDetails, pr.ToArray());
+                Dic = dic = DataRequest.QueryDictionary(queryWaybillDetails, pr.ToArray());
 
                 // Id is refreshed from the loaded header before Info runs, so the item lines are
                 // always filtered by the list that was just read.

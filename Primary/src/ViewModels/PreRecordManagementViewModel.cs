@@ -835,8 +835,8 @@ namespace Primary.ViewModels
                             // just the block that was fetched. When the table is empty, Compute
                             // returns DBNull and the fee and weight show as empty text.
                             TotalCount = DataTable.Rows.Count;
-                            TotalFee = ((DataTable)DataTable).Compute("sum(total_amount)", "true").ToString();
-                            TotalWeight = ((DataTable)DataTable).Compute("sum(weight)", "true").ToString();
+                            TotalFee = DataTable.Compute("sum(total_amount)", "true").ToString();
+                            TotalWeight = DataTable.Compute("sum(weight)", "true").ToString();
                         }
                         // IsLoading is reset even when the request failed and no data came back.
                         IsLoading = false;
@@ -1222,8 +1222,8 @@ namespace Primary.ViewModels
                 }
                 // The totals are recomputed here because removing rows does not update them.
                 TotalCount = DataTable.Rows.Count;
-                TotalFee = ((DataTable)DataTable).Compute("sum(total_amount)", "true").ToString();
-                TotalWeight = ((DataTable)DataTable).Compute("sum(weight)", "true").ToString();
+                TotalFee = DataTable.Compute("sum(total_amount)", "true").ToString();
+                TotalWeight = DataTable.Compute("sum(weight)", "true").ToString();
             }
             catch (Exception ex)
             {
@@ -1252,8 +1252,8 @@ namespace Primary.ViewModels
                 }
                 DataTable = copyDataTable;
                 TotalCount = DataTable.Rows.Count;
-                TotalFee = ((DataTable)DataTable).Compute("sum(total_amount)", "true").ToString();
-                TotalWeight = ((DataTable)DataTable).Compute("sum(weight)", "true").ToString();
+                TotalFee = DataTable.Compute("sum(total_amount)", "true").ToString();
+                TotalWeight = DataTable.Compute("sum(weight)", "true").ToString();
             }
             catch (Exception ex)
             {

@@ -819,7 +819,7 @@ namespace Primary.ViewModels
                 var item = new Dictionary<string, long>();
                 // Both the id and the row's keys are read from Row before LoadPriceItem replaces
                 // the PriceItem table.
-                item.Add("id", Converter.Convert<long>((Row as DataRowView)["ID"]));
+                item.Add("id", Converter.Convert<long>(Row["ID"]));
                 items.Add(item);
                 string param = JsonConvert.SerializeObject(items);
 
@@ -829,9 +829,9 @@ namespace Primary.ViewModels
                     Toast.Show(Language.Get("Lang.DeleteSuccess"));
                     // Restores the list, zone and cargo type of the deleted item, so the reload
                     // shows the bracket set it was removed from.
-                    PriceId = Converter.Convert<int?>((Row as DataRowView)["PRICE_ID"]);
-                    AreaId = Converter.Convert<int?>((Row as DataRowView)["AREA_ID"]);
-                    CargoType = Converter.Convert<int?>((Row as DataRowView)["CARGO_TYPE"]);
+                    PriceId = Converter.Convert<int?>(Row["PRICE_ID"]);
+                    AreaId = Converter.Convert<int?>(Row["AREA_ID"]);
+                    CargoType = Converter.Convert<int?>(Row["CARGO_TYPE"]);
                     LoadPriceItem();
                 }
                 else
