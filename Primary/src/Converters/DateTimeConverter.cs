@@ -41,8 +41,7 @@ namespace Primary.Converters
                     long unixTimeStamp = long.Parse(value.ToString());
                     System.DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)); // 当地时区
 
-                    DateTime date2 = startTime.AddMilliseconds(unixTimeStamp);
-                    DateTime time = date2;
+                    DateTime time = startTime.AddMilliseconds(unixTimeStamp);
                     if (time.Year == 1 && time.Month == 1 && time.Day == 1)
                         return null;
 

@@ -1045,8 +1045,7 @@ namespace Primary.ViewModels
                         // Shown as a divisor. For example, a method of 6000 is shown as "÷6000".
                         dict.Add(Language.Get("Lang.BubbleCountingMethod"), "÷" + VolumetricMethod.ToString());
                         dict.Add(Language.Get("Lang.VolumetricType"), VolumetricTypeStr);
-                        var di = dict;
-                        Attributes = di;
+                        Attributes = dict;
                         return;
                     }
                     else if (Converter.Convert<int?>(result.Data.Code) == 2)
