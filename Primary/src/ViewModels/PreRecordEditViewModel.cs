@@ -565,8 +565,8 @@ namespace Primary.ViewModels
 
         /// <summary>
         /// Runs when the service mode code changes. It reloads that mode's discount and recomputes
-        /// TotalFee. Any failure, such as an unknown code or Dic not yet loaded, is swallowed, and
-        /// Discount and TotalFee stay unchanged.
+        /// TotalFee. An unknown code gives a discount of 1. Any failure, such as Dic not yet loaded,
+        /// is swallowed, and TotalFee stays unchanged.
         /// </summary>
         public void ExpressChange()
         {
