@@ -147,8 +147,8 @@ namespace Primary.ViewModels
                 Dictionary<string, object> data = new Dictionary<string, object>();
                 string sql = @"select t.service_provider_id from t_service_type t where t.id=?";
                 data = DataRequest.QueryDictionary(sql, new object[1] { ServiceTypeId }, true);
-                // Indexing the result assumes the query returned a row with this key; with no
-                // matching row the lookup throws, and nothing here catches it.
+                // forceKey keeps the key when no row matches; its value is then null, and the
+                // provider is left as it is.
                 if (data["SERVICE_PROVIDER_ID"].Convert<int?>().HasValue)
                 {
                     ServiceProviderId = data["SERVICE_PROVIDER_ID"].Convert<int?>();
