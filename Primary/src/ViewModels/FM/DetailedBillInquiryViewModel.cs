@@ -108,7 +108,7 @@ namespace Primary.ViewModels.FM
             set { _row = value; this.RaisePropertyChanged("Row"); }
         }
 
-        private string _template = (string)Core.Proxy.Language.Get("Lang.ReplenishmentTemplate");
+        private string _template = Core.Proxy.Language.Get("Lang.ReplenishmentTemplate");
         public string Template
         {
             get { return _template; }
@@ -326,8 +326,8 @@ namespace Primary.ViewModels.FM
 
                 if (selectedIdList.Count > 0)
                 {
-                    var result = MessageBox.Show((string)Core.Proxy.Language.Get("Lang.Alert.ConfirmDeleteSelected", "Lang.Bill"),
-                        (string)Core.Proxy.Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question);
+                    var result = MessageBox.Show(Core.Proxy.Language.Get("Lang.Alert.ConfirmDeleteSelected", "Lang.Bill"),
+                        Core.Proxy.Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question);
                     if (result == MessageBoxResult.OK)
                     {
                         var postData = new List<object>();
@@ -343,12 +343,12 @@ namespace Primary.ViewModels.FM
                             Core.Proxy.Result<int?> res = Core.Proxy.DataRequest.Post<int?>("/fm/clientBill/deleteBillItem", postJson, 300000, true);
                             if (res.Status == "success")
                             {
-                                Toast.Show((string)Core.Proxy.Language.Get("Lang.DeleteSuccess"));
+                                Toast.Show(Core.Proxy.Language.Get("Lang.DeleteSuccess"));
                                 Query();
                             }
                             else
                             {
-                                MessageBox.Show((string)Core.Proxy.Language.Get("Lang.DeleteFailed") + " " + res.Message);
+                                MessageBox.Show(Core.Proxy.Language.Get("Lang.DeleteFailed") + " " + res.Message);
                             }
 
                         }
@@ -361,7 +361,7 @@ namespace Primary.ViewModels.FM
                 }
                 else
                 {
-                    MessageBox.Show((string)Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
+                    MessageBox.Show(Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
                 }
             }
             catch (Exception ex)
@@ -389,7 +389,7 @@ namespace Primary.ViewModels.FM
                 var dataList2 = this.DataTable?.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString()));
                 if (dataList2 != null && dataList2.Count() > 0)
                 {
-                    if (MessageBox.Show((string)Language.Get("Lang.ResetNow"), (string)Language.Get("Lang.Title.Alert"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                    if (MessageBox.Show(Language.Get("Lang.ResetNow"), Language.Get("Lang.Title.Alert"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         var backgroundWorker = new BackgroundWorker();
                         backgroundWorker.DoWork += (sender, e) =>
@@ -477,13 +477,13 @@ namespace Primary.ViewModels.FM
                 }
                 else
                 {
-                    MessageBox.Show((string)Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
+                    MessageBox.Show(Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
                     return;
                 }
             }
             catch (Exception ex)
             {
-                MessageBox.Show((string)Core.Proxy.Language.Get("Lang.RunFailed") + ":" + ex.Message);
+                MessageBox.Show(Core.Proxy.Language.Get("Lang.RunFailed") + ":" + ex.Message);
                 return;
             }
         }
@@ -492,7 +492,7 @@ namespace Primary.ViewModels.FM
         {
             if (this.Row == null)
             {
-                MessageBox.Show((string)Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
+                MessageBox.Show(Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
                 return;
             }
             UpdateBillMemoWindow model = new UpdateBillMemoWindow();
@@ -524,9 +524,9 @@ namespace Primary.ViewModels.FM
             if (openFileDialog.ShowDialog() == true)
             {
                 var expParam = new Dictionary<string, string>();
-                expParam.Add((string)Core.Proxy.Language.Get("Lang.WaybillNumber"), "WAYBILL_NUM");
-                expParam.Add((string)Core.Proxy.Language.Get("Lang.BillingAmount"), "AMOUNT");
-                expParam.Add((string)Core.Proxy.Language.Get("Lang.Instructions"), "MEMO");
+                expParam.Add(Core.Proxy.Language.Get("Lang.WaybillNumber"), "WAYBILL_NUM");
+                expParam.Add(Core.Proxy.Language.Get("Lang.BillingAmount"), "AMOUNT");
+                expParam.Add(Core.Proxy.Language.Get("Lang.Instructions"), "MEMO");
 
 
 
@@ -551,18 +551,18 @@ namespace Primary.ViewModels.FM
                     Core.Proxy.Result<int?> res = Core.Proxy.DataRequest.Post<int?>("/fm/clientBill/addBatchBillItem", postJson, 300000, true);
                     if (res.Status == "success")
                     {
-                        Toast.Show((string)Core.Proxy.Language.Get("Lang.AddSuccess"));
+                        Toast.Show(Core.Proxy.Language.Get("Lang.AddSuccess"));
                         Query();
                     }
                     else
                     {
-                        MessageBox.Show((string)Core.Proxy.Language.Get("Lang.AddFailed"));
+                        MessageBox.Show(Core.Proxy.Language.Get("Lang.AddFailed"));
                     }
 
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show((string)Core.Proxy.Language.Get("Lang.ExcelError") + ex.Message);
+                    MessageBox.Show(Core.Proxy.Language.Get("Lang.ExcelError") + ex.Message);
                 }
 
             }
@@ -577,11 +577,11 @@ namespace Primary.ViewModels.FM
             if (openFileDialog.ShowDialog() == true)
             {
                 var expParam = new Dictionary<string, string>();
-                expParam.Add((string)Core.Proxy.Language.Get("Lang.WaybillNumber"), "WAYBILL_NUM");
-                expParam.Add((string)Core.Proxy.Language.Get("Lang.BillingAmount"), "AMOUNT");
-                expParam.Add((string)Core.Proxy.Language.Get("Lang.BillWeight"), "BILL_WEIGHT");
-                expParam.Add((string)Core.Proxy.Language.Get("Lang.Memo"), "MEMO2");
-                expParam.Add((string)Core.Proxy.Language.Get("Lang.Instructions"), "MEMO");
+                expParam.Add(Core.Proxy.Language.Get("Lang.WaybillNumber"), "WAYBILL_NUM");
+                expParam.Add(Core.Proxy.Language.Get("Lang.BillingAmount"), "AMOUNT");
+                expParam.Add(Core.Proxy.Language.Get("Lang.BillWeight"), "BILL_WEIGHT");
+                expParam.Add(Core.Proxy.Language.Get("Lang.Memo"), "MEMO2");
+                expParam.Add(Core.Proxy.Language.Get("Lang.Instructions"), "MEMO");
 
                 try
                 {
@@ -612,7 +612,7 @@ namespace Primary.ViewModels.FM
                     
                     if (string.IsNullOrEmpty(errorMsg))
                     {
-                        Toast.Show((string)Core.Proxy.Language.Get("Lang.DoSuccess"));
+                        Toast.Show(Core.Proxy.Language.Get("Lang.DoSuccess"));
                     }
                     else
                     {
@@ -623,7 +623,7 @@ namespace Primary.ViewModels.FM
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show((string)Core.Proxy.Language.Get("Lang.ExcelError") + ex.Message);
+                    MessageBox.Show(Core.Proxy.Language.Get("Lang.ExcelError") + ex.Message);
                 }
             }
         }
@@ -652,7 +652,7 @@ namespace Primary.ViewModels.FM
         {
             if (this.Row == null)
             {
-                MessageBox.Show((string)Core.Proxy.Language.Get("Lang.Tips.SelectedItemRequired"));
+                MessageBox.Show(Core.Proxy.Language.Get("Lang.Tips.SelectedItemRequired"));
                 return;
             }
             try
@@ -672,17 +672,17 @@ namespace Primary.ViewModels.FM
                 Result<int?> res = Core.Proxy.DataRequest.Post<int?>("/fm/clientBill/updateBillItem", postJson, 300000, true);
                 if (res.Status == "success")
                 {
-                    Toast.Show((string)Core.Proxy.Language.Get("Lang.UpdateSuccess"));
+                    Toast.Show(Core.Proxy.Language.Get("Lang.UpdateSuccess"));
                 }
                 else
                 {
-                    MessageBox.Show((string)Core.Proxy.Language.Get("Lang.UpdateFailed") + ":" + res.Message);
+                    MessageBox.Show(Core.Proxy.Language.Get("Lang.UpdateFailed") + ":" + res.Message);
                     return;
                 }
             }
             catch (Exception ex)
             {
-                MessageBox.Show((string)Core.Proxy.Language.Get("Lang.UpdateFailed") + ":" + ex.Message);
+                MessageBox.Show(Core.Proxy.Language.Get("Lang.UpdateFailed") + ":" + ex.Message);
             }
         }
 
@@ -795,14 +795,14 @@ namespace Primary.ViewModels.FM
                         }
                     }; backgroundWorker.RunWorkerCompleted += (sender, e) =>
                     {
-                        Toast.Show((string)Core.Proxy.Language.Get("Lang.RunSuccess"));
+                        Toast.Show(Core.Proxy.Language.Get("Lang.RunSuccess"));
                     };
                     backgroundWorker.RunWorkerAsync();
                 }
             }
             catch (Exception ex)
             {
-                MessageBox.Show((string)Core.Proxy.Language.Get("Lang.RunFailed") + ":" + ex.Message);
+                MessageBox.Show(Core.Proxy.Language.Get("Lang.RunFailed") + ":" + ex.Message);
             }
         }
 
@@ -830,7 +830,7 @@ namespace Primary.ViewModels.FM
             {
                 if (DataTable == null)
                 {
-                    MessageBox.Show((string)Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
+                    MessageBox.Show(Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
                     return;
                 }
                 var selectedRows = DataTable.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
@@ -850,7 +850,7 @@ namespace Primary.ViewModels.FM
             {
                 if (DataTable == null)
                 {
-                    MessageBox.Show((string)Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
+                    MessageBox.Show(Core.Proxy.Language.Get("Lang.PleaseCheckTheData"));
                     return;
                 }
                 var selectedRows = DataTable.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
