@@ -188,6 +188,10 @@ namespace Main
                                     {
 
                                         MessageBox.Show(Utils.Language.Get("Lang.SettingPermissionOrRole"));
+                                        this.Dispatcher.Invoke(() =>
+                                        {
+                                            login.IsEnabled = true;
+                                        });
                                         return;
                                     }
 

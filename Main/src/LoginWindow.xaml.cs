@@ -200,6 +200,10 @@ namespace Main
 
                                 if(string.IsNullOrEmpty(Environmental.Permission)) {
                                     MessageBox.Show(Utils.Language.Get("Lang.SettingPermissionOrRole"));
+                                    this.Dispatcher.Invoke(() =>
+                                    {
+                                        login.IsEnabled = true;
+                                    });
                                     return;
                                 }
                                 
