@@ -1411,9 +1411,7 @@ namespace Primary.ViewModels.FM
                             {
                                 if (data2["BILL_ID"].ToString() == data["BILL_ID"].ToString())
                                 {
-                                    // The local row is set to 1 after success, whatever status was
-                                    // sent.
-                                    data2["PAYMENT_STATUS"] = 1;
+                                    data2["PAYMENT_STATUS"] = status;
                                     break;
                                 }
 
