@@ -576,6 +576,7 @@ namespace Primary.ViewModels.FM
                             this.ComputeOtherFee = otherFee;
                             this.ComputeTariffFee = tariffFee;
                             this.ComputeNonStandardFee = nonStandardFee;
+                            this.ComputeDiscount = discount;
                             double sum = 0;
                             decimal? SumTariffFee = ComputeBaseFee+ComputeCheckFee+ComputeCustomsFee+ComputeTariffFee+ComputeNonStandardFee+ComputeFuelFee
                                 +ComputeInsuranceFee+ComputeOtherFee+ComputePackFee+ComputePickFee+ComputeRemoteFee+ComputeShipFee;
