@@ -652,6 +652,7 @@ namespace Primary.ViewModels.FM
                     this.Memo = Converter.Convert<string>(this.Data.TryGetValue("MEMO", out row) ? this.Data["MEMO"] : "");
                     this.ManagerName = Converter.Convert<string>(this.Data.TryGetValue("MANAGER_NAME", out row) ? this.Data["MANAGER_NAME"] : "");
                     this.PayWay = Converter.Convert<int>(this.Data.TryGetValue("PAY_WAY", out row) ? this.Data["PAY_WAY"] : "");
+                    this.ImageId = Converter.Convert<long?>(this.Data.TryGetValue("IMAGE_ID", out row) ? this.Data["IMAGE_ID"] : null);
                 }
             }
             catch (Exception exp)
