@@ -671,19 +671,19 @@ namespace Primary.ViewModels.FM
                                             item["FORECAST_COST"] = Core.Proxy.Converter.Convert<decimal?>(results.Data["forecastCost"]);
                                             item["SERVICEPROVIDER_FORECAST_COST"] = Core.Proxy.Converter.Convert<decimal?>(results.Data["serviceProviderCost"]);
                                             item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["MONEY"]) - Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]);
-                                            // On success a row is marked 1 only when the weight
-                                            // difference and the cost difference both equal the
-                                            // configured WeightError and CostError exactly. Any
-                                            // other pair of values marks it 2.
-                                            if (SettingValue.WeightError == Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"])
-                                            && SettingValue.CostError == Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]))
+                                            // On success a row is marked 2 when the weight
+                                            // difference or the cost difference exceeds the
+                                            // configured WeightError or CostError, and 1
+                                            // otherwise.
+                                            if (Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"]) > SettingValue.WeightError
+                                            || Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]) > SettingValue.CostError)
                                             {
 
-                                                item["COMPARISON_RESULT"] = 1;
+                                                item["COMPARISON_RESULT"] = 2;
                                             }
                                             else
                                             {
-                                                item["COMPARISON_RESULT"] = 2;
+                                                item["COMPARISON_RESULT"] = 1;
                                             }
 
                                             item["HINT_INFORMATION"] = Language.Get("Lang.RunSuccess");
