@@ -1247,7 +1247,7 @@ namespace Primary.ViewModels.FM
                 }
                 else
                 {
-                    MessageBox.Show(Language.Get("Lang.ReleasedSuccess") + " " + result.Message);
+                    MessageBox.Show(Language.Get("Lang.DoFailed") + " " + result.Message);
                 }
             }
             catch (Exception ex)
