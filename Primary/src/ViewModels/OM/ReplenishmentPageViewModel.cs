@@ -368,9 +368,9 @@ namespace Primary.ViewModels.OM
                     sqlcondition += string.Format(" and c.settlement_mode=?");
                 }
 
-                // A type equal to the localized "none" text (the first choice, selected when the
-                // page opens) means no filter.
-                if (ReplenishmentType != Core.Proxy.Language.Get("Lang.None"))
+                // An empty type or one equal to the localized "none" text (the first choice,
+                // selected when the page opens) means no filter.
+                if (!string.IsNullOrEmpty(ReplenishmentType) && ReplenishmentType != Core.Proxy.Language.Get("Lang.None"))
                 {
                     parameters.Add(ReplenishmentType);
                     sqlcondition += " and t.type = ?";
