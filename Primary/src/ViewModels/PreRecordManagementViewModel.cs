@@ -606,7 +606,7 @@ namespace Primary.ViewModels
                 if (Receipt != null && Receipt != "")
                 {
                     sql += string.Format(@"and lower( t.receiver_name) like '%'||?||'%'");
-                    parameterlist.Add(Receipt);
+                    parameterlist.Add(Receipt.ToLower());
                 }
 
                 if (NumberType == 2)
