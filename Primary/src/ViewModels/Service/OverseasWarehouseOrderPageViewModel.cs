@@ -1568,10 +1568,13 @@ namespace Primary.ViewModels.service
                 };
                 worker.RunWorkerCompleted += (sender, e) =>
                 {
-                    // If the request threw, e.Result is null and reading Status here raises an
-                    // error on the UI thread.
+                    // If the request threw, e.Result is null and only IsLoading is reset.
                     var result = (Result<object>)e.Result;
                     IsLoading = false;
+                    if (result == null)
+                    {
+                        return;
+                    }
                     if (result.Status == "success")
                     {
                         var dialog = new System.Windows.Forms.SaveFileDialog();
@@ -1660,6 +1663,10 @@ namespace Primary.ViewModels.service
                 {
                     var result = (Result<object>)e.Result;
                     IsLoading = false;
+                    if (result == null)
+                    {
+                        return;
+                    }
                     if (result.Status == "success")
                     {
                         var dialog = new System.Windows.Forms.SaveFileDialog();
