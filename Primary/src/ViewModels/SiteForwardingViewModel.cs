@@ -177,7 +177,7 @@ namespace Primary.ViewModels
                 Visibility = "Collapsed";
             }
 
-            string str2 = "W_SiteSend";
+            string str2 = "W_SiteReceive";
             IsDisplayR = UserPermition.HasPermition(str2);
             if (IsDisplayR)
             {
@@ -187,7 +187,8 @@ namespace Primary.ViewModels
             else
             {
                 SiteReceive = "Collapsed";
-                Visibility = "Collapsed";
+                // Without receive permission the operation buttons follow the send permission.
+                Visibility = SiteSend;
             }
 
             QueryCommand = new DelegateCommand(Query);
