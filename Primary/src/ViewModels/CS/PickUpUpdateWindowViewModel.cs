@@ -489,8 +489,8 @@ namespace Primary.ViewModels.CS
                     return;
                 }
 
-                DateTime dt = TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0, 0));
-                long timeStamp = (PickupDate.Value.Ticks - dt.Ticks) / 10000;
+                DateTime dt = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
+                long timeStamp = (PickupDate.Value.ToUniversalTime().Ticks - dt.Ticks) / 10000;
 
                 var bean = new
                 {
