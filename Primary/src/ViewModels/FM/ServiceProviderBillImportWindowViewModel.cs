@@ -998,7 +998,7 @@ namespace Primary.ViewModels.FM
                                             {
                                                 lock (DataTable)
                                                 {
-                                                    item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["SERVICEPROVIDER_COST"]) - Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]) == null ? 0 : Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]);
+                                                    item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["SERVICEPROVIDER_COST"]) - (Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]) == null ? 0 : Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]));
                                                     if (SettingValue.WeightError > Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"])
                                                     || SettingValue.CostError > Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]))
                                                     {
