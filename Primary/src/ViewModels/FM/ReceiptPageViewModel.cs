@@ -336,11 +336,12 @@ namespace Primary.ViewModels.FM
             int? id = null;
             if (this.Row != null)
             {
-                 // The Id is assigned after the window and its view model are constructed. So
-                 // setting it here does not trigger query() in the editing constructor.
+                 // The Id is assigned after the window and its view model are constructed, so
+                 // the receipt is loaded by calling query() once the Id is set.
                  id = Converter.Convert<int?>(this.Row["ID"]);
                 var editWindon = new ReceiptEditingWindow();
                 (editWindon.DataContext as ReceiptEditingViewModel).Id = id;
+                (editWindon.DataContext as ReceiptEditingViewModel).query();
                 var result = editWindon.ShowDialog();
                 if (result == true)
                 {
