@@ -642,7 +642,7 @@ namespace LineSetting.ViewModels
         }
         public void UpdateCost()
         {
-            if (CostData.Rows == null)
+            if (CostData == null)
             {
                 return;
             }
