@@ -664,14 +664,14 @@ namespace LineSetting.ViewModels
                     }
                 }
                 AddCostWindow add = new AddCostWindow();
-                (add.DataContext as AddCostViewModel).ServeTypeId = Converter.Convert<int?>(Row["ID"]);
+                (add.DataContext as AddCostViewModel).ServeTypeId = Converter.Convert<int?>(list[0]["SERVICE_TYPE_ID"]);
                 (add.DataContext as AddCostViewModel).CostId = Converter.Convert<int?>(list[0]["ID"]);
                 (add.DataContext as AddCostViewModel).OperType = "Mod";
                 add.ShowDialog();
                 bool? dialogResult = add.DialogResult;
                 if (dialogResult == false)
                 {
-                    SelectCost(Converter.Convert<int>(Row["ID"]));
+                    SelectCost(Converter.Convert<int>(list[0]["SERVICE_TYPE_ID"]));
                 }
             }
             else
@@ -712,7 +712,7 @@ namespace LineSetting.ViewModels
                                 Toast.Show(Language.Get("Lang.DeleteSuccess"));
                                 // After a successful delete the cost list is re-queried for the
                                 // same service type, so removed rows disappear.
-                                SelectCost(Converter.Convert<int?>(Row["ID"]));
+                                SelectCost(Converter.Convert<int?>(CostData.Rows[0]["SERVICE_TYPE_ID"]));
 
                             }
                             else
