@@ -654,10 +654,10 @@ namespace LineSetting.ViewModels
             {
                 foreach (DataRow item in list)
                 {
-                    // The TYPE column holds the text produced by the DECODE in SelectCost. This
-                    // check only matches when Lang.CostTable resolves to exactly the same text,
-                    // and a single matching row in the selection blocks the whole update.
-                    if (item["TYPE"].ToString().Equals(Language.Get("Lang.CostTable")))
+                    // The TYPE column holds the text produced by the DECODE in SelectCost, so the
+                    // check compares with that same fixed text, whatever the UI language. A single
+                    // matching row in the selection blocks the whole update.
+                    if (item["TYPE"].ToString().Equals("成本表"))
                     {
                         MessageBox.Show(Language.Get("Lang.Alert.CannotUpdate", "Lang.Permission.R_Price"));
                         return;
