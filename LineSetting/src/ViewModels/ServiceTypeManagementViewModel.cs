@@ -624,7 +624,7 @@ namespace LineSetting.ViewModels
             AddCostWindow add = new AddCostWindow();
             // Cost rules hang off a saved type id, so a row that has not been saved yet cannot
             // take cost rules.
-            if (Converter.Convert<int?>(Row["ID"]) == null)
+            if (Row == null || Converter.Convert<int?>(Row["ID"]) == null)
             {
                 MessageBox.Show(Language.Get("Lang.Alert.FirstAdd", "Lang.Enum.OrderEditField.2"));
                 return;
