@@ -909,16 +909,15 @@ namespace Primary.ViewModels.CS
                                 // however, is read when each item runs, so changing it during a
                                 // send affects the orders still in the queue.
                                 var request = new { waybillNum = state as string, serviceTypeId = ServiceTypeId };
-                                // Worker threads write to rows of the shared table, so each write
-                                // is locked on the table to keep two workers from changing it at
-                                // once.
-                                lock (DataTable)
+                                // Worker threads write to rows of the bound table, so each write
+                                // is handed to the UI thread, which owns the table and the grid.
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     item["RowResult"] = Language.Get("Lang.IsSending");
                                     // RowStatus values used here are 1 while sending, 2 on success
                                     // and 3 on failure or error.
                                     item["RowStatus"] = 1;
-                                }
+                                }));
                                 string param = JsonConvert.SerializeObject(request);
                                 Result<TransferResult> result = DataRequest.Post<TransferResult>("/orderTransfer", param, 300000, true);
                                 bool? succcess = null;
@@ -936,30 +935,30 @@ namespace Primary.ViewModels.CS
                                 // server returns data, which can happen on a failed call too.
                                 if (result.Data != null)
                                 {
-                                    lock (DataTable)
+                                    Application.Current.Dispatcher.Invoke(new Action(() =>
                                     {
                                         item["TRANSFER_NUM"] = result.Data.transferNum;
                                         item["NEXT_PROVIDER"] = result.Data.providerCode;
-                                    }
+                                    }));
                                 }
                                 string text = succcess.Value ? Language.Get("Lang.Success") : Language.Get("Lang.Failed");
                                 if (!string.IsNullOrWhiteSpace(result.Message))
                                 {
                                     text += ":" + result.Message;
                                 }
-                                lock (DataTable)
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     item["RowResult"] = text;
                                     item["RowStatus"] = succcess.Value ? 2 : 3;
-                                }
+                                }));
                             }
                             catch
                             {
-                                lock (DataTable)
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     item["RowResult"] = Language.Get("Lang.Error");
                                     item["RowStatus"] = 3;
-                                }
+                                }));
                             }
                             finally
                             {
