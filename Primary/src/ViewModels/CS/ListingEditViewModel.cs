@@ -231,6 +231,7 @@ namespace Primary.ViewModels.CS
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -275,6 +276,9 @@ namespace Primary.ViewModels.CS
             }
             catch (Exception ex)
             {
+                IsSuccess = false;
+                Message = Language.Get("Lang.SaveFailed") + ex.Message;
+                Speech.SpeakAsync(Message);
             }
         }
 
