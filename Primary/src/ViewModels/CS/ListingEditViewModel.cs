@@ -320,20 +320,8 @@ namespace Primary.ViewModels.CS
                         }
                         return;
                     }
-                    if (string.IsNullOrEmpty(WayBillNumOrBatch))
-                    {
-                        WayBillNumOrBatch = NO;
-                    }
-                    string picking_sql_ = @"select nvl(t.package_number, t.sku) PackageNumberOrsku
-                                  from t_picking_list_item t
-                                  left join t_out_order o
-                                    on t.out_order_id = o.id
-                                 where 1 = 1
-                                 order by t.create_date ";
-                    // Loads every picking item so later item scans can be checked against it.
-                    PickingListItem = DataRequest.Query(picking_sql_);
-                    // Runs after WayBillNumOrBatch is set, so a rejected batch leaves that value
-                    // set.
+                    // Runs before WayBillNumOrBatch is set, so a rejected batch leaves the list as
+                    // it was.
                     if (IsExist(NO))
                     {
                         IsSuccess = false;
@@ -342,6 +330,15 @@ namespace Primary.ViewModels.CS
                         NO = "";
                         return;
                     }
+                    WayBillNumOrBatch = NO;
+                    string picking_sql_ = @"select nvl(t.package_number, t.sku) PackageNumberOrsku
+                                  from t_picking_list_item t
+                                  left join t_out_order o
+                                    on t.out_order_id = o.id
+                                 where 1 = 1
+                                 order by t.create_date ";
+                    // Loads every picking item so later item scans can be checked against it.
+                    PickingListItem = DataRequest.Query(picking_sql_);
                     Type = "cancel";
                     IsSuccess = true;
                     Message = Language.Get("Lang.ScanSuccess");
