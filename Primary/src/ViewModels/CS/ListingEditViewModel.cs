@@ -336,9 +336,11 @@ namespace Primary.ViewModels.CS
                                   left join t_out_order o
                                     on t.out_order_id = o.id
                                  where 1 = 1
+                                   and t.picking_list_id in (select p.id from t_picking_list p where p.batch = ?)
                                  order by t.create_date ";
-                    // Loads every picking item so later item scans can be checked against it.
-                    PickingListItem = DataRequest.Query(picking_sql_);
+                    // Loads the picking items of the scanned batch so later item scans can be checked
+                    // against it.
+                    PickingListItem = DataRequest.Query(picking_sql_, new object[] { NO });
                     Type = "cancel";
                     IsSuccess = true;
                     Message = Language.Get("Lang.ScanSuccess");
