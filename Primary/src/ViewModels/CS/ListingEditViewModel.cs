@@ -302,9 +302,9 @@ namespace Primary.ViewModels.CS
                 // number is a tracking number or an item code.
                 if (NO.Contains("-"))
                 {
-                    // A new batch while a picking list is open asks for confirmation, then wipes
-                    // the list and handles the same NO again from the empty state.
-                    if (Type == "cancel" && DataList.Rows.Count > 0)
+                    // A new batch while a picking or return list holds rows asks for confirmation,
+                    // then wipes the list and handles the same NO again from the empty state.
+                    if (DataList.Rows.Count > 0)
                     {
                         if (MessageBox.Show(Language.Get("Lang.Alert.ConfirmSave"), Language.Get("Lang.Title.Alert"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
