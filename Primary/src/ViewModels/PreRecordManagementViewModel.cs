@@ -1089,6 +1089,12 @@ namespace Primary.ViewModels
 
                             backWork.RunWorkerCompleted += (sender, e) =>
                             {
+                                if (e.Error != null)
+                                {
+                                    IsLoading = false;
+                                    MessageBox.Show(e.Error.Message);
+                                    return;
+                                }
                                 var path = e.Result as string;
 
                                 // Process.Start opens the PDF with whatever program Windows has
