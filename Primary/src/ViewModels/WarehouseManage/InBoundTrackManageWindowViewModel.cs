@@ -832,9 +832,9 @@ namespace Primary.ViewModels.WarehouseManage
                 string waybillNum = "";
                 if (DataList != null)
                 {
-                    // The selected rows' WAYBILL_NUM values are passed to the bulk-add window as
+                    // The selected rows' SHIPPING_NUM values are passed to the bulk-add window as
                     // CRLF-separated lines, each one followed by a line break.
-                    List<string> orders = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["WAYBILL_NUM"].ToString()).ToList();
+                    List<string> orders = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["SHIPPING_NUM"].ToString()).ToList();
                     if (orders.Count > 0)
                     {
                         foreach (string or in orders)
