@@ -817,14 +817,14 @@ namespace Primary.ViewModels
                         var data = e.Result as DataTable;
                         if (data != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataTable == null)
                             {
                                 DataTable = data;
                             }
                             // Rows are appended by value through ItemArray. The existing table
                             // keeps its columns, and the selection flags already set on its rows
                             // stay as they are.
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (var row in data.Rows)
                                 {
