@@ -348,10 +348,10 @@ namespace Primary.ViewModels
             {
                 // Rows are selected when IsSelected parses as true. A value that is not a boolean
                 // throws, and the outer catch shows the message.
-                List<string> selectList = DataTable.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["ID"].ToString()).ToList();
+                List<string> selectList = DataTable.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).Select(i => i["CLIENTID"].ToString()).ToList();
                 if (selectList.Count > 0)
                 {
-                    MessageBoxResult result = System.Windows.MessageBox.Show(Language.Get("Lang.Alert.ConfirmDeleteSelected", "Lang.User"), Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question);
+                    MessageBoxResult result = System.Windows.MessageBox.Show(Language.Get("Lang.Alert.ConfirmDeleteSelected", "Lang.Client"), Language.Get("Lang.Title.Alert"), MessageBoxButton.OKCancel, MessageBoxImage.Question);
                     if (result == MessageBoxResult.OK)
                     {
                         List<object> requestParam = new List<object>();
@@ -367,7 +367,7 @@ namespace Primary.ViewModels
                         try
                         {
                             string strClientContent = JsonConvert.SerializeObject(requestParam);
-                            Result<int?> updateResult = DataRequest.Post<int?>("/user/delete", strClientContent, 300000, true);
+                            Result<int?> updateResult = DataRequest.Post<int?>("/client/delete", strClientContent, 300000, true);
                             // Only the status text "success" counts as success. Any other status
                             // shows the server message and keeps the current list.
                             if (updateResult.Status == "success")
