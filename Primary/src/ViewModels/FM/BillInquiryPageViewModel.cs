@@ -794,7 +794,7 @@ namespace Primary.ViewModels.FM
        decode(bi.payment_status,
               0,
               null,
-              to_char(bi.modify_date, 'YYYY-MM-DD HH:MM:SS')) pay_update, --账单的核销日期
+              to_char(bi.modify_date, 'YYYY-MM-DD HH24:MI:SS')) pay_update, --账单的核销日期
        ca.update_date, --客户余额更新日期
        bi.memo, --账单备注
        bi.extension, --延期次数
@@ -1892,7 +1892,7 @@ namespace Primary.ViewModels.FM
                                                                     decode(bi.payment_status,
                                                                             0,
                                                                             null,
-                                                                            to_char(bi.modify_date, 'YYYY-MM-DD HH:MM:SS')) pay_update, --账单的核销日期
+                                                                            to_char(bi.modify_date, 'YYYY-MM-DD HH24:MI:SS')) pay_update, --账单的核销日期
                                                                     ca.update_date, --客户余额更新日期
                                                                     bi.memo, --账单备注
                                                                     bi.extension, --延期次数
