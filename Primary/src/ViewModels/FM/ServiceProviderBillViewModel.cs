@@ -621,9 +621,9 @@ namespace Primary.ViewModels.FM
                 }
 
                 // The two branches cover bills with item rows and bills with merged rows. UNION
-                // ALL pairs columns by position, so the merged branch's volume appears under the
-                // diff_count name. A bill that has no matching item or merged row appears in
-                // neither branch.
+                // ALL pairs columns by position. Merged rows have no weight difference, so that
+                // branch gives 0 as diff_count. A bill that has no matching item or merged row
+                // appears in neither branch.
                 string sql = $@"SELECT * FROM (select spb.id,
                        decode(max(spb.type),1,'小包成本',2,'总包成本')service_provider_type,
                        max(spb.service_provider_id) service_provider_id,
@@ -665,7 +665,7 @@ namespace Primary.ViewModels.FM
                        max(spb.status) status,
                        max(spb.payment_status) payment_status,
                        max(spb.memo) memo,
-                       max(spbm.volume) volume,
+                       0 as diff_count,
                        nvl(sum(spbm.weight), 0) as total_weight,
                        (select sum(tt.payment_amount)
                           from t_service_provider_pay_item tt
@@ -796,7 +796,7 @@ namespace Primary.ViewModels.FM
                        max(spb.status) status,
                        max(spb.payment_status) payment_status,
                        max(spb.memo) memo,
-                       max(spbm.volume) volume,
+                       0 as diff_count,
                        nvl(sum(spbm.weight), 0) as total_weight,
                        (select sum(tt.payment_amount)
                           from t_service_provider_pay_item tt
