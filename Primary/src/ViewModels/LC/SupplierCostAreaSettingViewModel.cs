@@ -267,13 +267,14 @@ namespace Primary.ViewModels.LC
         {
             //获取数据集
             List<DataRow> dateRows = Data.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString())).ToList();
-            // After the loop this holds the PRICE_ID of the last selected row. That one value
-            // decides whether the whole batch goes to update or to addBatch.
+            // PRICE_ID of the row in hand. It decides whether that row goes to update or to
+            // addBatch.
             int? priceId = 0;
             string warn = "";
             if (dateRows.Count > 0)
             {
                 List<object> list = new List<object>();
+                List<object> addList = new List<object>();
                 foreach (DataRow row in dateRows)
                 {
                     // Each payload still takes its priceId from Id, not from the row. PRICE_ID
@@ -309,7 +310,7 @@ namespace Primary.ViewModels.LC
                     {
                         warn += Language.Get("Lang.Alert.Required", "Lang.Partition") + "\r\n";
                     }
-                    list.Add(data);
+                    (priceId != null && priceId > 0 ? list : addList).Add(data);
                 }
                 if (!string.IsNullOrEmpty(warn))
                 {
@@ -318,7 +319,7 @@ namespace Primary.ViewModels.LC
                 }
                 // Rows loaded from the database carry a positive PRICE_ID and are sent as updates.
                 // Rows that were added or imported have none and are sent as a new batch.
-                if (priceId != null && priceId > 0)
+                if (list.Count > 0)
                 {
                     try
                     {
@@ -342,11 +343,11 @@ namespace Primary.ViewModels.LC
                     }
                 }
                 //没有有编号，新定义
-                else
+                if (addList.Count > 0)
                 {
                     try
                     {
-                        string s = JsonConvert.SerializeObject(list);
+                        string s = JsonConvert.SerializeObject(addList);
                         Result<int?> result = Core.Proxy.DataRequest.Post<int?>("/area/addBatch", s, timeout: 300000, alert: true);
                         if (result.Status == "success")
                         {
