@@ -146,8 +146,8 @@ namespace Primary.ViewModels
                 _row = value;
                 if (_row != null)
                 {
-                    // Selecting a row copies its VOLUMETRIC_METHOD into the shared property that
-                    // Save sends for every row.
+                    // Selecting a row copies its VOLUMETRIC_METHOD into VolumetricMethod. Save
+                    // sends each row's own value.
                     VolumetricMethod = Converter.Convert<int?>(_row["VOLUMETRIC_METHOD"]);
                 }
 
@@ -348,7 +348,7 @@ namespace Primary.ViewModels
                         description = Converter.Convert<string>(p["DESCRIPTION"]),
                         chargedMark = Converter.Convert<string>(p["CHARGED_MARK"]),
                         discount = Converter.Convert<decimal?>(p["DISCOUNT"]),
-                        VolumetricMethod = VolumetricMethod
+                        VolumetricMethod = Converter.Convert<int?>(p["VOLUMETRIC_METHOD"])
                     };
                     if (string.IsNullOrWhiteSpace(param.name))
                     {
