@@ -330,6 +330,7 @@ namespace Primary.ViewModels
             if (selectedRows.Count > 0)
             {
                 List< object> list=new List< object>();
+                List< object> addList=new List< object>();
                 foreach (var p in selectedRows)
                 {
                    
@@ -365,18 +366,17 @@ namespace Primary.ViewModels
                     {
                         error += Language.Get("Lang.Alert.Required", "Lang.Partition") + "\r\n";
                     }
-                    list.Add(param);
+                    (priceId > 0 ? list : addList).Add(param);
                 }
                 if (!string.IsNullOrEmpty(error))
                 {
                     MessageBox.Show(error);
                     return;
                 }
-                // priceId comes from the last selected row only. If any selected row already
-                // carries a price id, the whole batch goes to /area/update. Rows with no PRICE_ID,
-                // such as newly added or imported ones, convert to null or 0 and go to
-                // /area/addBatch.
-                if (priceId > 0)
+                // Each row goes by its own PRICE_ID. Rows that carry a price id go to
+                // /area/update. Rows with no PRICE_ID, such as newly added or imported ones,
+                // convert to null or 0 and go to /area/addBatch.
+                if (list.Count > 0)
                 {
                     try
                     {
@@ -399,12 +399,12 @@ namespace Primary.ViewModels
                     }
 
                 }
-                else
+                if (addList.Count > 0)
                 {
 
                     try
                     {
-                        string json = Newtonsoft.Json.JsonConvert.SerializeObject(list);
+                        string json = Newtonsoft.Json.JsonConvert.SerializeObject(addList);
 
                         var r = DataRequest.Post<int?>("/area/addBatch", json);
                         if (r.Status == "success")
