@@ -340,7 +340,7 @@ namespace Primary.ViewModels
 
                         areaId = Converter.Convert<int?>(p["AREA_ID"]),
                         name = Converter.Convert<string>(p["NAME"]),
-                        memo = Converter.Convert<string>(p["STATUS"]),
+                        status = Converter.Convert<string>(p["STATUS"]),
                         estimatedTime = Converter.Convert<string>(p["ESTIMATED_TIME"]),
                         weightLimit = Converter.Convert<decimal?>(p["WEIGHT_LIMIT"]),
                         lengthLimit = Converter.Convert<decimal?>(p["LENGTH_LIMIT"]),
@@ -492,7 +492,7 @@ namespace Primary.ViewModels
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         // Every imported row starts active (status 1), whatever the sheet holds.
-                        // Save later sends it as memo.
+                        // Save later sends it as status.
                         dt.Rows[i]["STATUS"] = 1;
                         /*判断目的地是否存在*/
                         string name = string.Empty;
