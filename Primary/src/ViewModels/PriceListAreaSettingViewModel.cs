@@ -627,10 +627,10 @@ namespace Primary.ViewModels
                 foreach (var r in list)
                 {
                    
-                        // Deletion is keyed by destination name, sent as Code, together with this
-                        // price list's Id. Rows are removed from the grid one by one, and only
-                        // after the server reports success.
-                        var param = new {Code=r["NAME"]==null?"":r["NAME"].ToString(),Id=Id };
+                        // Deletion is keyed by destination name together with this price list's
+                        // id, as the other area screens send them. Rows are removed from the grid
+                        // one by one, and only after the server reports success.
+                        var param = new {name=r["NAME"]==null?"":r["NAME"].ToString(),priceId=Id };
 
 
                         string json = Newtonsoft.Json.JsonConvert.SerializeObject(param);
