@@ -2133,6 +2133,12 @@ namespace Primary.ViewModels.CS
                         };
                         backgroundWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
                         {
+                            if (e.Error != null)
+                            {
+                                IsLoading = false;
+                                MessageBox.Show(e.Error.Message);
+                                return;
+                            }
                             string filepath = (string)e.Result;
                             if (!string.IsNullOrEmpty(filepath))
                             {
@@ -2247,6 +2253,12 @@ namespace Primary.ViewModels.CS
                             };
                             backgroundWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
                             {
+                                if (e.Error != null)
+                                {
+                                    IsLoading = false;
+                                    MessageBox.Show(e.Error.Message);
+                                    return;
+                                }
                                 string filepath = (string)e.Result;
                                 if (!string.IsNullOrEmpty(filepath))
                                 {
