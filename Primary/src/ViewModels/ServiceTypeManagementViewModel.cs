@@ -653,7 +653,7 @@ namespace Primary.ViewModels
             AddCostWindow acw = new AddCostWindow();
             // A service type must be saved first, because its ID is what ties the new cost item to
             // it.
-            if (!Converter.Convert<int?>(Row["ID"]).HasValue)
+            if (Row == null || !Converter.Convert<int?>(Row["ID"]).HasValue)
             {
                 MessageBox.Show(Language.Get("Lang.Alert.FirstAdd", "Lang.Enum.OrderEditField.2"));
                 return;
@@ -682,22 +682,22 @@ namespace Primary.ViewModels
             {
                 foreach (DataRow row in list)
                 {
-                    // Rows whose TYPE text equals the localized cost-table label block the whole
-                    // edit, even if other checked rows could be edited.
-                    if (row["TYPE"].ToString().Equals(Language.Get("Lang.CostTable")))
+                    // Rows whose TYPE text equals the cost-table text of SelectCost's decode block
+                    // the whole edit, even if other checked rows could be edited.
+                    if (row["TYPE"].ToString().Equals("成本表"))
                     {
                         MessageBox.Show(Language.Get("Lang.Alert.CannotUpdate", "Lang.Permission.R_Price"));
                         return;
                     }
                 }
                 AddCostWindow acw = new AddCostWindow();
-                (acw.DataContext as AddCostViewModel).ServeTypeId = Converter.Convert<int?>(Row["ID"]);
+                (acw.DataContext as AddCostViewModel).ServeTypeId = Converter.Convert<int?>(list[0]["SERVICE_TYPE_ID"]);
                 (acw.DataContext as AddCostViewModel).CostId = Converter.Convert<int?>(list[0]["ID"]);
                 (acw.DataContext as AddCostViewModel).OperType = "Mod";
                 acw.ShowDialog();
                 if (acw.DialogResult == false)
                 {
-                    SelectCost(Converter.Convert<int>(Row["ID"]));
+                    SelectCost(Converter.Convert<int>(list[0]["SERVICE_TYPE_ID"]));
                 }
             }
             else
@@ -738,7 +738,7 @@ namespace Primary.ViewModels
                                 Toast.Show(Language.Get("Lang.DeleteSuccess"));
                                 // SelectCost rebuilds CostData, so all check marks are reset after
                                 // a delete.
-                                SelectCost(Converter.Convert<int?>(Row["ID"]));
+                                SelectCost(Converter.Convert<int?>(CostData.Rows[0]["SERVICE_TYPE_ID"]));
                             }
                             else
                             {

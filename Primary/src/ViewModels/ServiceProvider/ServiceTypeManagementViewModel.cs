@@ -227,7 +227,7 @@ namespace Primary.ViewModels.ServiceProvider
             AddCostWindow AddCost = new AddCostWindow();
             // A row that was added but not saved yet has no ID, so cost entries cannot be linked
             // to it until it is saved.
-            if (Proxy.Converter.Convert<int?>(Row["ID"]) == null)
+            if (Row == null || Proxy.Converter.Convert<int?>(Row["ID"]) == null)
             {
                 MessageBox.Show(Proxy.Language.Get("Lang.Alert.FirstAdd", "Lang.Enum.OrderEditField.2"));
                 return;
@@ -283,23 +283,22 @@ namespace Primary.ViewModels.ServiceProvider
             {
                 foreach (DataRow drr in dr)
                 {
-                    // Entries of the cost-table type cannot be edited from here. This compares the
-                    // localized type label from SelectCost's decode with the current language
-                    // text, so it only matches while that label equals the language string.
-                    if (drr["TYPE"].ToString().Equals(Proxy.Language.Get("Lang.CostTable")))
+                    // Entries of the cost-table type cannot be edited from here. This compares with
+                    // the fixed type label from SelectCost's decode, whatever the UI language.
+                    if (drr["TYPE"].ToString().Equals("成本表"))
                     {
                         MessageBox.Show(Proxy.Language.Get("Lang.Alert.CannotUpdate", "Lang.Permission.R_Price"));
                         return;
                     }
                 }
                 AddCostWindow AddCost = new AddCostWindow();
-                (AddCost.DataContext as AddCostViewModel).ServeTypeId = Proxy.Converter.Convert<int?>(Row["ID"]);
+                (AddCost.DataContext as AddCostViewModel).ServeTypeId = Proxy.Converter.Convert<int?>(dr[0]["SERVICE_TYPE_ID"]);
                 (AddCost.DataContext as AddCostViewModel).CostId = Proxy.Converter.Convert<int?>(dr[0]["ID"]);
                 (AddCost.DataContext as AddCostViewModel).OperType = "Mod";
                 AddCost.ShowDialog();
                 if (AddCost.DialogResult == false)
                 {
-                    SelectCost(Proxy.Converter.Convert<int>(Row["ID"]));
+                    SelectCost(Proxy.Converter.Convert<int>(dr[0]["SERVICE_TYPE_ID"]));
                 }
             }
             else
@@ -343,7 +342,7 @@ namespace Primary.ViewModels.ServiceProvider
                             if (result.Status == "success")
                             {
                                 Primary.Utils.Toast.Show(Proxy.Language.Get("Lang.DeleteSuccess"));
-                                SelectCost(Proxy.Converter.Convert<int?>(Row["ID"]));
+                                SelectCost(Proxy.Converter.Convert<int?>(CostData.Rows[0]["SERVICE_TYPE_ID"]));
                             }
                             else
                             {
