@@ -652,6 +652,11 @@ namespace Primary.ViewModels.CS
                 };
                 backgroundWorker.RunWorkerCompleted += (sender, e) =>
                 {
+                    if (e.Error != null)
+                    {
+                        MessageBox.Show(e.Error.Message);
+                        return;
+                    }
                     string fileName = e.Result as string;
                     Spire.Pdf.PdfDocument PDDocument = new Spire.Pdf.PdfDocument();
                     try
