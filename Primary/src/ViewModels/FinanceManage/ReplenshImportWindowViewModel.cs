@@ -204,7 +204,7 @@ namespace Primary.ViewModels.FinanceManage
         {
             try
             {
-                ExportUtils.DownloadTemplate(new List<ExcelGridTextColumn>
+                ExportUtils.ToExcel(DataList, new List<ExcelGridTextColumn>
                 {
                     new ExcelGridTextColumn(Language.Get("Lang.WaybillNumber"), "WaybillNumber"),
                     new ExcelGridTextColumn(Language.Get("Lang.ReplenishmentAmount"), "Amount"),
