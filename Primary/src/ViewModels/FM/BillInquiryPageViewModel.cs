@@ -1267,7 +1267,7 @@ namespace Primary.ViewModels.FM
             {
                 var msg = "";
                 List<DataRow> list = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString()))?.ToList();
-                if (list != null)
+                if (list != null && list.Count > 0)
                 {
                     foreach (DataRow data in list)
                     {
@@ -1378,7 +1378,7 @@ namespace Primary.ViewModels.FM
                 var msg = "";
                 List<DataRow> list = DataList.AsEnumerable().Where(i => bool.Parse(i["IsSelected"].ToString()))?.ToList();
 
-                if (list != null)
+                if (list != null && list.Count > 0)
                 {
                     foreach (DataRow data in list)
                     {
