@@ -331,14 +331,15 @@ namespace Primary.ViewModels.FM
                     // Rows, exchange rate and currency are taken from the import dialog only when
                     // the user accepts it.
                     this.Data = (window.DataContext as TotalCostAddImportViewModel).DataTable;
-                    this.ExchangeRate = (window.DataContext as TotalCostAddImportViewModel).ExchangeRate;
-                    this.Currency = (window.DataContext as TotalCostAddImportViewModel).Currency;
                     if (this.Data.Rows.Count > 0)
                     {
                         // Query rebuilds the grid schema and, for a saved bill, reloads its stored
-                        // rows. The import result assigned on completion then replaces that table
-                        // as a whole.
+                        // header and rows. The dialog's exchange rate and currency are taken after
+                        // it, so the reload does not overwrite them. The import result assigned on
+                        // completion then replaces the table as a whole.
                         Query();
+                        this.ExchangeRate = (window.DataContext as TotalCostAddImportViewModel).ExchangeRate;
+                        this.Currency = (window.DataContext as TotalCostAddImportViewModel).Currency;
                         List<ServiceProviderBillMergedData> list = NPOIHelper.DataTableToList<ServiceProviderBillMergedData>(this.Data, 0);
                         List<TotalCostData> SaveList = new List<TotalCostData>();
                         IsLoading = true;
