@@ -410,7 +410,7 @@ namespace Primary.ViewModels.FM
                                         SaveList.Add(data);
                                     }
                                 }
-                                catch (Exception ex) { var m = ex.Message; }
+                                catch (Exception ex) { lock (SaveList) { hintMsg += item.WAYBILLNUM + ":" + ex.Message + "\r\n"; } }
                             });
                             DateTime endTime = DateTime.Now;
                             TimeSpan time = endTime - beginTime;
