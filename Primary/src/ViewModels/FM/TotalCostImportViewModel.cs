@@ -698,8 +698,8 @@ namespace Primary.ViewModels.FM
                                         {
 
                                             item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["MONEY"]) - (Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]) == null ? 0 : Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]));
-                                            if (SettingValue.WeightError > Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"])
-                                            || SettingValue.CostError > Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]))
+                                            if (Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"]) > SettingValue.WeightError
+                                            || Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]) > SettingValue.CostError)
                                             {
 
                                                 item["COMPARISON_RESULT"] = 2;
