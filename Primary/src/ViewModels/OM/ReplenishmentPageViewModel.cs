@@ -466,15 +466,15 @@ namespace Primary.ViewModels.OM
                     BackgroundData.RunWorkerCompleted += (sender, e) =>
                     {
                         // If DoWork failed, e.Result stays null, so the current table is kept and
-                        // the count is read from it.
+                        // the count is read from it. Rows loaded before any table is set start it.
                         var result = (DataTable)e.Result;
                         if (result != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = result;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow dr in result.Rows)
                                 {
@@ -485,9 +485,7 @@ namespace Primary.ViewModels.OM
                             }
 
                         }
-                        // This throws if DataList is still null, which happens when the first
-                        // query failed.
-                        TotalCount = DataList.Rows.Count;
+                        TotalCount = DataList?.Rows.Count ?? 0;
                         IsLoading = false;
                     };
 
