@@ -837,7 +837,6 @@ namespace Primary.ViewModels.WorkOrderManage
             //循环遍历id
             foreach (DataRow dr in dt.Rows)
             {
-                // If the waybill exists in several schemas, only the last id read is used.
                 Id = Converter.Convert<int?>(dr["ID"].ToString());
             }
 
@@ -845,22 +844,23 @@ namespace Primary.ViewModels.WorkOrderManage
             // queried waybill.
             if (Id.HasValue)
             {
-                // The id is looked up in the tms, wlms and FBA orders, but logs are read only from
-                // tms and FBA. Ids from separate schemas can collide, so REF_ID may match an
-                // unrelated order's log.
-                var sql = string.Format(@"  
+                // Each log is joined by waybill to the order of its own schema, so an id that
+                // also exists in another schema brings in no unrelated log. Only tms and FBA logs
+                // are read.
+                var sql = @"  
                                       select p.*
                                         from (SELECT L.REF_ID, l.param, l.modify_user, l.modify_date
-                                                FROM jnettms.t_log l 
+                                                FROM jnettms.t_log l, jnettms.t_order o
+                                               where l.ref_id = o.id and l.source = 'order' and o.waybill_num = ?
                                               union all 
                                               SELECT L.REF_ID, l.param, l.modify_user, l.modify_date
-                                                FROM jnetfba.t_log l) p 
+                                                FROM jnetfba.t_log l, jnetfba.t_order o
+                                               where l.ref_id = o.id and o.waybill_num = ?) p 
                                        where 1 = 1
-                                         and p.ref_id ={0}
                                        order by p.modify_date desc
-                                    ", Id);
+                                    ";
 
-                DataLog = Core.Proxy.DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse);
+                DataLog = Core.Proxy.DataRequest.Query(sql, new object[] { LogisticsNumber ?? "", LogisticsNumber ?? "" }, DataColumnUtils.IsSelectedDefaultFalse);
             }
 
         }
