@@ -432,8 +432,10 @@ namespace Primary.ViewModels.LC
                 {
                     DataTable dt = ExcelHelper.ExcelToTable(dialog.FileName, dict, "");
                     // Data takes its columns from the imported sheet, not from the query. Only
-                    // columns named in the mapping above are present afterwards.
+                    // columns named in the mapping above are present afterwards. Rows added later
+                    // start unselected, as on a queried table.
                     Data = dt.Clone();
+                    Data.Columns["IsSelected"].DefaultValue = false;
                     for (int i = 0; i < dt.Rows.Count; i++)
                     {
                         // Every imported row is set to status 1 whatever the sheet says.
