@@ -1306,6 +1306,8 @@ namespace Primary.ViewModels
             var dataTable = DataTable.Clone();
             // IsSelectedDefaultFalse means the refreshed row comes back unticked.
             dataTable = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse, true);
+            // A failed query or an order the base query no longer returns leaves the row as it is.
+            if (dataTable == null || dataTable.Rows.Count == 0) return;
             var dRow = dataTable?.Rows[0];
             // Rows are matched by ID and overwritten with ItemArray, so the column order of this
             // query must match the loaded table.
