@@ -302,12 +302,18 @@ namespace Primary.ViewModels.CS
                 // number is a tracking number or an item code.
                 if (NO.Contains("-"))
                 {
-                    // A new batch while a picking or return list holds rows asks for confirmation,
-                    // then wipes the list and handles the same NO again from the empty state.
+                    // A new batch while a picking or return list holds rows asks to save it; Yes
+                    // saves the list (a failed save keeps it and stops), then handles the same NO
+                    // again from the empty state.
                     if (DataList.Rows.Count > 0)
                     {
                         if (MessageBox.Show(Language.Get("Lang.Alert.ConfirmSave"), Language.Get("Lang.Title.Alert"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
+                            var no = NO;
+                            Save();
+                            if (DataList.Rows.Count > 0)
+                                return;
+                            NO = no;
                             Type = null;
                             Memo = null;
                             WayBillNumOrBatch = null;
@@ -425,10 +431,15 @@ namespace Primary.ViewModels.CS
                     }
                     if (Type == "return")
                     {
-                        // In return mode a new tracking number confirms and restarts exactly like
+                        // In return mode a new tracking number asks, saves and restarts exactly like
                         // the batch case.
                         if (MessageBox.Show(Language.Get("Lang.Alert.ConfirmSave"), Language.Get("Lang.Title.Alert"), MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
+                            var no = NO;
+                            Save();
+                            if (DataList.Rows.Count > 0)
+                                return;
+                            NO = no;
                             Type = null;
                             Memo = null;
                             WayBillNumOrBatch = null;
