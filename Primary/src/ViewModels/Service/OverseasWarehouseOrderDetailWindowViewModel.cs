@@ -3729,10 +3729,10 @@ namespace Primary.ViewModels.service
                                                   from t_warehouse w
                                                  where w.country = '{0}'", des == null ? null : des.Replace("'", "''")));
                 this.WarehousingList = new ObservableCollection<Warehouse>();
+                WarehouseDic = new Dictionary<string, object>();
                 if (dt != null && dt.Rows.Count > 0)
                 {
 
-                    WarehouseDic = new Dictionary<string, object>();
                     foreach (DataRow dr in dt.Rows)
                     {
 
@@ -3788,10 +3788,10 @@ namespace Primary.ViewModels.service
                                                        w.contact_phone
                                                   from t_amazon_warehouse w
                                                  where w.country = '{0}'", des.Replace("'", "''")));
+                this.WarehousingList = new ObservableCollection<Warehouse>();
+                WarehouseDic = new Dictionary<string, object>();
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    this.WarehousingList = new ObservableCollection<Warehouse>();
-                    WarehouseDic = new Dictionary<string, object>();
                     foreach (DataRow dr in dt.Rows)
                     {
 
