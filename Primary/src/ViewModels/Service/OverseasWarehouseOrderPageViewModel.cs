@@ -1318,10 +1318,12 @@ namespace Primary.ViewModels.service
                             if (type == "1")
                                 DataTable = result;
 
-                            // For appended pages, DataTable must already be loaded by a type "1"
-                            // query, because rows are added to the existing table.
+                            // Appended pages are added to the table loaded before, or to an
+                            // empty copy of the page's columns when none is loaded yet.
                             if (type == "2")
                             {
+                                if (DataTable == null)
+                                    DataTable = result.Clone();
                                 foreach (var row in result.Rows)
                                 {
                                     DataTable.Rows.Add((row as DataRow).ItemArray);
