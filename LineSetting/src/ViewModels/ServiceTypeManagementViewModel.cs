@@ -842,11 +842,14 @@ namespace LineSetting.ViewModels
                     IsCheck = true;
                 }
                 api_config = Converter.Convert<string>(Row["API_CONFIG"]);
-                // Cost rules are loaded only for saved rows. A new row keeps the cost list of the
-                // previously selected type.
+                // Cost rules are loaded only for saved rows. A new row gets an empty cost list.
                 if (Converter.Convert<int?>(Row["ID"]) != null)
                 {
                     SelectCost(Converter.Convert<int?>(Row["ID"]));
+                }
+                else if (CostData != null)
+                {
+                    CostData = CostData.Clone();
                 }
                 if (!string.IsNullOrWhiteSpace(api_config))
                 {
@@ -862,19 +865,20 @@ namespace LineSetting.ViewModels
                             List<ServiceProviderConnectionProperty> propertyList = ServiceProviderConnectionMessage.PropertyList;
                             foreach (var property in propertyList)
                             {
-                                // The stored config is looked up by each property's Name. If any
-                                // property name is missing from the saved JSON, the dictionary
-                                // indexer throws KeyNotFoundException. The empty catch below then
-                                // swallows it, so properties before the missing key keep their new
-                                // values and those after keep their old ones.
-                                property.Value = config[property.Name];
+                                // The stored config is looked up by each property's Name. A
+                                // property name missing from the saved JSON gets a null value.
+                                string value;
+                                property.Value = config.TryGetValue(property.Name, out value) ? value : null;
                             }
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-
+                        // A stored config that cannot be read clears the values of the previous
+                        // row and shows the error.
+                        ServiceProviderConnectionMessage?.PropertyList?.ForEach(p => p.Value = null);
+                        MessageBox.Show(e.Message);
                     }
                 }
                 else

@@ -901,10 +901,12 @@ namespace Primary.ViewModels
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // Any parse failure of the stored config ends the method
-                        // quietly; Id, Name and the other fields are already set by this point.
+                        // A stored config that cannot be read clears the values of the previous
+                        // row and shows the error; Id, Name and the other fields are already set.
+                        this.ServiceProviderConnectionMessage?.PropertyList?.ForEach(item => item.Value = null);
+                        MessageBox.Show(ex.Message);
                         return;
                     }
 
