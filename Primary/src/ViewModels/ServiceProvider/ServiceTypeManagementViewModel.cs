@@ -396,7 +396,7 @@ namespace Primary.ViewModels.ServiceProvider
         /// </summary>
         private void Run()
         {
-            if (Proxy.Converter.Convert<int?>(Row["ID"]) == null)
+            if (Proxy.Converter.Convert<int?>(Row?["ID"]) == null)
             {
                 MessageBox.Show(Proxy.Language.Get("Lang.PleaseCheckTheSata"));
                 return;
@@ -449,7 +449,7 @@ namespace Primary.ViewModels.ServiceProvider
         /// </summary>
         private void Down()
         {
-            var id = Proxy.Converter.Convert<int?>(Row["ID"]);
+            var id = Proxy.Converter.Convert<int?>(Row?["ID"]);
             if (id == null)
             {
                 MessageBox.Show(Proxy.Language.Get("Lang.PleaseCheckTheSata"));
@@ -525,7 +525,7 @@ namespace Primary.ViewModels.ServiceProvider
         /// </summary>
         private void Upload()
         {
-            var id = Proxy.Converter.Convert<int?>(Row["ID"]);
+            var id = Proxy.Converter.Convert<int?>(Row?["ID"]);
             if (id == null)
             {
                 MessageBox.Show(Proxy.Language.Get("Lang.PleaseCheckTheSata"));
@@ -855,8 +855,12 @@ namespace Primary.ViewModels.ServiceProvider
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        // A stored config that cannot be read clears the values of the previous
+                        // row and shows the error.
+                        ServiceProviderConnectionMessage?.PropertyList?.ForEach(property => property.Value = null);
+                        MessageBox.Show(ex.Message);
                     }
                 }
                 else
