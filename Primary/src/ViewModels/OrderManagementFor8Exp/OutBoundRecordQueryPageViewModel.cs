@@ -446,7 +446,7 @@ namespace Primary.ViewModels.OrderManagementFor8Exp
                 gridColumns.Add(new ExcelGridTextColumn(Lang.Get("Lang.ReceiverID"), "RECEIVER_IDENTITY_ID"));
                 gridColumns.Add(new ExcelGridTextColumn(Lang.Get("Lang.Source"), "SOURCE"));
                 gridColumns.Add(new ExcelGridTextColumn(Lang.Get("Lang.TransportNumber"), "TRANSFER_NUM"));
-                gridColumns.Add(new ExcelGridTextColumn(Lang.Get("Lang.DistributeProvider"), "DISTRIBUTE_NUMBER"));
+                gridColumns.Add(new ExcelGridTextColumn(Lang.Get("Lang.DistributeProvider"), "DISTRIBUTE_PROVIDER"));
                 gridColumns.Add(new ExcelGridTextColumn(Lang.Get("Lang.DistributeNumber"), "DISTRIBUTE_NUMBER"));
                 gridColumns.Add(new ExcelGridTextColumn(Lang.Get("Lang.LatestTrackUpdateTime"), "TIME"));
                 gridColumns.Add(new ExcelGridTextColumn(Lang.Get("Lang.LatestTrackLocation"), "LOCATION"));
@@ -592,6 +592,11 @@ namespace Primary.ViewModels.OrderManagementFor8Exp
         {
             if (type == "UpdateMemo")
             {
+                if (DataList == null)
+                {
+                    MessageBox.Show(Lang.Get("Lang.PleaseCheckTheSata"));
+                    return;
+                }
                 OrderUpdateBatchWindow orderUpdateBatchWindow = new OrderUpdateBatchWindow();
 
                 // The query is deferred, so it is evaluated again each time it is enumerated and
