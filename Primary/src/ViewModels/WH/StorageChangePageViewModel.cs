@@ -642,18 +642,13 @@ namespace Primary.ViewModels.WH
                 }
 
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Client"), "CNAME"));
-                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Id"), "ID"));
-                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.SKU"), "CODE"));
+                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Id"), "STORAGE_ITEM_ID"));
+                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.SKU"), "STORAGE_ITEM_CODE"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Image"), "IMAGE"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Weight"), "WEIGHT"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Length"), "LENGTH"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Width"), "WIDTH"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Height"), "HEIGHT"));
-                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Description"), "SUMMARY"));
-                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Created"), "CREATE_USER"));
-                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.CreateTime"), "CREATE_DATE"));
-                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.ModifiedPerson"), "MODIFY_USER"));
-                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.ModifiedTime"), "MODIFY_DATE"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Quantity"), "QUANTITY"));
             }
 
