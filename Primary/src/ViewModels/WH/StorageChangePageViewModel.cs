@@ -649,6 +649,11 @@ namespace Primary.ViewModels.WH
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Length"), "LENGTH"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Width"), "WIDTH"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Height"), "HEIGHT"));
+                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Description"), "SUMMARY"));
+                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Created"), "CREATE_USER"));
+                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.CreateTime"), "CREATE_DATE"));
+                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.ModifiedPerson"), "MODIFY_USER"));
+                column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.ModifiedTime"), "MODIFY_DATE"));
                 column.Add(new Export.ExcelGridTextColumn(Language.Get("Lang.Quantity"), "QUANTITY"));
             }
 
