@@ -1264,30 +1264,32 @@ namespace Primary.ViewModels.WorkOrderManage
                                   and p.waybill_num = '{0}'",EscapeSql(WaybillNum));
             var dt1 = DataRequest.Query(sqlReference);
             int? reference_id = null;
-            // If the waybill exists in more than one schema, the last row's id wins.
+            // The id only tells whether the waybill exists; each log below is joined to the order
+            // of its own schema by waybill, so an id that also exists in another schema brings in
+            // no unrelated log.
             foreach (DataRow r in dt1.Rows)
             {
                 reference_id = Convert.Convert<int?>(r["ID"].ToString());
             }
             if (reference_id != null)
             {
-                var sql = string.Format(@"  
+                var sql = @"  
                                       select p.*
                                         from (select L.REF_ID, l.param, l.modify_user, l.modify_date
                                         from jnettms.t_log l
-                                        where l.ref_id ={0}
+                                        where l.ref_id in (select o.id from jnettms.t_order o where o.waybill_num = ?)
                                         and l.source = 'order'
                                         union all
                                         select L.REF_ID, l.param, l.modify_user, l.modify_date
                                         from jnettms.t_log l
-                                        where l.ref_id =
-                                        (select p.id from jnettms.t_order_pre p where p.order_id ={0})
+                                        where l.ref_id in
+                                        (select p.id from jnettms.t_order_pre p where p.order_id in (select o.id from jnettms.t_order o where o.waybill_num = ?))
                                         and l.source = 'orderPre'
                                         union all 
                                         SELECT L.REF_ID, l.param, l.modify_user, l.modify_date
-                                        FROM jnetfba.t_log l where l.ref_id ={0}) p
-                                        where 1=1 order by p.modify_date desc", reference_id);
-                DataLog = DataRequest.Query(sql, DataColumnUtils.IsSelectedDefaultFalse);
+                                        FROM jnetfba.t_log l where l.ref_id in (select o.id from jnetfba.t_order o where o.waybill_num = ?)) p
+                                        where 1=1 order by p.modify_date desc";
+                DataLog = DataRequest.Query(sql, new object[] { WaybillNum, WaybillNum, WaybillNum }, DataColumnUtils.IsSelectedDefaultFalse);
 
             }
         }
