@@ -496,16 +496,18 @@ namespace Primary.ViewModels.FM
                     this.Data = (billingDetailsWindow.DataContext as ServiceProviderBillingDetailsViewModel).DataTable;
                     //根据导入的单号查询费用 如果没有查询到费用将费用设为零
                     //费用明细表格
-                    ExchangeRate = (billingDetailsWindow.DataContext as ServiceProviderBillingDetailsViewModel).ExchangeRate;
-                    Currency = (billingDetailsWindow.DataContext as ServiceProviderBillingDetailsViewModel).Currency;
 
                     // The worker only starts when the details window returned at least one row.
                     // Otherwise the current table is left unchanged.
                     if (this.Data.Rows.Count > 0)
                     {
                         // Query is called first to reset DataTable and reload the saved header and
-                        // items when Id is set. The worker's result then replaces that table.
+                        // items when Id is set. The window's exchange rate and currency are taken
+                        // after it, so the reload does not overwrite them. The worker's result then
+                        // replaces that table.
                         Query();
+                        ExchangeRate = (billingDetailsWindow.DataContext as ServiceProviderBillingDetailsViewModel).ExchangeRate;
+                        Currency = (billingDetailsWindow.DataContext as ServiceProviderBillingDetailsViewModel).Currency;
 
                         List<SomeData> dataList = NPOIHelper.DataTableToList<SomeData>(this.Data, 0);
                         List<BillData> SaveList = new List<BillData>();
@@ -999,8 +1001,8 @@ namespace Primary.ViewModels.FM
                                                 lock (DataTable)
                                                 {
                                                     item["DIFF_AMOUNT"] = Core.Proxy.Converter.Convert<decimal?>(item["SERVICEPROVIDER_COST"]) - (Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]) == null ? 0 : Core.Proxy.Converter.Convert<decimal?>(item["FORECAST_COST"]));
-                                                    if (SettingValue.WeightError > Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"])
-                                                    || SettingValue.CostError > Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]))
+                                                    if (Core.Proxy.Converter.Convert<decimal?>(item["DIFF_WEIGHT"]) > SettingValue.WeightError
+                                                    || Core.Proxy.Converter.Convert<decimal?>(item["DIFF_AMOUNT"]) > SettingValue.CostError)
                                                     {
                                                         item["COMPARISON_RESULT"] = 2;
                                                     }
