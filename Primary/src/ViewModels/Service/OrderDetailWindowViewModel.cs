@@ -3917,11 +3917,9 @@ namespace Primary.ViewModels.service
                                                + "                                                  from t_warehouse w\r\n"
                                                + "                                                 where w.country = '{0}'",(des ?? "").Replace("'", "''")));
                 WarehousingList = new ObservableCollection<Warehouse>();
+                WarehouseDic = new Dictionary<string, object>();
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    // WarehouseDic is replaced only when rows exist, so an empty result leaves the
-                    // previous lookup in place.
-                    WarehouseDic = new Dictionary<string, object>();
                     foreach (DataRow row in dt.Rows)
                     {
                         Warehouse Warehouse = new Warehouse();
@@ -3982,10 +3980,10 @@ namespace Primary.ViewModels.service
                                                + "                                                       w.contact_phone\r\n"
                                                + "                                                  from t_amazon_warehouse w\r\n"
                                                + "                                                 where w.country = '{0}'",des.Replace("'", "''")));
+                WarehousingList = new ObservableCollection<Warehouse>();
+                WarehouseDic = new Dictionary<string, object>();
                 if (dt != null && dt.Rows.Count > 0)
                 {
-                    WarehousingList = new ObservableCollection<Warehouse>();
-                    WarehouseDic = new Dictionary<string, object>();
                     foreach (DataRow row in dt.Rows)
                     {
                         Warehouse Warehouse = new Warehouse();
