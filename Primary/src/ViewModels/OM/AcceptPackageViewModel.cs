@@ -200,12 +200,11 @@ namespace Primary.ViewModels.OM
                     // were.
                     if (result != null)
                     {
-                        if (type == "1")
+                        if (type == "1" || Data == null)
                         {
                             Data = result;
                         }
-
-                        if (type == "2")
+                        else if (type == "2")
                         {
                             foreach (DataRow row in result.Rows)
                             {

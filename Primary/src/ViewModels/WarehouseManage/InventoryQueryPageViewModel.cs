@@ -735,11 +735,11 @@ namespace Primary.ViewModels.WarehouseManage
                         {
                             // Type "1" replaces the table. Type "2" appends the page's rows to the
                             // existing table, which assumes both have the same column layout.
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = result;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow row in result.Rows)
                                 {

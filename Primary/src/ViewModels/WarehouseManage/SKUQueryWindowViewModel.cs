@@ -419,11 +419,11 @@ namespace Primary.ViewModels.WarehouseManage
                         var result = (DataTable)e.Result;
                         if (result != null)
                         {
-                            if (type == "1")
+                            if (type == "1" || DataList == null)
                             {
                                 DataList = result;
                             }
-                            if (type == "2")
+                            else if (type == "2")
                             {
                                 foreach (DataRow dataRow in result.Rows)
                                 {

@@ -597,12 +597,11 @@ namespace Primary.ViewModels.WorkOrderManage
                     var result = (DataTable)e.Result;
                     if (result != null)
                     {
-                        if (type == "1")
+                        if (type == "1" || Data == null)
                         {
                             Data = result;
                         }
-
-                        if (type == "2")
+                        else if (type == "2")
                         {
                             foreach (DataRow r in result.Rows)
                             {
